@@ -5,7 +5,6 @@ using System.Data;
 using System.Windows.Forms;
 using MySql.Data.MySqlClient;
 using System.Globalization;
-using AlraLix_CV;
 using Microsoft.Win32;
 using System.Linq;
 using TenTec.Windows.iGridLib;

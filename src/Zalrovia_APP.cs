@@ -51,7 +51,7 @@ namespace AlraLix
         public operatori login_operatore(string user,string password)
         {
             operatori operatore = new operatori(ip_server,(DataTable)null,(DataTable)null);
-            DataRow ritorna_operatore=operatore.loginOperatore(user, password);
+            operatore.loginOperatore(user, password);
             // The shop list is loaded only when the login set an operator id.
             if (!operatore.id.Equals(""))
             {

@@ -7,16 +7,8 @@ using VodaPcConnection;
 
 namespace AlraLix
 {
-    public class articolo
+    public partial class articolo
     {
-        String ip_server;
-        DataTable elenco_negozi_tutti;
-        public string codice, note;
-       public double costo_ultimo;
-        public MySqlConnection connessione_magazzino;
-        daticentri obj_magazzino;
-        public bool imei;
-        public Boolean esiste;
 
         /// <summary>
         /// metodo che dà in ordine un determinato articolo

@@ -7,7 +7,6 @@ using TenTec.Windows.iGridLib;
 using System.Collections;
 using Spire.Pdf;
 using VellevikPcConnection;
-using JalbetorOposDll;
 using System.Data.Odbc;
 using System.Linq;
 using System.Globalization;
@@ -370,7 +369,7 @@ namespace AlraLix
         }
 
         // metodo per interrogare elenco articoli per ricerca
-        public DataTable getElencoArticoli(string insieme, string mag_da,string mag_a)
+        public DataTable getElencoArticoli(string insieme, string mag_da = "",string mag_a = "")
         {
             MySqlConnection connessione = null;
             DataTable dt = new DataTable();

@@ -9,7 +9,7 @@ namespace AlraLix
 {
     public partial class articolo
     {
-        private static string escapeSql(string valore)
+        private static string escapeSqlMySql(string valore)
         {
             return valore == null ? null : MySqlHelper.EscapeString(valore);
         }
@@ -30,20 +30,20 @@ namespace AlraLix
                 //aggiunti campi gestione prezzoobbligatorio e articolo che può essere venduto solo con video escludi_da_vendita=0
                 strsql = " insert into articolo(blocca_prezzo_vendita,idgruppo,idsottogruppo,valesempre_salv1,valesempre_salv2,codice_fatturazione,check_dispo,imei,sim,target,codice,codiceBarre,descrizione,etichetta_scontrino,famiglia,categoria,marca,um,costoultimo,prezzo,iva,iva_acquisto,link,note,garanziai,garanziae,vendita,scontrino,visibile,jit,consentiCambioPrezzoVendita,blocca_cambio_prezzo,data_creazione,web,esporta_web,visibile_web,foto_principale,prezzo_web,descrizione_web,artservizio,prezzo_obblig,fatturads,clientepda,formula,formula2,salvadanaio,salvadanaio2,numtelefono,escludi_da_vendita,street_price,paystore,gift_card)";
 
-                strsql = strsql + " values (" + blocca_cambio_prezzo_vendita.ToString() + ", '" + escapeSql(idgruppo) + "','" + escapeSql(idsottogruppo) + "'," + valesempre_salv1.ToString() + "," + valesempre_salv2.ToString() + ",'" + escapeSql(codice_fatturazione) + "'," + check_dispo.ToString() + "," + imei.ToString() + "," + sim.ToString() + "," + target.ToString() + ",'" + codice.Replace("'", "''") + "','" + codice_barre.Replace("'", "''") + "','" + descrizione.Replace("'", "") + "', '" + descrizione_etichetta.Replace("'", "") + "','" + gruppo.Replace("'", "") + "','" + sottogruppo.Replace("'", "") + "','" + marca.Replace("'", "") + "','" + um + "',";
+                strsql = strsql + " values (" + blocca_cambio_prezzo_vendita.ToString() + ", '" + escapeSqlMySql(idgruppo) + "','" + escapeSqlMySql(idsottogruppo) + "'," + valesempre_salv1.ToString() + "," + valesempre_salv2.ToString() + ",'" + escapeSqlMySql(codice_fatturazione) + "'," + check_dispo.ToString() + "," + imei.ToString() + "," + sim.ToString() + "," + target.ToString() + ",'" + codice.Replace("'", "''") + "','" + codice_barre.Replace("'", "''") + "','" + descrizione.Replace("'", "") + "', '" + descrizione_etichetta.Replace("'", "") + "','" + gruppo.Replace("'", "") + "','" + sottogruppo.Replace("'", "") + "','" + marca.Replace("'", "") + "','" + um + "',";
 
                 if(salva_prezzo_costo)
                     strsql = strsql  + "'" + costo_ultimo.ToString().Replace(",", ".") + "','" + prezzo_vendita.ToString().Replace(",", ".") + "',";
                 else
                     strsql += "'0','0',";
 
-                strsql = strsql + "'" + iva_vendita + "','" + iva_acquisto + "','" + escapeSql(link) + "','" + escapeSql(note) + "','" + GaranziaITA + "','" + GaranziaEU + "','" + vendita + "','" + scontrino + "','" + visibile.ToString() + "','" + jit + "',";
+                strsql = strsql + "'" + iva_vendita + "','" + iva_acquisto + "','" + escapeSqlMySql(link) + "','" + escapeSqlMySql(note) + "','" + GaranziaITA + "','" + GaranziaEU + "','" + vendita + "','" + scontrino + "','" + visibile.ToString() + "','" + jit + "',";
                 //AGGIUNTO CAMPO blocca_prezzo_vendi, visibile web,esporta web,foto principale web,prezzo web  che ho aggiunto in artcolo nei vari data base sia master che slave
                 //aggiunto campo articlo_servizio
                 //aggiunto campo per gestione visibilità o meno dell'articolo sul sito web,aggiunto anche in updatearticolo                                 
                 strsql = strsql + "'" + consenti_cambio_prezzo_vendita.ToString() + "','" + blocca_cambio_prezzo_daListino + "','" + data_oggi.ToString() + "','" + web.ToString() + "','" + esportaWeb.ToString() + "','" + visibileWeb.ToString() + "', '" + imgPrincipale.Replace("'", "") + "','" + prezzoWeb.ToString().Replace(",", ".") + "', '" + descrizioneWeb.Replace("'", "''") + "',";
                 //AGGIUNTO ARTICOLO SERVIZIO E FATTURADS,PREZZ_OBLIG
-                strsql = strsql + "'" + artServizio.ToString() + "','" + prezzo_obblig.ToString() + "','" + fatt_ds.ToString() + "','" + clientepda.ToString() + "','" + escapeSql(formula1) + "','" + escapeSql(formula2) + "','" + id_Salvadanaio1.ToString() + "','" + id_Salvadanaio2.ToString() + "','" + telefono.ToString() + "','" + escludi_da_vendita.ToString() + "','" + street_price.ToString().Replace(",", ".") + "','" + tipoPaystore.ToString() + "','" + giftCard.ToString() + "')";
+                strsql = strsql + "'" + artServizio.ToString() + "','" + prezzo_obblig.ToString() + "','" + fatt_ds.ToString() + "','" + clientepda.ToString() + "','" + escapeSqlMySql(formula1) + "','" + escapeSqlMySql(formula2) + "','" + id_Salvadanaio1.ToString() + "','" + id_Salvadanaio2.ToString() + "','" + telefono.ToString() + "','" + escludi_da_vendita.ToString() + "','" + street_price.ToString().Replace(",", ".") + "','" + tipoPaystore.ToString() + "','" + giftCard.ToString() + "')";
 
                 strsql = strsql + ";insert into magazzino(codice,scorta_min,scorta_max) values('" + codice.Replace("'", "''") + "','" + scorta_min.ToString() + "','" + scorta_max.ToString() + "');";
 
@@ -100,7 +100,7 @@ namespace AlraLix
             {
                 conn = new Connessione().connect_master(ip_server);
                 /*gestione_stato,cliente_pda,richiedi_sempre_dati*/
-                strsql = " insert into articoli_premi(id_contributo,id_premio,codice,principale,imei,sim,fatturads,tel,visibile_servizio,documenti,codice_articolo,raccogli_canone,gestione_stato,cliente_pda,richiedi_sempre_dati,dropshipping) values ('" + escapeSql(id_contr) + "','" + escapeSql(id_premio) + "','" + cod.Replace("'", "''") + "'," + principale.ToString() + "," + imei.ToString() + "," + sim.ToString() + "," + fatturads.ToString() + "," + tel.ToString() + "," + visib.ToString() + "," + raccogli_documenti.ToString() + ",'" + codice_articolo.Replace("'", "''") + "'," + raccogli_canone.ToString() + "," + gestione_stato.ToString() + "," + cliente_pda.ToString() + "," + richiedi_dati.ToString() + "," + dropshipping.ToString() + ")";
+                strsql = " insert into articoli_premi(id_contributo,id_premio,codice,principale,imei,sim,fatturads,tel,visibile_servizio,documenti,codice_articolo,raccogli_canone,gestione_stato,cliente_pda,richiedi_sempre_dati,dropshipping) values ('" + escapeSqlMySql(id_contr) + "','" + escapeSqlMySql(id_premio) + "','" + cod.Replace("'", "''") + "'," + principale.ToString() + "," + imei.ToString() + "," + sim.ToString() + "," + fatturads.ToString() + "," + tel.ToString() + "," + visib.ToString() + "," + raccogli_documenti.ToString() + ",'" + codice_articolo.Replace("'", "''") + "'," + raccogli_canone.ToString() + "," + gestione_stato.ToString() + "," + cliente_pda.ToString() + "," + richiedi_dati.ToString() + "," + dropshipping.ToString() + ")";
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                 righe = myCmd.ExecuteNonQuery();
                 if (righe != 0)
@@ -139,7 +139,7 @@ namespace AlraLix
             {
                 conn = new Connessione().connect_master(ip_server);
 
-                strsql = "update articolo set visibile='" + escapeSql(visibile) + "' where artservizio='1' and salvadanaio='" + escapeSql(idSalv) + "' ";
+                strsql = "update articolo set visibile='" + escapeSqlMySql(visibile) + "' where artservizio='1' and salvadanaio='" + escapeSqlMySql(idSalv) + "' ";
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                 righe = myCmd.ExecuteNonQuery();
                 if (righe != 0)
@@ -208,7 +208,7 @@ namespace AlraLix
             try
             {
                 conn = new Connessione().connect_master(ip_server);
-                strsql = "update articoli_premi set imei=" + imei.ToString() + ",tel=" + tel.ToString() + ",fatturads=" + fatturads.ToString() + ",cliente_pda=" + cliente_pda.ToString() + ",sim=" + sim.ToString() + ",visibile_servizio=" + visib.ToString() + ",richiedi_sempre_dati=" + richiedi_sempre_dati.ToString() + ", documenti=" + raccogli_documenti.ToString() + ",raccogli_canone=" + raccogli_canone.ToString() + ",gestione_stato=" + gestione_stato.ToString() + ",codice_articolo='" + escapeSql(codice_articolo) + "',dropshipping=" + dropshipping.ToString() + " where id_contributo='" + escapeSql(id_contr) + "' and id_premio='" + escapeSql(id_premio) + "' and codice='" + escapeSql(cod) + "'";
+                strsql = "update articoli_premi set imei=" + imei.ToString() + ",tel=" + tel.ToString() + ",fatturads=" + fatturads.ToString() + ",cliente_pda=" + cliente_pda.ToString() + ",sim=" + sim.ToString() + ",visibile_servizio=" + visib.ToString() + ",richiedi_sempre_dati=" + richiedi_sempre_dati.ToString() + ", documenti=" + raccogli_documenti.ToString() + ",raccogli_canone=" + raccogli_canone.ToString() + ",gestione_stato=" + gestione_stato.ToString() + ",codice_articolo='" + escapeSqlMySql(codice_articolo) + "',dropshipping=" + dropshipping.ToString() + " where id_contributo='" + escapeSqlMySql(id_contr) + "' and id_premio='" + escapeSqlMySql(id_premio) + "' and codice='" + escapeSqlMySql(cod) + "'";
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                 righe = myCmd.ExecuteNonQuery();
                 if (righe != 0)
@@ -287,7 +287,7 @@ namespace AlraLix
                         default:
                             return 0;
                     }
-                    strsql += " where id_contributo='" + escapeSql(id_art_premi) + "'";
+                    strsql += " where id_contributo='" + escapeSqlMySql(id_art_premi) + "'";
                     MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                     righe = myCmd.ExecuteNonQuery();
                     if (righe != 0)
@@ -324,7 +324,7 @@ namespace AlraLix
             try
             {
                 conn = new Connessione().connect_master(ip_server);
-                strsql = "update articoli_premi set visibile_servizio=" + visib.ToString() + " where id_contributo='" + escapeSql(id_contr) + "' and id_premio='" + escapeSql(id_premio) + "'";
+                strsql = "update articoli_premi set visibile_servizio=" + visib.ToString() + " where id_contributo='" + escapeSqlMySql(id_contr) + "' and id_premio='" + escapeSqlMySql(id_premio) + "'";
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                 righe = myCmd.ExecuteNonQuery();
                 if (righe != 0)
@@ -529,7 +529,7 @@ namespace AlraLix
                 this.descrizioneWeb = this.descrizioneWeb.Replace("'", "''");
 
                 conn = new Connessione().connect_master(ip_server);
-                strsql = " insert into articolo_web(codice,esporta_web,visibile_web,foto_principale,prezzo_web,descrizione_web) values ('" + escapeSql(this.codice) + "','" + this.esportaWeb.ToString() + "','" + this.visibileWeb.ToString() + "', '" + this.imgPrincipale.Replace("'", "") + "','" + this.prezzoWeb.ToString() + "', '" + this.descrizioneWeb.Replace("'", "") + "')";
+                strsql = " insert into articolo_web(codice,esporta_web,visibile_web,foto_principale,prezzo_web,descrizione_web) values ('" + escapeSqlMySql(this.codice) + "','" + this.esportaWeb.ToString() + "','" + this.visibileWeb.ToString() + "', '" + this.imgPrincipale.Replace("'", "") + "','" + this.prezzoWeb.ToString() + "', '" + this.descrizioneWeb.Replace("'", "") + "')";
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                 righe = myCmd.ExecuteNonQuery();
 

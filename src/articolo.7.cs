@@ -3,37 +3,16 @@ using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ClassCollection;
 using MySql.Data.MySqlClient;
-using Utility_Library.Utility_Class;
 using VodaPcConnection;
-using Utility_Library.Utility_Class.RefreshNuntius;
 
 namespace AlraLix
 {
     /// <summary>
     /// Classe articolo non elenco solo quello che interessa
     /// </summary>
-    public class articolo
+    public partial class articolo
     {
-        #region field
-
-        string ip_server;
-        DataTable elenco_negozi, elenco_negozi_tutti;
-
-        public string codice;
-        public string descrizione;
-        public string gruppo;//famiglia
-        public string sottogruppo;//categoria
-        public string marca;
-        public string iva_acquisto;
-        public int visibile;
-        public string vendita;
-        public string scontrino;
-        public bool imei;
-        public string idgruppo, idsottogruppo;
-
-        #endregion
 
         #region method
         /// <summary>

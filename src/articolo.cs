@@ -7,7 +7,6 @@ using AlraLix.syncro;
 using VellevikPcConnection;
 using System.IO;
 using MySql.Data.MySqlClient;
-using JalbetorAdvancedDll;
 using TenTec.Windows.iGridLib;
 using MathParser;
 using MySqlX.XDevAPI.Relational;

@@ -785,7 +785,7 @@ namespace AlraLix
 
 
         public int inserisci_documento(string tipo_movimento, string data_movimento, string descrizione_movimento, string numero_documento, string data_pagamento, string id_scadenzario, string conto_pagamento, string operatore, string tipo_cliente, string codice_anagrafica, string partita_iva, double importo, double iva, string note, string ragionesociale, string id_pagamento, string id_carscar,DataTable scadenzario,string magazzino
-            , string effetto_contabile, string datadocumento, DataTable elenco_doc)
+            , string effetto_contabile, string datadocumento, DataTable elenco_doc = null)
         {
             configurazioni co = new configurazioni(ip_server, null, null);
             MySqlConnection conn = null;

@@ -6,7 +6,6 @@ using System.Data;
 using System.Windows.Forms;
 using VodaPcConnection;
 using AlraLix;
-using MyUtility;
 
 namespace AlraLix
 {

@@ -806,7 +806,7 @@ namespace AlraLix
                 DB_Utility db_utility = new DB_Utility(ip_server, elenco_negozi_tutti);
                 // The recorded statements are written tagged with the new target id. Both branches
                 // return the same value.
-                string ret = db_utility.scrivi_blocco_sqlcodificato(statement_daeseguire, "$TARGET_DUPLICATO;" + insid + "$", "TARGET_DUPLICATO", insid);
+                db_utility.scrivi_blocco_sqlcodificato(statement_daeseguire, "$TARGET_DUPLICATO;" + insid + "$", "TARGET_DUPLICATO", insid);
 
                 return Convert.ToInt32(insid);
             }

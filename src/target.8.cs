@@ -7,7 +7,6 @@ using TenTec.Windows.iGridLib;
 using System.Web.Services;
 using VellevikPcConnection;
 using MySql.Data.MySqlClient;
-using StimaConsegna.WSEvadePratiche;
 
 namespace AlraLix
 {

@@ -1,7 +1,6 @@
 using System;
 using MySql.Data.MySqlClient;
 using System.Data;
-using VodaPcConnection.Properties;
 using System.Windows.Forms;
 using System.Globalization;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MySql.Data;
 using MySql.Data.MySqlClient;
 using VellevikPcConnection;
-using Parser;
 using System.Data;
 
 namespace AlraLix

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web.Services;
-using Parser;
 using MySql.Data.MySqlClient;
 
 using System.Security.Cryptography.X509Certificates;

@@ -10,10 +10,8 @@ using VodaPcConnection;
 
 namespace AlraLix
 {
-    public class vendite
+    public partial class vendite
     {
-        string ip_server;
-        DataTable elenco_negozi;
 
         public DataTable movimenti_vendita_nonGestore_contoEconomico(string dal, string al, string azienda,string idcentro)
         {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data;
 using System.Data.OleDb;
 using MySql.Data.MySqlClient;
-using Ini;
 using VodaPcConnection;
 
 namespace AlraLix

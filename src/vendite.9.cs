@@ -3,7 +3,6 @@ using System.Data;
 using VodaPcConnection;
 using MySql.Data.MySqlClient;
 using MiraOposDll;
-using Parser;
 using System.Windows.Forms;
 using System.Globalization;
 using System.Net.Mail;
@@ -15,10 +14,8 @@ namespace AlraLix
     /// shop's database and others against the master. Changes are also handed to DB_Utility so the
     /// other side receives the same SQL text.
     /// </summary>
-    public class vendite
+    public partial class vendite
     {
-        private string ip_server;
-        private System.Data.DataTable elenco_negozi;
         public DataTable getElencoBuoni(string nomecentro, string nomedb, string idcentro, string valido, string dal, string al)
         {
             MySqlConnection conn = null;

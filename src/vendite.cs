@@ -6,7 +6,7 @@ using VellevikPcConnection;
 using System.IO;
 
 namespace AlraLix
-{   public class vendite
+{   public partial class vendite
     {  
         string ip_server = "";
         DataTable elenco_negozi = null;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using MySql.Data.MySqlClient;
-using AlraLix.offline;
 
 namespace AlraLix.zalrovia_pdv
 {

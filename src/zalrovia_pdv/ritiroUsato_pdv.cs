@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using MySql.Data.MySqlClient;
 using System.Windows.Forms;
-using VellevikClassLib;
 
 namespace AlraLix.zalrovia_pdv
 {
