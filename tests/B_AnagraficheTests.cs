@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class B_AnagraficheTests
+{
+    readonly BaseDati fx;
+    public B_AnagraficheTests(BaseDati fx) { this.fx = fx; }
+
+    [Fact]
+    public void Ticket_salvato_letto_e_aggiornato_dal_server()
+    {
+        ticket t = new ticket { id = 501, oggetto = "Cassa", testo = "Non stampa", contatto = "Rossi", da_leggere = 1, id_stato = 1, operatore = "mario", data_ultimoaggiornamento = new DateTime(2024, 3, 5, 14, 7, 9) };
+        Assert.True(t.inserisci_ticket_locale(BaseDati.ip, "negozio1"));
+        Assert.Equal("20240305140709", t.dammi_data_ultimaelaborazione(BaseDati.ip, "negozio1"));
+        Assert.True(t.segna_ticket_letto(BaseDati.ip, "negozio1", 501));
+        Assert.Equal(0, t.dammi_tabella_ticket(BaseDati.ip, "negozio1").Select("id=501").Length);
+
+        DataTable risposte = new DataTable();
+        foreach (string c in new[] { "data_inserimento", "id", "id_ticket", "risposta", "id_stato" }) risposte.Columns.Add(c);
+        risposte.Rows.Add("2024-03-06 09:00:00", "77", "501", "Risolto", "6");
+        Assert.True(t.aggiorna_stato_ticket(BaseDati.ip, "negozio1", risposte));
+        DataRow r = t.dammi_tabella_ticket(BaseDati.ip, "negozio1").Select("id=501")[0];
+        Assert.Equal("Risolto", r["testo_ultimoaggiornamento"].ToString());
+        Assert.Equal("1", r["priorita"].ToString());
+        Assert.Equal("77", r["id_server_ticket"].ToString());
+        Assert.False(t.aggiorna_stato_ticket(BaseDati.ip, "negozio1", risposte.Clone()));
+    }
+
+    [Fact]
+    public void Costi_inseriti_modificati_letti_ed_eliminati_su_centrale_e_negozi()
+    {
+        costi c = new costi(BaseDati.ip, fx.negozi, fx.negozi);
+        int ric = c.ricavaIdRicorrenza();
+        string id = c.insert_costo("20240110", "1", "NEGOZIO1", "Affitto", "500,50", "MENSILE", ric.ToString(), true);
+        string id2 = c.insert_costo("20240210", "1", "NEGOZIO1", "Incasso extra", "80", "NO", "0", false);
+        Assert.Equal(500.50m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select importo from costi where id=" + id)));
+
+        DataTable spese = c.get_costi(new List<string> { "NEGOZIO1" }, "20240101", "20240131", true);
+        Assert.Single(spese.Select("id=" + id));
+        Assert.Empty(spese.Select("id=" + id2));
+        Assert.Equal("INCASSO", c.get_costi(new List<string> { "NEGOZIO1" }, "", "", false).Select("id=" + id2)[0]["tipo"]);
+        Assert.Single(c.get_date_costo_ricorrente(ric.ToString()).Rows);
+
+        c.modifica_costo(id, "20240115", "1", "NEGOZIO1", "Affitto gennaio", "600", "MENSILE", true);
+        Assert.Equal("Affitto gennaio", BaseDati.Valore("negozio2", "select descrizione from costi where id=" + id));
+        Assert.True(c.elimina_costo("", ric.ToString()));
+        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from costi where id=" + id));
+        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from costi where id=" + id));
+    }
+
+    [Fact]
+    public void Indirizzi_spedizione_creati_modificati_ed_eliminati()
+    {
+        indirizzo_spedizione ind = new indirizzo_spedizione(BaseDati.ip, fx.negozi, fx.negozi) { cod = "CLI900", indirizzo = "Via Roma 1", cap = "10100", localita = "Torino", provincia = "TO" };
+        int id = ind.insertNuovoIndirizzo();
+        Assert.True(id > 0);
+        DataTable combo = ind.getIndirizziSpedizione_percombobox("CLI900");
+        Assert.Equal("idem", combo.Rows[0]["indirizzo"].ToString());
+        Assert.Equal("Via Roma 1 - 10100 - Torino (TO)", combo.Rows[1]["indirizzo"].ToString());
+
+        indirizzo_spedizione letto = new indirizzo_spedizione(BaseDati.ip, fx.negozi, fx.negozi);
+        letto.carica_indirizzo(id.ToString());
+        Assert.Equal("Torino", letto.localita);
+        letto.id = id.ToString();
+        letto.localita = "Milano";
+        Assert.True(letto.modifica_indirizzo());
+        Assert.Equal("Milano", BaseDati.Valore("negozio1", "select localita from indirizzi_spedizione where id=" + id));
+        Assert.Equal(1, letto.elimina_indirizzo());
+        Assert.Empty(letto.getIndirizziSpedizione("CLI900").Rows);
+        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from indirizzi_spedizione where id=" + id));
+    }
+}
