@@ -30,25 +30,52 @@ CREATE TABLE IF NOT EXISTS articoli_premi_salvadanai (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS articolo (
   id int NOT NULL AUTO_INCREMENT,
+  artservizio int DEFAULT 0,
   blocca_cambio_prezzo varchar(100) DEFAULT '',
+  categoria varchar(100) DEFAULT '',
+  categoria_veloce int DEFAULT 0,
   codice varchar(100) DEFAULT '',
+  codice_fatturazione varchar(100) DEFAULT '',
   codicebarre varchar(100) DEFAULT '',
+  costonuovo decimal(14,4) DEFAULT 0,
+  costoprec decimal(14,4) DEFAULT 0,
   costoultimo decimal(14,4) DEFAULT 0,
+  data datetime DEFAULT NULL,
+  data_creazione datetime DEFAULT NULL,
   datacarico datetime DEFAULT NULL,
   descrizione varchar(100) DEFAULT '',
+  descrizione_web varchar(100) DEFAULT '',
   etichetta_scontrino varchar(100) DEFAULT '',
+  famiglia varchar(100) DEFAULT '',
+  formula varchar(100) DEFAULT '',
   id_promo int DEFAULT 0,
-  imei varchar(100) DEFAULT '',
+  idgruppo int DEFAULT 0,
+  idsottogruppo int DEFAULT 0,
+  imei int DEFAULT 0,
   iva decimal(14,4) DEFAULT 0,
   iva_acquisto decimal(14,4) DEFAULT 0,
   jit varchar(100) DEFAULT '',
+  link varchar(100) DEFAULT '',
   magazzino varchar(100) DEFAULT '',
+  marca varchar(100) DEFAULT '',
+  numtelefono int DEFAULT 0,
+  ora datetime DEFAULT NULL,
   paystore varchar(100) DEFAULT '',
   prezzo decimal(14,4) DEFAULT 0,
+  prezzo_obblig int DEFAULT 0,
+  prezzonuovo decimal(14,4) DEFAULT 0,
+  prezzoprec decimal(14,4) DEFAULT 0,
+  provenienza varchar(100) DEFAULT '',
+  salvadanaio int DEFAULT 0,
   scontrino varchar(100) DEFAULT '',
   scortamax int DEFAULT 0,
   scortamin int DEFAULT 0,
   sim varchar(100) DEFAULT '',
+  street_price decimal(14,4) DEFAULT 0,
+  valesempre_salv1 int DEFAULT 0,
+  veloce int DEFAULT 0,
+  visibile int DEFAULT 0,
+  web int DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS buoni_promozioni (
@@ -58,6 +85,7 @@ CREATE TABLE IF NOT EXISTS buoni_promozioni (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS carscar (
   id int NOT NULL AUTO_INCREMENT,
+  altro_pagamento varchar(100) DEFAULT '',
   annullato varchar(100) DEFAULT '',
   aspetto_beni varchar(100) DEFAULT '',
   bollo_assolto decimal(14,4) DEFAULT 0,
@@ -96,6 +124,7 @@ CREATE TABLE IF NOT EXISTS carscar (
   id_angelia int DEFAULT 0,
   id_cliente int DEFAULT 0,
   id_documento int DEFAULT 0,
+  id_elaborazione int DEFAULT 0,
   idcentro int DEFAULT 0,
   idcentro_altropdv varchar(100) DEFAULT '',
   idcentro_contatto int DEFAULT 0,
@@ -107,6 +136,8 @@ CREATE TABLE IF NOT EXISTS carscar (
   indirizzo_spedizione varchar(100) DEFAULT '',
   localita varchar(100) DEFAULT '',
   localita_spedizione varchar(100) DEFAULT '',
+  mag_a varchar(100) DEFAULT '',
+  mag_da varchar(100) DEFAULT '',
   magazzino varchar(100) DEFAULT '',
   magazzino_scarico varchar(100) DEFAULT '',
   msisdn varchar(100) DEFAULT '',
@@ -118,7 +149,7 @@ CREATE TABLE IF NOT EXISTS carscar (
   numero_nc varchar(100) DEFAULT '',
   numerodoc varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
-  ora varchar(100) DEFAULT '',
+  ora varchar(20) DEFAULT '',
   pagamento varchar(100) DEFAULT '',
   pagamento2 varchar(100) DEFAULT '',
   pec varchar(100) DEFAULT '',
@@ -171,7 +202,28 @@ CREATE TABLE IF NOT EXISTS causali_ritenuta (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS configurazione_buoni (
   id int NOT NULL AUTO_INCREMENT,
+  apri_popup int DEFAULT 0,
+  attivo varchar(100) DEFAULT '',
   attivo_al datetime DEFAULT NULL,
+  attivo_dal datetime DEFAULT NULL,
+  classificazione varchar(100) DEFAULT '',
+  classificazione_escluse varchar(100) DEFAULT '',
+  controllo_validazione varchar(100) DEFAULT '',
+  cumulabile int DEFAULT 0,
+  data_disattivazione datetime DEFAULT NULL,
+  fidelity int DEFAULT 0,
+  idoperatore_disattivazione varchar(100) DEFAULT '',
+  msg varchar(100) DEFAULT '',
+  operatore_disattivazione varchar(100) DEFAULT '',
+  pdv_abilitati varchar(100) DEFAULT '',
+  promo_escluse varchar(100) DEFAULT '',
+  promo_valide varchar(100) DEFAULT '',
+  scontrino int DEFAULT 0,
+  tipo int DEFAULT 0,
+  tipo_riscossione varchar(100) DEFAULT '',
+  titolo varchar(100) DEFAULT '',
+  valido_al datetime DEFAULT NULL,
+  valido_dal datetime DEFAULT NULL,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS configurazione_buoni_eliminati (
@@ -256,20 +308,15 @@ CREATE TABLE IF NOT EXISTS dett_ordini_listino (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS dettagli_carscar (
-  id int NOT NULL AUTO_INCREMENT,
   aggiorna_prezzo varchar(100) DEFAULT '',
-  arrivo int DEFAULT 0,
   canone decimal(14,4) DEFAULT 0,
   clientepda varchar(100) DEFAULT '',
   codice varchar(100) DEFAULT '',
-  codice_iva varchar(100) DEFAULT '',
+  codice_iva varchar(20) DEFAULT '',
   codiceordine varchar(100) DEFAULT '',
   costo_ultimo decimal(14,4) DEFAULT 0,
-  datadoc datetime DEFAULT NULL,
   desc_articolo varchar(100) DEFAULT '',
-  descrizione varchar(100) DEFAULT '',
   descrizione_scontrino varchar(100) DEFAULT '',
-  disponibilita int DEFAULT 0,
   fatturads varchar(100) DEFAULT '',
   formula text,
   formule text,
@@ -282,10 +329,8 @@ CREATE TABLE IF NOT EXISTS dettagli_carscar (
   idcentro_documento int DEFAULT 0,
   imei varchar(100) DEFAULT '',
   iva decimal(14,4) DEFAULT 0,
-  magazzino varchar(100) DEFAULT '',
   note text,
   ntelefono varchar(100) DEFAULT '',
-  numerodoc varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
   paystore_da_eseguire varchar(100) DEFAULT '',
   paystore_esito varchar(100) DEFAULT '',
@@ -296,25 +341,20 @@ CREATE TABLE IF NOT EXISTS dettagli_carscar (
   prezzoarr decimal(14,4) DEFAULT 0,
   qta int DEFAULT 0,
   qtaarr int DEFAULT 0,
-  qtaartt int DEFAULT 0,
   sconto decimal(14,4) DEFAULT 0,
   scontop_ordine decimal(14,4) DEFAULT 0,
   scontov_ordine decimal(14,4) DEFAULT 0,
   scontrino varchar(100) DEFAULT '',
   sim varchar(100) DEFAULT '',
   street_price decimal(14,4) DEFAULT 0,
-  totale decimal(14,4) DEFAULT 0,
-  totscaricati int DEFAULT 0,
-  KEY (id)
+  totale decimal(14,4) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS dettagli_carscar_campi (
-  id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
   codice_campo varchar(100) DEFAULT '',
   codiceordine varchar(100) DEFAULT '',
   id_riga int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  KEY (id)
+  idcentro int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS dettagli_docsospesi (
   id int NOT NULL AUTO_INCREMENT,
@@ -376,16 +416,10 @@ CREATE TABLE IF NOT EXISTS doc_cancellati (
   KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS documenti_ordini (
-  id int NOT NULL AUTO_INCREMENT,
-  c_codice_cliente varchar(100) DEFAULT '',
-  codice varchar(100) DEFAULT '',
-  codiceordine varchar(100) DEFAULT '',
-  costo_ultimo decimal(14,4) DEFAULT 0,
   idcentro int DEFAULT 0,
   iddoccentro int DEFAULT 0,
   iddocmaster int DEFAULT 0,
-  idmaster int DEFAULT 0,
-  KEY (id)
+  idmaster int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS documenti_sospesi (
   id int NOT NULL AUTO_INCREMENT,
@@ -398,7 +432,7 @@ CREATE TABLE IF NOT EXISTS documenti_sospesi (
   magazzino varchar(100) DEFAULT '',
   nomecentro varchar(100) DEFAULT '',
   nomedb varchar(100) DEFAULT '',
-  ora varchar(100) DEFAULT '',
+  ora varchar(20) DEFAULT '',
   peso decimal(14,4) DEFAULT 0,
   porto varchar(100) DEFAULT '',
   qta int DEFAULT 0,
@@ -416,6 +450,7 @@ CREATE TABLE IF NOT EXISTS ean_articoli (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS famiglia (
   id int NOT NULL AUTO_INCREMENT,
+  famiglia varchar(100) DEFAULT '',
   nomedb varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
@@ -507,7 +542,7 @@ CREATE TABLE IF NOT EXISTS imei_caricati (
   prezzo decimal(14,4) DEFAULT 0,
   rivalutazione decimal(14,4) DEFAULT 0,
   salvadanaio_galrotro varchar(100) DEFAULT '',
-  stato varchar(100) DEFAULT '',
+  stato int DEFAULT 0,
   totsalv decimal(14,4) DEFAULT 0,
   KEY (id)
 ) DEFAULT CHARSET=latin1;
@@ -530,7 +565,9 @@ CREATE TABLE IF NOT EXISTS jit_gruppi (
 CREATE TABLE IF NOT EXISTS jit_log_file_import (
   id int NOT NULL AUTO_INCREMENT,
   data_import datetime DEFAULT NULL,
+  differenza decimal(14,4) DEFAULT 0,
   idcentro int DEFAULT 0,
+  stato varchar(100) DEFAULT '',
   verifica_data datetime DEFAULT NULL,
   verifica_idoperatore varchar(100) DEFAULT '',
   verifica_note text,
@@ -540,19 +577,29 @@ CREATE TABLE IF NOT EXISTS jit_log_file_import (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS jit_log_file_import_dettagli (
   id int NOT NULL AUTO_INCREMENT,
+  codice varchar(100) DEFAULT '',
   data_log datetime DEFAULT NULL,
+  descrizione varchar(100) DEFAULT '',
+  idcentro varchar(100) DEFAULT '',
   idcentro_log int DEFAULT 0,
-  PRIMARY KEY (id)
+  idriga varchar(100) DEFAULT '',
+  magazzino_scarico varchar(100) DEFAULT '',
+  num_tel varchar(100) DEFAULT '',
+  taglio_ric varchar(100) DEFAULT '',
+  tipo_log varchar(100) DEFAULT '',
+  KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS jit_sospesi (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
+  codice_file varchar(100) DEFAULT '',
   data_chiusura datetime DEFAULT NULL,
   data_file datetime DEFAULT NULL,
   descrizione varchar(100) DEFAULT '',
   id_operatore int DEFAULT 0,
   magazzino varchar(100) DEFAULT '',
   ntelefono varchar(100) DEFAULT '',
+  numtel_file varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
   prezzo decimal(14,4) DEFAULT 0,
   yyyymmddhhmmss varchar(100) DEFAULT '',
@@ -560,9 +607,13 @@ CREATE TABLE IF NOT EXISTS jit_sospesi (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS jit_stato (
   id int NOT NULL AUTO_INCREMENT,
+  codice_file varchar(100) DEFAULT '',
+  data_chiusura datetime DEFAULT NULL,
+  data_fattura datetime DEFAULT NULL,
   id_operatore int DEFAULT 0,
   id_riga int DEFAULT 0,
   idcentro int DEFAULT 0,
+  num_fattura varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
   KEY (id)
 ) DEFAULT CHARSET=latin1;
@@ -576,29 +627,18 @@ CREATE TABLE IF NOT EXISTS liste_fidelity_promo (
 CREATE TABLE IF NOT EXISTS listino (
   id int NOT NULL AUTO_INCREMENT,
   aggiorna_prezzi varchar(100) DEFAULT '',
-  campo_tabella varchar(100) DEFAULT '',
-  codice_ean varchar(100) DEFAULT '',
-  codice_kit varchar(100) DEFAULT '',
-  codice_prodotto varchar(100) DEFAULT '',
-  colonna_file varchar(100) DEFAULT '',
   dal datetime DEFAULT NULL,
   descrizione varchar(100) DEFAULT '',
   id_template int DEFAULT 0,
-  idlist int DEFAULT 0,
-  idtemplate int DEFAULT 0,
   import_doc varchar(100) DEFAULT '',
   last_id_operatore int DEFAULT 0,
   last_id_operatore2 int DEFAULT 0,
   negozi_selezionati text,
   nome varchar(100) DEFAULT '',
-  nome_template varchar(100) DEFAULT '',
   offerte varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
   ordinabile varchar(100) DEFAULT '',
-  prezzo_ivato decimal(14,4) DEFAULT 0,
-  prezzo_no_iva decimal(14,4) DEFAULT 0,
   prodotti varchar(100) DEFAULT '',
-  sconto decimal(14,4) DEFAULT 0,
   tipo varchar(100) DEFAULT '',
   update_prezzi varchar(100) DEFAULT '',
   visibile varchar(100) DEFAULT '',
@@ -618,7 +658,7 @@ CREATE TABLE IF NOT EXISTS mag_assistenza (
   accessori varchar(100) DEFAULT '',
   clientepda varchar(100) DEFAULT '',
   codice varchar(100) DEFAULT '',
-  codice_iva varchar(100) DEFAULT '',
+  codice_iva varchar(20) DEFAULT '',
   costo_ultimo decimal(14,4) DEFAULT 0,
   descr_rientrato varchar(100) DEFAULT '',
   fatturads varchar(100) DEFAULT '',
@@ -649,6 +689,7 @@ CREATE TABLE IF NOT EXISTS magazzino (
   codice varchar(100) DEFAULT '',
   disponibilita int DEFAULT 0,
   esistenza int DEFAULT 0,
+  impegno_cliente varchar(100) DEFAULT '',
   listino varchar(100) DEFAULT '',
   scorta_max int DEFAULT 0,
   scorta_min int DEFAULT 0,
@@ -664,6 +705,7 @@ CREATE TABLE IF NOT EXISTS marche (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS msg_letti (
   id int NOT NULL AUTO_INCREMENT,
+  id_centro int DEFAULT 0,
   operatore varchar(100) DEFAULT '',
   tipo varchar(100) DEFAULT '',
   PRIMARY KEY (id)
@@ -686,7 +728,7 @@ CREATE TABLE IF NOT EXISTS ordine (
   nomecentro varchar(100) DEFAULT '',
   nomedb varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
-  ora varchar(100) DEFAULT '',
+  ora varchar(20) DEFAULT '',
   pop varchar(100) DEFAULT '',
   ragionesociale varchar(100) DEFAULT '',
   KEY (id)
@@ -790,15 +832,13 @@ CREATE TABLE IF NOT EXISTS registro_corrispettivi_dettagli (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS salvadanai_vendite (
-  id int NOT NULL AUTO_INCREMENT,
   codiceordine varchar(100) DEFAULT '',
   formula text,
   id_notacredito int DEFAULT 0,
   id_riga int DEFAULT 0,
   id_salvadanaio int DEFAULT 0,
   idcentro int DEFAULT 0,
-  valore decimal(14,4) DEFAULT 0,
-  KEY (id)
+  valore decimal(14,4) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS scadenzario (
   id int NOT NULL AUTO_INCREMENT,
@@ -823,12 +863,11 @@ CREATE TABLE IF NOT EXISTS tabella_campi_articolo (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_causali_conti (
-  id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
   codicedoc varchar(100) DEFAULT '',
   descrizione varchar(100) DEFAULT '',
-  effetto_contabile varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
+  effetto_contabile varchar(5) DEFAULT '',
+  effetto_scadenzario varchar(100) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_config_importlistini (
   id int NOT NULL AUTO_INCREMENT,
@@ -855,6 +894,8 @@ CREATE TABLE IF NOT EXISTS tabella_conti (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_salvadanai (
   id int NOT NULL AUTO_INCREMENT,
+  galrotro varchar(100) DEFAULT '',
+  titolo varchar(100) DEFAULT '',
   valore decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
@@ -898,14 +939,20 @@ CREATE TABLE IF NOT EXISTS tabella_template_import_dettaglio (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_template_jit (
   id int NOT NULL AUTO_INCREMENT,
+  bloccato varchar(100) DEFAULT '',
+  foglio varchar(100) DEFAULT '',
+  nome_colonna varchar(100) DEFAULT '',
   nome_template varchar(100) DEFAULT '',
+  separatore varchar(100) DEFAULT '',
   tipo_file varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_template_jit_dettagli (
   id int NOT NULL AUTO_INCREMENT,
   colonna varchar(100) DEFAULT '',
+  foglio varchar(100) DEFAULT '',
   id_template int DEFAULT 0,
+  nome_colonna varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS ticket (
@@ -927,15 +974,14 @@ CREATE TABLE IF NOT EXISTS ticket (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tipo_movimenti (
-  id int NOT NULL AUTO_INCREMENT,
+  carico varchar(100) DEFAULT '',
   causale varchar(100) DEFAULT '',
   codice varchar(100) DEFAULT '',
   documento varchar(100) DEFAULT '',
   scarico varchar(100) DEFAULT '',
   schermata varchar(100) DEFAULT '',
   tipo varchar(100) DEFAULT '',
-  trasferimento varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
+  trasferimento varchar(100) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tr (
   id int NOT NULL AUTO_INCREMENT,
@@ -965,8 +1011,57 @@ CREATE TABLE IF NOT EXISTS vendite_elaborazione_dettagli (
   id int NOT NULL AUTO_INCREMENT,
   datadoc datetime DEFAULT NULL,
   documento varchar(100) DEFAULT '',
+  id_riga int DEFAULT 0,
+  idcentro int DEFAULT 0,
   target varchar(100) DEFAULT '',
   vendite_elaborazione varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
+  KEY (id)
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS listino_old LIKE listino;
+CREATE TABLE IF NOT EXISTS dett_listino_old LIKE dett_listino;
+CREATE TABLE IF NOT EXISTS primanota_cancellazioni LIKE primanota;
+ALTER TABLE primanota_cancellazioni ADD COLUMN IF NOT EXISTS data_cancellazione varchar(20) DEFAULT '', ADD COLUMN IF NOT EXISTS operatore_cancellazione varchar(100) DEFAULT '';
+CREATE TABLE IF NOT EXISTS tabella_pagamenti (
+  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  codice varchar(20) DEFAULT '',
+  pagamento varchar(100) DEFAULT '',
+  salda_documento varchar(10) DEFAULT '',
+  tipo varchar(50) DEFAULT '',
+  id_conto_predefinito int DEFAULT 0,
+  note text,
+  visibile_pdv varchar(10) DEFAULT '',
+  codice_pag_fe varchar(20) DEFAULT '',
+  desc_codice_pag_fe varchar(100) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS fc (
+  id int NOT NULL AUTO_INCREMENT,
+  idfc int DEFAULT 0,
+  idcentro int DEFAULT 0,
+  tipologia varchar(50) DEFAULT '',
+  ragione_sociale varchar(200) DEFAULT '',
+  cognome varchar(100) DEFAULT '',
+  nome varchar(100) DEFAULT '',
+  indirizzo varchar(200) DEFAULT '',
+  cap varchar(10) DEFAULT '',
+  citta varchar(100) DEFAULT '',
+  provincia varchar(10) DEFAULT '',
+  cf varchar(20) DEFAULT '',
+  pi varchar(20) DEFAULT '',
+  scontrino varchar(50) DEFAULT '',
+  KEY (id)
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS `sql` (
+  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `sql` longtext,
+  ip varchar(100) DEFAULT '',
+  si varchar(10) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tmp_table (
+  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  operatore varchar(100) DEFAULT '',
+  v1 varchar(255) DEFAULT '', v2 varchar(255) DEFAULT '', v3 varchar(255) DEFAULT '', v4 varchar(255) DEFAULT '', v5 varchar(255) DEFAULT '',
+  v6 varchar(255) DEFAULT '', v7 varchar(255) DEFAULT '', v8 varchar(255) DEFAULT '', v9 varchar(255) DEFAULT '', v10 varchar(255) DEFAULT '',
+  d1 decimal(14,4) DEFAULT 0, d2 decimal(14,4) DEFAULT 0, d3 decimal(14,4) DEFAULT 0, d4 decimal(14,4) DEFAULT 0, d5 decimal(14,4) DEFAULT 0,
+  d6 decimal(14,4) DEFAULT 0, d7 decimal(14,4) DEFAULT 0, d8 decimal(14,4) DEFAULT 0, d9 decimal(14,4) DEFAULT 0, d10 decimal(14,4) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
