@@ -120,6 +120,7 @@ CREATE TABLE IF NOT EXISTS carscar (
   docstampato varchar(100) DEFAULT '',
   documento varchar(100) DEFAULT '',
   fattura varchar(100) DEFAULT '',
+  fc varchar(100) DEFAULT '',
   file_associato varchar(100) DEFAULT '',
   id_angelia int DEFAULT 0,
   id_cliente int DEFAULT 0,
@@ -129,13 +130,18 @@ CREATE TABLE IF NOT EXISTS carscar (
   idcentro_altropdv varchar(100) DEFAULT '',
   idcentro_contatto int DEFAULT 0,
   idcentro_documento int DEFAULT 0,
+  idco int DEFAULT 0,
   idcontatto int DEFAULT 0,
+  iddoccentro int DEFAULT 0,
+  iddocmaster int DEFAULT 0,
+  idmaster int DEFAULT 0,
   idoperatore int DEFAULT 0,
   imponibile_ritenuta decimal(14,4) DEFAULT 0,
   indirizzo varchar(100) DEFAULT '',
   indirizzo_spedizione varchar(100) DEFAULT '',
   localita varchar(100) DEFAULT '',
   localita_spedizione varchar(100) DEFAULT '',
+  ltrim varchar(100) DEFAULT '',
   mag_a varchar(100) DEFAULT '',
   mag_da varchar(100) DEFAULT '',
   magazzino varchar(100) DEFAULT '',
@@ -228,12 +234,27 @@ CREATE TABLE IF NOT EXISTS configurazione_buoni (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS configurazione_buoni_eliminati (
   id int NOT NULL AUTO_INCREMENT,
+  apri_popup varchar(100) DEFAULT '',
   attivo_al datetime DEFAULT NULL,
   attivo_dal datetime DEFAULT NULL,
   classificazione varchar(100) DEFAULT '',
+  classificazione_escluse varchar(100) DEFAULT '',
+  controllo_validazione varchar(100) DEFAULT '',
+  cumulabile varchar(100) DEFAULT '',
+  data_eliminazione datetime DEFAULT NULL,
+  fidelity varchar(100) DEFAULT '',
+  id_operatore int DEFAULT 0,
+  msg varchar(100) DEFAULT '',
+  operatore varchar(100) DEFAULT '',
   pdv_abilitati text,
+  promo_escluse varchar(100) DEFAULT '',
+  promo_valide varchar(100) DEFAULT '',
+  scontrino varchar(100) DEFAULT '',
   tipo varchar(100) DEFAULT '',
+  tipo_riscossione varchar(100) DEFAULT '',
   titolo varchar(100) DEFAULT '',
+  valido_al varchar(100) DEFAULT '',
+  valido_dal varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS configurazioni (
@@ -323,10 +344,13 @@ CREATE TABLE IF NOT EXISTS dettagli_carscar (
   id_documento int DEFAULT 0,
   id_premio int DEFAULT 0,
   id_riga int DEFAULT 0,
+  id_salvadanaio int DEFAULT 0,
   id_sotto_premio int DEFAULT 0,
   idazz int DEFAULT 0,
   idcentro int DEFAULT 0,
   idcentro_documento int DEFAULT 0,
+  iddoccentro int DEFAULT 0,
+  idmaster int DEFAULT 0,
   imei varchar(100) DEFAULT '',
   iva decimal(14,4) DEFAULT 0,
   note text,
@@ -347,7 +371,9 @@ CREATE TABLE IF NOT EXISTS dettagli_carscar (
   scontrino varchar(100) DEFAULT '',
   sim varchar(100) DEFAULT '',
   street_price decimal(14,4) DEFAULT 0,
-  totale decimal(14,4) DEFAULT 0
+  totale decimal(14,4) DEFAULT 0,
+  v2 decimal(14,4) DEFAULT 0,
+  valoresalv decimal(14,4) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS dettagli_carscar_campi (
   codice varchar(100) DEFAULT '',
@@ -391,6 +417,7 @@ CREATE TABLE IF NOT EXISTS dettagli_ordine (
   codice varchar(100) DEFAULT '',
   costo_ultimo decimal(14,4) DEFAULT 0,
   dispo int DEFAULT 0,
+  foreign_key_checks varchar(100) DEFAULT '',
   idordine int DEFAULT 0,
   iva decimal(14,4) DEFAULT 0,
   nomedb varchar(100) DEFAULT '',
@@ -546,6 +573,17 @@ CREATE TABLE IF NOT EXISTS imei_caricati (
   totsalv decimal(14,4) DEFAULT 0,
   KEY (id)
 ) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS imei_rivalutati (
+  id int NOT NULL AUTO_INCREMENT,
+  codice varchar(100) DEFAULT '',
+  codiceordine varchar(100) DEFAULT '',
+  costo_iniziale decimal(14,4) DEFAULT 0,
+  data_rivalutazione datetime DEFAULT NULL,
+  idcentro int DEFAULT 0,
+  imei varchar(100) DEFAULT '',
+  importo decimal(14,4) DEFAULT 0,
+  KEY (id)
+) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS indirizzi_spedizione (
   id int NOT NULL AUTO_INCREMENT,
   cap varchar(100) DEFAULT '',
@@ -594,11 +632,14 @@ CREATE TABLE IF NOT EXISTS jit_sospesi (
   codice varchar(100) DEFAULT '',
   codice_file varchar(100) DEFAULT '',
   data_chiusura datetime DEFAULT NULL,
+  data_fattura datetime DEFAULT NULL,
   data_file datetime DEFAULT NULL,
   descrizione varchar(100) DEFAULT '',
   id_operatore int DEFAULT 0,
+  importo_file decimal(14,4) DEFAULT 0,
   magazzino varchar(100) DEFAULT '',
   ntelefono varchar(100) DEFAULT '',
+  num_fattura varchar(100) DEFAULT '',
   numtel_file varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
   prezzo decimal(14,4) DEFAULT 0,
@@ -627,6 +668,7 @@ CREATE TABLE IF NOT EXISTS liste_fidelity_promo (
 CREATE TABLE IF NOT EXISTS listino (
   id int NOT NULL AUTO_INCREMENT,
   aggiorna_prezzi varchar(100) DEFAULT '',
+  al datetime DEFAULT NULL,
   dal datetime DEFAULT NULL,
   descrizione varchar(100) DEFAULT '',
   id_template int DEFAULT 0,
@@ -838,6 +880,7 @@ CREATE TABLE IF NOT EXISTS salvadanai_vendite (
   id_riga int DEFAULT 0,
   id_salvadanaio int DEFAULT 0,
   idcentro int DEFAULT 0,
+  totsalvadanaio decimal(14,4) DEFAULT 0,
   valore decimal(14,4) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS scadenzario (
@@ -880,7 +923,9 @@ CREATE TABLE IF NOT EXISTS tabella_config_importlistini (
   last_data_doc varchar(100) DEFAULT '',
   last_id_operatore int DEFAULT 0,
   last_id_operatore2 int DEFAULT 0,
+  last_import_operatore varchar(100) DEFAULT '',
   last_msg_offerte varchar(100) DEFAULT '',
+  last_msg_operatore varchar(100) DEFAULT '',
   last_update_offerte varchar(100) DEFAULT '',
   offerte varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
@@ -894,9 +939,13 @@ CREATE TABLE IF NOT EXISTS tabella_conti (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_salvadanai (
   id int NOT NULL AUTO_INCREMENT,
+  codice varchar(100) DEFAULT '',
   galrotro varchar(100) DEFAULT '',
+  operatore varchar(100) DEFAULT '',
   titolo varchar(100) DEFAULT '',
+  v1 decimal(14,4) DEFAULT 0,
   valore decimal(14,4) DEFAULT 0,
+  visibile_inconto varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_template_import (
