@@ -499,7 +499,7 @@ CREATE TABLE IF NOT EXISTS fatture_jit (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS fidelity_digitali (
   id int NOT NULL AUTO_INCREMENT,
-  disponibile varchar(100) DEFAULT '',
+  disponibile int DEFAULT 1,
   fidelity varchar(100) DEFAULT '',
   prog int DEFAULT 0,
   PRIMARY KEY (id)
@@ -517,14 +517,14 @@ CREATE TABLE IF NOT EXISTS giftcard_caricate (
   idoperatore_annullo varchar(100) DEFAULT '',
   operatore_annullo varchar(100) DEFAULT '',
   prog int DEFAULT 0,
-  stato varchar(100) DEFAULT '',
+  stato int DEFAULT 0,
   valore decimal(14,4) DEFAULT 0,
   valore_residuo decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS giftcard_movimenti (
   id int NOT NULL AUTO_INCREMENT,
-  annullato varchar(100) DEFAULT '',
+  annullato int DEFAULT 0,
   id_doc_scarico int DEFAULT 0,
   idcentro_scarico int DEFAULT 0,
   idgiftcard int DEFAULT 0,
