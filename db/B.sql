@@ -1085,6 +1085,7 @@ CREATE TABLE IF NOT EXISTS tabella_pagamenti (
 CREATE TABLE IF NOT EXISTS fc (
   id int NOT NULL AUTO_INCREMENT,
   idfc int DEFAULT 0,
+  idco int DEFAULT 0,
   idcentro int DEFAULT 0,
   tipologia varchar(50) DEFAULT '',
   ragione_sociale varchar(200) DEFAULT '',

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class B_ListiniTests
+{
+    readonly BaseDati fx;
+    public B_ListiniTests(BaseDati fx) { this.fx = fx; }
+
+    static DataTable Righe(string idlist, params string[] codici)
+    {
+        DataTable dt = new DataTable();
+        foreach (string c in new[] { "idlist", "codice_kit", "codice_ean", "descrizione", "prezzo_old", "prezzo_ivato" }) dt.Columns.Add(c);
+        foreach (string c in codici) dt.Rows.Add(idlist, c, "80" + c, "Articolo " + c, "1", "19,90");
+        return dt;
+    }
+
+    [Fact]
+    public void Listino_manuale_creato_cercato_modificato_e_cancellato()
+    {
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        string id = l.inserisciListino("LISTINO ESTATE", "20350601", "", "SI", true, "ESTATE", false, false, "", "1;2;");
+        Assert.Equal(0, l.inserisciDettListino(Righe(id, "LE1", "LE2"), false));
+        Assert.Equal(2, l.caricaDettListino(id).Rows.Count);
+        Assert.Equal(19.90m, Convert.ToDecimal(l.caricaDettListino(id, "LE2").Rows[0]["prezzo_ivato"]));
+        Assert.Equal(2L, BaseDati.Valore("negozio1", "select count(*) from dett_listino where idlist=" + id));
+        Assert.Equal("LISTINO ESTATE", l.articoli_inlistino_dacodice("80LE1").Rows[0]["titolo"]);
+        Assert.True(l.esiste_listino_byTitolo("LISTINO ESTATE"));
+        Assert.Single(l.caricaListini().Select("id=" + id));
+        Assert.Single(l.dammi_listini("").Select("id=" + id));
+        Assert.Empty(l.dammi_listini("ESTATE").Select("id=" + id));
+        Assert.Single(l.cercaListini("ESTATE", "", "", "SI", "", "ESTATE").Rows);
+
+        Assert.True(l.modificaListino(id, "NO", "LISTINO ESTATE 2", false));
+        Assert.Equal("LISTINO ESTATE 2", BaseDati.Valore("negozio2", "select nome from listino where id=" + id));
+        Assert.Empty(l.caricaListini().Select("id=" + id));
+        Assert.Equal(2, l.cancellaListino(id));
+        Assert.Empty(l.caricaDettListino(id).Rows);
+        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from dett_listino where idlist=" + id));
+    }
+
+    [Fact]
+    public void Listino_nuovo_sposta_i_vecchi_dello_stesso_tipo_e_ricerca_per_periodo()
+    {
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        string vecchio = l.inserisciListino("AUTUNNO A", "20360901", "", "SI", true, "AUTUNNO", false, false, "", "");
+        l.inserisciDettListino(Righe(vecchio, "LA1"), false);
+        string altro = l.inserisciListino("ALTRO B", "20360905", "", "NO", true, "ALTRO", false, false, "", "");
+        BaseDati.Esegui("npuntocassa", "update listino set al='20361231' where id in (" + vecchio + "," + altro + ")");
+        Assert.Single(l.cercaListini("", "20360801", "20361001", "SI", "", "").Rows);
+
+        string nuovo = l.inserisciListino("AUTUNNO B", "20361001", "", "SI", true, "AUTUNNO", false, false, "", "");
+        l.cancella_vecchi_listini(nuovo, "AUTUNNO");
+        Assert.Empty(l.cercaListini("", "", "", "", vecchio, "").Rows);
+        Assert.Equal("AUTUNNO A", BaseDati.Valore("npuntocassa", "select nome from listino_old where id=" + vecchio));
+        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from dett_listino_old where idlist=" + vecchio));
+        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from listino where id=" + vecchio));
+    }
+
+    [Fact]
+    public void Listino_disponibilita_del_negozio_e_messaggio_letto()
+    {
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        string id = l.inserisciListino("LISTINO DISPO", "20370101", "", "SI", true, "DISPO", false, false, "", "");
+        l.inserisciDettListino(Righe(id, "LD1", "LD2"), false);
+        BaseDati.Esegui("negozio2", "insert into articolo(codice,descrizione,prezzo) values ('LD1','Dispo uno',5),('LD2','Dispo due',6)");
+        BaseDati.Esegui("negozio2", "insert into magazzino(codice,disponibilita) values ('LD1',3),('LD2',0)");
+        Assert.Equal(3, l.dammi_qta_dispo_perlistino(id, "negozio2", BaseDati.ip));
+        DataTable dispo = l.dammi_elenco_articoli_dispo_listino(id, "negozio2", BaseDati.ip);
+        Assert.Single(dispo.Rows);
+        Assert.Equal("Dispo uno", dispo.Rows[0]["descrizione"]);
+
+        Assert.False(l.messListino_segnato_comeLetto(id, "5"));
+        BaseDati.Esegui("npuntocassa", "insert into msg_letti(id,operatore,tipo) values (" + id + ",'5','LISTINO')");
+        Assert.True(l.messListino_segnato_comeLetto(id, "5"));
+    }
+
+    [Fact]
+    public void Listino_configurazione_import_automatico()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into tabella_config_importlistini(id,operatore) values (61,'W3')");
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.True(l.aggiorna_config_import_automatico_prodotti("61", true, false, "7", "8"));
+        Assert.Equal("7", BaseDati.Valore("npuntocassa", "select last_id_operatore from tabella_config_importlistini where id=61").ToString());
+        Assert.Single(l.operatori_config_importlistini_automatici("").Select("id=61"));
+    }
+
+    [Fact]
+    public void Template_di_importazione_salvato_con_le_colonne()
+    {
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        template_listini t = new template_listini(BaseDati.ip);
+        t.inserimento_template("TPL LISTINI", new List<template_listini> { new template_listini(BaseDati.ip) { colonna_file = 0, campo_tabella = "codice_kit" }, new template_listini(BaseDati.ip) { colonna_file = 1, campo_tabella = "prezzo_ivato" } });
+        string idt = BaseDati.Valore("npuntocassa", "select id from tabella_template_import where nome_template='TPL LISTINI'").ToString();
+        Assert.Equal(2, l.dammi_campi_tipo_import_(idt).Rows.Count);
+    }
+}
