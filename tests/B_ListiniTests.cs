@@ -98,3 +98,62 @@ public class B_ListiniTests
         Assert.Equal(2, l.dammi_campi_tipo_import_(idt).Rows.Count);
     }
 }
+
+[Collection("db")]
+public class B_ImportListinoTests
+{
+    readonly BaseDati fx;
+    public B_ImportListinoTests(BaseDati fx) { this.fx = fx; }
+
+    static long Importa(BaseDati fx, string nome, string tipo, string dal, params string[] codici)
+    {
+        import_listino il = new import_listino(BaseDati.ip, fx.negozi) { nome = nome, dal = dal, visibile = "SI", ordinabile = "SI", tipo = tipo };
+        il.template = new template { nome_template = "TPL " + nome };
+        il.template.dettagli.Add(new dettaglio_template { colonna_file = "A", campo_tabella = "codice_kit", visibile_centro = 1 });
+        foreach (string c in codici) il.dettagli.Add(new dettaglio_listino { descrizione = "Art " + c, codice_kit = c, codice_prodotto = c, codice_ean = "80" + c, prezzo_ivato = 12.5, iva = "22" });
+        il.importaListino();
+        return Convert.ToInt64(il.cercaListini(nome, "", "", "", false).Rows[0]["id"]);
+    }
+
+    [Fact]
+    public void Listino_importato_con_template_caricato_e_modificato()
+    {
+        long id = Importa(fx, "IMPORT MARE", "MARE", "2038-01-10", "IM1", "IM2");
+        import_listino il = new import_listino(BaseDati.ip, fx.negozi) { id = id };
+        il.caricaListino();
+        Assert.Equal("IMPORT MARE", il.nome);
+        Assert.Equal("10/01/2038", il.dal);
+        Assert.Equal("TPL IMPORT MARE", il.template.nome_template);
+        Assert.Equal("codice_kit", il.template.dettagli[0].campo_tabella);
+        Assert.Equal(2, il.dettagli.Count);
+        Assert.Equal(12.5, il.dettagli[0].prezzo_ivato);
+        Assert.Equal(2, il.cercaDettagliListini(id.ToString()).Rows.Count);
+        Assert.Single(il.getDettaglioTemplate(il.id_template.ToString()).Rows);
+        Assert.Equal("TPL IMPORT MARE", il.getTemplate(il.id_template.ToString()).Rows[0]["nome_template"]);
+        Assert.Single(il.getCampiTabella().Select("Field='codice_kit'"));
+        Assert.True(BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like '%IMPORT MARE%'").ToString() != "0");
+
+        il.nome = "IMPORT MARE 2"; il.visibile = "NO"; il.dal = "2038-02-01";
+        Assert.True(il.modificaListino());
+        Assert.Equal("IMPORT MARE 2", BaseDati.Valore("negozio1", "select nome from listino where id=" + id));
+        Assert.Empty(il.cercaListini("IMPORT MARE", "", "SI", "", false).Rows);
+    }
+
+    [Fact]
+    public void Listino_importato_cancellato_ripristina_il_precedente_dello_stesso_tipo()
+    {
+        long vecchio = Importa(fx, "IMPORT NEVE A", "NEVE", "2039-01-01", "IN1");
+        new listini(BaseDati.ip, fx.negozi, fx.negozi).cancella_vecchi_listini("0", "NEVE");
+        long nuovo = Importa(fx, "IMPORT NEVE B", "NEVE", "2039-02-01", "IN2", "IN3");
+        Assert.Single(new import_listino(BaseDati.ip, fx.negozi).cercaListini("IMPORT NEVE", "", "", "", false).Select("id=" + vecchio));
+
+        import_listino il = new import_listino(BaseDati.ip, fx.negozi) { id = nuovo };
+        il.caricaListino();
+        il.tipo = "NEVE";
+        Assert.True(il.cancellaListino());
+        Assert.Equal("IMPORT NEVE A", BaseDati.Valore("npuntocassa", "select nome from listino where tipo='NEVE'"));
+        Assert.Equal("IN1", BaseDati.Valore("npuntocassa", "select group_concat(codice_kit) from dett_listino where idlist=" + vecchio));
+        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from listino_old where id=" + vecchio));
+        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from dett_listino where idlist=" + nuovo));
+    }
+}
