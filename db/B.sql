@@ -489,7 +489,7 @@ CREATE TABLE IF NOT EXISTS fatture_jit (
   idcentro int DEFAULT 0,
   magazzino varchar(100) DEFAULT '',
   numerodoc varchar(100) DEFAULT '',
-  pdf longblob,
+  pdf text,
   periodo varchar(100) DEFAULT '',
   ragionesociale varchar(100) DEFAULT '',
   stato varchar(100) DEFAULT '',
