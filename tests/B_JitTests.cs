@@ -44,4 +44,63 @@ public class B_JitTests
         string id = new fattura_jit(BaseDati.ip, fx.negozi).inserisciFatturaJit("2", "FJ200", "2041-03-31", "2041-03-01", "2041-03-31", "NEGOZIO2", "20", "", "OPERATORE SPA");
         Assert.Equal("REVISIONE", BaseDati.Valore("npuntocassa", "select stato from fatture_jit where id=" + id));
     }
+
+    [Fact]
+    public void Gruppi_jit_creati_letti_modificati_ed_eliminati()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into articolo(codice,descrizione,jit) values ('JG1','Ricarica 5','SI'),('JG2','Ricarica 10','SI')");
+        Jit j = new Jit(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.True(j.crea_gruppo_jit("RICARICHE", new List<string> { "JG1", "JG2" }));
+        Assert.Single(j.dammi_gruppi_jit("negozio1").Select("gruppo='RICARICHE'"));
+        DataRow[] gruppo = j.dammi_gruppi_jit().Select("gruppo='RICARICHE'");
+        Assert.Equal(2, gruppo.Length);
+        Assert.Contains(gruppo, r => r["descrizione"].ToString() == "Ricarica 10");
+
+        Assert.True(j.modifica_gruppo_jit("RICARICHE", new List<string> { "JG2" }));
+        Assert.Equal("JG2", BaseDati.Valore("negozio2", "select group_concat(codice) from jit_gruppi where gruppo='RICARICHE'"));
+        Assert.True(j.elimina_gruppo_jit("RICARICHE"));
+        Assert.Empty(j.dammi_gruppi_jit("negozio1").Select("gruppo='RICARICHE'"));
+    }
+
+    [Fact]
+    public void Template_jit_creati_letti_modificati_ed_eliminati()
+    {
+        Jit j = new Jit(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.True(j.crea_template_jit("TPL W3", new Dictionary<int, string> { { 1, "data" }, { 4, "numero" } }, 2, ";"));
+        DataRow[] righe = j.dammi_template_jit(false, false).Select("nome_template='TPL W3'");
+        Assert.Equal(2, righe.Length);
+        Assert.Equal(";", righe[0]["separatore"]);
+        string id = righe[0]["id_template"].ToString();
+        Assert.Equal(2L, BaseDati.Valore("negozio1", "select count(*) from tabella_template_jit_dettagli where id_template=" + id));
+        Assert.Empty(j.dammi_template_jit(true, false).Select("nome_template='TPL W3'"));
+
+        Assert.True(j.modifica_template_jit(id, new Dictionary<int, string> { { 2, "importo" } }));
+        Assert.Equal("importo", j.dammi_template_jit(null, true).Select("nome_template='TPL W3'")[0]["nome_colonna"]);
+        Assert.True(j.elimina_template_jit(id));
+        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from tabella_template_jit where id=" + id));
+    }
+
+    [Fact]
+    public void Stato_jit_vendite_controllate_e_sospesi()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into articolo(codice,descrizione,jit) values ('JS1','Ricarica 15','SI')");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc,annullato,idcentro_altropdv) values (4601,1,'CO','2042-05-10','NO',0)");
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,id_riga,documento,target,datadoc,codice) values (4601,1,1,'CO',0,'2042-05-10','JS1')");
+        Jit j = new Jit(BaseDati.ip, fx.negozi, fx.negozi);
+        DataTable vendite = j.dammi_jit(new DateTime(2042, 5, 1), new DateTime(2042, 5, 31), new List<int> { 1 }, "", "");
+        Assert.Single(vendite.Rows);
+        Assert.Equal(DBNull.Value, vendite.Rows[0]["id_controllato"]);
+
+        DataTable controllati = vendite.DefaultView.ToTable(false, "id", "idcentro", "id_riga");
+        DataTable sospesi = new DataTable();
+        foreach (string c in new[] { "data_file", "codice_file", "importo_file", "numtel_file", "magazzino_file", "operatore_file" }) sospesi.Columns.Add(c);
+        sospesi.Rows.Add("2042-05-11", "X1", "15", "3331234567", "NEGOZIO1", "anna");
+        DateTime chiusura = new DateTime(2042, 6, 1, 10, 0, 0);
+        Assert.True(j.aggiorna_stato_jit(controllati, controllati.Clone(), sospesi, new DataTable(), "4", "mario", "FJ9", null, chiusura));
+        DataRow r = j.dammi_jit(new DateTime(2042, 5, 1), new DateTime(2042, 5, 31), new List<int> { 1 }, "", "FJ9").Rows[0];
+        Assert.Equal("mario", r["operatore_chiusura"]);
+        DataTable s = j.dammi_jit_sospesi(chiusura);
+        Assert.Equal("3331234567", s.Rows[0]["numtel_file"]);
+        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from jit_stato where id=4601"));
+    }
 }
