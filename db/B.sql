@@ -1058,10 +1058,12 @@ CREATE TABLE IF NOT EXISTS tr (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS vendite_elaborazione_dettagli (
   id int NOT NULL AUTO_INCREMENT,
+  codice varchar(100) DEFAULT '',
   datadoc datetime DEFAULT NULL,
   documento varchar(100) DEFAULT '',
   id_riga int DEFAULT 0,
   idcentro int DEFAULT 0,
+  magazzino varchar(100) DEFAULT '',
   target varchar(100) DEFAULT '',
   vendite_elaborazione varchar(100) DEFAULT '',
   KEY (id)
