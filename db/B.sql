@@ -731,12 +731,17 @@ CREATE TABLE IF NOT EXISTS magazzino (
   codice varchar(100) DEFAULT '',
   disponibilita int DEFAULT 0,
   esistenza int DEFAULT 0,
-  impegno_cliente varchar(100) DEFAULT '',
+  impegno_cliente int DEFAULT 0,
   listino varchar(100) DEFAULT '',
   scorta_max int DEFAULT 0,
   scorta_min int DEFAULT 0,
+  totcaricati int DEFAULT 0,
   totscaricati int DEFAULT 0,
+  ultimo_aggiornamento varchar(100) DEFAULT '',
   valarrivo decimal(14,4) DEFAULT 0,
+  valcarico decimal(14,4) DEFAULT 0,
+  valimpegno_cliente decimal(14,4) DEFAULT 0,
+  valscarico decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS marche (
@@ -1023,14 +1028,23 @@ CREATE TABLE IF NOT EXISTS ticket (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tipo_movimenti (
-  carico varchar(100) DEFAULT '',
+  arrivo varchar(5) DEFAULT '=',
+  carico varchar(5) DEFAULT '=',
   causale varchar(100) DEFAULT '',
   codice varchar(100) DEFAULT '',
+  descrizione varchar(100) DEFAULT '',
+  dispo varchar(5) DEFAULT '=',
   documento varchar(100) DEFAULT '',
-  scarico varchar(100) DEFAULT '',
+  esistenza varchar(5) DEFAULT '=',
+  impegno_cliente varchar(5) DEFAULT '=',
+  scarico varchar(5) DEFAULT '=',
   schermata varchar(100) DEFAULT '',
   tipo varchar(100) DEFAULT '',
-  trasferimento varchar(100) DEFAULT ''
+  trasferimento varchar(100) DEFAULT '',
+  valarrivo varchar(5) DEFAULT '=',
+  valcarico varchar(5) DEFAULT '=',
+  valimpegno_cliente varchar(5) DEFAULT '=',
+  valscarico varchar(5) DEFAULT '='
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tr (
   id int NOT NULL AUTO_INCREMENT,

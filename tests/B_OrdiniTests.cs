@@ -29,6 +29,7 @@ public class B_OrdiniTests
     public void Ordini_fornitore_generati_dal_listino_nel_negozio()
     {
         BaseDati.Esegui("npuntocassa", "insert into articolo(codice,descrizione) values ('OL1','Cuffie')");
+        BaseDati.Esegui("npuntocassa", "insert into magazzino(codice,arrivo) values ('OL1',1)");
         BaseDati.Esegui("negozio1", "insert into magazzino(codice,arrivo) values ('OL1',1)");
         ordini o = new ordini(BaseDati.ip, true, fx.negozi);
         DataTable creati = o.ordiniListini(Testate("1", "NEGOZIO1"), Righe("1", "OL1", "2"), false);

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class B_DocumentoTests
+{
+    readonly BaseDati fx;
+    public B_DocumentoTests(BaseDati fx) { this.fx = fx; }
+
+    static DataRow TipoCarico()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,carico,esistenza,dispo,valcarico) select 'BFT','Carico test','C','C','+','+','+','+' from dual where not exists (select 1 from tipo_movimenti where codice='BFT')");
+        return BaseDati.Leggi("npuntocassa", "select * from tipo_movimenti where codice='BFT'").Rows[0];
+    }
+
+    documento Carico(string numero, string data, string codice, int qta, string imei)
+    {
+        foreach (string s in new[] { "npuntocassa", "negozio1" })
+        {
+            BaseDati.Esegui(s, "insert into articolo(codice,descrizione,costoultimo,imei) select '" + codice + "','Telefono " + codice + "',0,1 from dual where not exists (select 1 from articolo where codice='" + codice + "')");
+            BaseDati.Esegui(s, "insert into magazzino(codice,disponibilita,esistenza) select '" + codice + "',0,0 from dual where not exists (select 1 from magazzino where codice='" + codice + "')");
+        }
+        documento d = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { tipo = "BFT", numero = numero, data = data, operatore = "mario", idoperatore = "3", piva = "0123", dtr_tipoMov = TipoCarico(), TotLordo = 244, TotNetto = 200 };
+        d.dettagli.Add(new dettagli_doc(fx.negozi, BaseDati.ip) { cod_articolo = codice, QTA = qta, costo_ultimo = 100, prezzo_acq = 100, codice_iva = "22", iva = 22, imei_caricati = imei, IDRIGA = 1 });
+        d.inserisciDocumento(null, null, false);
+        return d;
+    }
+
+    [Fact]
+    public void Documento_di_carico_salvato_con_imei_e_magazzino_e_riletto()
+    {
+        documento d = Carico("31", "20450310", "DOC1", 2, "IMEIA1;IMEIA2");
+        Assert.True(d.id > 0);
+        Assert.Equal(2, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='DOC1'")));
+        Assert.Equal(100m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select costoultimo from articolo where codice='DOC1'")));
+        Assert.Equal(2, d.imei_associati_aldoc_carico(d.id.ToString(), "0", "DOC1", ""));
+        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from carscar where id=" + d.id));
+
+        documento letto = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { id = d.id, id_centro = 0 };
+        letto.caricaDocumento();
+        Assert.Equal("BFT", letto.tipo);
+        Assert.Equal("31", letto.numero);
+        Assert.Equal("10/03/2045", letto.data);
+        Assert.Equal(244, letto.TotLordo);
+        Assert.Single(letto.dettagli);
+        Assert.Equal(2, letto.dettagli[0].QTA);
+        Assert.True(letto.esiste_numeroDoc("BFT", 2045, "31", "", "AZIENDA"));
+        Assert.Equal(32, letto.dammi_numero_documento("BFT", "", 2045, "AZIENDA", false));
+    }
+
+    [Fact]
+    public void Documento_cancellato_archiviato_con_magazzino_ripristinato()
+    {
+        documento d = Carico("41", "20450320", "DOC2", 3, "");
+        documento c = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { id = d.id, id_centro = 0, dtr_tipoMov = TipoCarico() };
+        Assert.True(c.cancellaDocumento("mario", "3", "errato"));
+        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from carscar where id=" + d.id));
+        Assert.Equal("41", BaseDati.Valore("npuntocassa", "select numerodoc from doc_cancellati where id=" + d.id));
+        Assert.Equal(0, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='DOC2'")));
+    }
+}
