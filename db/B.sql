@@ -1,205 +1,106 @@
 -- Area B: documents, transfers, orders, JIT, vouchers/gift/fidelity, accounting, price lists.
 -- Every file of db/ is applied, in name order, to npuntocassa and to every shop schema.
 
-CREATE TABLE IF NOT EXISTS anagrafica (
-  id int NOT NULL AUTO_INCREMENT,
-  cf varchar(100) DEFAULT '',
-  codice varchar(100) DEFAULT '',
-  distributore varchar(100) DEFAULT '',
-  pi varchar(100) DEFAULT '',
-  ragionesociale varchar(100) DEFAULT '',
-  tipo varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS articoli_premi (
-  id int NOT NULL AUTO_INCREMENT,
-  codice varchar(100) DEFAULT '',
-  id_contributo int DEFAULT 0,
-  id_nuovo int DEFAULT 0,
-  id_premio int DEFAULT 0,
-  id_premio_target int DEFAULT 0,
-  idsalvadanaio int DEFAULT 0,
-  step int DEFAULT 0,
-  tipo varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS articoli_premi_salvadanai (
-  id int NOT NULL AUTO_INCREMENT,
-  idcontributo int DEFAULT 0,
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS articolo (
-  id int NOT NULL AUTO_INCREMENT,
-  artservizio int DEFAULT 0,
-  blocca_cambio_prezzo varchar(100) DEFAULT '',
-  categoria varchar(100) DEFAULT '',
-  categoria_veloce int DEFAULT 0,
-  codice varchar(100) DEFAULT '',
-  codice_fatturazione varchar(100) DEFAULT '',
-  codicebarre varchar(100) DEFAULT '',
-  costonuovo decimal(14,4) DEFAULT 0,
-  costoprec decimal(14,4) DEFAULT 0,
-  costoultimo decimal(14,4) DEFAULT 0,
-  data datetime DEFAULT NULL,
-  data_creazione datetime DEFAULT NULL,
-  datacarico datetime DEFAULT NULL,
-  descrizione varchar(100) DEFAULT '',
-  descrizione_web varchar(100) DEFAULT '',
-  etichetta_scontrino varchar(100) DEFAULT '',
-  famiglia varchar(100) DEFAULT '',
-  formula varchar(100) DEFAULT '',
-  id_promo int DEFAULT 0,
-  idgruppo int DEFAULT 0,
-  idsottogruppo int DEFAULT 0,
-  imei int DEFAULT 0,
-  iva decimal(14,4) DEFAULT 0,
-  iva_acquisto decimal(14,4) DEFAULT 0,
-  jit varchar(100) DEFAULT '',
-  link varchar(100) DEFAULT '',
-  magazzino varchar(100) DEFAULT '',
-  marca varchar(100) DEFAULT '',
-  numtelefono int DEFAULT 0,
-  ora datetime DEFAULT NULL,
-  paystore varchar(100) DEFAULT '',
-  prezzo decimal(14,4) DEFAULT 0,
-  prezzo_obblig int DEFAULT 0,
-  prezzonuovo decimal(14,4) DEFAULT 0,
-  prezzoprec decimal(14,4) DEFAULT 0,
-  provenienza varchar(100) DEFAULT '',
-  salvadanaio int DEFAULT 0,
-  scontrino varchar(100) DEFAULT '',
-  scortamax int DEFAULT 0,
-  scortamin int DEFAULT 0,
-  sim varchar(100) DEFAULT '',
-  street_price decimal(14,4) DEFAULT 0,
-  valesempre_salv1 int DEFAULT 0,
-  veloce int DEFAULT 0,
-  visibile int DEFAULT 0,
-  web int DEFAULT 0,
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS distributore varchar(100) DEFAULT '';
+ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS id_nuovo int DEFAULT 0;
+ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS idsalvadanaio int DEFAULT 0;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS categoria_veloce int DEFAULT 0;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS costonuovo decimal(14,4) DEFAULT 0;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS costoprec decimal(14,4) DEFAULT 0;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS data datetime DEFAULT NULL;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS magazzino varchar(100) DEFAULT '';
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS ora datetime DEFAULT NULL;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS prezzonuovo decimal(14,4) DEFAULT 0;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS prezzoprec decimal(14,4) DEFAULT 0;
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS provenienza varchar(100) DEFAULT '';
+ALTER TABLE articolo ADD COLUMN IF NOT EXISTS veloce int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS buoni_promozioni (
   id int NOT NULL AUTO_INCREMENT,
   tipo_promozione varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS carscar (
-  id int NOT NULL AUTO_INCREMENT,
-  altro_pagamento varchar(100) DEFAULT '',
-  annullato varchar(100) DEFAULT '',
-  aspetto_beni varchar(100) DEFAULT '',
-  bollo_assolto decimal(14,4) DEFAULT 0,
-  c_codice_cliente varchar(100) DEFAULT '',
-  c_cognome varchar(100) DEFAULT '',
-  c_nazione varchar(100) DEFAULT '',
-  c_nome varchar(100) DEFAULT '',
-  c_ragionesociale varchar(100) DEFAULT '',
-  canone decimal(14,4) DEFAULT 0,
-  cap varchar(100) DEFAULT '',
-  cap_spedizione varchar(100) DEFAULT '',
-  causale varchar(100) DEFAULT '',
-  causale_doc varchar(100) DEFAULT '',
-  causale_trasporto varchar(100) DEFAULT '',
-  cf varchar(100) DEFAULT '',
-  codice_causale_ritenuta_acconto varchar(100) DEFAULT '',
-  codice_pagamento varchar(100) DEFAULT '',
-  codice_pagamento1_fe varchar(100) DEFAULT '',
-  codice_riconciliazione varchar(100) DEFAULT '',
-  codice_sdi varchar(100) DEFAULT '',
-  codice_tipologia_anagrafica varchar(100) DEFAULT '',
-  codiceordine varchar(100) DEFAULT '',
-  colli int DEFAULT 0,
-  concluso varchar(100) DEFAULT '',
-  controllato varchar(100) DEFAULT '',
-  data_iniziotrasporto datetime DEFAULT NULL,
-  data_movimento datetime DEFAULT NULL,
-  data_nc datetime DEFAULT NULL,
-  datadoc datetime DEFAULT NULL,
-  dkncvinsert varchar(100) DEFAULT '',
-  doc_nc varchar(100) DEFAULT '',
-  docstampato varchar(100) DEFAULT '',
-  documento varchar(100) DEFAULT '',
-  fattura varchar(100) DEFAULT '',
-  fc varchar(100) DEFAULT '',
-  file_associato varchar(100) DEFAULT '',
-  id_angelia int DEFAULT 0,
-  id_cliente int DEFAULT 0,
-  id_documento int DEFAULT 0,
-  id_elaborazione int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  idcentro_altropdv varchar(100) DEFAULT '',
-  idcentro_contatto int DEFAULT 0,
-  idcentro_documento int DEFAULT 0,
-  idco int DEFAULT 0,
-  idcontatto int DEFAULT 0,
-  iddoccentro int DEFAULT 0,
-  iddocmaster int DEFAULT 0,
-  idmaster int DEFAULT 0,
-  idoperatore int DEFAULT 0,
-  imponibile_ritenuta decimal(14,4) DEFAULT 0,
-  indirizzo varchar(100) DEFAULT '',
-  indirizzo_spedizione varchar(100) DEFAULT '',
-  localita varchar(100) DEFAULT '',
-  localita_spedizione varchar(100) DEFAULT '',
-  ltrim varchar(100) DEFAULT '',
-  mag_a varchar(100) DEFAULT '',
-  mag_da varchar(100) DEFAULT '',
-  magazzino varchar(100) DEFAULT '',
-  magazzino_scarico varchar(100) DEFAULT '',
-  msisdn varchar(100) DEFAULT '',
-  nc varchar(100) DEFAULT '',
-  note text,
-  note_interne varchar(100) DEFAULT '',
-  ntelefono varchar(100) DEFAULT '',
-  numdoc varchar(100) DEFAULT '',
-  numero_nc varchar(100) DEFAULT '',
-  numerodoc varchar(100) DEFAULT '',
-  operatore varchar(100) DEFAULT '',
-  ora varchar(20) DEFAULT '',
-  pagamento varchar(100) DEFAULT '',
-  pagamento2 varchar(100) DEFAULT '',
-  pec varchar(100) DEFAULT '',
-  perc_imponibile_ritenuta decimal(14,4) DEFAULT 0,
-  perc_ritenuta decimal(14,4) DEFAULT 0,
-  peso decimal(14,4) DEFAULT 0,
-  pi varchar(100) DEFAULT '',
-  porto varchar(100) DEFAULT '',
-  prezzo_anagrafica decimal(14,4) DEFAULT 0,
-  prov varchar(100) DEFAULT '',
-  prov_spedizione varchar(100) DEFAULT '',
-  ritenuta decimal(14,4) DEFAULT 0,
-  rivalutazione decimal(14,4) DEFAULT 0,
-  salvadanaio_galrotro varchar(100) DEFAULT '',
-  sconto decimal(14,4) DEFAULT 0,
-  scontop decimal(14,4) DEFAULT 0,
-  scontov decimal(14,4) DEFAULT 0,
-  spese_trasporto decimal(14,4) DEFAULT 0,
-  split_payment varchar(100) DEFAULT '',
-  splitpayment_cig varchar(100) DEFAULT '',
-  splitpayment_comm_conv varchar(100) DEFAULT '',
-  splitpayment_cup varchar(100) DEFAULT '',
-  splitpayment_data datetime DEFAULT NULL,
-  splitpayment_doc varchar(100) DEFAULT '',
-  splitpayment_num varchar(100) DEFAULT '',
-  street_price decimal(14,4) DEFAULT 0,
-  suffisso_numero_doc varchar(100) DEFAULT '',
-  tot_pagare decimal(14,4) DEFAULT 0,
-  totalepag decimal(14,4) DEFAULT 0,
-  totalepag2 decimal(14,4) DEFAULT 0,
-  totiva decimal(14,4) DEFAULT 0,
-  totlordo decimal(14,4) DEFAULT 0,
-  totnetto decimal(14,4) DEFAULT 0,
-  totsalv decimal(14,4) DEFAULT 0,
-  vettore varchar(100) DEFAULT '',
-  KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS categorie (
-  id int NOT NULL AUTO_INCREMENT,
-  categoria varchar(100) DEFAULT '',
-  id_famiglia int DEFAULT 0,
-  nomedb varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS altro_pagamento varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS aspetto_beni varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS bollo_assolto decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_codice_cliente varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_cognome varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_nazione varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_nome varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_ragionesociale varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS canone decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS cap varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS cap_spedizione varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS causale_doc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS causale_trasporto varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_causale_ritenuta_acconto varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_pagamento varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_pagamento1_fe varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_riconciliazione varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_sdi varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_tipologia_anagrafica varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codiceordine varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS colli int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS controllato varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS data_iniziotrasporto datetime DEFAULT NULL;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS data_nc datetime DEFAULT NULL;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS dkncvinsert varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS doc_nc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS fattura varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS fc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS file_associato varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_angelia int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_cliente int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_elaborazione int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_altropdv varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_contatto int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idco int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcontatto int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS iddoccentro int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS iddocmaster int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idmaster int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS imponibile_ritenuta decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS indirizzo varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS indirizzo_spedizione varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS localita varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS localita_spedizione varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS ltrim varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS magazzino_scarico varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS msisdn varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS nc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS note_interne varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS ntelefono varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS numdoc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS numero_nc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pagamento varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pagamento2 varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pec varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS perc_imponibile_ritenuta decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS perc_ritenuta decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS peso decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS porto varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS prezzo_anagrafica decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS prov varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS prov_spedizione varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS ritenuta decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS rivalutazione decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS salvadanaio_galrotro varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS spese_trasporto decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS split_payment varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_cig varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_comm_conv varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_cup varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_data datetime DEFAULT NULL;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_doc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_num varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS street_price decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS tot_pagare decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totalepag decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totalepag2 decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totsalv decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS vettore varchar(100) DEFAULT '';
+ALTER TABLE categorie ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS causali_ritenuta (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -265,15 +166,10 @@ CREATE TABLE IF NOT EXISTS configurazioni (
   tr_ragsoc_diverse varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS contributo_premio (
-  id int NOT NULL AUTO_INCREMENT,
-  data_promo_web datetime DEFAULT NULL,
-  id_premio int DEFAULT 0,
-  id_sottopromo_web int DEFAULT 0,
-  titolo varchar(100) DEFAULT '',
-  visibile varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS data_promo_web datetime DEFAULT NULL;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_premio int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_sottopromo_web int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS visibile varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS costi (
   id int NOT NULL AUTO_INCREMENT,
   data_spesa datetime DEFAULT NULL,
@@ -286,40 +182,32 @@ CREATE TABLE IF NOT EXISTS costi (
   ricorrenza varchar(100) DEFAULT '',
   KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS dett_listino (
-  id int NOT NULL AUTO_INCREMENT,
-  categoria varchar(100) DEFAULT '',
-  codice varchar(100) DEFAULT '',
-  codice_ean varchar(100) DEFAULT '',
-  codice_fatturazione varchar(100) DEFAULT '',
-  codice_kit varchar(100) DEFAULT '',
-  codice_prodotto varchar(100) DEFAULT '',
-  codici_articoli varchar(100) DEFAULT '',
-  commissione decimal(14,4) DEFAULT 0,
-  descrizione varchar(100) DEFAULT '',
-  famiglia varchar(100) DEFAULT '',
-  fascia_punti decimal(14,4) DEFAULT 0,
-  idlist int DEFAULT 0,
-  imei varchar(100) DEFAULT '',
-  iva decimal(14,4) DEFAULT 0,
-  iva_acq decimal(14,4) DEFAULT 0,
-  iva_acquisto decimal(14,4) DEFAULT 0,
-  iva_vend decimal(14,4) DEFAULT 0,
-  iva_vendita decimal(14,4) DEFAULT 0,
-  jit varchar(100) DEFAULT '',
-  marca varchar(100) DEFAULT '',
-  prezzo_dealer_finale decimal(14,4) DEFAULT 0,
-  prezzo_dealer_no_iva decimal(14,4) DEFAULT 0,
-  prezzo_ivato decimal(14,4) DEFAULT 0,
-  prezzo_no_iva decimal(14,4) DEFAULT 0,
-  punti_anticipabili decimal(14,4) DEFAULT 0,
-  sconto decimal(14,4) DEFAULT 0,
-  sconto2 decimal(14,4) DEFAULT 0,
-  sconto_cassa decimal(14,4) DEFAULT 0,
-  scontrino varchar(100) DEFAULT '',
-  street_price decimal(14,4) DEFAULT 0,
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS categoria varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_ean varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_fatturazione varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_prodotto varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codici_articoli varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS commissione decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS descrizione varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS famiglia varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS fascia_punti decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS imei varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_acq decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_acquisto decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_vend decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_vendita decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS jit varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS marca varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo_ivato decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo_no_iva decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS punti_anticipabili decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS sconto decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS sconto2 decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS sconto_cassa decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS scontrino varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS street_price decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS dett_ordini_listino (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -328,60 +216,26 @@ CREATE TABLE IF NOT EXISTS dett_ordini_listino (
   qta int DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS dettagli_carscar (
-  aggiorna_prezzo varchar(100) DEFAULT '',
-  canone decimal(14,4) DEFAULT 0,
-  clientepda varchar(100) DEFAULT '',
-  codice varchar(100) DEFAULT '',
-  codice_iva varchar(20) DEFAULT '',
-  codiceordine varchar(100) DEFAULT '',
-  costo_ultimo decimal(14,4) DEFAULT 0,
-  desc_articolo varchar(100) DEFAULT '',
-  descrizione_scontrino varchar(100) DEFAULT '',
-  fatturads varchar(100) DEFAULT '',
-  formula text,
-  formule text,
-  id_documento int DEFAULT 0,
-  id_premio int DEFAULT 0,
-  id_riga int DEFAULT 0,
-  id_salvadanaio int DEFAULT 0,
-  id_sotto_premio int DEFAULT 0,
-  idazz int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  idcentro_documento int DEFAULT 0,
-  iddoccentro int DEFAULT 0,
-  idmaster int DEFAULT 0,
-  imei varchar(100) DEFAULT '',
-  iva decimal(14,4) DEFAULT 0,
-  note text,
-  ntelefono varchar(100) DEFAULT '',
-  operatore varchar(100) DEFAULT '',
-  paystore_da_eseguire varchar(100) DEFAULT '',
-  paystore_esito varchar(100) DEFAULT '',
-  paystore_idoperazione varchar(100) DEFAULT '',
-  paystore_tid varchar(100) DEFAULT '',
-  prezzo decimal(14,4) DEFAULT 0,
-  prezzo_anagrafica decimal(14,4) DEFAULT 0,
-  prezzoarr decimal(14,4) DEFAULT 0,
-  qta int DEFAULT 0,
-  qtaarr int DEFAULT 0,
-  sconto decimal(14,4) DEFAULT 0,
-  scontop_ordine decimal(14,4) DEFAULT 0,
-  scontov_ordine decimal(14,4) DEFAULT 0,
-  scontrino varchar(100) DEFAULT '',
-  sim varchar(100) DEFAULT '',
-  street_price decimal(14,4) DEFAULT 0,
-  totale decimal(14,4) DEFAULT 0,
-  v2 decimal(14,4) DEFAULT 0,
-  valoresalv decimal(14,4) DEFAULT 0
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS dettagli_carscar_campi (
-  codice varchar(100) DEFAULT '',
-  codice_campo varchar(100) DEFAULT '',
-  codiceordine varchar(100) DEFAULT '',
-  id_riga int DEFAULT 0,
-  idcentro int DEFAULT 0
-) DEFAULT CHARSET=latin1;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS aggiorna_prezzo varchar(100) DEFAULT '';
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS canone decimal(14,4) DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS descrizione_scontrino varchar(100) DEFAULT '';
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS formula text;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS formule text;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS id_salvadanaio int DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idazz int DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS iddoccentro int DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idmaster int DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_da_eseguire varchar(100) DEFAULT '';
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_esito varchar(100) DEFAULT '';
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_idoperazione varchar(100) DEFAULT '';
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_tid varchar(100) DEFAULT '';
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS prezzo_anagrafica decimal(14,4) DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS scontrino varchar(100) DEFAULT '';
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS street_price decimal(14,4) DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS v2 decimal(14,4) DEFAULT 0;
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS valoresalv decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS dettagli_docsospesi (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -442,12 +296,6 @@ CREATE TABLE IF NOT EXISTS doc_cancellati (
   totale decimal(14,4) DEFAULT 0,
   KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS documenti_ordini (
-  idcentro int DEFAULT 0,
-  iddoccentro int DEFAULT 0,
-  iddocmaster int DEFAULT 0,
-  idmaster int DEFAULT 0
-) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS documenti_sospesi (
   id int NOT NULL AUTO_INCREMENT,
   centrodest varchar(100) DEFAULT '',
@@ -469,18 +317,7 @@ CREATE TABLE IF NOT EXISTS documenti_sospesi (
   trasporto varchar(100) DEFAULT '',
   KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS ean_articoli (
-  id int NOT NULL AUTO_INCREMENT,
-  codice varchar(100) DEFAULT '',
-  ean varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS famiglia (
-  id int NOT NULL AUTO_INCREMENT,
-  famiglia varchar(100) DEFAULT '',
-  nomedb varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE famiglia ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS fatture_jit (
   id int NOT NULL AUTO_INCREMENT,
   al datetime DEFAULT NULL,
@@ -504,24 +341,19 @@ CREATE TABLE IF NOT EXISTS fidelity_digitali (
   prog int DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS giftcard_caricate (
-  id int NOT NULL AUTO_INCREMENT,
-  codart varchar(100) DEFAULT '',
-  data_annullo_attivazione datetime DEFAULT NULL,
-  data_attivazione datetime DEFAULT NULL,
-  id_attivazione int DEFAULT 0,
-  id_doc_carico int DEFAULT 0,
-  idcentro_attivazione int DEFAULT 0,
-  idcentro_carico int DEFAULT 0,
-  idgiftcard int DEFAULT 0,
-  idoperatore_annullo varchar(100) DEFAULT '',
-  operatore_annullo varchar(100) DEFAULT '',
-  prog int DEFAULT 0,
-  stato int DEFAULT 0,
-  valore decimal(14,4) DEFAULT 0,
-  valore_residuo decimal(14,4) DEFAULT 0,
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS data_annullo_attivazione datetime DEFAULT NULL;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS data_attivazione datetime DEFAULT NULL;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS id_attivazione int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS id_doc_carico int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idcentro_attivazione int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idcentro_carico int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idgiftcard int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idoperatore_annullo varchar(100) DEFAULT '';
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS operatore_annullo varchar(100) DEFAULT '';
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS prog int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS stato int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS valore decimal(14,4) DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS valore_residuo decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS giftcard_movimenti (
   id int NOT NULL AUTO_INCREMENT,
   annullato int DEFAULT 0,
@@ -531,59 +363,32 @@ CREATE TABLE IF NOT EXISTS giftcard_movimenti (
   valore decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS imei_caricati (
-  id int NOT NULL AUTO_INCREMENT,
-  causale varchar(100) DEFAULT '',
-  codice varchar(100) DEFAULT '',
-  codiceordine varchar(100) DEFAULT '',
-  costo_primoacquisto decimal(14,4) DEFAULT 0,
-  data_nc datetime DEFAULT NULL,
-  data_primoacquisto datetime DEFAULT NULL,
-  datadoc datetime DEFAULT NULL,
-  doc varchar(100) DEFAULT '',
-  doc_nc varchar(100) DEFAULT '',
-  documento varchar(100) DEFAULT '',
-  id_doc int DEFAULT 0,
-  id_doc_carico int DEFAULT 0,
-  id_documento int DEFAULT 0,
-  id_inventario int DEFAULT 0,
-  id_primoacquisto int DEFAULT 0,
-  id_riga int DEFAULT 0,
-  id_vendita int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  idcentro_carico int DEFAULT 0,
-  idcentro_documento int DEFAULT 0,
-  idcentro_primoacquisto int DEFAULT 0,
-  idcentro_vendita int DEFAULT 0,
-  idriga_vendita varchar(100) DEFAULT '',
-  imei varchar(100) DEFAULT '',
-  iplocal varchar(100) DEFAULT '',
-  mag_a varchar(100) DEFAULT '',
-  mag_primoacquisto varchar(100) DEFAULT '',
-  nc varchar(100) DEFAULT '',
-  negozio_vendita varchar(100) DEFAULT '',
-  nomedb varchar(100) DEFAULT '',
-  numdoc varchar(100) DEFAULT '',
-  numero_nc varchar(100) DEFAULT '',
-  numerodoc varchar(100) DEFAULT '',
-  prezzo decimal(14,4) DEFAULT 0,
-  rivalutazione decimal(14,4) DEFAULT 0,
-  salvadanaio_galrotro varchar(100) DEFAULT '',
-  stato int DEFAULT 0,
-  totsalv decimal(14,4) DEFAULT 0,
-  KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS imei_rivalutati (
-  id int NOT NULL AUTO_INCREMENT,
-  codice varchar(100) DEFAULT '',
-  codiceordine varchar(100) DEFAULT '',
-  costo_iniziale decimal(14,4) DEFAULT 0,
-  data_rivalutazione datetime DEFAULT NULL,
-  idcentro int DEFAULT 0,
-  imei varchar(100) DEFAULT '',
-  importo decimal(14,4) DEFAULT 0,
-  KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS causale varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS codiceordine varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS data_nc datetime DEFAULT NULL;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS datadoc datetime DEFAULT NULL;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS doc varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS doc_nc varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_inventario int DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_riga int DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_vendita int DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idcentro_vendita int DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idriga_vendita varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS iplocal varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS mag_a varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS nc varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS negozio_vendita varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numdoc varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numero_nc varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numerodoc varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS rivalutazione decimal(14,4) DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS salvadanaio_galrotro varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS totsalv decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS indirizzi_spedizione (
   id int NOT NULL AUTO_INCREMENT,
   cap varchar(100) DEFAULT '',
@@ -725,31 +530,7 @@ CREATE TABLE IF NOT EXISTS mag_assistenza (
   sim varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS magazzino (
-  id int NOT NULL AUTO_INCREMENT,
-  arrivo int DEFAULT 0,
-  codice varchar(100) DEFAULT '',
-  disponibilita int DEFAULT 0,
-  esistenza int DEFAULT 0,
-  impegno_cliente int DEFAULT 0,
-  listino varchar(100) DEFAULT '',
-  scorta_max int DEFAULT 0,
-  scorta_min int DEFAULT 0,
-  totcaricati int DEFAULT 0,
-  totscaricati int DEFAULT 0,
-  ultimo_aggiornamento varchar(100) DEFAULT '',
-  valarrivo decimal(14,4) DEFAULT 0,
-  valcarico decimal(14,4) DEFAULT 0,
-  valimpegno_cliente decimal(14,4) DEFAULT 0,
-  valscarico decimal(14,4) DEFAULT 0,
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS marche (
-  id int NOT NULL AUTO_INCREMENT,
-  marca varchar(100) DEFAULT '',
-  nomedb varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE marche ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS msg_letti (
   id int NOT NULL AUTO_INCREMENT,
   id_centro int DEFAULT 0,
@@ -800,19 +581,13 @@ CREATE TABLE IF NOT EXISTS prelievi (
   postazione varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS premi (
-  id int NOT NULL AUTO_INCREMENT,
-  data_al datetime DEFAULT NULL,
-  data_dal datetime DEFAULT NULL,
-  disattiva_scontrino varchar(100) DEFAULT '',
-  id_promo_web int DEFAULT 0,
-  iva_vendita decimal(14,4) DEFAULT 0,
-  mod_vendita_wind3 varchar(100) DEFAULT '',
-  target varchar(100) DEFAULT '',
-  titolo varchar(100) DEFAULT '',
-  visibile varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS data_al datetime DEFAULT NULL;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS data_dal datetime DEFAULT NULL;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS disattiva_scontrino varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_promo_web int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS iva_vendita decimal(14,4) DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS mod_vendita_wind3 varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS target varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS prenotazione_imei (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -878,16 +653,9 @@ CREATE TABLE IF NOT EXISTS registro_corrispettivi_dettagli (
   importo decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS salvadanai_vendite (
-  codiceordine varchar(100) DEFAULT '',
-  formula text,
-  id_notacredito int DEFAULT 0,
-  id_riga int DEFAULT 0,
-  id_salvadanaio int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  totsalvadanaio decimal(14,4) DEFAULT 0,
-  valore decimal(14,4) DEFAULT 0
-) DEFAULT CHARSET=latin1;
+ALTER TABLE salvadanai_vendite ADD COLUMN IF NOT EXISTS formula text;
+ALTER TABLE salvadanai_vendite ADD COLUMN IF NOT EXISTS id_notacredito int DEFAULT 0;
+ALTER TABLE salvadanai_vendite ADD COLUMN IF NOT EXISTS totsalvadanaio decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS scadenzario (
   id int NOT NULL AUTO_INCREMENT,
   codice_anagrafica varchar(100) DEFAULT '',
@@ -903,12 +671,6 @@ CREATE TABLE IF NOT EXISTS scadenzario (
   ragionesociale varchar(100) DEFAULT '',
   residuo decimal(14,4) DEFAULT 0,
   KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_campi_articolo (
-  id int NOT NULL AUTO_INCREMENT,
-  codice varchar(100) DEFAULT '',
-  descrizione varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_causali_conti (
   codice varchar(100) DEFAULT '',
@@ -942,17 +704,10 @@ CREATE TABLE IF NOT EXISTS tabella_conti (
   descrizione varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_salvadanai (
-  id int NOT NULL AUTO_INCREMENT,
-  codice varchar(100) DEFAULT '',
-  galrotro varchar(100) DEFAULT '',
-  operatore varchar(100) DEFAULT '',
-  titolo varchar(100) DEFAULT '',
-  v1 decimal(14,4) DEFAULT 0,
-  valore decimal(14,4) DEFAULT 0,
-  visibile_inconto varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
+ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS galrotro varchar(100) DEFAULT '';
+ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS operatore varchar(100) DEFAULT '';
+ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS v1 decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS tabella_template_import (
   id int NOT NULL AUTO_INCREMENT,
   crea_art_auto varchar(100) DEFAULT '',
@@ -1027,61 +782,30 @@ CREATE TABLE IF NOT EXISTS ticket (
   testo_ultimoaggiornamento text,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tipo_movimenti (
-  arrivo varchar(5) DEFAULT '=',
-  carico varchar(5) DEFAULT '=',
-  causale varchar(100) DEFAULT '',
-  codice varchar(100) DEFAULT '',
-  descrizione varchar(100) DEFAULT '',
-  dispo varchar(5) DEFAULT '=',
-  documento varchar(100) DEFAULT '',
-  esistenza varchar(5) DEFAULT '=',
-  impegno_cliente varchar(5) DEFAULT '=',
-  scarico varchar(5) DEFAULT '=',
-  schermata varchar(100) DEFAULT '',
-  tipo varchar(100) DEFAULT '',
-  trasferimento varchar(100) DEFAULT '',
-  valarrivo varchar(5) DEFAULT '=',
-  valcarico varchar(5) DEFAULT '=',
-  valimpegno_cliente varchar(5) DEFAULT '=',
-  valscarico varchar(5) DEFAULT '='
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tr (
-  id int NOT NULL AUTO_INCREMENT,
-  centro_arrivo varchar(100) DEFAULT '',
-  centro_partenza varchar(100) DEFAULT '',
-  colli int DEFAULT 0,
-  data_trasferimento datetime DEFAULT NULL,
-  id_doc_partenza int DEFAULT 0,
-  id_ordine_arrivo int DEFAULT 0,
-  id_vendita int DEFAULT 0,
-  id_vendita_trautomatico int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  idcentro_doc_partenza int DEFAULT 0,
-  idcentro_ordine_arrivo int DEFAULT 0,
-  idcentro_vendita int DEFAULT 0,
-  idcentro_vendita_trautomatico int DEFAULT 0,
-  idcentrodestinatario int DEFAULT 0,
-  idriga_vendita varchar(100) DEFAULT '',
-  negozio_vendita varchar(100) DEFAULT '',
-  numero varchar(100) DEFAULT '',
-  peso decimal(14,4) DEFAULT 0,
-  porto varchar(100) DEFAULT '',
-  trasporto varchar(100) DEFAULT '',
-  KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS vendite_elaborazione_dettagli (
-  id int NOT NULL AUTO_INCREMENT,
-  codice varchar(100) DEFAULT '',
-  datadoc datetime DEFAULT NULL,
-  documento varchar(100) DEFAULT '',
-  id_riga int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  magazzino varchar(100) DEFAULT '',
-  target varchar(100) DEFAULT '',
-  vendite_elaborazione varchar(100) DEFAULT '',
-  KEY (id)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS causale varchar(100) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS trasferimento varchar(100) DEFAULT '';
+ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS annullato varchar(100) DEFAULT '';
+ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS datadoc datetime DEFAULT NULL;
+ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
+ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS v6 decimal(14,4) DEFAULT 0;
+ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS v7 decimal(14,4) DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS centro_arrivo varchar(100) DEFAULT '';
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS centro_partenza varchar(100) DEFAULT '';
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS data_trasferimento datetime DEFAULT NULL;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_doc_partenza int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_ordine_arrivo int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_vendita int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_vendita_trautomatico int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_doc_partenza int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_ordine_arrivo int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_vendita int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_vendita_trautomatico int DEFAULT 0;
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS idriga_vendita varchar(100) DEFAULT '';
+ALTER TABLE tr ADD COLUMN IF NOT EXISTS negozio_vendita varchar(100) DEFAULT '';
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS id_riga int DEFAULT 0;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS target varchar(100) DEFAULT '';
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS vendite_elaborazione varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS listino_old LIKE listino;
 CREATE TABLE IF NOT EXISTS dett_listino_old LIKE dett_listino;
 CREATE TABLE IF NOT EXISTS primanota_cancellazioni LIKE primanota;
@@ -1115,19 +839,5 @@ CREATE TABLE IF NOT EXISTS fc (
   pi varchar(20) DEFAULT '',
   scontrino varchar(50) DEFAULT '',
   KEY (id)
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS `sql` (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `sql` longtext,
-  ip varchar(100) DEFAULT '',
-  si varchar(10) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tmp_table (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  operatore varchar(100) DEFAULT '',
-  v1 varchar(255) DEFAULT '', v2 varchar(255) DEFAULT '', v3 varchar(255) DEFAULT '', v4 varchar(255) DEFAULT '', v5 varchar(255) DEFAULT '',
-  v6 varchar(255) DEFAULT '', v7 varchar(255) DEFAULT '', v8 varchar(255) DEFAULT '', v9 varchar(255) DEFAULT '', v10 varchar(255) DEFAULT '',
-  d1 decimal(14,4) DEFAULT 0, d2 decimal(14,4) DEFAULT 0, d3 decimal(14,4) DEFAULT 0, d4 decimal(14,4) DEFAULT 0, d5 decimal(14,4) DEFAULT 0,
-  d6 decimal(14,4) DEFAULT 0, d7 decimal(14,4) DEFAULT 0, d8 decimal(14,4) DEFAULT 0, d9 decimal(14,4) DEFAULT 0, d10 decimal(14,4) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 

@@ -39,7 +39,7 @@ public class B_DocumentoTests
         Assert.Equal(2, d.imei_associati_aldoc_carico(d.id.ToString(), "0", "DOC1", ""));
         Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from carscar where id=" + d.id));
 
-        documento letto = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { id = d.id, id_centro = 0 };
+        documento letto = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { id = d.id, id_centro = 0, cod_magazzino = "1" };
         letto.caricaDocumento();
         Assert.Equal("BFT", letto.tipo);
         Assert.Equal("31", letto.numero);
