@@ -55,7 +55,6 @@ ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_elaborazione int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_altropdv varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_contatto int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idco int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcontatto int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS iddoccentro int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS iddocmaster int DEFAULT 0;
@@ -631,6 +630,16 @@ CREATE TABLE IF NOT EXISTS primanota_documenti_pagamento (
   importo decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS puntivendita (
+  id int NOT NULL AUTO_INCREMENT,
+  cap varchar(100) DEFAULT '',
+  carscarkey varchar(100) DEFAULT '',
+  indirizzo varchar(100) DEFAULT '',
+  localita varchar(100) DEFAULT '',
+  nomecentro varchar(100) DEFAULT '',
+  prov varchar(100) DEFAULT '',
+  PRIMARY KEY (id)
+) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS registro_corrispettivi (
   id int NOT NULL AUTO_INCREMENT,
   al datetime DEFAULT NULL,
@@ -784,6 +793,9 @@ CREATE TABLE IF NOT EXISTS ticket (
 ) DEFAULT CHARSET=latin1;
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS causale varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS segui_numerazione varchar(100) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS suffisso_doc varchar(100) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS suffisso_numerazione varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS trasferimento varchar(100) DEFAULT '';
 ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS annullato varchar(100) DEFAULT '';
 ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS datadoc datetime DEFAULT NULL;

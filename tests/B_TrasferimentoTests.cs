@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class B_TrasferimentoTests
+{
+    readonly BaseDati fx;
+    public B_TrasferimentoTests(BaseDati fx) { this.fx = fx; }
+
+    static void Prepara(string codice, int dispo)
+    {
+        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,trasferimento,scarico,esistenza,dispo,valscarico) select 'DDTR','Ddt trasferimento','S','S','1','+','-','-','+' from dual where not exists (select 1 from tipo_movimenti where codice='DDTR')");
+        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,arrivo,valarrivo) select 'OF','Ordine fornitore','O','C','+','+' from dual where not exists (select 1 from tipo_movimenti where codice='OF')");
+        foreach (string s in BaseDati.schemi)
+        {
+            BaseDati.Esegui(s, "insert into articolo(codice,descrizione,costoultimo,prezzo,iva_acquisto,iva) values ('" + codice + "','Tablet " + codice + "',150,300,'22','22')");
+            BaseDati.Esegui(s, "insert into magazzino(codice,disponibilita,esistenza,arrivo) values ('" + codice + "'," + (s == "negozio1" ? dispo : 0) + "," + (s == "negozio1" ? dispo : 0) + ",0)");
+        }
+    }
+
+    trasferimento Genera(string codice, int qta, string imei)
+    {
+        trasferimento t = new trasferimento(BaseDati.ip, fx.negozi, new daticentri(fx.negozi), new daticentri(fx.negozi));
+        t.genera_trasferimento("NEGOZIO1", "NEGOZIO2", new List<dettagli_trasferimento> { new dettagli_trasferimento { codice = codice, qta = qta, imei = imei, iva_vendita = "22" } }, "mario", "urgente", "", false, "", "", "");
+        return t;
+    }
+
+    [Fact]
+    public void Trasferimento_tra_negozi_crea_ddt_ordine_e_riga_tr()
+    {
+        Prepara("TRA1", 5);
+        trasferimento t = Genera("TRA1", 2, "");
+        Assert.NotEqual("", t.numero);
+        Assert.Equal(3, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='TRA1'")));
+        Assert.Equal(2, Convert.ToInt32(BaseDati.Valore("negozio2", "select arrivo from magazzino where codice='TRA1'")));
+
+        trasferimento letto = new trasferimento(BaseDati.ip, fx.negozi, new daticentri(fx.negozi), new daticentri(fx.negozi));
+        letto.carica_trasferimento(t.numero);
+        Assert.Equal("NEGOZIO1", letto.centro_partenza);
+        Assert.Equal("NEGOZIO2", letto.centro_arrivo);
+        Assert.Equal("DDTR", BaseDati.Valore("negozio1", "select documento from carscar where id=" + letto.id_doc_partenza));
+        Assert.Equal("OF", BaseDati.Valore("negozio2", "select documento from carscar where id=" + letto.id_ordine_arrivo));
+        Assert.StartsWith("Trasferimento n°" + t.numero, BaseDati.Valore("negozio2", "select note from carscar where id=" + letto.id_ordine_arrivo).ToString());
+        DataTable righe = letto.getDettagli_Trasferimento(letto.id_doc_partenza, BaseDati.ip, "negozio1");
+        Assert.Equal(2, Convert.ToInt32(righe.Rows[0]["qta"]));
+        Assert.Single(letto.getTrasferimenti_new("", "", "", "", t.numero, "", "").Rows);
+    }
+
+    [Fact]
+    public void Trasferimento_di_imei_conserva_la_data_di_primo_acquisto()
+    {
+        Prepara("TRA2", 1);
+        BaseDati.Esegui("negozio1", "insert into imei_caricati(codice,imei,stato,id_doc_carico,idcentro_carico,data_primoacquisto,id_primoacquisto,idcentro_primoacquisto,costo_primoacquisto,mag_primoacquisto) values ('TRA2','IMTR2',1,1,0,'2046-01-15 15:30:00',1,1,150,'NEGOZIO1')");
+        trasferimento t = Genera("TRA2", 1, "IMTR2");
+        Assert.Equal("0", BaseDati.Valore("negozio1", "select stato from imei_caricati where imei='IMTR2'").ToString());
+        Assert.Equal(new DateTime(2046, 1, 15, 15, 30, 0), Convert.ToDateTime(BaseDati.Valore("negozio2", "select data_primoacquisto from imei_caricati where imei='IMTR2'")));
+    }
+}
