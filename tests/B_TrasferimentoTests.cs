@@ -54,6 +54,7 @@ public class B_TrasferimentoTests
     {
         Prepara("TRA2", 1);
         BaseDati.Esegui("negozio1", "insert into imei_caricati(codice,imei,stato,id_doc_carico,idcentro_carico,data_primoacquisto,id_primoacquisto,idcentro_primoacquisto,costo_primoacquisto,mag_primoacquisto) values ('TRA2','IMTR2',1,1,0,'2046-01-15 15:30:00',1,1,150,'NEGOZIO1')");
+        BaseDati.Esegui("negozio2", "insert into imei_caricati(codice,imei,stato) values ('TRA2','IMTR2',0)");
         trasferimento t = Genera("TRA2", 1, "IMTR2");
         Assert.Equal("0", BaseDati.Valore("negozio1", "select stato from imei_caricati where imei='IMTR2'").ToString());
         Assert.Equal(new DateTime(2046, 1, 15, 15, 30, 0), Convert.ToDateTime(BaseDati.Valore("negozio2", "select data_primoacquisto from imei_caricati where imei='IMTR2'")));
