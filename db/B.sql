@@ -2,17 +2,13 @@
 -- Every file of db/ is applied, in name order, to npuntocassa and to every shop schema.
 
 ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS distributore varchar(100) DEFAULT '';
+ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS classificazioni_opzione varchar(100) DEFAULT '';
+ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
 ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS id_nuovo int DEFAULT 0;
+ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
 ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS idsalvadanaio int DEFAULT 0;
+ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS valore decimal(14,4) DEFAULT 0;
 ALTER TABLE articolo ADD COLUMN IF NOT EXISTS categoria_veloce int DEFAULT 0;
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS costonuovo decimal(14,4) DEFAULT 0;
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS costoprec decimal(14,4) DEFAULT 0;
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS data datetime DEFAULT NULL;
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS magazzino varchar(100) DEFAULT '';
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS ora datetime DEFAULT NULL;
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS prezzonuovo decimal(14,4) DEFAULT 0;
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS prezzoprec decimal(14,4) DEFAULT 0;
-ALTER TABLE articolo ADD COLUMN IF NOT EXISTS provenienza varchar(100) DEFAULT '';
 ALTER TABLE articolo ADD COLUMN IF NOT EXISTS veloce int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS buoni_promozioni (
   id int NOT NULL AUTO_INCREMENT,
@@ -27,7 +23,6 @@ ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_cognome varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_nazione varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_nome varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS c_ragionesociale varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS canone decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS cap varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS cap_spedizione varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS causale_doc varchar(100) DEFAULT '';
@@ -38,40 +33,33 @@ ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_pagamento1_fe varchar(100) D
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_riconciliazione varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_sdi varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codice_tipologia_anagrafica varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS codiceordine varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS colli int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS controllato varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS data_iniziotrasporto datetime DEFAULT NULL;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS data_nc datetime DEFAULT NULL;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS dkncvinsert varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS doc_nc varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS fattura varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS fc varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS file_associato varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_angelia int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_cliente int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS id_elaborazione int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcarscar_doc varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_altropdv varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_contatto int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcentrocarscar_doc int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idcontatto int DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS iddoccentro int DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS iddocmaster int DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS idmaster int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS imponibile_ritenuta decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS indirizzo varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS indirizzo_spedizione varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS inlavorazione int DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS invio_angelia varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS localita varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS localita_spedizione varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS ltrim varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS magazzino_scarico varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS msisdn varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS nc varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS misuratore varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS note_interne varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS ntelefono varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS numdoc varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS numero_nc varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pagamento varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pagamento2 varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pec varchar(100) DEFAULT '';
@@ -79,27 +67,22 @@ ALTER TABLE carscar ADD COLUMN IF NOT EXISTS perc_imponibile_ritenuta decimal(14
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS perc_ritenuta decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS peso decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS porto varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS prezzo_anagrafica decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS prov varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS prov_spedizione varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS ritenuta decimal(14,4) DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS rivalutazione decimal(14,4) DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS salvadanaio_galrotro varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS spese_trasporto decimal(14,4) DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS split_payment varchar(100) DEFAULT '';
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS split_payment int DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_cig varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_comm_conv varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_cup varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_data datetime DEFAULT NULL;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_doc varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_num varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS street_price decimal(14,4) DEFAULT 0;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS stato varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS tot_pagare decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totalepag decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totalepag2 decimal(14,4) DEFAULT 0;
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totsalv decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS vettore varchar(100) DEFAULT '';
-ALTER TABLE categorie ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS causali_ritenuta (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -165,9 +148,36 @@ CREATE TABLE IF NOT EXISTS configurazioni (
   tr_ragsoc_diverse varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS classificazioni_opzione varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS cliente_pda varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS data_promo_web datetime DEFAULT NULL;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS fatturads varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_contributo int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_nuovo int DEFAULT 0;
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_premio int DEFAULT 0;
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_sottopromo_web int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS idsalvadanaio int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS imei varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS is_opzione varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS max_step varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS min_step varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS premio varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS prezzo_dinamico decimal(14,4) DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS principale varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS richiedi_sempre_dati varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS sconto decimal(14,4) DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS scontrino varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS sim varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS step int DEFAULT 0;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS tel varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS tipo varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS titolo_step varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS upfront varchar(100) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS vendita varchar(100) DEFAULT '';
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS visibile varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS costi (
   id int NOT NULL AUTO_INCREMENT,
@@ -181,16 +191,26 @@ CREATE TABLE IF NOT EXISTS costi (
   ricorrenza varchar(100) DEFAULT '',
   KEY (id)
 ) DEFAULT CHARSET=latin1;
+ALTER TABLE costicambiati ADD COLUMN IF NOT EXISTS magazzino varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS blocca_cambio_prezzo varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS categoria varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_ean varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_fatturazione varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_prodotto varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codicebarre varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codici_articoli varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS commissione decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS costoultimo decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS descrizione varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS descrizione_web varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS etichetta_scontrino varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS famiglia varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS fascia_punti decimal(14,4) DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS id_categoria int DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS idsottogruppo int DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS imei varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_acq decimal(14,4) DEFAULT 0;
@@ -198,7 +218,9 @@ ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_acquisto decimal(14,4) DEF
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_vend decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_vendita decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS jit varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS link varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS marca varchar(100) DEFAULT '';
+ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo_ivato decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo_no_iva decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS punti_anticipabili decimal(14,4) DEFAULT 0;
@@ -222,7 +244,6 @@ ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS formula text;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS formule text;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS id_salvadanaio int DEFAULT 0;
-ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idazz int DEFAULT 0;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS iddoccentro int DEFAULT 0;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idmaster int DEFAULT 0;
@@ -266,14 +287,12 @@ CREATE TABLE IF NOT EXISTS dettagli_fatture_jit (
 CREATE TABLE IF NOT EXISTS dettagli_ordine (
   id int NOT NULL AUTO_INCREMENT,
   arrivo int DEFAULT 0,
-  azienda varchar(100) DEFAULT '',
   codice varchar(100) DEFAULT '',
   costo_ultimo decimal(14,4) DEFAULT 0,
   dispo int DEFAULT 0,
   foreign_key_checks varchar(100) DEFAULT '',
   idordine int DEFAULT 0,
   iva decimal(14,4) DEFAULT 0,
-  nomedb varchar(100) DEFAULT '',
   note text,
   prezzo decimal(14,4) DEFAULT 0,
   qta int DEFAULT 0,
@@ -305,7 +324,6 @@ CREATE TABLE IF NOT EXISTS documenti_sospesi (
   idcentrodestinazione int DEFAULT 0,
   magazzino varchar(100) DEFAULT '',
   nomecentro varchar(100) DEFAULT '',
-  nomedb varchar(100) DEFAULT '',
   ora varchar(20) DEFAULT '',
   peso decimal(14,4) DEFAULT 0,
   porto varchar(100) DEFAULT '',
@@ -316,7 +334,6 @@ CREATE TABLE IF NOT EXISTS documenti_sospesi (
   trasporto varchar(100) DEFAULT '',
   KEY (id)
 ) DEFAULT CHARSET=latin1;
-ALTER TABLE famiglia ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS fatture_jit (
   id int NOT NULL AUTO_INCREMENT,
   al datetime DEFAULT NULL,
@@ -362,6 +379,7 @@ CREATE TABLE IF NOT EXISTS giftcard_movimenti (
   valore decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS canone decimal(14,4) DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS causale varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS codiceordine varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS data_nc datetime DEFAULT NULL;
@@ -369,6 +387,7 @@ ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS datadoc datetime DEFAULT NULL
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS doc varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS doc_nc varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS formula text;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_inventario int DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_riga int DEFAULT 0;
@@ -376,17 +395,16 @@ ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_vendita int DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idcentro_vendita int DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idriga_vendita varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS iplocal varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS mag_a varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS nc varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS negozio_vendita varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numdoc varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numero_nc varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numerodoc varchar(100) DEFAULT '';
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS prezzo_anagrafica decimal(14,4) DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS rivalutazione decimal(14,4) DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS salvadanaio_galrotro varchar(100) DEFAULT '';
+ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS street_price decimal(14,4) DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS totsalv decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS indirizzi_spedizione (
   id int NOT NULL AUTO_INCREMENT,
@@ -433,20 +451,16 @@ CREATE TABLE IF NOT EXISTS jit_log_file_import_dettagli (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS jit_sospesi (
   id int NOT NULL AUTO_INCREMENT,
-  codice varchar(100) DEFAULT '',
   codice_file varchar(100) DEFAULT '',
   data_chiusura datetime DEFAULT NULL,
   data_fattura datetime DEFAULT NULL,
   data_file datetime DEFAULT NULL,
-  descrizione varchar(100) DEFAULT '',
   id_operatore int DEFAULT 0,
   importo_file decimal(14,4) DEFAULT 0,
   magazzino varchar(100) DEFAULT '',
-  ntelefono varchar(100) DEFAULT '',
   num_fattura varchar(100) DEFAULT '',
   numtel_file varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
-  prezzo decimal(14,4) DEFAULT 0,
   yyyymmddhhmmss varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
@@ -466,37 +480,33 @@ CREATE TABLE IF NOT EXISTS liste_fidelity_promo (
   id int NOT NULL AUTO_INCREMENT,
   fidelity varchar(100) DEFAULT '',
   id_promo int DEFAULT 0,
-  progessivo int DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS listino (
   id int NOT NULL AUTO_INCREMENT,
   aggiorna_prezzi varchar(100) DEFAULT '',
   al datetime DEFAULT NULL,
+  commissione decimal(14,4) DEFAULT 0,
   dal datetime DEFAULT NULL,
-  descrizione varchar(100) DEFAULT '',
+  fascia_punti decimal(14,4) DEFAULT 0,
   id_template int DEFAULT 0,
-  import_doc varchar(100) DEFAULT '',
-  last_id_operatore int DEFAULT 0,
-  last_id_operatore2 int DEFAULT 0,
+  iva decimal(14,4) DEFAULT 0,
   negozi_selezionati text,
   nome varchar(100) DEFAULT '',
-  offerte varchar(100) DEFAULT '',
-  operatore varchar(100) DEFAULT '',
   ordinabile varchar(100) DEFAULT '',
-  prodotti varchar(100) DEFAULT '',
+  prezzo_dealer_finale decimal(14,4) DEFAULT 0,
+  prezzo_dealer_no_iva decimal(14,4) DEFAULT 0,
+  punti_anticipabili decimal(14,4) DEFAULT 0,
+  sconto2 decimal(14,4) DEFAULT 0,
+  sconto_cassa decimal(14,4) DEFAULT 0,
   tipo varchar(100) DEFAULT '',
-  update_prezzi varchar(100) DEFAULT '',
   visibile varchar(100) DEFAULT '',
-  visibile_centro varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS log_fatturazione (
   id int NOT NULL AUTO_INCREMENT,
   idcarscar int DEFAULT 0,
   idcentro int DEFAULT 0,
-  iddocmaster int DEFAULT 0,
-  idmaster int DEFAULT 0,
   KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS mag_assistenza (
@@ -529,7 +539,6 @@ CREATE TABLE IF NOT EXISTS mag_assistenza (
   sim varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-ALTER TABLE marche ADD COLUMN IF NOT EXISTS nomedb varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS msg_letti (
   id int NOT NULL AUTO_INCREMENT,
   id_centro int DEFAULT 0,
@@ -553,7 +562,6 @@ CREATE TABLE IF NOT EXISTS ordine (
   idlistino int DEFAULT 0,
   listino varchar(100) DEFAULT '',
   nomecentro varchar(100) DEFAULT '',
-  nomedb varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
   ora varchar(20) DEFAULT '',
   pop varchar(100) DEFAULT '',
@@ -580,13 +588,41 @@ CREATE TABLE IF NOT EXISTS prelievi (
   postazione varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS classificazioni_opzione varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS cliente_pda varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS data_al datetime DEFAULT NULL;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS data_dal datetime DEFAULT NULL;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS disattiva_scontrino varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS fatturads varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_contributo int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_nuovo int DEFAULT 0;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_promo_web int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS idsalvadanaio int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS imei varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS is_opzione varchar(100) DEFAULT '';
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS iva_vendita decimal(14,4) DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS max_step varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS min_step varchar(100) DEFAULT '';
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS mod_vendita_wind3 varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS premio varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS prezzo_dinamico decimal(14,4) DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS principale varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS richiedi_sempre_dati varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS sconto decimal(14,4) DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS scontrino varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS sim varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS step int DEFAULT 0;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS target varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS tel varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS tipo varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS titolo_step varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS upfront varchar(100) DEFAULT '';
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS valore decimal(14,4) DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS vendita varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS prenotazione_imei (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -597,18 +633,19 @@ CREATE TABLE IF NOT EXISTS prenotazione_imei (
   operatore varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
+ALTER TABLE prezzicambiati ADD COLUMN IF NOT EXISTS magazzino varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS primanota (
   id int NOT NULL AUTO_INCREMENT,
   anno int DEFAULT 0,
   codice_anagrafica varchar(100) DEFAULT '',
-  conto_pagamento varchar(100) DEFAULT '',
+  conto_pagamento int DEFAULT 0,
   data_movimento datetime DEFAULT NULL,
   data_pagamento datetime DEFAULT NULL,
   datadoc datetime DEFAULT NULL,
   descrizione_movimento text,
   id_anno int DEFAULT 0,
   id_carscar int DEFAULT 0,
-  id_pagamento int DEFAULT 0,
+  id_pagamento varchar(20) DEFAULT '',
   id_scadenzario int DEFAULT 0,
   importo_avere decimal(14,4) DEFAULT 0,
   importo_dare decimal(14,4) DEFAULT 0,
@@ -617,7 +654,7 @@ CREATE TABLE IF NOT EXISTS primanota (
   magazzino varchar(100) DEFAULT '',
   note text,
   numerodoc varchar(100) DEFAULT '',
-  operatore varchar(100) DEFAULT '',
+  operatore int DEFAULT 0,
   partita_iva varchar(100) DEFAULT '',
   ragionesociale varchar(100) DEFAULT '',
   tipo_movimento varchar(100) DEFAULT '',
@@ -672,7 +709,7 @@ CREATE TABLE IF NOT EXISTS scadenzario (
   data_rata datetime DEFAULT NULL,
   idcentro int DEFAULT 0,
   iddoc int DEFAULT 0,
-  idpagamento int DEFAULT 0,
+  idpagamento varchar(20) DEFAULT '',
   importo_rata decimal(14,4) DEFAULT 0,
   isprimanota int DEFAULT 0,
   pagamento varchar(100) DEFAULT '',
@@ -690,12 +727,26 @@ CREATE TABLE IF NOT EXISTS tabella_causali_conti (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_config_importlistini (
   id int NOT NULL AUTO_INCREMENT,
+  altri_codici varchar(100) DEFAULT '',
   avere decimal(14,4) DEFAULT 0,
+  categoria varchar(100) DEFAULT '',
+  codice varchar(100) DEFAULT '',
+  codice_fatturazione varchar(100) DEFAULT '',
+  codice_systemaitalia varchar(100) DEFAULT '',
   compensigestore varchar(100) DEFAULT '',
+  costo decimal(14,4) DEFAULT 0,
+  credenziali_sbs varchar(100) DEFAULT '',
   dare decimal(14,4) DEFAULT 0,
+  descrizione varchar(100) DEFAULT '',
+  ean varchar(100) DEFAULT '',
   export_doc varchar(100) DEFAULT '',
+  famiglia varchar(100) DEFAULT '',
   finanziamenti varchar(100) DEFAULT '',
+  imei varchar(100) DEFAULT '',
   import_doc varchar(100) DEFAULT '',
+  iva_acquisto decimal(14,4) DEFAULT 0,
+  iva_vendita decimal(14,4) DEFAULT 0,
+  jit varchar(100) DEFAULT '',
   last_data_doc varchar(100) DEFAULT '',
   last_id_operatore int DEFAULT 0,
   last_id_operatore2 int DEFAULT 0,
@@ -703,9 +754,17 @@ CREATE TABLE IF NOT EXISTS tabella_config_importlistini (
   last_msg_offerte varchar(100) DEFAULT '',
   last_msg_operatore varchar(100) DEFAULT '',
   last_update_offerte varchar(100) DEFAULT '',
+  marca varchar(100) DEFAULT '',
   offerte varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
+  prezzo decimal(14,4) DEFAULT 0,
   prodotti varchar(100) DEFAULT '',
+  ragionesociale varchar(100) DEFAULT '',
+  scontrino varchar(100) DEFAULT '',
+  street_price decimal(14,4) DEFAULT 0,
+  tipo varchar(100) DEFAULT '',
+  titolo varchar(100) DEFAULT '',
+  valido_dal varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_conti (
@@ -713,6 +772,8 @@ CREATE TABLE IF NOT EXISTS tabella_conti (
   descrizione varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
+ALTER TABLE tabella_iva ADD COLUMN IF NOT EXISTS dicitura varchar(100) DEFAULT '';
+ALTER TABLE tabella_iva ADD COLUMN IF NOT EXISTS reparto varchar(100) DEFAULT '';
 ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS galrotro varchar(100) DEFAULT '';
 ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS operatore varchar(100) DEFAULT '';
@@ -759,7 +820,6 @@ CREATE TABLE IF NOT EXISTS tabella_template_jit (
   id int NOT NULL AUTO_INCREMENT,
   bloccato varchar(100) DEFAULT '',
   foglio varchar(100) DEFAULT '',
-  nome_colonna varchar(100) DEFAULT '',
   nome_template varchar(100) DEFAULT '',
   separatore varchar(100) DEFAULT '',
   tipo_file varchar(100) DEFAULT '',
@@ -777,16 +837,13 @@ CREATE TABLE IF NOT EXISTS ticket (
   id int NOT NULL AUTO_INCREMENT,
   contatto varchar(100) DEFAULT '',
   da_leggere int DEFAULT 0,
-  data_inserimento datetime DEFAULT NULL,
   data_ultimoaggiornamento datetime DEFAULT NULL,
   id_operatore int DEFAULT 0,
   id_server_ticket int DEFAULT 0,
   id_stato int DEFAULT 0,
-  id_ticket int DEFAULT 0,
   oggetto varchar(100) DEFAULT '',
   operatore varchar(100) DEFAULT '',
   priorita int DEFAULT 0,
-  risposta text,
   testo text,
   testo_ultimoaggiornamento text,
   PRIMARY KEY (id)
@@ -807,14 +864,10 @@ ALTER TABLE tr ADD COLUMN IF NOT EXISTS centro_partenza varchar(100) DEFAULT '';
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS data_trasferimento datetime DEFAULT NULL;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_doc_partenza int DEFAULT 0;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_ordine_arrivo int DEFAULT 0;
-ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_vendita int DEFAULT 0;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS id_vendita_trautomatico int DEFAULT 0;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_doc_partenza int DEFAULT 0;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_ordine_arrivo int DEFAULT 0;
-ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_vendita int DEFAULT 0;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_vendita_trautomatico int DEFAULT 0;
-ALTER TABLE tr ADD COLUMN IF NOT EXISTS idriga_vendita varchar(100) DEFAULT '';
-ALTER TABLE tr ADD COLUMN IF NOT EXISTS negozio_vendita varchar(100) DEFAULT '';
 ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS id_riga int DEFAULT 0;
 ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS target varchar(100) DEFAULT '';
 ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS vendite_elaborazione varchar(100) DEFAULT '';

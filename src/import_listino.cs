@@ -666,8 +666,9 @@ namespace AlraLix
                 cmd.Parameters.AddWithValue("@tipo", this.tipo);
                 res = cmd.ExecuteNonQuery();
 
-                strsql = "insert into dett_listino select * from dett_listino_old where idList in(select max(id) from listino_old where tipo='Puro')";
+                strsql = "insert into dett_listino select * from dett_listino_old where idList in(select max(id) from listino_old where tipo=@tipo)";
                 cmd = new MySqlCommand(strsql, cn);
+                cmd.Parameters.AddWithValue("@tipo", this.tipo);
                 res = cmd.ExecuteNonQuery();
 
                 // Rows copied back a moment ago match here too, so after this step they exist only

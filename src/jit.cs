@@ -974,7 +974,7 @@ namespace AlraLix
                 conn = new VellevikPcConnection.Connessione().connect_master(ip_server);
 
                 string query = "select gruppi.*,articoli_jit.descrizione from (select * from jit_gruppi) as gruppi "+
-                " join (select * from articolo where jit=1) as articoli_jit on gruppi.codice=articoli_jit.codice";
+                " join (select * from articolo where jit='SI') as articoli_jit on gruppi.codice=articoli_jit.codice";
                 MySqlDataAdapter adp = new MySqlDataAdapter(query, conn);
 
                 adp.Fill(dt);

@@ -1629,7 +1629,7 @@ namespace AlraLix
                 }
                 if (!strDa.Equals("") && !strA.Equals(""))
                 {
-                    sql = sql + where + " (dal>=@da and  dal<=@a) or (al>=@da and al<=@a)";
+                    sql = sql + where + " ((dal>=@da and  dal<=@a) or (al>=@da and al<=@a))";
                     where = " and ";
                 }
                 else if (!strDa.Equals(""))

@@ -39,7 +39,7 @@ namespace AlraLix
             {
                 if (bCumulativo)
                 {
-                    strIdC = ricavaIdMagazzinoCentrale(strC);
+                    strIdC = ricavaIdMagazzinoCentrale(ref strC);
                 }
                 dtIdMaster.Columns.Add("idOrd");
                 for (int i = 0; i < dtI.Rows.Count; i++)
@@ -241,7 +241,7 @@ namespace AlraLix
         //ricava l'ultimo numero di ordine e incrementa di 1 -> se non ci sono ordini passo sempre 900000
 
         //ricerca magazzino
-        public string ricavaIdMagazzinoCentrale(string strNomeC)
+        public string ricavaIdMagazzinoCentrale(ref string strNomeC)
         {
             MySqlConnection cn=null;
             String strSQL = "";

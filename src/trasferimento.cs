@@ -1275,7 +1275,7 @@ public DataTable dammi_imei_trasferimento(string idordine, string idcentro)
                     if (data_primo_acquisto_mag.Equals(""))
                         data_primo_acquisto_mag = "null";
                     else
-                        data_primo_acquisto_mag = Convert.ToDateTime(data_primo_acquisto_mag).ToString("yyyyMMddhhmmss");
+                        data_primo_acquisto_mag = Convert.ToDateTime(data_primo_acquisto_mag).ToString("yyyyMMddHHmmss");
 
 
                     string sql_update_mag = "update imei_caricati set data_primoacquisto=" + data_primo_acquisto_mag + ",id_primoacquisto=" + valore_sql(id_primo_acquisto_mag) + ",idcentro_primoacquisto=" + valore_sql(idcentro_primo_acquisto_mag);

@@ -8,7 +8,7 @@ using Xunit;
 public class B_AnagraficheTests
 {
     readonly BaseDati fx;
-    public B_AnagraficheTests(BaseDati fx) { this.fx = fx; }
+    public B_AnagraficheTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     [Fact]
     public void Ticket_salvato_letto_e_aggiornato_dal_server()

@@ -8,7 +8,7 @@ using Xunit;
 public class B_BuoniGiftFidelityTests
 {
     readonly BaseDati fx;
-    public B_BuoniGiftFidelityTests(BaseDati fx) { this.fx = fx; }
+    public B_BuoniGiftFidelityTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     [Fact]
     public void Buono_configurato_nei_negozi_disattivato_ed_eliminato()
@@ -49,43 +49,43 @@ public class B_BuoniGiftFidelityTests
     public void GiftCard_attivata_spesa_ripristinata_e_annullata()
     {
         BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino) values (9101,1,'CO','15','20240301','NEGOZIO1')");
-        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC50','GIFT9101',1,1,9100,50,50)");
+        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC50','91010',1,1,9100,50,50)");
         giftCard g = new giftCard(BaseDati.ip, fx.negozi, fx.negozi);
-        Assert.True(g.giftcard_vendibile("GIFT9101"));
-        Assert.Equal(-3m, g.dammi_saldo_giftcard("GIFT9101"));
-        Assert.Equal(-3, g.spendi_giftcard("GIFT9101", 10, 1));
-        Assert.True(g.attiva_giftcard("GIFT9101", 9101, 1));
-        Assert.False(g.giftcard_vendibile("GIFT9101"));
-        Assert.Equal(50m, g.dammi_saldo_giftcard("GIFT9101"));
+        Assert.True(g.giftcard_vendibile("91010"));
+        Assert.Equal(-3m, g.dammi_saldo_giftcard("91010"));
+        Assert.Equal(-3, g.spendi_giftcard("91010", 10, 1));
+        Assert.True(g.attiva_giftcard("91010", 9101, 1));
+        Assert.False(g.giftcard_vendibile("91010"));
+        Assert.Equal(50m, g.dammi_saldo_giftcard("91010"));
 
-        int mov = g.spendi_giftcard("GIFT9101", 12.345m, 1);
+        int mov = g.spendi_giftcard("91010", 12.345m, 1);
         Assert.True(mov > 0);
-        Assert.Equal(37.66m, g.dammi_saldo_giftcard("GIFT9101"));
-        Assert.Equal(-3, g.spendi_giftcard("GIFT9101", 40, 1));
-        g.aggiorna_vendita_giftcard("GIFT9101", mov, 9101);
-        DataTable movimenti = g.dammi_movimenti("GIFT9101");
+        Assert.Equal(37.66m, g.dammi_saldo_giftcard("91010"));
+        Assert.Equal(-3, g.spendi_giftcard("91010", 40, 1));
+        g.aggiorna_vendita_giftcard("91010", mov, 9101);
+        DataTable movimenti = g.dammi_movimenti("91010");
         Assert.Equal("15", movimenti.Rows[0]["numerodoc"].ToString());
 
-        Assert.True(g.ripristino_credito_giftcard("GIFT9101", 9101, 1));
-        Assert.Equal(50.005m, g.dammi_saldo_giftcard("GIFT9101"));
-        Assert.True(g.annulla_attivazione_giftcard("GIFT9101", 3, "mario"));
-        Assert.Equal(-3m, g.dammi_saldo_giftcard("GIFT9101"));
-        Assert.Equal(-1m, g.dammi_saldo_giftcard("NONESISTE"));
+        Assert.True(g.ripristino_credito_giftcard("91010", 9101, 1));
+        Assert.Equal(50.005m, g.dammi_saldo_giftcard("91010"));
+        Assert.True(g.annulla_attivazione_giftcard("91010", 3, "mario"));
+        Assert.Equal(-3m, g.dammi_saldo_giftcard("91010"));
+        Assert.Equal(-1m, g.dammi_saldo_giftcard("99999"));
     }
 
     [Fact]
     public void GiftCard_elenchi_ed_eliminazione()
     {
         BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino) values (9201,2,'BF','3','20240301','NEGOZIO2')");
-        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC92','GIFT9201',1,2,9201,25,25)");
-        BaseDati.Esegui("negozio1", "insert into giftcard_caricate(codart,idgiftcard,stato) values ('GC92','GIFT9201',1)");
+        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC92','92010',1,2,9201,25,25)");
+        BaseDati.Esegui("negozio1", "insert into giftcard_caricate(codart,idgiftcard,stato) values ('GC92','92010',1)");
         giftCard g = new giftCard(BaseDati.ip, fx.negozi, fx.negozi);
         Assert.Equal("NEGOZIO2", g.get_giftCard("GC92").Rows[0]["nomecentro"]);
         Assert.Single(g.dammi_giftcard_docCarico("9201", "2").Rows);
-        Assert.Single(g.get_giftCard().Select("idgiftcard='GIFT9201'"));
-        Assert.True(g.elimina_idGiftCardCaricate("GIFT9201", "9201"));
+        Assert.Single(g.get_giftCard().Select("idgiftcard='92010'"));
+        Assert.True(g.elimina_idGiftCardCaricate("92010", "9201"));
         Assert.Empty(g.get_giftCard("GC92").Rows);
-        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from giftcard_caricate where idgiftcard='GIFT9201'"));
+        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from giftcard_caricate where idgiftcard='92010'"));
     }
 
     [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 public class B_ContabilitaTests
 {
     readonly BaseDati fx;
-    public B_ContabilitaTests(BaseDati fx) { this.fx = fx; }
+    public B_ContabilitaTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static DataTable Rate(params object[] rate)
     {

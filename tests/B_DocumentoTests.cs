@@ -8,7 +8,7 @@ using Xunit;
 public class B_DocumentoTests
 {
     readonly BaseDati fx;
-    public B_DocumentoTests(BaseDati fx) { this.fx = fx; }
+    public B_DocumentoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static DataRow TipoCarico()
     {

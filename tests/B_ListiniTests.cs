@@ -8,13 +8,13 @@ using Xunit;
 public class B_ListiniTests
 {
     readonly BaseDati fx;
-    public B_ListiniTests(BaseDati fx) { this.fx = fx; }
+    public B_ListiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static DataTable Righe(string idlist, params string[] codici)
     {
         DataTable dt = new DataTable();
-        foreach (string c in new[] { "idlist", "codice_kit", "codice_ean", "descrizione", "prezzo_old", "prezzo_ivato" }) dt.Columns.Add(c);
-        foreach (string c in codici) dt.Rows.Add(idlist, c, "80" + c, "Articolo " + c, "1", "19,90");
+        foreach (string c in new[] { "idlist", "codice_kit", "codice_ean", "prezzo_old", "prezzo_ivato", "descrizione" }) dt.Columns.Add(c);
+        foreach (string c in codici) dt.Rows.Add(idlist, c, "80" + c, "1", "19,90", "Articolo " + c);
         return dt;
     }
 
@@ -103,7 +103,7 @@ public class B_ListiniTests
 public class B_ImportListinoTests
 {
     readonly BaseDati fx;
-    public B_ImportListinoTests(BaseDati fx) { this.fx = fx; }
+    public B_ImportListinoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static long Importa(BaseDati fx, string nome, string tipo, string dal, params string[] codici)
     {
@@ -135,7 +135,7 @@ public class B_ImportListinoTests
 
         il.nome = "IMPORT MARE 2"; il.visibile = "NO"; il.dal = "2038-02-01";
         Assert.True(il.modificaListino());
-        Assert.Equal("IMPORT MARE 2", BaseDati.Valore("negozio1", "select nome from listino where id=" + id));
+        Assert.Equal("IMPORT MARE 2", BaseDati.Valore("npuntocassa", "select nome from listino where id=" + id));
         Assert.Empty(il.cercaListini("IMPORT MARE", "", "SI", "", false).Rows);
     }
 

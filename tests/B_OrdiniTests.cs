@@ -7,7 +7,7 @@ using Xunit;
 public class B_OrdiniTests
 {
     readonly BaseDati fx;
-    public B_OrdiniTests(BaseDati fx) { this.fx = fx; }
+    public B_OrdiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static DataTable Testate(params object[] righe)
     {
@@ -54,10 +54,10 @@ public class B_OrdiniTests
     [Fact]
     public void Ordini_cumulativi_intestati_al_magazzino_centrale()
     {
-        BaseDati.Esegui("npuntocassa", "insert into daticentri(NomeCentro,numcodice,Nomedb,ip,iplocal,aperto,attivo) values ('MAGAZZINO CENTRALE',90,'negozio1','127.0.0.1','127.0.0.1','NO','NO')");
+        BaseDati.Esegui("npuntocassa", "insert into daticentri(NomeCentro,numcodice,Nomedb,ip,iplocal,aperto,attivo,azienda) values ('MAGAZZINO CENTRALE',90,'negozio2','127.0.0.1','127.0.0.1','SI','SI','AZIENDA')");
         try
         {
-            ordini o = new ordini(BaseDati.ip, true, fx.negozi);
+            ordini o = new ordini(BaseDati.ip, true, new daticentri().dammi_elenco_negozi(BaseDati.ip));
             DataTable creati = o.ordiniListini(Testate("1", "NEGOZIO1"), Righe("1", "OL2", "1"), true);
             string numero = o.caricaOrdineStampa(creati.Rows[0]["idOrd"].ToString()).Rows[0]["numero"].ToString();
             DataRow ord = BaseDati.Leggi("npuntocassa", "select idcentro,centro from ordini_listino where numero='" + numero + "'").Rows[0];

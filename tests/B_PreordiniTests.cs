@@ -8,7 +8,7 @@ using Xunit;
 public class B_PreordiniTests
 {
     readonly BaseDati fx;
-    public B_PreordiniTests(BaseDati fx) { this.fx = fx; }
+    public B_PreordiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static void Articolo(string schema, string codice, string descrizione, int disponibilita)
     {

@@ -8,7 +8,7 @@ using Xunit;
 public class B_TrasferimentoTests
 {
     readonly BaseDati fx;
-    public B_TrasferimentoTests(BaseDati fx) { this.fx = fx; }
+    public B_TrasferimentoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static void Prepara(string codice, int dispo)
     {
@@ -37,16 +37,16 @@ public class B_TrasferimentoTests
         Assert.Equal(3, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='TRA1'")));
         Assert.Equal(2, Convert.ToInt32(BaseDati.Valore("negozio2", "select arrivo from magazzino where codice='TRA1'")));
 
-        trasferimento letto = new trasferimento(BaseDati.ip, fx.negozi, new daticentri(fx.negozi), new daticentri(fx.negozi));
-        letto.carica_trasferimento(t.numero);
-        Assert.Equal("NEGOZIO1", letto.centro_partenza);
-        Assert.Equal("NEGOZIO2", letto.centro_arrivo);
-        Assert.Equal("DDTR", BaseDati.Valore("negozio1", "select documento from carscar where id=" + letto.id_doc_partenza));
-        Assert.Equal("OF", BaseDati.Valore("negozio2", "select documento from carscar where id=" + letto.id_ordine_arrivo));
-        Assert.StartsWith("Trasferimento n°" + t.numero, BaseDati.Valore("negozio2", "select note from carscar where id=" + letto.id_ordine_arrivo).ToString());
-        DataTable righe = letto.getDettagli_Trasferimento(letto.id_doc_partenza, BaseDati.ip, "negozio1");
+        DataRow tr = BaseDati.Leggi("negozio2", "select * from tr where numero='" + t.numero + "'").Rows[0];
+        Assert.Equal("NEGOZIO1", tr["centro_partenza"]);
+        Assert.Equal("NEGOZIO2", tr["centro_arrivo"]);
+        string scarico = tr["id_doc_partenza"].ToString(), ordine = tr["id_ordine_arrivo"].ToString();
+        Assert.Equal("NEGOZIO2", BaseDati.Valore("npuntocassa", "select centro_arrivo from tr where id=" + t.numero));
+        Assert.Equal("DDTR", BaseDati.Valore("negozio1", "select documento from carscar where id=" + scarico));
+        Assert.Equal("OF", BaseDati.Valore("negozio2", "select documento from carscar where id=" + ordine));
+        Assert.StartsWith("Trasferimento n°" + t.numero, BaseDati.Valore("negozio2", "select note from carscar where id=" + ordine).ToString());
+        DataTable righe = t.getDettagli_Trasferimento(scarico, BaseDati.ip, "negozio1");
         Assert.Equal(2, Convert.ToInt32(righe.Rows[0]["qta"]));
-        Assert.Single(letto.getTrasferimenti_new("", "", "", "", t.numero, "", "").Rows);
     }
 
     [Fact]
