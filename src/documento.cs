@@ -1882,7 +1882,7 @@ namespace AlraLix
                 }
                 if (!strDataA.Equals(""))
                 {
-                    strsql += "and  datadoc<=@dataa";
+                    strsql += " and  datadoc<=@dataa";
                 }
                 if (!strMagazzino.Equals(""))
                 {
@@ -1926,7 +1926,7 @@ namespace AlraLix
                 strsql += "on azzer.codice = inven.codice UNION select codice,0 as qta_azz,0 as costo_ultimo_azz,'' as imei_azz,IFNULL(qta, 0) as qta,";
                 strsql += "IFNULL(costo_ultimo, 0) as costo_ultimo,IFNULL(imei, '') as imei ";
                 strsql += "from dettagli_carscar where codiceordine = @id_inv and idCentro = @idcentroinv and";
-                strsql+=" codice not in (select codice from dettagli_carscar where codiceordine =@id_azz and idCentro = @idcentroinv)";
+                strsql+=" codice not in (select codice from dettagli_carscar where codiceordine =@id_azz and idCentro = @idcentro_azz)";
                 strsql += " ) as da_inv LEFT JOIN articolo on da_inv.codice=articolo.codice ";
                 MySqlDataAdapter da = new MySqlDataAdapter(strsql, Conn);
                 da.SelectCommand.Parameters.AddWithValue("@id_azz", id_azz);

@@ -61,4 +61,54 @@ public class B_DocumentoTests
         Assert.Equal("41", BaseDati.Valore("npuntocassa", "select numerodoc from doc_cancellati where id=" + d.id));
         Assert.Equal(0, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='DOC2'")));
     }
+
+    [Fact]
+    public void Documento_modificato_ricalcola_righe_e_magazzino()
+    {
+        documento d = Carico("51", "20460401", "DOC3", 2, "");
+        documento m = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { id = d.id, id_centro = 0 };
+        m.caricaDocumento();
+        m.dtr_tipoMov = TipoCarico();
+        m.data = "20460402";
+        m.dettagli = new List<dettagli_doc> { new dettagli_doc(fx.negozi, BaseDati.ip) { cod_articolo = "DOC3", QTA = 5, costo_ultimo = 90, prezzo_acq = 90, codice_iva = "22", iva = 22, IDRIGA = 1, obj_magazzino = fx.negozio1, idDocumento = d.id } };
+        m.modificaDocumento(new System.Collections.ArrayList(), false);
+        Assert.Equal(5, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='DOC3'")));
+        Assert.Equal(5, Convert.ToInt32(BaseDati.Valore("negozio1", "select qta from dettagli_carscar where codiceordine=" + d.id + " and idcentro=0")));
+        Assert.Equal(new DateTime(2046, 4, 2), Convert.ToDateTime(BaseDati.Valore("npuntocassa", "select datadoc from carscar where id=" + d.id)));
+    }
+
+    [Fact]
+    public void Inventario_confrontato_con_il_suo_azzeramento()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc) values (8101,0,'INV','1','2047-06-30'),(8102,0,'INV','2','2048-06-30')");
+        BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,numerodoc,datadoc) values (8100,5,'AZZ','1','2047-06-29'),(8101,0,'INV','1','2047-06-30')");
+        BaseDati.Esegui("negozio2", "insert into articolo(codice,descrizione) values ('INV1','Custodia'),('INV2','Pellicola')");
+        BaseDati.Esegui("negozio2", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,costo_ultimo) values (8100,5,1,'INV1',2,10),(8101,0,1,'INV1',3,10),(8101,0,2,'INV2',1,5)");
+        documento d = new documento(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.Single(d.cercaInventari("20470101", "20471231", "").Rows);
+        Assert.Equal("8100", d.cercaaIdAzzeramentoInventario("8101", "NEGOZIO2"));
+        DataTable diff = d.cercaDettInventario("8101", "8100", "NEGOZIO2", "0", "5");
+        Assert.Equal(2, diff.Rows.Count);
+        DataRow r = diff.Select("codice='INV1'")[0];
+        Assert.Equal(2, Convert.ToInt32(r["qta_azz"]));
+        Assert.Equal(30m, Convert.ToDecimal(r["valore"]));
+    }
+
+    [Fact]
+    public void Documento_tabelle_di_supporto_e_documenti_aperti_del_cliente()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into causali_ritenuta(codice,descrizione) values ('RA1','Lavoro autonomo')");
+        BaseDati.Esegui("npuntocassa", "insert into tabella_campi_articolo(codice,descrizione) values ('COL','Colore')");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,c_codice_cliente) values (8201,1,'DDT','7','2049-01-01','CL82'),(8202,1,'DDT','8','2049-01-02','CL82')");
+        BaseDati.Esegui("npuntocassa", "insert into documenti_ordini(iddocmaster,idmaster,iddoccentro,idcentro) values (8202,1,9000,1)");
+        documento d = new documento(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.Equal("Lavoro autonomo", d.getCausaleRitenutaByCod("RA1"));
+        Assert.Single(d.getCausaliRitenuta().Select("codice='RA1'"));
+        Assert.Equal("Colore", d.getCampoByCod("COL"));
+        Assert.Single(d.getDtCampiArticolo().Select("codice='COL'"));
+        Assert.Equal(2, d.caricaDtAziende().Select("azienda='AZIENDA'").Length);
+        DataTable aperti = d.dammi_docapert_docdifferito_new("CL82", "DDT;BF");
+        Assert.Single(aperti.Rows);
+        Assert.Equal("7", aperti.Rows[0]["numerodoc"]);
+    }
 }
