@@ -161,7 +161,7 @@ namespace AlraLix
             try
             {
                 connection = conn.connect_master(ip_server);
-                sql = "Select dettagli_carscar.qtaartt as qta_arrivata,dettagli_carscar.Codice,dettagli_carscar.costo_ultimo,dettagli_carscar.scontop_ordine,dettagli_carscar.scontov_ordine,dettagli_carscar.qta,dettagli_carscar.iva,dettagli_carscar.prezzo from dettagli_carscar where codiceordine=" + idDocumento.ToString();
+                sql = "Select dettagli_carscar.qtaarr as qta_arrivata,dettagli_carscar.Codice,dettagli_carscar.costo_ultimo,dettagli_carscar.scontop_ordine,dettagli_carscar.scontov_ordine,dettagli_carscar.qta,dettagli_carscar.iva,dettagli_carscar.prezzo from dettagli_carscar where codiceordine=" + idDocumento.ToString();
                 MySqlDataAdapter adp = new MySqlDataAdapter(sql, connection);
                 tb.Locale = System.Globalization.CultureInfo.InvariantCulture;
                 adp.Fill(tb);

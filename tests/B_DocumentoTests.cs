@@ -111,4 +111,14 @@ public class B_DocumentoTests
         Assert.Single(aperti.Rows);
         Assert.Equal("7", aperti.Rows[0]["numerodoc"]);
     }
+
+    [Fact]
+    public void Righe_del_documento_lette_dalla_sede_con_quantita_arrivate()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,qtaarr,costo_ultimo,iva,prezzo) values (8301,0,1,'RD1',4,3,12,22,20)");
+        DataTable righe = new dettagli_doc(fx.negozi, BaseDati.ip) { idDocumento = 8301 }.getDettDoc();
+        Assert.Single(righe.Rows);
+        Assert.Equal(3, Convert.ToInt32(righe.Rows[0]["qta_arrivata"]));
+        Assert.Equal(4, Convert.ToInt32(righe.Rows[0]["qta"]));
+    }
 }
