@@ -59,4 +59,18 @@ public class B_TrasferimentoTests
         Assert.Equal("0", BaseDati.Valore("negozio1", "select stato from imei_caricati where imei='IMTR2'").ToString());
         Assert.Equal(new DateTime(2046, 1, 15, 15, 30, 0), Convert.ToDateTime(BaseDati.Valore("negozio2", "select data_primoacquisto from imei_caricati where imei='IMTR2'")));
     }
+
+    [Fact]
+    public void Richiesta_annullata_e_trasferimento_eliminato()
+    {
+        foreach (string s in new[] { "npuntocassa", "negozio1" }) BaseDati.Esegui(s, "insert into documenti_sospesi(id,idcentro,stato) values (9501,1,'APERTO')");
+        foreach (string s in BaseDati.schemi) BaseDati.Esegui(s, "insert into tr(numero,idcentro,idcentrodestinatario,data_trasferimento) values ('9601',1,2,'2052-01-01')");
+        trasferimento t = new trasferimento(BaseDati.ip, fx.negozi, new daticentri(fx.negozi), new daticentri(fx.negozi)) { numero = "9601", id_centro_mitt = "1", id_centro_dest = "2" };
+        t.annulla_trasferimento("9501", "1");
+        Assert.Equal("ANNULLATO", BaseDati.Valore("negozio1", "select stato from documenti_sospesi where id=9501"));
+        Assert.Equal("ANNULLATO", BaseDati.Valore("npuntocassa", "select stato from documenti_sospesi where id=9501"));
+        Assert.Equal(1, t.elimina_tr_new("3", "mario", "errato"));
+        Assert.Equal("TRA", BaseDati.Valore("npuntocassa", "select documento from doc_cancellati where id=9601"));
+        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from tr where numero='9601'"));
+    }
 }
