@@ -186,7 +186,7 @@ CREATE TABLE IF NOT EXISTS costi (
   idcentro int DEFAULT 0,
   idricorrenza int DEFAULT 0,
   importo decimal(14,4) DEFAULT 0,
-  incasso decimal(14,4) DEFAULT 0,
+  incasso int DEFAULT 0,
   pdv varchar(100) DEFAULT '',
   ricorrenza varchar(100) DEFAULT '',
   KEY (id)

@@ -73,4 +73,20 @@ public class B_AnagraficheTests
         Assert.Empty(letto.getIndirizziSpedizione("CLI900").Rows);
         Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from indirizzi_spedizione where id=" + id));
     }
+
+    [Fact]
+    public void Statement_costruisce_insert_update_e_copia_righe_nel_negozio()
+    {
+        List<Statement> campi = new List<Statement> { new Statement("5301", "id", typeof(int)), new Statement("Cena dell'anno", "descrizione", typeof(string)), new Statement("12,5", "importo", typeof(decimal)), new Statement("31/12/2030", "data_spesa", typeof(DateTime)) };
+        BaseDati.Esegui("npuntocassa", new Statement().crea_insert("costi", campi));
+        BaseDati.Esegui("npuntocassa", new Statement().crea_update("costi", new List<Statement> { new Statement("True", "incasso", typeof(bool)) }) + " where id=5301");
+        using (MySql.Data.MySqlClient.MySqlConnection conn = new VodaPcConnection.Connessione().connect_master(BaseDati.ip))
+            foreach (string sql in new Statement().crea_insert_datatable(conn, "select id,descrizione,importo,data_spesa,incasso from costi where id=5301", "costi"))
+                BaseDati.Esegui("negozio2", sql);
+        DataRow r = BaseDati.Leggi("negozio2", "select * from costi where id=5301").Rows[0];
+        Assert.Equal("Cena dell'anno", r["descrizione"]);
+        Assert.Equal(12.5m, Convert.ToDecimal(r["importo"]));
+        Assert.Equal(new DateTime(2030, 12, 31), Convert.ToDateTime(r["data_spesa"]));
+        Assert.Equal("1", r["incasso"].ToString());
+    }
 }
