@@ -224,11 +224,10 @@ namespace AlraLix
             }
             if (aggiornamento)
             {
-                // The local copy reuses the master id so both databases share keys. It omits
-                // incasso, so the local row takes that column's default.
-                sql = "insert into costi(id,idcentro,data_spesa,pdv,descrizione,importo,ricorrenza,idricorrenza) values (" + id + ",'" + MySqlHelper.EscapeString(idcentro) + "'," +
+                // The local copy reuses the master id so both databases share keys.
+                sql = "insert into costi(id,idcentro,data_spesa,pdv,descrizione,importo,ricorrenza,idricorrenza,incasso) values (" + id + ",'" + MySqlHelper.EscapeString(idcentro) + "'," +
                     "'" + MySqlHelper.EscapeString(data) + "','" + MySqlHelper.EscapeString(pdv.Replace("'", "")) + "','" + MySqlHelper.EscapeString(descrizione.Replace("'", "")) + "',"+
-                    "'" + MySqlHelper.EscapeString(importo.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(ricorrenza) + "','" + MySqlHelper.EscapeString(idricorrenza) + "')";
+                    "'" + MySqlHelper.EscapeString(importo.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(ricorrenza) + "','" + MySqlHelper.EscapeString(idricorrenza) + "'," + (spesa ? "0" : "1") + ")";
                 try
                 {
                     DB_Utility db = new DB_Utility(ip_server, elenco_negozi_tutti);
@@ -281,12 +280,11 @@ namespace AlraLix
             }
             if (aggiornamento)
             {
-                // Unlike the master update, this copy leaves incasso out, so a change between
-                // spending and takings is not replayed locally.
                 sql = "update costi set data_spesa = '" + MySqlHelper.EscapeString(data) + "',"
                                         + "descrizione = '" + MySqlHelper.EscapeString(descrizione.ToString()) + "'"
                                        + ",importo = '" + MySqlHelper.EscapeString(importo.Replace(",", ".")) + "'"
-                                       + ",ricorrenza = '" + MySqlHelper.EscapeString(ricorrenza) + "' where id='" + MySqlHelper.EscapeString(id) + "'";
+                                       + ",ricorrenza = '" + MySqlHelper.EscapeString(ricorrenza) + "'"
+                                        +",incasso=" + (spesa ? "0" : "1") + " where id='" + MySqlHelper.EscapeString(id) + "'";
                 try
                 {
                     DB_Utility db = new DB_Utility(ip_server, elenco_negozi_tutti);

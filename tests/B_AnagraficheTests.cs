@@ -38,6 +38,7 @@ public class B_AnagraficheTests
         string id = c.insert_costo("20240110", "1", "NEGOZIO1", "Affitto", "500,50", "MENSILE", ric.ToString(), true);
         string id2 = c.insert_costo("20240210", "1", "NEGOZIO1", "Incasso extra", "80", "NO", "0", false);
         Assert.Equal(500.50m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select importo from costi where id=" + id)));
+        Assert.Equal(1, Convert.ToInt32(BaseDati.Valore("negozio1", "select incasso from costi where id=" + id2)));
 
         DataTable spese = c.get_costi(new List<string> { "NEGOZIO1" }, "20240101", "20240131", true);
         Assert.Single(spese.Select("id=" + id));
@@ -47,6 +48,8 @@ public class B_AnagraficheTests
 
         c.modifica_costo(id, "20240115", "1", "NEGOZIO1", "Affitto gennaio", "600", "MENSILE", true);
         Assert.Equal("Affitto gennaio", BaseDati.Valore("negozio2", "select descrizione from costi where id=" + id));
+        c.modifica_costo(id2, "20240210", "1", "NEGOZIO1", "Incasso extra", "80", "NO", true);
+        Assert.Equal(0, Convert.ToInt32(BaseDati.Valore("negozio2", "select incasso from costi where id=" + id2)));
         Assert.True(c.elimina_costo("", ric.ToString()));
         Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from costi where id=" + id));
         Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from costi where id=" + id));
