@@ -1910,7 +1910,7 @@ namespace AlraLix
             }
             if (ret)
             {
-                sql = "update listino set visibile='" + strVis + "',nome='" + nome.ToString().Replace("'", "''") + "' where id=" + strIdList;
+                sql = "update listino set visibile='" + strVis + "',nome='" + nome.ToString().Replace("'", "''") + "',ordinabile='" + (ordinabile ? "SI" : "NO") + "' where id=" + strIdList;
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql);         
             }
             return ret;

@@ -36,6 +36,7 @@ public class B_ListiniTests
 
         Assert.True(l.modificaListino(id, "NO", "LISTINO ESTATE 2", false));
         Assert.Equal("LISTINO ESTATE 2", BaseDati.Valore("negozio2", "select nome from listino where id=" + id));
+        Assert.Equal("NO", BaseDati.Valore("negozio2", "select ordinabile from listino where id=" + id));
         Assert.Empty(l.caricaListini().Select("id=" + id));
         Assert.Equal(2, l.cancellaListino(id));
         Assert.Empty(l.caricaDettListino(id).Rows);
