@@ -97,4 +97,21 @@ public class B_ContabilitaTests
         s.elimina_scadenziario_documento_(7030);
         Assert.Empty(s.getScadenziarioDoc(-1, 7030).Rows);
     }
+
+    [Fact]
+    public void Prima_nota_riepilogo_iva_e_tabelle_di_scelta()
+    {
+        Causali();
+        BaseDati.Esegui("npuntocassa", "insert into tabella_conti(id,descrizione) values (7401,'CASSA PN')");
+        prima_nota pn = new prima_nota(BaseDati.ip);
+        pn.inserisci_documento("FT", "20250505", "Con iva", "1", "", "", "7401", "1", "CLIENTE", "C704", "0704", 61, 11, "", "AZPN3", "BB", "", null, "NEGOZIO1", "+", "20250505");
+        pn.inserisci_documento("FT", "20250506", "Senza iva", "2", "", "", "7401", "1", "CLIENTE", "C704", "0704", 50, 0, "", "AZPN3", "BB", "", null, "NEGOZIO1", "+", "20250506");
+        DataTable iva = pn.dammi_RiepilogoIva("AZPN3", "01/05/2025", "31/05/2025");
+        Assert.Single(iva.Rows);
+        Assert.Equal(11m, Convert.ToDecimal(iva.Rows[0]["iva_dare"]));
+        Assert.Equal("CASSA PN", iva.Rows[0]["conto"]);
+        Assert.Single(pn.dammi_conti().Select("id=7401"));
+        Assert.Single(pn.dammi_causali().Select("codice='FT'"));
+        Assert.Single(pn.dammi_anni().Select("anno=2025"));
+    }
 }
