@@ -114,4 +114,18 @@ public class B_BuoniGiftFidelityTests
         Assert.Equal("F3", lista.Rows[0]["fidelity"]);
         Assert.Equal("F3", BaseDati.Valore("negozio2", "select group_concat(fidelity) from liste_fidelity_promo where id_promo=4401"));
     }
-}
+
+
+    [Fact]
+    public void GiftCard_caricate_in_magazzino_con_documento_di_carico()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,carico,esistenza,dispo) values ('CG','Carico gift','C','C','+','+','+')");
+        foreach (string s in new[] { "npuntocassa", "negozio1" }) BaseDati.Esegui(s, "insert into articolo(codice,descrizione,prezzo,gift_card) values ('GC25','Gift 25',25,1);insert into magazzino(codice) values ('GC25')");
+        giftCard g = new giftCard(BaseDati.ip, fx.negozi, fx.negozi);
+        g.salva_carico_giftcard("1", "GC25", new List<string> { "93001", "93002" }, "3", "mario");
+        DataTable carte = g.get_giftCard("GC25");
+        Assert.Equal(2, carte.Rows.Count);
+        Assert.Equal("NEGOZIO1", carte.Rows[0]["nomecentro"]);
+        Assert.True(g.giftcard_vendibile("93002"));
+        Assert.Equal(2, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='GC25'")));
+    }}

@@ -98,6 +98,16 @@ public class B_ListiniTests
         string idt = BaseDati.Valore("npuntocassa", "select id from tabella_template_import where nome_template='TPL LISTINI'").ToString();
         Assert.Equal(2, l.dammi_campi_tipo_import_(idt).Rows.Count);
     }
+
+    [Fact]
+    public void Offerta_abbonamento_da_aggiornare_se_piu_recente()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into contributo_premio(id_sottopromo_web,data_promo_web) values (55055,'2053-05-05')");
+        listini_promo lp = new listini_promo(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.True(lp.listino_da_aggiornare("55055", "06/05/2053"));
+        Assert.False(lp.listino_da_aggiornare("55055", "05/05/2053"));
+        Assert.True(lp.listino_da_aggiornare("55056", "05/05/2053"));
+    }
 }
 
 [Collection("db")]

@@ -81,4 +81,17 @@ public class B_OrdiniTests
         Assert.Equal(2, o.cercaOrdini_new("", "20440101", "20441231", "", "", "", "Documento='DDT'").Rows.Count);
         Assert.Single(o.getDtTipiDoc().Select("codice='DDT'"));
     }
-}
+
+
+    [Fact]
+    public void Proposta_ordine_da_listino_con_giacenze_di_ogni_negozio()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into listino(id,nome) values (4801,'PROPOSTA');insert into dett_listino(idlist,codice_kit,prezzo_no_iva) values (4801,'PO1',8)");
+        foreach (string s in new[] { "negozio1", "negozio2" }) BaseDati.Esegui(s, "insert into articolo(codice,descrizione) values ('PO1','Cavo');insert into magazzino(codice,disponibilita,arrivo) values ('PO1'," + (s == "negozio1" ? 2 : 5) + ",1)");
+        BaseDati.Esegui("negozio2", "insert into ordine(id,concluso,annullato) values (4802,'NO','NO');insert into dettagli_ordine(idordine,codice,qta) values (4802,'PO1',3)");
+        DataRow r = new ordini_da_list(BaseDati.ip, fx.negozi, fx.negozi).creDtMag("4801").Rows[0];
+        Assert.Equal("Cavo", r["articolo"]);
+        Assert.Equal("7", r["totGiac"].ToString());
+        Assert.Equal("5", r["giacenza2"].ToString());
+        Assert.Equal("3", r["preordine2"].ToString());
+    }}
