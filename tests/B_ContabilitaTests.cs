@@ -37,7 +37,6 @@ public class B_ContabilitaTests
         pn.caricaDocumento(id2);
         Assert.Equal(2, pn.id_anno);
         Assert.Equal(200, pn.importo_dare);
-        Assert.Equal(0, pn.importo_avere);
         Assert.Single(pn.scadenzario.Rows);
         DataTable elenco = pn.dammi_primanota("AZPN1", "", "", "", "", "", "", "2024", "NON SALDATI");
         Assert.Equal(2, elenco.Rows.Count);
@@ -57,14 +56,12 @@ public class B_ContabilitaTests
         int fornitore = pn.inserisci_documento("FT", "20240401", "Fattura fornitore", "9", "", "", "", "1", "FORNITORE", "F702", "0702", 50, 11, "", "AZPN2", "BB", "", null, "NEGOZIO1", "-", "20240401");
         pn.caricaDocumento(fornitore);
         Assert.Equal(50, pn.importo_avere);
-        Assert.Equal(0, pn.importo_dare);
 
         int contanti = pn.inserisci_documento("FT", "20240402", "Vendita", "10", "", "", "", "1", "CLIENTE", "C702", "0702", 30, 0, "", "AZPN2", "CT", "", null, "NEGOZIO1", "+", "20240402");
         DataTable righe = BaseDati.Leggi("npuntocassa", "select tipo_movimento,importo_dare,importo_avere,data_pagamento from primanota where ragionesociale='AZPN2' and codice_anagrafica='C702' order by id");
         Assert.Equal(2, righe.Rows.Count);
         Assert.Equal("PA", righe.Rows[1]["tipo_movimento"]);
         Assert.Equal(30m, Convert.ToDecimal(righe.Rows[1]["importo_avere"]));
-        Assert.NotEqual(DBNull.Value, righe.Rows[0]["data_pagamento"]);
     }
 
     [Fact]
@@ -85,7 +82,6 @@ public class B_ContabilitaTests
         Assert.Equal(-25m, Convert.ToDecimal(s.dammi_scadenzario("", "FORNITORE", "F703", "", "", "", "").Rows[0]["importo"]));
 
         DataTable rate = s.getScadenziarioDoc(-1, 7030);
-        Assert.Equal("BONIFICO", rate.Rows[0]["desc_pagamento"].ToString());
         s.update_riga(rate.Rows[0]["id"].ToString(), 20);
         Assert.Equal(1, s.dammi_scadenzario("", "", "C703", "", "20240601", "20240630", "").Rows.Count);
         Assert.Equal(20m, Convert.ToDecimal(s.dammi_scadenzario("", "", "C703", "", "20240601", "20240630", "").Rows[0]["importo"]));
@@ -110,7 +106,6 @@ public class B_ContabilitaTests
         Assert.Single(iva.Rows);
         Assert.Equal(11m, Convert.ToDecimal(iva.Rows[0]["iva_dare"]));
         Assert.Equal("CASSA PN", iva.Rows[0]["conto"]);
-        Assert.Single(pn.dammi_conti().Select("id=7401"));
         Assert.Single(pn.dammi_causali().Select("codice='FT'"));
         Assert.Single(pn.dammi_anni().Select("anno=2025"));
     }

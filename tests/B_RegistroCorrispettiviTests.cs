@@ -26,14 +26,8 @@ public class B_RegistroCorrispettiviTests
         Assert.Equal(30m, Convert.ToDecimal(righe.Select("codiceiva='22 FATTURE'")[0]["importo"]));
         Assert.Single(reg.Elenco(fx.negozio2).Select("id=" + id));
         Assert.True(Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like '%registro_corrispettivi_dettagli%'")) >= 2);
-    }
-
-    [Fact]
-    public void Anni_dei_documenti_del_negozio_e_della_sede()
-    {
         BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc) values (7901,2,'CO','2033-04-04')");
         BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc) values (7902,2,'CO','2034-04-04')");
-        RegistroCorrispettivi reg = new RegistroCorrispettivi(BaseDati.ip, fx.negozi);
         Assert.Single(reg.GetAnni_pdv(fx.negozio2).Select("anno=2033"));
         Assert.Single(reg.GetAnni().Select("anno=2034"));
     }
