@@ -1,7 +1,14 @@
 #!/usr/bin/env bash
-# Builds the library and runs all its tests: starts the throw-away database (db/server.sh) first.
+# Builds the library and runs all its tests: starts the throw-away database (db/server.sh) and the
+# stand-ins of the outside servers (stubs/servizi: SOAP on 127.0.0.1:8081, SMTP on 127.0.0.1:2525,
+# keeping what they receive in /tmp/alralix-servizi) first.
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 bash db/server.sh
+dotnet build -v q -nologo -clp:ErrorsOnly stubs/servizi/Servizi.csproj
+rm -rf /tmp/alralix-servizi
+(cd stubs/servizi/bin/Debug/net48 && exec mono Servizi.exe 8081 2525 /tmp/alralix-servizi) &
+trap "kill $! 2>/dev/null" EXIT
+for i in $(seq 30); do (echo > /dev/tcp/127.0.0.1/8081) 2>/dev/null && break; sleep 1; done
 xvfb-run -a dotnet test tests/AlraLix.Tests.csproj "$@"

@@ -1,0 +1,1 @@
+<%@ WebService Class="Servizi.Service1, Servizi" %>

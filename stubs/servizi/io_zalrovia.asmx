@@ -1,0 +1,1 @@
+<%@ WebService Class="Servizi.IO_ZALROVIA, Servizi" %>
