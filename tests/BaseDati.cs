@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using MySql.Data.MySqlClient;
 using VodaPcConnection;
 using AlraLix;
@@ -19,6 +21,19 @@ public class BaseDati
 
     public BaseDati()
     {
+        // Under Mono the first SOAP proxy hands ConfigurationManager over to System.Web's configuration,
+        // which in the test host (it has no entry assembly) no longer reads this assembly's config:
+        // let that happen once here, then put the test configuration back.
+        FieldInfo sistema = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        object config = sistema.GetValue(null);
+        new AlraLix.syncro.IO_ZALROVIA();
+        sistema.SetValue(null, config);
+        // Mono's settings provider reads the entry assembly's config too: copy the web-service URLs of this
+        // config into the library's settings, as a program's own config would give them.
+        SettingsBase impostazioni = (SettingsBase)typeof(daticentri).Assembly.GetType("AlraLix.Properties.Settings").GetProperty("Default").GetValue(null);
+        foreach (SettingElement e in ((ClientSettingsSection)ConfigurationManager.GetSection("applicationSettings/AlraLix.Properties.Settings")).Settings)
+            impostazioni[e.Name] = e.Value.ValueXml.InnerText;
+
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         while (!Directory.Exists(Path.Combine(dir, "db"))) dir = Path.GetDirectoryName(dir);
         string[] file = Directory.GetFiles(Path.Combine(dir, "db"), "*.sql");
