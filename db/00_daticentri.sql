@@ -1,10 +1,10 @@
 -- Shops of the chain (central schema npuntocassa; each shop schema holds its own row).
 -- Every file of db/ is applied, in name order, to npuntocassa and to every shop schema.
 CREATE TABLE IF NOT EXISTS daticentri (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   NomeCentro varchar(100) DEFAULT '',
   numcodice int DEFAULT 0,
   codpas varchar(50) DEFAULT '',
+  pwd varchar(100) DEFAULT '',
   carScarKey varchar(50) DEFAULT '',
   Nomedb varchar(100) DEFAULT '',
   nomeDbCentrale varchar(100) DEFAULT 'npuntocassa',

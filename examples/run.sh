@@ -12,4 +12,4 @@ for s in npuntocassa negozio1; do
     values ('NEGOZIO1',1,'1','negozio1','127.0.0.1','127.0.0.1','AZIENDA','NEGOZIO 1 SRL')"
 done
 dotnet build -v q -nologo -clp:ErrorsOnly examples/Esempio/Esempio.csproj
-MONO_IOMAP=all mono examples/Esempio/bin/Debug/net48/Esempio.exe
+MONO_IOMAP=all LANG=it_IT.UTF-8 mono examples/Esempio/bin/Debug/net48/Esempio.exe
