@@ -302,7 +302,7 @@ CREATE TABLE IF NOT EXISTS codici_compatibili (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   codice varchar(50) DEFAULT '',
   codice_compatibile varchar(50) DEFAULT '',
-  systemaitalia int DEFAULT 0
+  tipo int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
 -- Price-list lines.
@@ -310,7 +310,8 @@ CREATE TABLE IF NOT EXISTS dett_listino (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   idlist int DEFAULT 0,
   Codice_kit varchar(50) DEFAULT '',
-  prezzo decimal(12,2) DEFAULT 0
+  prezzo_dealer_finale decimal(12,2) DEFAULT 0,
+  prezzo_dealer_no_iva decimal(12,2) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
 -- Gift cards loaded.
