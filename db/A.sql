@@ -163,13 +163,25 @@ CREATE TABLE IF NOT EXISTS tipo_movimenti (
   descrizione varchar(100) DEFAULT '',
   carico varchar(1) DEFAULT '=',
   scarico varchar(1) DEFAULT '=',
-  impegno varchar(1) DEFAULT '=',
+  impegno_cliente varchar(1) DEFAULT '=',
+  esistenza varchar(1) DEFAULT '=',
+  dispo varchar(1) DEFAULT '=',
   arrivo varchar(1) DEFAULT '=',
+  valarrivo varchar(1) DEFAULT '=',
+  valcarico varchar(1) DEFAULT '=',
+  valscarico varchar(1) DEFAULT '=',
+  valimpegno_cliente varchar(1) DEFAULT '=',
   schermata varchar(5) DEFAULT '',
   tipo varchar(5) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 
--- Order ↔ document links.
+-- Returns (RC) recorded against a sale.
+CREATE TABLE IF NOT EXISTS rc (
+  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  idcarscar int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+
+-- Order / document links.
 CREATE TABLE IF NOT EXISTS documenti_ordini (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   IDDocMaster int DEFAULT 0,

@@ -1,0 +1,151 @@
+using System;
+using System.Collections;
+using System.Data;
+using AlraLix;
+using MySql.Data.MySqlClient;
+using VodaPcConnection;
+using Xunit;
+
+/// <summary>Stock counters of a shop (class magazzino, and the stock reads of articolo).</summary>
+[Collection("db")]
+public class A_MagazzinoTests
+{
+    readonly BaseDati fx;
+    public A_MagazzinoTests(BaseDati fx) { this.fx = fx; }
+
+    static void Articolo(string schema, string codice, decimal costo)
+    {
+        BaseDati.Esegui(schema, "insert into articolo(codice,descrizione,costoultimo,prezzo) values ('" + codice + "','ART " + codice + "'," + costo.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",20);insert into magazzino(codice) values ('" + codice + "')");
+    }
+
+    static DataRow Movimento(string codice)
+    {
+        return BaseDati.Leggi("npuntocassa", "select * from tipo_movimenti where codice='" + codice + "'").Rows[0];
+    }
+
+    static void TipiMovimento()
+    {
+        if (Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from tipo_movimenti where codice='A_CA'")) > 0) return;
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "insert into tipo_movimenti(codice,carico,scarico,impegno_cliente,esistenza,dispo,arrivo,valarrivo,valcarico,valscarico,valimpegno_cliente,schermata,tipo) values " +
+                "('A_CA','+','=','=','+','+','=','=','+','=','=','C','C'),('A_SC','=','+','=','-','-','=','=','=','+','=','P','S')");
+    }
+
+    [Fact]
+    public void Movimento_applicato_e_ripristinato_sui_contatori()
+    {
+        TipiMovimento();
+        Articolo("negozio1", "A-MOV1", 4);
+        magazzino mag = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
+        ArrayList script = new ArrayList();
+        using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio1.ip, fx.negozio1.nomedb))
+        using (MySqlConnection cm = new Connessione().connect_master(BaseDati.ip))
+        {
+            MySqlTransaction ts = cs.BeginTransaction(), tm = cm.BeginTransaction();
+            mag.aggiorna_magazzino(Movimento("A_CA"), "A-MOV1", 5, 10, ts, tm, false, ref script);
+            mag.aggiorna_magazzino(Movimento("A_SC"), "A-MOV1", 2, 25, ts, tm, false, ref script);
+            ts.Commit(); tm.Commit();
+        }
+        DataTable m = BaseDati.Leggi("negozio1", "select * from magazzino where codice='A-MOV1'");
+        Assert.Equal(5, Convert.ToInt32(m.Rows[0]["totcaricati"]));
+        Assert.Equal(2, Convert.ToInt32(m.Rows[0]["totscaricati"]));
+        Assert.Equal(3, Convert.ToInt32(m.Rows[0]["disponibilita"]));
+        Assert.Equal(50m, Convert.ToDecimal(m.Rows[0]["valcarico"]));
+        Assert.Equal(50m, Convert.ToDecimal(m.Rows[0]["valscarico"]));
+        Assert.Equal(12m, Convert.ToDecimal(m.Rows[0]["valesistenza"]));
+        // every statement is handed back for the shop's remote server
+        Assert.Equal(4, script.Count);
+        Assert.Equal(fx.negozio1.ip_remoto, ((script_sql)script[0]).magazzino);
+
+        using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio1.ip, fx.negozio1.nomedb))
+        using (MySqlConnection cm = new Connessione().connect_master(BaseDati.ip))
+        {
+            MySqlTransaction ts = cs.BeginTransaction(), tm = cm.BeginTransaction();
+            mag.ripristina_magazzino(Movimento("A_SC"), "A-MOV1", 2, 25, ts, tm, ref script);
+            ts.Commit(); tm.Commit();
+        }
+        m = BaseDati.Leggi("negozio1", "select * from magazzino where codice='A-MOV1'");
+        Assert.Equal(0, Convert.ToInt32(m.Rows[0]["totscaricati"]));
+        Assert.Equal(5, Convert.ToInt32(m.Rows[0]["disponibilita"]));
+    }
+
+    [Fact]
+    public void Ricalcolo_contatori_di_un_articolo_dai_movimenti()
+    {
+        TipiMovimento();
+        Articolo("negozio1", "A-RIC1", 3);
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,magazzino,documento,numerodoc,datadoc,data_movimento,codice,qta,prezzo,sconto,costo) values " +
+            "(7001,1,'NEGOZIO1','A_CA','1','2026-01-10','2026-01-10 10:00:00','A-RIC1',4,0,0,3)," +
+            "(7002,1,'NEGOZIO1','A_SC','2','2026-01-11','2026-01-11 10:00:00','A-RIC1',1,20,0,0)");
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7001,1,'A_CA','1','2026-01-10','2026-01-10 10:00:00'),(7002,1,'A_SC','2','2026-01-11','2026-01-11 10:00:00')");
+
+        magazzino mag = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
+        mag.ricalcolo_magazzino_articolo("A-RIC1", fx.negozio1, null);
+
+        DataTable m = BaseDati.Leggi("negozio1", "select * from magazzino where codice='A-RIC1'");
+        Assert.Equal(4, Convert.ToInt32(m.Rows[0]["totcaricati"]));
+        Assert.Equal(1, Convert.ToInt32(m.Rows[0]["totscaricati"]));
+        Assert.Equal(3, Convert.ToInt32(m.Rows[0]["disponibilita"]));
+        Assert.Equal(12m, Convert.ToDecimal(m.Rows[0]["valcarico"]));
+        Assert.Equal(20m, Convert.ToDecimal(m.Rows[0]["valscarico"]));
+    }
+
+    [Fact]
+    public void Giacenza_di_un_articolo_nel_negozio_dall_ultimo_inventario()
+    {
+        foreach (string s in BaseDati.schemi) Articolo(s, "A-GIA1", 2);
+        BaseDati.Esegui("negozio2", "update magazzino set totcaricati=9,totscaricati=4,disponibilita=5,arrivo=2,scorta_min=1 where codice='A-GIA1';" +
+            "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7101,2,'INV','1','2026-02-01','2026-02-01 08:00:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (7101,2,'A-GIA1',6,2)");
+
+        articolo a = new articolo(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio2);
+        a.getArticolo("A-GIA1");
+
+        Assert.True(a.esiste);
+        Assert.Equal(new DateTime(2026, 2, 1, 8, 0, 0), a.data_ultimo_inventario_estesa);
+        Assert.Equal(6m, a.qta_inventario);
+        Assert.Equal(12m, a.valore_inventario);
+        Assert.Equal(5m, a.esistenza);
+        Assert.Equal(2m, a.in_ordine);
+        Assert.Equal(1m, a.scorta_min);
+    }
+
+    [Fact]
+    public void Elenco_giacenze_filtrato_per_disponibilita()
+    {
+        foreach (string s in new[] { "negozio1" })
+        {
+            BaseDati.Esegui(s, "insert into articolo(codice,descrizione,marca,costoultimo,visibile,target,artservizio,jit) values ('A-ELG1','VETRO','MARCA ELG',2,1,0,0,'NO'),('A-ELG2','VETRO 2','MARCA ELG',2,1,0,0,'NO')");
+            BaseDati.Esegui(s, "insert into magazzino(codice,disponibilita) values ('A-ELG1',3),('A-ELG2',0)");
+        }
+        magazzino mag = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
+        DataTable dt = mag.dammi_magazzino_articolo("negozio1", "", "MARCA ELG", "", "", "1", false, "");
+        Assert.Single(dt.Rows);
+        Assert.Equal("A-ELG1", dt.Rows[0]["codice"].ToString());
+        Assert.Equal(6m, Convert.ToDecimal(dt.Rows[0]["val_cu"]));
+    }
+
+    [Fact]
+    public void Contatori_scritti_a_mano_e_scorte()
+    {
+        Articolo("negozio2", "A-CNT1", 3);
+        articolo a = new articolo(BaseDati.ip, fx.negozi, fx.negozi);
+        a.aggiorna_contatori_magazzino("A-CNT1", 1, 10, 4, 6, 30, 12, 18, fx.negozio2, 0, 0, false);
+        DataTable m = BaseDati.Leggi("negozio2", "select * from magazzino where codice='A-CNT1'");
+        Assert.Equal(6, Convert.ToInt32(m.Rows[0]["disponibilita"]));
+        Assert.Equal(18m, Convert.ToDecimal(m.Rows[0]["valesistenza"]));
+
+        magazzino mag = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio2);
+        mag.modifica_art_magazzino("ORDINATI", "A-CNT1", 7, 0, 0);
+        Assert.Equal(7, Convert.ToInt32(BaseDati.Valore("negozio2", "select arrivo from magazzino where codice='A-CNT1'")));
+    }
+
+    [Fact]
+    public void Riga_di_magazzino_creata_ovunque()
+    {
+        magazzino mag = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
+        Assert.Equal(1, mag.inserNuovoArticoloMagazzino("A-MAG1"));
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from magazzino where codice='A-MAG1'")));
+    }
+}
