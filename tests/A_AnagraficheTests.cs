@@ -1,0 +1,186 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using AlraLix;
+using MySql.Data.MySqlClient;
+using VodaPcConnection;
+using Xunit;
+
+/// <summary>Classification master data, promotion product rows, extra line fields, transport data, IMEI lists.</summary>
+[Collection("db")]
+public class A_AnagraficheTests
+{
+    readonly BaseDati fx;
+    public A_AnagraficheTests(BaseDati fx) { this.fx = fx; }
+
+    cls_gruppo_sottogruppo_marche Classi() { return new cls_gruppo_sottogruppo_marche(BaseDati.ip, fx.negozi, fx.negozi); }
+
+    [Fact]
+    public void Gruppo_e_sottogruppo_creati_con_lo_stesso_id_nei_negozi()
+    {
+        cls_gruppo_sottogruppo_marche c = Classi();
+        int idg = c.insertGruppo("A TELEFONIA", true);
+        int ids = c.insertSottoGruppo("A SMARTPHONE", idg.ToString(), false);
+
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal("A TELEFONIA", BaseDati.Valore(s, "select famiglia from famiglia where id=" + idg));
+            Assert.Equal(idg, Convert.ToInt32(BaseDati.Valore(s, "select id_famiglia from categorie where id=" + ids)));
+        }
+        string id = "";
+        Assert.True(c.gruppoEsistente("A TELEFONIA", ref id));
+        Assert.Equal(idg.ToString(), id);
+        DataTable sg = c.sottoGruppi(idg.ToString());
+        Assert.Contains(sg.Rows.Cast(), r => r["Categoria"].ToString() == "A SMARTPHONE");
+    }
+
+    [Fact]
+    public void Gruppo_cancellato_svuota_la_classificazione_degli_articoli()
+    {
+        cls_gruppo_sottogruppo_marche c = Classi();
+        int idg = c.insertGruppo("A DA TOGLIERE", false);
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "insert into articolo(codice,famiglia,categoria,idgruppo,idsottogruppo) values ('A-CLS1','A DA TOGLIERE','X'," + idg + ",5)");
+        Assert.Equal(1, c.deleteGruppo(idg.ToString()));
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from famiglia where id=" + idg)));
+            Assert.Equal("", BaseDati.Valore(s, "select concat(famiglia,categoria,idgruppo,idsottogruppo) from articolo where codice='A-CLS1'").ToString().Replace("00", ""));
+        }
+    }
+
+    [Fact]
+    public void Marca_creata_rinominata_e_cancellata()
+    {
+        cls_gruppo_sottogruppo_marche c = Classi();
+        c.insertMarca("A MARCA");
+        Assert.True(c.marcaEsistente("A MARCA"));
+        Assert.Equal(1, c.updateMarca("A MARCA 2", "A MARCA"));
+        Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("negozio2", "select count(*) from marche where marca='A MARCA 2'")));
+        Assert.Equal(1, c.deleteMarca("A MARCA 2"));
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from marche where marca like 'A MARCA%'")));
+    }
+
+    [Fact]
+    public void Articoli_di_un_insieme_sostituiti_e_letti()
+    {
+        cls_gruppo_sottogruppo_marche c = Classi();
+        c.insertInsieme("A OFFERTE");
+        string id = BaseDati.Valore("npuntocassa", "select id from insiemi where titolo='A OFFERTE'").ToString();
+        BaseDati.Esegui("npuntocassa", "insert into articolo(codice,descrizione) values ('A-INS1','UNO'),('A-INS2','DUE')");
+        articolo a1 = new articolo(); a1.codice = "A-INS1";
+        articolo a2 = new articolo(); a2.codice = "A-INS2";
+        c.inserisciArticoliInsiemi(id, new List<articolo> { a1, a2 });
+        c.rimuoviArticoloInsiemi(new List<string> { id }, "A-INS1");
+
+        DataTable dt = c.getArticoliInsieme(id);
+        Assert.Single(dt.Rows);
+        Assert.Equal("A-INS2", dt.Rows[0]["codice"].ToString());
+        Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from insiemi_articoli where id_insieme=" + id)));
+    }
+
+    [Fact]
+    public void Aliquote_iva_visibili_per_la_combo()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into tabella_iva(codice,aliquota,visibile) values ('A22',22,'1'),('A04',4,'0')");
+        DataTable dt = new cls_combobox(BaseDati.ip).comboIva();
+        Assert.Single(dt.Select("codice like 'A%'"));
+    }
+
+    [Fact]
+    public void Prodotti_di_una_promozione_salvati_con_i_valori_dei_salvadanai()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into articolo(codice,descrizione) values ('A-PRM1','TARIFFA')");
+        articoli_contributi p = new articoli_contributi();
+        p.codice = "A-PRM1"; p.id_contributo = 801; p.id_premio = 901; p.principale = 1;
+        p.valori.Add(new valore_articoli_salvadanai { codice = "A-PRM1", id_salvadanaio = 3, id_contributo = 801, valore = "12.5" });
+        articoli_contributi ac = new articoli_contributi(BaseDati.ip, "", fx.negozi, fx.negozi);
+        ac.inserisciArticoli(new List<articoli_contributi> { p }, true, "901");
+
+        ac.id_contributo = 801;
+        DataTable dt = ac.getArticoliContributo();
+        Assert.Single(dt.Rows);
+        Assert.Equal("A-PRM1", dt.Rows[0]["codice"].ToString());
+        Assert.Equal("12.5", ac.getValoreSalvadanaio("3", "A-PRM1").Replace(",", "."));
+        foreach (string s in new[] { "negozio1", "negozio2" })
+            Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from articoli_premi_salvadanai where idcontributo=801")));
+    }
+
+    [Fact]
+    public void Codice_nudo_creato_ovunque()
+    {
+        new articoli_contributi(BaseDati.ip, "", fx.negozi, fx.negozi).inserisciCodice("A-NUDO1", "SOLO CODICE");
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from articolo a join magazzino m on a.codice=m.codice where a.codice='A-NUDO1'")));
+    }
+
+    [Fact]
+    public void Campi_aggiuntivi_di_riga_scritti_letti_e_cancellati()
+    {
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "insert into tabella_campi_articolo(codice,descrizione) values ('A_COL','COLORE')");
+        dettagli_campi d = new dettagli_campi { ip_server = BaseDati.ip, idDocumento = 6001, IDRIGA = 1, cod_articolo = "A-CMP1", cod_campo = "A_COL", valore_campo = "NERO", cod_magazzino = "1", id_centro = 0 };
+        ArrayList script = new ArrayList();
+        using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio1.ip, fx.negozio1.nomedb))
+        using (MySqlConnection cm = new Connessione().connect_master(BaseDati.ip))
+        {
+            MySqlTransaction ts = cs.BeginTransaction(), tm = cm.BeginTransaction();
+            d.inserisciCampiDettAggiunt(fx.negozi, tm, ts, ref script);
+            ts.Commit(); tm.Commit();
+        }
+        Assert.Single(script);
+        List<dettagli_campi> letti = new dettagli_campi { ip_server = BaseDati.ip, idDocumento = 6001, IDRIGA = 1, cod_articolo = "A-CMP1", cod_magazzino = "1", id_centro = 0 }.getDettCampiDoc(fx.negozi);
+        Assert.Single(letti);
+        Assert.Equal("NERO", letti[0].valore_campo);
+
+        using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio1.ip, fx.negozio1.nomedb))
+        using (MySqlConnection cm = new Connessione().connect_master(BaseDati.ip))
+        {
+            MySqlTransaction ts = cs.BeginTransaction(), tm = cm.BeginTransaction();
+            d.cancellaCampiDett(tm, ts);
+            ts.Commit(); tm.Commit();
+        }
+        Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from dettagli_carscar_campi where codiceordine=6001")));
+    }
+
+    [Fact]
+    public void Dati_di_trasporto_di_un_trasferimento()
+    {
+        campi_tr tr = new campi_tr { cod_magazzino = "1", numero = 44, codMagD = 2, colli = 3, porto = "FRANCO", trasporto = "MITTENTE", idCarscar = 6101, magazzino_dest = "NEGOZIO2", peso = "4,5" };
+        using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio1.ip, fx.negozio1.nomedb))
+        {
+            MySqlTransaction ts = cs.BeginTransaction();
+            tr.inserisciCampiTR(ts);
+            ts.Commit();
+        }
+        DataTable dt = BaseDati.Leggi("negozio1", "select * from tr where idCarscar=6101");
+        Assert.Equal(3, Convert.ToInt32(dt.Rows[0]["colli"]));
+        Assert.Equal("NEGOZIO2", dt.Rows[0]["nomeCentro"].ToString());
+    }
+
+    [Fact]
+    public void Elenco_imei_importato_aggiornato_ed_eliminato()
+    {
+        imei_galrotro g = new imei_galrotro(BaseDati.ip, fx.negozi);
+        DataTable imp = new DataTable();
+        imp.Columns.Add("codice"); imp.Columns.Add("modello"); imp.Columns.Add("imei"); imp.Columns.Add("data_vendita");
+        imp.Rows.Add("A-GAL", "MODELLO 1", "350000000000011", "");
+        imp.Rows.Add("A-GAL", "MODELLO 1", "350000000000029", "");
+        List<int> n = g.inserisci_imei(imp, "negozio1", "1", g.dammi_imei_by_pdv("negozio1", "1"));
+        Assert.Equal(new List<int> { 2, 0 }, n);
+
+        imp.Rows[0]["data_vendita"] = "15/03/2026";
+        n = g.inserisci_imei(imp, "negozio1", "1", g.dammi_imei_by_pdv("negozio1", "1"));
+        Assert.Equal(new List<int> { 0, 2 }, n);
+        DataTable presenti = g.dammi_imei_by_pdv("negozio1", "1");
+        Assert.Equal(new DateTime(2026, 3, 15), Convert.ToDateTime(presenti.Select("imei='350000000000011'")[0]["data_vendita"]));
+        Assert.Equal(2, presenti.Rows.Count);
+    }
+}
+
+static class A_Estensioni
+{
+    public static IEnumerable<DataRow> Cast(this DataRowCollection righe) { foreach (DataRow r in righe) yield return r; }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+/// <summary>Serial-number (IMEI) tracking of the shops (class imei).</summary>
+[Collection("db")]
+public class A_ImeiTests
+{
+    readonly BaseDati fx;
+    public A_ImeiTests(BaseDati fx) { this.fx = fx; }
+
+    imei Imei() { return new imei(fx.negozi, fx.negozi, BaseDati.ip); }
+
+    [Fact]
+    public void Imei_rivalutati_scritti_ovunque_e_letti()
+    {
+        DataTable dt = new DataTable();
+        foreach (string c in new[] { "codice", "imei", "importo", "costo_iniziale", "id", "idcentro" }) dt.Columns.Add(c);
+        dt.Rows.Add("A-RIV1", "351000000000017", "15,50", "200,00", "7201", "1");
+        Imei().inserisci_imei_rivalutati(dt);
+
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal(15.5m, Convert.ToDecimal(BaseDati.Valore(s, "select importo from imei_rivalutati where imei='351000000000017'")));
+        DataTable letti = Imei().dammi_imei_rivalutati();
+        Assert.Equal(200m, Convert.ToDecimal(letti.Select("imei='351000000000017'")[0]["costo_iniziale"]));
+    }
+
+    [Fact]
+    public void Stato_vendita_cash_inserito_e_aggiornato()
+    {
+        imei i = Imei();
+        Assert.True(i.insert_imei_cash("351000000000025", "PRENOTATO", "4", "MARIO"));
+        Assert.True(i.update_imei_cash("351000000000025", "VENDUTO", "5", "LUCA"));
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal("VENDUTO", BaseDati.Valore(s, "select stato from imei_vendita_cash where imei='351000000000025'"));
+        Assert.Equal("LUCA", BaseDati.Valore("npuntocassa", "select operatore from imei_vendita_cash where imei='351000000000025'"));
+    }
+
+    [Fact]
+    public void Imei_disponibili_e_cancellabili_di_un_negozio()
+    {
+        BaseDati.Esegui("negozio2", "insert into imei_caricati(codice,imei,stato) values ('A-IMD1','351000000000033',1),('A-IMD1','351000000000041',0)");
+        imei i = Imei();
+        DataTable dispo = i.dammi_imei_caricati_disponibili("2");
+        Assert.Single(dispo.Select("codice='A-IMD1'"));
+        Assert.True(i.posso_cancellare_imei("NEGOZIO2", "351000000000033", "A-IMD1"));
+        Assert.False(i.posso_cancellare_imei("NEGOZIO2", "351000000000041", "A-IMD1"));
+    }
+
+    [Fact]
+    public void Imei_sostituito_sul_documento_solo_se_il_nuovo_e_libero()
+    {
+        BaseDati.Esegui("negozio1", "insert into imei_caricati(codice,imei,stato) values ('A-SOS1','351000000000058',1),('A-SOS2','351000000000066',1);" +
+            "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,imei) values (7301,1,1,'A-SOS1',2,'351000000000058;351000000000074')");
+        imei i = Imei();
+        Assert.Equal("NUOVO IMEI GIA' PRESENTE IN MAGAZZINO E ASSOCIATO AL CODICE A-SOS2", i.sostituisci_imei("7301", "1", "1", "351000000000058", "351000000000066", fx.negozio1));
+
+        Assert.Equal("", i.sostituisci_imei("7301", "1", "1", "351000000000058", "351000000000082", fx.negozio1));
+        Assert.Equal("351000000000082;351000000000074", BaseDati.Valore("negozio1", "select imei from dettagli_carscar where codiceordine=7301"));
+        Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from imei_caricati where imei='351000000000082'")));
+    }
+}
