@@ -125,7 +125,6 @@ CREATE TABLE IF NOT EXISTS carscar (
 ) DEFAULT CHARSET=latin1;
 
 CREATE TABLE IF NOT EXISTS dettagli_carscar (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   idcentro int NOT NULL DEFAULT 0,
   CodiceOrdine int NOT NULL DEFAULT 0,
   id_riga int DEFAULT 0,
@@ -559,5 +558,6 @@ CREATE TABLE IF NOT EXISTS `sql` (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `sql` longtext,
   ip varchar(100) DEFAULT '',
-  eseguito varchar(2) DEFAULT 'NO'
+  eseguito varchar(2) DEFAULT 'NO',
+  data timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP
 ) DEFAULT CHARSET=latin1;

@@ -148,4 +148,53 @@ public class A_MagazzinoTests
         foreach (string s in BaseDati.schemi)
             Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from magazzino where codice='A-MAG1'")));
     }
+
+    [Fact]
+    public void Ultima_vendita_per_negozio_con_prezzo_scontato()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,magazzino,documento,codice,qta,prezzo,sconto) values " +
+            "(7401,1,'NEGOZIO1','CO','A-ULV1',1,30,0),(7402,1,'NEGOZIO1','CO','A-ULV1',3,20,6),(7403,2,'NEGOZIO2','CO','A-ULV1',1,25,5),(7404,2,'NEGOZIO2','RC','A-ULV1',1,25,0)");
+        DataTable dt = new articolo(BaseDati.ip, fx.negozi, fx.negozi).dammi_ultimevendite_articolo("A-ULV1");
+        Assert.Equal(2, dt.Rows.Count);
+        Assert.Equal(18m, Convert.ToDecimal(dt.Select("magazzino='NEGOZIO1'")[0]["prezzo_scontato"]));
+        Assert.Equal(20m, Convert.ToDecimal(dt.Select("magazzino='NEGOZIO2'")[0]["prezzo_scontato"]));
+    }
+
+    [Fact]
+    public void Ultimi_movimenti_di_vendita_e_di_acquisto_di_un_articolo()
+    {
+        TipiMovimento();
+        BaseDati.Esegui("negozio2", "insert into anagrafica(codice,tipo,ragionesociale,pi) values ('F1','FORNITORE','GROSSISTA SPA','01234567890'),('C1','CLIENTE','ROSSI SRL','09876543210');" +
+            "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento,pi) values (7501,2,'A_CA','10','2026-03-01','2026-03-01 09:00:00','01234567890'),(7502,2,'A_SC','11','2026-03-02','2026-03-02 09:00:00','09876543210');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo,prezzo,scontov_ordine) values (7501,2,'A-MVA1',5,8,0,1),(7502,2,'A-MVA1',1,0,30,2)");
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "update tipo_movimenti set schermata='S' where codice='A_SC'");
+        articolo a = new articolo(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio2);
+
+        DataTable vendite = a.dammi_movimenti_vendita_articolo(fx.negozio2, "A-MVA1", "");
+        Assert.Equal(28m, Convert.ToDecimal(vendite.Rows[0]["prezzo"]));
+        Assert.Equal("ROSSI SRL", vendite.Rows[0]["RagioneSociale"].ToString());
+
+        DataTable acquisti = a.dammi_movimenti_acquisti_articolo(fx.negozio2, "A-MVA1", "");
+        Assert.Equal(7m, Convert.ToDecimal(acquisti.Rows[0]["prezzo"]));
+        Assert.Equal("GROSSISTA SPA", acquisti.Rows[0]["RagioneSociale"].ToString());
+    }
+
+    [Fact]
+    public void Ricalcolo_costi_ultimi_dai_carichi_di_sede()
+    {
+        TipiMovimento();
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "insert into articolo(codice,costoultimo,target,jit) values ('A-RCU1',1,0,'NO'),('A-RCU2',4,0,'NO')");
+        BaseDati.Esegui("npuntocassa", "update articolo set costoultimo=6 where codice='A-RCU2'");
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7601,0,'A_CA','1','2026-01-05','2026-01-05 10:00:00'),(7602,0,'A_CA','2','2026-01-06','2026-01-06 10:00:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (7601,0,'A-RCU1',1,8),(7602,0,'A-RCU1',1,9)");
+
+        new articolo(BaseDati.ip, fx.negozi, fx.negozi).ricalcolo_costi_ultimi(fx.negozio1, false, "");
+
+        Assert.Equal(9m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select costoultimo from articolo where codice='A-RCU1'")));
+        Assert.Equal(9m, Convert.ToDecimal(BaseDati.Valore("npuntocassa", "select costoultimo from articolo where codice='A-RCU1'")));
+        // with no load in the shop the central cost is taken
+        Assert.Equal(6m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select costoultimo from articolo where codice='A-RCU2'")));
+    }
 }
