@@ -430,7 +430,8 @@ CREATE TABLE IF NOT EXISTS contributo_salvadanai (
 
 CREATE TABLE IF NOT EXISTS contributo_premio (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  titolo varchar(200) DEFAULT ''
+  titolo varchar(200) DEFAULT '',
+  valore decimal(12,2) DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
 -- Extra fields of document lines, and their definitions.

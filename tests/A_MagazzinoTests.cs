@@ -197,4 +197,21 @@ public class A_MagazzinoTests
         // with no load in the shop the central cost is taken
         Assert.Equal(6m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select costoultimo from articolo where codice='A-RCU2'")));
     }
+
+    [Fact]
+    public void Righe_dk_del_periodo_dei_negozi_scelti()
+    {
+        BaseDati.Esegui("negozio2", "insert into contributo_premio(id,titolo,valore) values (7701,'BONUS TARIFFA',15);" +
+            "insert into carscar(id,idcentro,documento,numerodoc,datadoc,Magazzino,operatore) values (7701,2,'CO','1','2026-04-10','NEGOZIO2','ANNA'),(7702,2,'CO','2','2026-05-10','NEGOZIO2','ANNA');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,costo_ultimo,id_sotto_premio,operatore) values (7701,2,1,'A-DK1',1,4,7701,'ANNA'),(7702,2,1,'A-DK1',1,4,7701,'ANNA')");
+        DataTable centri = new DataTable();
+        centri.Columns.Add("numcodice");
+        centri.Rows.Add("2");
+        DataTable dt = new dk(BaseDati.ip, fx.negozi).getDK("01/04/2026", "30/04/2026", centri);
+        Assert.Single(dt.Rows);
+        Assert.Equal("BONUS TARIFFA", dt.Rows[0]["premio"].ToString());
+        Assert.Equal(4.0, (double)dt.Rows[0]["dkavere"]);
+        Assert.Equal(15.0, (double)dt.Rows[0]["dkdare"]);
+        Assert.Equal("10/04/2026", dt.Rows[0]["datadoc"].ToString());
+    }
 }
