@@ -207,11 +207,33 @@ public class A_MagazzinoTests
         DataTable centri = new DataTable();
         centri.Columns.Add("numcodice");
         centri.Rows.Add("2");
-        DataTable dt = new dk(BaseDati.ip, fx.negozi).getDK("01/04/2026", "30/04/2026", centri);
+        DataTable dt = new dk(BaseDati.ip, fx.negozi).getDK("2026-04-01", "2026-04-30", centri);
         Assert.Single(dt.Rows);
         Assert.Equal("BONUS TARIFFA", dt.Rows[0]["premio"].ToString());
         Assert.Equal(4.0, (double)dt.Rows[0]["dkavere"]);
         Assert.Equal(15.0, (double)dt.Rows[0]["dkdare"]);
         Assert.Equal("10/04/2026", dt.Rows[0]["datadoc"].ToString());
+    }
+
+    [Fact]
+    public void Giacenza_riparte_da_un_azzeramento_piu_recente_dell_inventario()
+    {
+        Articolo("negozio1", "A-AZZ1", 2);
+        BaseDati.Esegui("negozio1", "update magazzino set disponibilita=4 where codice='A-AZZ1';" +
+            "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7801,1,'INV','1','2026-02-01','2026-02-01 08:00:00'),(7802,1,'AZZ','1','2026-02-05','2026-02-05 08:00:00'),(7803,1,'INV','2','2026-02-03','2026-02-03 08:00:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (7801,1,'A-AZZ1',6,2),(7802,1,'A-AZZ1',0,2),(7803,1,'A-AZZ1',7,2)");
+
+        articolo a = new articolo(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
+        a.NEW_dammi_datimagazzino_articolo("A-AZZ1", fx.negozio1);
+        Assert.Equal(new DateTime(2026, 2, 5, 8, 0, 0), a.data_ultimo_inventario_estesa);
+        Assert.Equal(0m, a.qta_inventario);
+        Assert.Equal(4m, a.esistenza);
+
+        BaseDati.Esegui("negozio1", "delete from carscar where id=7802 and idcentro=1");
+        a = new articolo(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
+        a.NEW_dammi_datimagazzino_articolo("A-AZZ1", fx.negozio1);
+        Assert.Equal(new DateTime(2026, 2, 3, 8, 0, 0), a.data_ultimo_inventario_estesa);
+        Assert.Equal(7m, a.qta_inventario);
+        Assert.Equal(14m, a.valore_inventario);
     }
 }
