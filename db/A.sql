@@ -1,10 +1,12 @@
 -- Area A: articles, stock counters, IMEI, classification, promotion product rows, extra line fields.
 -- Applied to npuntocassa and to every shop schema (shop queries also read npuntocassa.<table>).
 
+-- Shop rows as DB_Utility.dammi_dati_centri_ByIdC copies them.
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS pwd varchar(100) DEFAULT '';
+
 -- Article master (central copy, replicated to each shop).
 CREATE TABLE IF NOT EXISTS articolo (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  codice varchar(50) NOT NULL DEFAULT '',
+  codice varchar(50) NOT NULL DEFAULT '' PRIMARY KEY,
   codiceBarre varchar(50) DEFAULT '',
   codice_fatturazione varchar(50) DEFAULT '',
   descrizione varchar(255) DEFAULT '',
@@ -65,8 +67,7 @@ CREATE TABLE IF NOT EXISTS articolo (
   id_promo int DEFAULT 0,
   numerodoc varchar(20) DEFAULT '',
   documento varchar(10) DEFAULT '',
-  suffisso_numero_doc varchar(10) DEFAULT '',
-  KEY (codice)
+  suffisso_numero_doc varchar(10) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 
 -- Stock counters of one shop (one row per article code).
@@ -157,8 +158,7 @@ CREATE TABLE IF NOT EXISTS dettagli_carscar (
 
 -- Document types: carico / scarico sign ('+', '-', '=').
 CREATE TABLE IF NOT EXISTS tipo_movimenti (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  codice varchar(10) NOT NULL DEFAULT '',
+  codice varchar(10) NOT NULL DEFAULT '' PRIMARY KEY,
   descrizione varchar(100) DEFAULT '',
   carico varchar(1) DEFAULT '=',
   scarico varchar(1) DEFAULT '=',

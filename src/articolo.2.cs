@@ -86,7 +86,7 @@ namespace AlraLix
             // article's latest inventory timestamp. Joining them on the formatted timestamp keeps
             // only the rows of each article's most recent inventory, and more than one row when
             // several share that timestamp.
-            String query = "select a.* from (select codice,data_movimento as data_inventario,  \"\" + date_format(data_movimento, '%Y%m%d%H%i%s') as data_movimento,data_movimento as data_inventario, qta, costo_ultimo, imei, qta * costo_ultimo as valore from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
+            String query = "select a.* from (select codice,data_movimento as data_inventario,  \"\" + date_format(data_movimento, '%Y%m%d%H%i%s') as data_movimento, qta, costo_ultimo, imei, qta * costo_ultimo as valore from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
 " where Documento = 'INV' and ";
 
             // When codice is empty, no article filter is added and every article is returned. The

@@ -555,7 +555,7 @@ namespace AlraLix
 
             if (update)
             {
-                strq = "update articolo set categoria='" + titolo + "' where categoria='" + titolo_old + "'";
+                strq = "update articolo set categoria='" + titolo + "' where categoria='" + titolo_old + "' and famiglia='" + gruppo + "'";
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(strq);
             }
 
@@ -982,7 +982,7 @@ namespace AlraLix
             {
                 conn = new Connessione().connect_master(ip_server);
                 strq = "insert into articolo(codice,descrizione,etichetta_scontrino,iva,iva_acquisto,prezzo,idgruppo,famiglia,vendita,visibile,imei,scontrino,datacarico,data_creazione)";
-                strq += "values('" + codart.Replace("'", "") + "','" + descrizione.Replace("'", "") + "','" + descrizione.Replace("'", "") + "','" + iva_v + "','" + iva_a + "','" + prezzo.ToString() + "'";
+                strq += "values('" + codart.Replace("'", "") + "','" + descrizione.Replace("'", "") + "','" + descrizione.Replace("'", "") + "','" + iva_v + "','" + iva_a + "','" + prezzo.ToString().Replace(",", ".") + "'";
                 strq += ",'" + idgruppo + "','" + gruppo.Replace("'", "") + "','SI',1," + con_imei + ",'SI',now(),now());";
                 strq += "insert into magazzino(codice) values('" + codart.Replace("'", "") + "')";
 

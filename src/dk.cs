@@ -52,7 +52,7 @@ namespace AlraLix
 
                 // Dates are sent as yyyyMMdd, so 1 March 2024 to 31 March 2024 becomes datadoc
                 // between '20240301' and '20240331', both ends included.
-                string sql = "select id_riga,CodiceOrdine,Magazzino,datadoc,c.operatore,titolo,codice,imei,fatturads,dkavere,dkdare from (select id_riga,CodiceOrdine,titolo,codice,a.imei,costo_ultimo as dkavere,valore as dkdare,CodiceOrdine,operatore,a.fatturads from dettagli_carscar as a join contributo_premio as b on a.id_sotto_premio=b.id)as c join carscar as d on c.CodiceOrdine=d.id where (datadoc>='" + dtdal.ToString("yyyyMMdd") + "' and datadoc<='" + dtal.ToString("yyyyMMdd") + "')";
+                string sql = "select id_riga,CodiceOrdine,Magazzino,datadoc,c.operatore,titolo,codice,imei,fatturads,dkavere,dkdare from (select id_riga,CodiceOrdine,titolo,codice,a.imei,costo_ultimo as dkavere,valore as dkdare,operatore,a.fatturads from dettagli_carscar as a join contributo_premio as b on a.id_sotto_premio=b.id)as c join carscar as d on c.CodiceOrdine=d.id where (datadoc>='" + dtdal.ToString("yyyyMMdd") + "' and datadoc<='" + dtal.ToString("yyyyMMdd") + "')";
 
                 MySqlCommand cmd = new MySqlCommand(sql, conn);
                 MySqlDataReader reader = cmd.ExecuteReader();

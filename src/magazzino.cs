@@ -621,7 +621,7 @@ namespace AlraLix
 					int qta=Convert.ToInt32(carica["qta"]);
 					decimal valore=Convert.ToDecimal(carica["valore"]);
 					carico+=qta;
-					valore_carichi=valore_carichi+(valore*qta);
+					valore_carichi=valore_carichi+valore;
 
 				}
 				catch(Exception ex){}
@@ -635,7 +635,7 @@ namespace AlraLix
 					int qta=Convert.ToInt32(scarica["qta"]);
 					decimal valore=Convert.ToDecimal(scarica["valore"]);
 					scarico+=qta;
-					valore_scarichi=valore_scarichi+(valore*qta);
+					valore_scarichi=valore_scarichi+valore;
 				}
 				catch(Exception ex){}
 			}
@@ -647,7 +647,7 @@ namespace AlraLix
 					int qta=Convert.ToInt32(impegna["qta"]);
 					decimal valore=Convert.ToDecimal(impegna["valore"]);
 					impegno_cliente+=qta;
-					valore_impnegni=valore_impnegni+(valore*qta);
+					valore_impnegni=valore_impnegni+valore;
 				}
 				catch(Exception ex){}
 			}

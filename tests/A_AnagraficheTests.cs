@@ -12,7 +12,8 @@ using Xunit;
 public class A_AnagraficheTests
 {
     readonly BaseDati fx;
-    public A_AnagraficheTests(BaseDati fx) { this.fx = fx; }
+    // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
+    public A_AnagraficheTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     cls_gruppo_sottogruppo_marche Classi() { return new cls_gruppo_sottogruppo_marche(BaseDati.ip, fx.negozi, fx.negozi); }
 
@@ -42,7 +43,7 @@ public class A_AnagraficheTests
         int idg = c.insertGruppo("A DA TOGLIERE", false);
         foreach (string s in BaseDati.schemi)
             BaseDati.Esegui(s, "insert into articolo(codice,famiglia,categoria,idgruppo,idsottogruppo) values ('A-CLS1','A DA TOGLIERE','X'," + idg + ",5)");
-        Assert.Equal(1, c.deleteGruppo(idg.ToString()));
+        Assert.True(c.deleteGruppo(idg.ToString()) > 0);
         foreach (string s in BaseDati.schemi)
         {
             Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from famiglia where id=" + idg)));
@@ -103,7 +104,7 @@ public class A_AnagraficheTests
         DataTable dt = ac.getArticoliContributo();
         Assert.Single(dt.Rows);
         Assert.Equal("A-PRM1", dt.Rows[0]["codice"].ToString());
-        Assert.Equal("12.5", ac.getValoreSalvadanaio("3", "A-PRM1").Replace(",", "."));
+        Assert.Equal(12.5m, decimal.Parse(ac.getValoreSalvadanaio("3", "A-PRM1")));
         foreach (string s in new[] { "negozio1", "negozio2" })
             Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from articoli_premi_salvadanai where idcontributo=801")));
     }

@@ -10,7 +10,8 @@ using Xunit;
 public class A_ArticoloTests
 {
     readonly BaseDati fx;
-    public A_ArticoloTests(BaseDati fx) { this.fx = fx; }
+    // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
+    public A_ArticoloTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     articolo Articolo() { return new articolo(BaseDati.ip, fx.negozi, fx.negozi); }
 
@@ -102,7 +103,7 @@ public class A_ArticoloTests
         articolo a = Articolo();
         a.getArticolo("A-MOD1");
         a.descrizione = "NUOVA DESCRIZIONE"; a.prezzo_vendita = 14; a.costo_ultimo = 6;
-        Assert.True(a.modificaArticolo(true, true, fx.negozi));
+        Assert.True(a.modificaArticolo(true, true, null));
 
         foreach (string s in BaseDati.schemi)
         {

@@ -8,7 +8,8 @@ using Xunit;
 public class A_ImeiTests
 {
     readonly BaseDati fx;
-    public A_ImeiTests(BaseDati fx) { this.fx = fx; }
+    // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
+    public A_ImeiTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     imei Imei() { return new imei(fx.negozi, fx.negozi, BaseDati.ip); }
 

@@ -11,7 +11,8 @@ using Xunit;
 public class A_MagazzinoTests
 {
     readonly BaseDati fx;
-    public A_MagazzinoTests(BaseDati fx) { this.fx = fx; }
+    // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
+    public A_MagazzinoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static void Articolo(string schema, string codice, decimal costo)
     {
@@ -76,7 +77,7 @@ public class A_MagazzinoTests
         Articolo("negozio1", "A-RIC1", 3);
         BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,magazzino,documento,numerodoc,datadoc,data_movimento,codice,qta,prezzo,sconto,costo) values " +
             "(7001,1,'NEGOZIO1','A_CA','1','2026-01-10','2026-01-10 10:00:00','A-RIC1',4,0,0,3)," +
-            "(7002,1,'NEGOZIO1','A_SC','2','2026-01-11','2026-01-11 10:00:00','A-RIC1',1,20,0,0)");
+            "(7002,1,'NEGOZIO1','A_SC','2','2026-01-11','2026-01-11 10:00:00','A-RIC1',2,10,0,0)");
         BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7001,1,'A_CA','1','2026-01-10','2026-01-10 10:00:00'),(7002,1,'A_SC','2','2026-01-11','2026-01-11 10:00:00')");
 
         magazzino mag = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
@@ -84,8 +85,8 @@ public class A_MagazzinoTests
 
         DataTable m = BaseDati.Leggi("negozio1", "select * from magazzino where codice='A-RIC1'");
         Assert.Equal(4, Convert.ToInt32(m.Rows[0]["totcaricati"]));
-        Assert.Equal(1, Convert.ToInt32(m.Rows[0]["totscaricati"]));
-        Assert.Equal(3, Convert.ToInt32(m.Rows[0]["disponibilita"]));
+        Assert.Equal(2, Convert.ToInt32(m.Rows[0]["totscaricati"]));
+        Assert.Equal(2, Convert.ToInt32(m.Rows[0]["disponibilita"]));
         Assert.Equal(12m, Convert.ToDecimal(m.Rows[0]["valcarico"]));
         Assert.Equal(20m, Convert.ToDecimal(m.Rows[0]["valscarico"]));
     }
