@@ -98,9 +98,9 @@ public class A_AnagraficheTests
         p.codice = "A-PRM1"; p.id_contributo = 801; p.id_premio = 901; p.principale = 1;
         p.valori.Add(new valore_articoli_salvadanai { codice = "A-PRM1", id_salvadanaio = 3, id_contributo = 801, valore = "12.5" });
         articoli_contributi ac = new articoli_contributi(BaseDati.ip, "", fx.negozi, fx.negozi);
+        ac.id_contributo = 801;
         ac.inserisciArticoli(new List<articoli_contributi> { p }, true, "901");
 
-        ac.id_contributo = 801;
         DataTable dt = ac.getArticoliContributo();
         Assert.Single(dt.Rows);
         Assert.Equal("A-PRM1", dt.Rows[0]["codice"].ToString());
