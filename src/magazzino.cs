@@ -566,12 +566,12 @@ namespace AlraLix
 
 			if(dt_ultimo_inventario.Rows.Count>0)
 			{
-				datatransazione1=Convert.ToDateTime(dt_ultimo_inventario.Rows[0]["data_inventario"]);
+				datatransazione1=Convert.ToDateTime(dt_ultimo_inventario.Rows[0]["data_movimento"]);
 				ultimo_inventario=datatransazione1.ToString("yyyyMMddHHmmss");
 			}
 			if(dt_ultimo_azzeramento.Rows.Count>0)
 			{
-				datatransazione2=Convert.ToDateTime(dt_ultimo_azzeramento.Rows[0]["data_inventario"]);
+				datatransazione2=Convert.ToDateTime(dt_ultimo_azzeramento.Rows[0]["data_movimento"]);
 				ultimo_azzeramento=datatransazione2.ToString("yyyyMMddHHmmss");
 			}	
 			if(dt_ultimo_inventario.Rows.Count>0 &&  dt_ultimo_azzeramento.Rows.Count>0 && datatransazione2>datatransazione1   )

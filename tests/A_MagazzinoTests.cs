@@ -89,6 +89,18 @@ public class A_MagazzinoTests
         Assert.Equal(2, Convert.ToInt32(m.Rows[0]["disponibilita"]));
         Assert.Equal(12m, Convert.ToDecimal(m.Rows[0]["valcarico"]));
         Assert.Equal(20m, Convert.ToDecimal(m.Rows[0]["valscarico"]));
+
+        // an inventory becomes the new starting point: only later movements are added to it
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7003,1,'INV','1','2026-01-12','2026-01-12 10:00:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (7003,1,'A-RIC1',10,3)");
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,magazzino,documento,numerodoc,datadoc,data_movimento,codice,qta,prezzo,sconto,costo) values " +
+            "(7004,1,'NEGOZIO1','A_CA','3','2026-01-13','2026-01-13 10:00:00','A-RIC1',1,0,0,3)");
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7004,1,'A_CA','3','2026-01-13','2026-01-13 10:00:00')");
+        mag.ricalcolo_magazzino_articolo("A-RIC1", fx.negozio1, null);
+        m = BaseDati.Leggi("negozio1", "select * from magazzino where codice='A-RIC1'");
+        Assert.Equal(1, Convert.ToInt32(m.Rows[0]["totcaricati"]));
+        Assert.Equal(0, Convert.ToInt32(m.Rows[0]["totscaricati"]));
+        Assert.Equal(11, Convert.ToInt32(m.Rows[0]["disponibilita"]));
     }
 
     [Fact]
