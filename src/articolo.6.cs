@@ -383,8 +383,8 @@ namespace AlraLix
             {
                 MySqlConnection oConn = new Connessione().connect_shop(obj_magazzino.ip, obj_magazzino.nomedb); //OpenCon
                 string strsql = "select m.totcaricati,m.totscaricati,m.disponibilita as esistenza,m.arrivo,a.costoultimo as costo_ultimo,a.prezzo as prvendita,a.datacarico,a.numerodoc as numerodoccarico,a.documento,a.suffisso_numero_doc from ";
-                strsql += "(select codice, codice,max(data_movimento) as data_movimento ,numerodoc,documento,datacarico,costoultimo,prezzo,suffisso_numero_doc from ";
-                strsql = strsql + "(select * from (select codice,costoultimo,prezzo,datacarico from articolo where codice='" + codice.Replace("'", "''") + "') as a LEFT JOIN ";
+                strsql += "(select codice,max(data_movimento) as data_movimento ,numerodoc,documento,datacarico,costoultimo,prezzo,suffisso_numero_doc from ";
+                strsql = strsql + "(select a.*,dt.codiceordine,dt.idcentro from (select codice,costoultimo,prezzo,datacarico from articolo where codice='" + codice.Replace("'", "''") + "') as a LEFT JOIN ";
                 strsql += "(select codiceordine, idcentro, codice from dettagli_carscar) as dt  on dt.codice=a.codice) as dett JOIN ";
                 strsql += "(select id,idcentro,documento,numerodoc,data_movimento,suffisso_numero_doc from carscar JOIN (select  codice from tipo_movimenti where CARICO='+') as tipodoc on Documento=tipodoc.codice) as c ";
                 strsql = strsql + "on (dett.CodiceOrdine,dett.idcentro) = (c.id, c.idcentro) GROUP BY  codice) as a join magazzino as m on a.codice=m.codice where a.codice='" + codice.Replace("'", "''") + "'";

@@ -249,4 +249,33 @@ public class A_MagazzinoTests
         Assert.Equal(7m, a.qta_inventario);
         Assert.Equal(14m, a.valore_inventario);
     }
+
+    [Fact]
+    public void Dati_di_magazzino_con_l_ultimo_documento_di_carico()
+    {
+        TipiMovimento();
+        Articolo("negozio2", "A-DMG1", 6);
+        BaseDati.Esegui("negozio2", "update magazzino set totcaricati=5,totscaricati=1,disponibilita=4,arrivo=2 where codice='A-DMG1';" +
+            "insert into carscar(id,idcentro,documento,numerodoc,suffisso_numero_doc,datadoc,data_movimento) values (7901,2,'A_CA','55','B','2026-03-05','2026-03-05 10:00:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (7901,2,'A-DMG1',5,6)");
+        DataTable dt = new articolo(BaseDati.ip, fx.negozi, fx.negozi).dammi_dati_magazzino(fx.negozio2, "A-DMG1");
+        Assert.Single(dt.Rows);
+        Assert.Equal(4, Convert.ToInt32(dt.Rows[0]["esistenza"]));
+        Assert.Equal(2, Convert.ToInt32(dt.Rows[0]["arrivo"]));
+        Assert.Equal("55", dt.Rows[0]["numerodoccarico"].ToString());
+        Assert.Equal("A_CA", dt.Rows[0]["documento"].ToString());
+    }
+
+    [Fact]
+    public void Scorte_minime_e_massime_portate_nel_negozio()
+    {
+        foreach (string s in BaseDati.schemi) Articolo(s, "A-SCO1", 1);
+        articolo a = new articolo(BaseDati.ip, fx.negozi, fx.negozi);
+        a.codice = "A-SCO1"; a.scorta_min = 3; a.scorta_max = 8;
+        Assert.True(a.updateScorteMinMaxArticolo("2") > 0);
+        DataTable m = BaseDati.Leggi("negozio2", "select scorta_min,scorta_max from magazzino where codice='A-SCO1'");
+        Assert.Equal(3, Convert.ToInt32(m.Rows[0]["scorta_min"]));
+        Assert.Equal(8, Convert.ToInt32(m.Rows[0]["scorta_max"]));
+        Assert.Equal(0, Convert.ToInt32(BaseDati.Valore("negozio1", "select scorta_max from magazzino where codice='A-SCO1'")));
+    }
 }
