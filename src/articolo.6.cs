@@ -529,7 +529,7 @@ namespace AlraLix
                 this.descrizioneWeb = this.descrizioneWeb.Replace("'", "''");
 
                 conn = new Connessione().connect_master(ip_server);
-                strsql = " insert into articolo_web(codice,esporta_web,visibile_web,foto_principale,prezzo_web,descrizione_web) values ('" + escapeSqlMySql(this.codice) + "','" + this.esportaWeb.ToString() + "','" + this.visibileWeb.ToString() + "', '" + this.imgPrincipale.Replace("'", "") + "','" + this.prezzoWeb.ToString() + "', '" + this.descrizioneWeb.Replace("'", "") + "')";
+                strsql = " insert into articolo_web(codice,esporta_web,visibile_web,foto_principale,prezzo_web,descrizione_web) values ('" + escapeSqlMySql(this.codice) + "','" + this.esportaWeb.ToString() + "','" + this.visibileWeb.ToString() + "', '" + this.imgPrincipale.Replace("'", "") + "','" + this.prezzoWeb.ToString().Replace(",", ".") + "', '" + this.descrizioneWeb.Replace("'", "") + "')";
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                 righe = myCmd.ExecuteNonQuery();
 

@@ -33,7 +33,7 @@ public class A_AnagraficheTests
         Assert.True(c.gruppoEsistente("A TELEFONIA", ref id));
         Assert.Equal(idg.ToString(), id);
         DataTable sg = c.sottoGruppi(idg.ToString());
-        Assert.Contains(sg.Rows.Cast(), r => r["Categoria"].ToString() == "A SMARTPHONE");
+        Assert.Single(sg.Select("Categoria='A SMARTPHONE'"));
     }
 
     [Fact]
@@ -179,9 +179,50 @@ public class A_AnagraficheTests
         Assert.Equal(new DateTime(2026, 3, 15), Convert.ToDateTime(presenti.Select("imei='350000000000011'")[0]["data_vendita"]));
         Assert.Equal(2, presenti.Rows.Count);
     }
-}
 
-static class A_Estensioni
-{
-    public static IEnumerable<DataRow> Cast(this DataRowCollection righe) { foreach (DataRow r in righe) yield return r; }
+    [Fact]
+    public void Categoria_web_di_un_gruppo_creata_e_aggiornata_solo_in_centrale()
+    {
+        cls_gruppo_sottogruppo_marche c = Classi();
+        Assert.True(c.insertGruppoWeb("A WEB TEL", "5501", "77"));
+        Assert.True(c.updateGruppoWeb("A WEB TELEFONI", "5501", "78"));
+        DataTable dt = c.dammi_gruppo_web("5501");
+        Assert.Equal("A WEB TELEFONI", dt.Rows[0]["nome"].ToString());
+        Assert.Equal(78, Convert.ToInt32(dt.Rows[0]["idweb"]));
+        Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from famiglia_web where idfamiglia=5501")));
+    }
+
+    [Fact]
+    public void Marca_usata_in_un_movimento()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into articolo(codice,marca) values ('A-MMV1','A MARCA MOSSA'),('A-MMV2','A MARCA FERMA');insert into dettagli_carscar(codiceordine,idcentro,codice,qta) values (5601,0,'A-MMV1',1)");
+        cls_gruppo_sottogruppo_marche c = Classi();
+        Assert.True(c.marca_movimentoCarscar_esistente("A MARCA MOSSA"));
+        Assert.False(c.marca_movimentoCarscar_esistente("A MARCA FERMA"));
+    }
+
+    [Fact]
+    public void Imei_importato_eliminato_con_registro()
+    {
+        BaseDati.Esegui("negozio2", "insert into imei_galrotro_aggiunti(codice,imei,id_centro) values ('A-GAL2','350000000000037',2)");
+        imei_galrotro g = new imei_galrotro(BaseDati.ip, fx.negozi);
+        Assert.True(g.elimina_imei("negozio2", "2", "350000000000037", "MARIO", "4"));
+        Assert.Empty(g.dammi_imei_by_pdv("negozio2", "2").Rows);
+        Assert.Equal("MARIO", BaseDati.Valore("negozio2", "select operatore_eliminazione from imei_galrotro_eliminati where imei='350000000000037'"));
+    }
+
+    [Fact]
+    public void Griglia_esportata_in_csv_con_le_sole_colonne_visibili()
+    {
+        TenTec.Windows.iGridLib.iGrid g = new TenTec.Windows.iGridLib.iGrid();
+        g.Cols.Add("ID"); g.Cols.Add("CODICE"); g.Cols.Add("NASCOSTA").Visible = false; g.Cols.Add("QTA");
+        TenTec.Windows.iGridLib.iGRow r = g.Rows.Add();
+        r.Cells[0].Value = 1; r.Cells[1].Value = "A-CSV1"; r.Cells[2].Value = "X"; r.Cells[3].Value = 5;
+        string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "A_export.csv");
+        Assert.True(new export().salva_in_csv(g, file, 1));
+        string[] righe = System.IO.File.ReadAllLines(file);
+        Assert.Equal("CODICE;QTA;", righe[0]);
+        Assert.Equal("A-CSV1;5;", righe[1]);
+        Assert.Equal("TOTALE;", righe[2]);
+    }
 }

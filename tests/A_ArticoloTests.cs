@@ -235,6 +235,12 @@ public class A_ArticoloTests
         Assert.True(a.vendita_articolo_esistente());
         a.codice = "A-VEN2";
         Assert.False(a.vendita_articolo_esistente());
+
+        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,codice) values ('A-VEN3','GC1')");
+        a.codice = "A-VEN3";
+        Assert.True(a.movimentazione_giftCard_esistente());
+        a.codice = "A-VEN1";
+        Assert.False(a.movimentazione_giftCard_esistente());
     }
 
     [Fact]
@@ -261,5 +267,39 @@ public class A_ArticoloTests
         DataTable dt = a.getElencoArticoli("902");
         Assert.Single(dt.Rows);
         Assert.Equal("A-ELE2", dt.Rows[0]["codice"].ToString());
+    }
+
+    [Fact]
+    public void Articoli_di_un_negozio_scaricati_per_codice_negozio()
+    {
+        BaseDati.Esegui("negozio2", "insert into articolo(codice,descrizione) values ('A-PV1','SOLO NEGOZIO 2')");
+        DataTable dt = Articolo().getArticoliPV("2", "");
+        Assert.Single(dt.Select("codice='A-PV1'"));
+        Assert.Empty(Articolo().getArticoliPV("1", "").Select("codice='A-PV1'"));
+    }
+
+    [Fact]
+    public void Dati_web_e_foto_aggiuntive_di_un_articolo()
+    {
+        articolo a = Articolo();
+        a.codice = "A-WEB1"; a.esportaWeb = 1; a.visibileWeb = 1; a.prezzoWeb = 12.5; a.descrizioneWeb = "SCHEDA";
+        Assert.Equal(1, a.insertNuovoArticoloWeb());
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal(12.5m, Convert.ToDecimal(BaseDati.Valore(s, "select prezzo_web from articolo_web where codice='A-WEB1'")));
+
+        a.insertAltreFotoNuovoArticolo("fronte.jpg");
+        a.insertAltreFotoNuovoArticolo("retro.jpg");
+        Assert.Equal(2, a.getElencoImmaginiArticolo().Rows.Count);
+        a.eliminaAltreFotoArticolo();
+        Assert.Empty(a.getElencoImmaginiArticolo().Rows);
+    }
+
+    [Fact]
+    public void Formula_di_un_salvadanaio_controllata()
+    {
+        articolo a = Articolo();
+        Assert.True(a.espressione_corretta("(C+P)*0,5-S"));
+        Assert.False(a.espressione_corretta("C*/2"));
+        Assert.False(a.espressione_corretta("C/0"));
     }
 }

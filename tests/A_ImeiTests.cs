@@ -61,4 +61,22 @@ public class A_ImeiTests
         Assert.Equal("351000000000082;351000000000074", BaseDati.Valore("negozio1", "select imei from dettagli_carscar where codiceordine=7301"));
         Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from imei_caricati where imei='351000000000082'")));
     }
+
+    [Fact]
+    public void Imei_scaricati_da_un_documento_di_sede()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,docstampato) values (5701,0,'DDT','NO')");
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,docstampato) values (5701,0,'DDT','NO');" +
+            "insert into imei_caricati(codice,imei,stato) values ('A-SCA1','351000000000090',1),('A-SCA1','351000000000108',1);" +
+            "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta) values (5701,0,1,'A-SCA1',2)");
+        DataTable sel = new DataTable();
+        sel.Columns.Add("id_riga", typeof(int)); sel.Columns.Add("imei");
+        sel.Rows.Add(1, "351000000000090"); sel.Rows.Add(1, "351000000000108");
+        DataTable salvati = new DataTable();
+        Assert.True(Imei().scarica_imei_da_gest(sel, "1", "5701", salvati));
+
+        Assert.Equal("351000000000090;351000000000108;", salvati.Rows[0]["imei"].ToString());
+        Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from imei_caricati where codice='A-SCA1' and stato=1")));
+        Assert.Equal("SI", BaseDati.Valore("npuntocassa", "select docstampato from carscar where id=5701 and idcentro=0"));
+    }
 }
