@@ -64,10 +64,7 @@ CREATE TABLE IF NOT EXISTS articolo (
   scarico_negativo varchar(2) DEFAULT 'NO',
   scortamin int DEFAULT 0,
   scortamax int DEFAULT 0,
-  id_promo int DEFAULT 0,
-  numerodoc varchar(20) DEFAULT '',
-  documento varchar(10) DEFAULT '',
-  suffisso_numero_doc varchar(10) DEFAULT ''
+  id_promo int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
 -- Stock counters of one shop (one row per article code).
@@ -122,6 +119,8 @@ CREATE TABLE IF NOT EXISTS carscar (
   sconto decimal(12,2) DEFAULT 0,
   scontop decimal(12,2) DEFAULT 0,
   scontov decimal(12,2) DEFAULT 0,
+  idCarscar_doc int DEFAULT NULL,
+  idcentroCarscar_doc int DEFAULT NULL,
   PRIMARY KEY (id, idcentro)
 ) DEFAULT CHARSET=latin1;
 
@@ -342,6 +341,8 @@ CREATE TABLE IF NOT EXISTS vendite_elaborazione_dettagli (
   datadoc date DEFAULT NULL,
   data_movimento datetime DEFAULT NULL,
   codice varchar(50) DEFAULT '',
+  descrizione varchar(255) DEFAULT '',
+  tr int DEFAULT 0,
   imei text,
   qta int DEFAULT 0,
   prezzo decimal(12,2) DEFAULT 0,
@@ -541,6 +542,7 @@ CREATE TABLE IF NOT EXISTS tmp_table (
   v3 varchar(255) DEFAULT '',
   v4 varchar(255) DEFAULT '',
   v5 varchar(255) DEFAULT '',
+  v6 varchar(255) DEFAULT '',
   d1 int DEFAULT 0,
   d2 decimal(12,2) DEFAULT 0,
   d3 int DEFAULT 0,

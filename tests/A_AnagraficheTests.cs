@@ -225,4 +225,19 @@ public class A_AnagraficheTests
         Assert.Equal("A-CSV1;5;", righe[1]);
         Assert.Equal("TOTALE;", righe[2]);
     }
+
+    [Fact]
+    public void Promozione_legge_l_articolo_dal_negozio_dell_azienda_e_toglie_i_prodotti_target()
+    {
+        BaseDati.Esegui("negozio1", "insert into articolo(codice,descrizione,prezzo) values ('A-TGT1','DAL NEGOZIO 1',9)");
+        articoli_contributi ac = new articoli_contributi(BaseDati.ip, "AZIENDA", fx.negozi, fx.negozi);
+        DataTable art = ac.getArticolo("A-TGT1");
+        Assert.Equal("DAL NEGOZIO 1", art.Rows[0]["descrizione"].ToString());
+
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "insert into articoli_premi(id_contributo,codice,id_premio_target,id_contributo_target) values (802,'A-TGT1','61','62');insert into articoli_premi_salvadanai(idcontributo,codice,valore) values (62,'A-TGT1',3)");
+        ac.elimina_articoloTarget_dallaPromo("61", "62");
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from articoli_premi where id_contributo_target='62'")) + Convert.ToInt64(BaseDati.Valore(s, "select count(*) from articoli_premi_salvadanai where idcontributo=62")));
+    }
 }

@@ -278,4 +278,29 @@ public class A_MagazzinoTests
         Assert.Equal(8, Convert.ToInt32(m.Rows[0]["scorta_max"]));
         Assert.Equal(0, Convert.ToInt32(BaseDati.Valore("negozio1", "select scorta_max from magazzino where codice='A-SCO1'")));
     }
+
+    [Fact]
+    public void Giacenza_alla_data_dall_inventario_e_dai_movimenti()
+    {
+        TipiMovimento();
+        Articolo("negozio1", "A-INA1", 2);
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (8001,1,'INV','1','2026-01-02','2026-01-02 10:00:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (8001,1,'A-INA1',5,2)");
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,magazzino,documento,numerodoc,datadoc,data_movimento,codice,qta,prezzo,sconto,costo) values " +
+            "(8002,1,'NEGOZIO1','A_CA','1','2026-01-10','2026-01-10 10:00:00','A-INA1',3,0,0,4)," +
+            "(8003,1,'NEGOZIO1','A_SC','2','2026-01-15','2026-01-15 10:00:00','A-INA1',1,20,0,0)," +
+            "(8004,1,'NEGOZIO1','A_CA','3','2026-02-05','2026-02-05 10:00:00','A-INA1',7,0,0,4)");
+        DataTable articoli = new DataTable();
+        articoli.Columns.Add("codice"); articoli.Columns.Add("descrizione");
+        articoli.Rows.Add("A-INA1", "ART A-INA1");
+        int percentuale = 0;
+        System.Windows.Forms.Label avanzamento = new System.Windows.Forms.Label();
+
+        DataTable dt = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1).crea_inventario_al(fx.negozio1, "31/01/2026", "A_OP1", articoli, ref percentuale, ref avanzamento);
+
+        Assert.Single(dt.Rows);
+        Assert.Equal(7, Convert.ToInt32(dt.Rows[0]["dispo"]));
+        Assert.Equal(4m, Convert.ToDecimal(dt.Rows[0]["costo_ultimo"]));
+        Assert.Equal(100, percentuale);
+    }
 }
