@@ -265,7 +265,7 @@ namespace AlraLix
                                     // line discount spread over qta.
                                     elenco += " IF( documento ='RC' AND qta<0 and c.idcentro<>0, qta, convert(concat(c.scarico,qta),signed integer )) AS qta ,";
                                     elenco += " round(((concat(c.scarico,qta))*(prezzo-(d.sconto/qta))),2) as valore,round((prezzo-(d.sconto/qta)),2) as prezzo, c.note,c.causale from";
-                                    elenco += " (select c.id,c.idcentro,c.annullato,c.datadoc,c.data_movimento,c.docstampato,c.documento,c.numerodoc,c.note,c.causale,t.scarico,t.scarico from carscar as c join tipo_movimenti as t on c.documento=t.codice where t.scarico<>'='";
+                                    elenco += " (select c.id,c.idcentro,c.annullato,c.datadoc,c.data_movimento,c.docstampato,c.documento,c.numerodoc,c.note,c.causale,t.scarico from carscar as c join tipo_movimenti as t on c.documento=t.codice where t.scarico<>'='";
                                     if (!data_inventario.Equals(""))
                                         elenco += " and data_movimento>=@data_inventario";
                                     if (!data_al.Equals(""))

@@ -303,4 +303,29 @@ public class A_MagazzinoTests
         Assert.Equal(4m, Convert.ToDecimal(dt.Rows[0]["costo_ultimo"]));
         Assert.Equal(100, percentuale);
     }
+
+    [Fact]
+    public void Movimenti_di_carico_e_di_scarico_di_un_articolo_nel_negozio()
+    {
+        TipiMovimento();
+        BaseDati.Esegui("negozio2", "insert into anagrafica(codice,tipo,ragionesociale,pi) values ('F2','FORNITORE','DISTRIBUTORE SRL','01111111111');" +
+            "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento,pi,annullato) values (8201,2,'A_CA','5','2026-07-01','2026-07-01 09:00:00','01111111111','NO'),(8202,2,'CO','6','2026-07-02','2026-07-02 09:00:00','','NO');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo,prezzo,sconto,scontov_ordine) values (8201,2,'A-MOV2',4,5,0,0,1),(8202,2,'A-MOV2',1,0,30,3,0)");
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "insert ignore into tipo_movimenti(codice,carico,scarico) values ('CO','=','+')");
+        articolo a = new articolo(BaseDati.ip, fx.negozi, fx.negozi);
+        using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio2.ip, fx.negozio2.nomedb))
+        {
+            DataTable car = a.dammi_elenco_movimenti_art_("A-MOV2", "CARICATI", null, "", cs, "");
+            Assert.Single(car.Rows);
+            Assert.Equal("+4", car.Rows[0]["qta"].ToString());
+            Assert.Equal(16m, Convert.ToDecimal(car.Rows[0]["valore"]));
+            Assert.Equal("DISTRIBUTORE SRL", car.Rows[0]["Fornitore"].ToString());
+
+            DataTable sca = a.dammi_elenco_movimenti_art_("A-MOV2", "SCARICATI", null, "", cs, "");
+            Assert.Single(sca.Rows);
+            Assert.Equal(1, Convert.ToInt32(sca.Rows[0]["qta"]));
+            Assert.Equal(27m, Convert.ToDecimal(sca.Rows[0]["prezzo"]));
+        }
+    }
 }
