@@ -177,8 +177,7 @@ namespace AlraLix
             sql += " ,ic.* ";
             //FINE IMEI CASH
             sql += " from ( ";
-            // This half reads staged rows of operator 0, not the operator passed in.
-            sql += " select t.v1 as codice, t.v2 as descrizione, m.Disponibilita from npuntocassa.tmp_table as t join magazzino as m on t.v1 = m.codice where t.operatore = 0) as m join (SELECT * FROM articolo WHERE imei = 0) as a on m.codice = a.codice ";
+            sql += " select t.v1 as codice, t.v2 as descrizione, m.Disponibilita from npuntocassa.tmp_table as t join magazzino as m on t.v1 = m.codice where t.operatore = @idoperatore) as m join (SELECT * FROM articolo WHERE imei = 0) as a on m.codice = a.codice ";
 
             //INSERISCI IMEI CASH
             sql += " left join imei_vendita_cash as ic on a.imei=ic.imei ";

@@ -79,4 +79,21 @@ public class A_ImeiTests
         Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from imei_caricati where codice='A-SCA1' and stato=1")));
         Assert.Equal("SI", BaseDati.Valore("npuntocassa", "select docstampato from carscar where id=5701 and idcentro=0"));
     }
+
+    [Fact]
+    public void Imei_e_articoli_senza_imei_scelti_da_un_operatore()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into tmp_table(operatore,v1,v2) values ('7','A-TMP1','TELEFONO'),('7','A-TMP2','COVER'),('0','A-TMP3','ALTRO OPERATORE')");
+        BaseDati.Esegui("negozio1", "insert into articolo(codice,imei,prezzo) values ('A-TMP1',1,300),('A-TMP2',0,10),('A-TMP3',0,5);" +
+            "insert into magazzino(codice,disponibilita) values ('A-TMP1',1),('A-TMP2',4),('A-TMP3',2);" +
+            "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (8301,1,'BF','9','2026-08-01','2026-08-01 09:00:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo,scontov_ordine) values (8301,1,'A-TMP1',1,250,10);" +
+            "insert into imei_caricati(codice,imei,stato,id_doc_carico,idcentro_carico) values ('A-TMP1','351000000000116',1,8301,1)");
+
+        DataTable dt = Imei().dammi_imei_articolitmptable("NEGOZIO1", "7");
+
+        Assert.Equal(2, dt.Rows.Count);
+        Assert.Equal(240m, Convert.ToDecimal(dt.Select("imei='351000000000116'")[0]["costo_imei"]));
+        Assert.Single(dt.Select("codice='A-TMP2'"));
+    }
 }
