@@ -9,11 +9,13 @@ using Xunit;
 
 /// <summary>Classification master data, promotion product rows, extra line fields, transport data, IMEI lists.</summary>
 [Collection("db")]
-public class A_AnagraficheTests
+public class A_AnagraficheTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
     // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
     public A_AnagraficheTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
 
     cls_gruppo_sottogruppo_marche Classi() { return new cls_gruppo_sottogruppo_marche(BaseDati.ip, fx.negozi, fx.negozi); }
 

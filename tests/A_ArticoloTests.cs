@@ -7,11 +7,13 @@ using Xunit;
 
 /// <summary>The article master and one article's prices, codes and history (class articolo).</summary>
 [Collection("db")]
-public class A_ArticoloTests
+public class A_ArticoloTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
     // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
     public A_ArticoloTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
 
     articolo Articolo() { return new articolo(BaseDati.ip, fx.negozi, fx.negozi); }
 

@@ -5,11 +5,13 @@ using Xunit;
 
 /// <summary>Serial-number (IMEI) tracking of the shops (class imei).</summary>
 [Collection("db")]
-public class A_ImeiTests
+public class A_ImeiTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
     // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
     public A_ImeiTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
 
     imei Imei() { return new imei(fx.negozi, fx.negozi, BaseDati.ip); }
 

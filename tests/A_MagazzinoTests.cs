@@ -8,11 +8,13 @@ using Xunit;
 
 /// <summary>Stock counters of a shop (class magazzino, and the stock reads of articolo).</summary>
 [Collection("db")]
-public class A_MagazzinoTests
+public class A_MagazzinoTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
     // the shops run the library under the Italian culture (dates dd/MM/yyyy, decimal comma)
     public A_MagazzinoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
 
     static void Articolo(string schema, string codice, decimal costo)
     {
