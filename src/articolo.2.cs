@@ -86,7 +86,7 @@ namespace AlraLix
             // article's latest inventory timestamp. Joining them on the formatted timestamp keeps
             // only the rows of each article's most recent inventory, and more than one row when
             // several share that timestamp.
-            String query = "select a.* from (select codice,data_movimento as data_inventario,  \"\" + date_format(data_movimento, '%Y%m%d%H%i%s') as data_movimento,data_movimento as data_inventario, qta, costo_ultimo, imei, qta * costo_ultimo as valore from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
+            String query = "select a.* from (select codice,data_movimento as data_inventario,  \"\" + date_format(data_movimento, '%Y%m%d%H%i%s') as data_movimento, qta, costo_ultimo, imei, qta * costo_ultimo as valore from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
 " where Documento = 'INV' and ";
 
             // When codice is empty, no article filter is added and every article is returned. The
@@ -265,7 +265,7 @@ namespace AlraLix
                                     // line discount spread over qta.
                                     elenco += " IF( documento ='RC' AND qta<0 and c.idcentro<>0, qta, convert(concat(c.scarico,qta),signed integer )) AS qta ,";
                                     elenco += " round(((concat(c.scarico,qta))*(prezzo-(d.sconto/qta))),2) as valore,round((prezzo-(d.sconto/qta)),2) as prezzo, c.note,c.causale from";
-                                    elenco += " (select c.id,c.idcentro,c.annullato,c.datadoc,c.data_movimento,c.docstampato,c.documento,c.numerodoc,c.note,c.causale,t.scarico,t.scarico from carscar as c join tipo_movimenti as t on c.documento=t.codice where t.scarico<>'='";
+                                    elenco += " (select c.id,c.idcentro,c.annullato,c.datadoc,c.data_movimento,c.docstampato,c.documento,c.numerodoc,c.note,c.causale,t.scarico from carscar as c join tipo_movimenti as t on c.documento=t.codice where t.scarico<>'='";
                                     if (!data_inventario.Equals(""))
                                         elenco += " and data_movimento>=@data_inventario";
                                     if (!data_al.Equals(""))
