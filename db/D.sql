@@ -249,9 +249,9 @@ CREATE TABLE IF NOT EXISTS target_vincoli (
   id_soglia int DEFAULT 0,
   tipo varchar(50) DEFAULT '',
   formula varchar(500) DEFAULT '',
-  operatore_vincolo varchar(20) DEFAULT '',
-  valore_vincolo varchar(50) DEFAULT '',
-  nome_vincolo varchar(100) DEFAULT ''
+  operatore_vincolo int DEFAULT 0,
+  valore_vincolo decimal(12,2) DEFAULT 0,
+  nome_vincolo int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
 -- Service weights per shop and per period.

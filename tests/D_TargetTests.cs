@@ -179,13 +179,13 @@ public class D_TargetTests
     public void Vincoli_di_una_soglia()
     {
         target t = Nuovo();
-        t.inserisci_vincoli_soglia("908", "909", "910", "PISTA", "[A]+[B]", ">=", "5", "V D08");
-        t.inserisci_vincoli_soglia("908", "909", "910", "PISTA", "[C]", "<", "2", "W D08");
+        t.inserisci_vincoli_soglia("908", "909", "910", "PISTA", "[A]+[B]", "1", "5", "81");
+        t.inserisci_vincoli_soglia("908", "909", "910", "PISTA", "[C]", "2", "2", "82");
         DataTable v = t.dammi_vincoli_soglia("910");
         Assert.Equal(2, v.Rows.Count);
         Assert.Equal("2", Val("negozio1", "select count(*) from target_vincoli where id_soglia=910"));
-        t.cancella_vincolo_soglia(v.Select("nome_vincolo='V D08'")[0]["id"].ToString());
-        Assert.Equal("W D08", Val("npuntocassa", "select group_concat(nome_vincolo) from target_vincoli where id_soglia=910"));
+        t.cancella_vincolo_soglia(v.Select("nome_vincolo=81")[0]["id"].ToString());
+        Assert.Equal("82", Val("npuntocassa", "select group_concat(nome_vincolo) from target_vincoli where id_soglia=910"));
         t.cancella_vincoli_soglia("910");
         Assert.Empty(t.dammi_vincoli_soglia("910").Rows);
         Assert.Equal("0", Val("negozio1", "select count(*) from target_vincoli where id_soglia=910"));
