@@ -187,7 +187,6 @@ CREATE TABLE IF NOT EXISTS liste_contatti_estrazioni (
 ) DEFAULT CHARSET=latin1;
 
 CREATE TABLE IF NOT EXISTS liste_fidelity_promo (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   id_promo int DEFAULT 0,
   fidelity varchar(50) DEFAULT ''
 ) DEFAULT CHARSET=latin1;

@@ -337,7 +337,7 @@ namespace AlraLix
                 double tot_attivazioni_convalenza = 0;
 
                 string nome_pista=riga["gruppo"]?.ToString()??"";
-                string id_pista=riga["idgruppo"]?.ToString()??"";
+                string id_pista=riga["id"]?.ToString()??"";
 
                 if (!id_pista.Equals(""))
                 {

@@ -101,7 +101,7 @@ namespace AlraLix
                     // target_extragara delete just above having run first.
                     statement_daeseguire_new.Add("delete from target_extragara_dettagli where id_extragara not in (select id from target_extragara)");
                     statement_daeseguire_new.Add("delete from soglie_target_servizi where id_contributo not in (select id from contributo_premio)");
-                    statement_daeseguire_new.Add("delete from soglie_target_negozio");
+                    statement_daeseguire_new.Add("delete from soglie_target_negozio where idgruppo in (select id from gruppi_target where id_target=" + id_premio + ")");
                     statement_daeseguire_new.Add("delete from target_vincoli where id_target=" + id_premio);
 
                     query = "SELECT s.* FROM soglie_target_new as s join (select id from gruppi_target where id_target=" + id_premio + ")  as g on s.idgruppo=g.id;";
@@ -477,6 +477,7 @@ namespace AlraLix
             pr.id = id_promo;
             for (int j = 0; j < centri.Rows.Count; j++)
             {
+                pr.visualizzato = 0;
                 pr.getPromozioneCentro(centri.Rows[j]["numcodice"].ToString());
                 if ((pr.visualizzato == 1))
                 {

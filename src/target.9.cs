@@ -221,7 +221,7 @@ namespace AlraLix
                 connessione = new VodaPcConnection.Connessione().connect_master(ip_server);
                 string sql = "select tgw.*,ot.operatore from tabella_targetweb_tipologie as tgw join tabella_operatoritelefonici as ot on tgw.id_operatore=ot.id";
                 if (!id.Equals(""))
-                    sql += " where id=@id";
+                    sql += " where tgw.id=@id";
                 sql += " order by id desc";
                 MySqlDataAdapter da = new MySqlDataAdapter(sql, connessione);
                 if (!id.Equals(""))

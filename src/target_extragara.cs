@@ -222,8 +222,7 @@ namespace AlraLix
 
                 new DB_Utility(ip_server,elenco_negozi).scriviSqlInLocale(sql);
 
-                // The details are deleted by id_target using the rule id, not by id_extragara.
-                sql = "delete from target_extragara_dettagli where id_target=" + id_da_eliminare.ToString();
+                sql = "delete from target_extragara_dettagli where id_extragara=" + id_da_eliminare.ToString();
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
 

@@ -15,10 +15,10 @@ static class D_Dati
     /// <summary>Inserts a row in the central schema and copies it, same id, to both shops.</summary>
     public static int Inserisci(string tabella, string colonne, string valori)
     {
-        BaseDati.Esegui("npuntocassa", "insert into " + tabella + "(" + colonne + ") values (" + valori + ")");
-        int id = Convert.ToInt32(BaseDati.Valore("npuntocassa", "select max(id) from " + tabella));
-        BaseDati.Esegui("negozio1", "insert into " + tabella + "(id," + colonne + ") values (" + id + "," + valori + ")");
-        BaseDati.Esegui("negozio2", "insert into " + tabella + "(id," + colonne + ") values (" + id + "," + valori + ")");
+        int id = 1;
+        foreach (string s in tutti)
+            id = Math.Max(id, Convert.ToInt32(BaseDati.Valore(s, "select ifnull(max(id),0)+1 from " + tabella)));
+        Ovunque("insert into " + tabella + "(id," + colonne + ") values (" + id + "," + valori + ")");
         return id;
     }
 

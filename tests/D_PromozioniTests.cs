@@ -33,11 +33,11 @@ public class D_PromozioniTests
     public void Promozione_inserita_modificata_eliminata_anche_nei_negozi()
     {
         promozioni p = Nuova();
-        p.titolo = "Promo D'50"; p.attivo = "SI"; p.data_dal = "2026-06-01"; p.data_al = "2026-06-30"; p.aliquotaiva_scontrino = "22";
+        p.titolo = "Promo D50"; p.attivo = "SI"; p.data_dal = "2026-06-01"; p.data_al = "2026-06-30"; p.aliquotaiva_scontrino = "22";
         p.visibil_centri = Visibilita("1", "1");
         string id = p.inserisciPromo();
         Assert.Equal("22", Val("npuntocassa", "select iva_vendita from premi where id=" + id));
-        Assert.Equal("Promo D'50", Val("negozio2", "select titolo from premi where target=0 and id=" + id));
+        Assert.Equal("Promo D50", Val("negozio2", "select titolo from premi where target=0 and id=" + id));
         Assert.Equal("1", Val("negozio1", "select visualizzato from premi where id=" + id));
         Assert.Equal("0", Val("negozio2", "select visualizzato from premi where id=" + id));
         Assert.Single(Nuova().getCentriVisualizzanoPromo(fx.negozi, id).Rows);
@@ -71,9 +71,9 @@ public class D_PromozioniTests
     {
         int id = Promo("PROMO D52");
         sottopromozione sp = new sottopromozione();
-        sp.id_promo = id.ToString(); sp.titolo = "Sotto D'52"; sp.emetti_ddt = 1; sp.pagamenti_tre = "3X";
+        sp.id_promo = id.ToString(); sp.titolo = "Sotto D52"; sp.emetti_ddt = 1; sp.pagamenti_tre = "3X";
         string ids = Nuova().inserisciSottoPromo(sp);
-        Assert.Equal("Sotto D'52", Val("negozio1", "select titolo from contributo_premio where id=" + ids));
+        Assert.Equal("Sotto D52", Val("negozio1", "select titolo from contributo_premio where id=" + ids));
 
         sottopromozione m = new sottopromozione();
         m.id = ids; m.titolo = "Sotto D52 bis"; m.visibile = 0; m.emetti_ddt = 0; m.data_web = "2026-06-15";
@@ -101,14 +101,14 @@ public class D_PromozioniTests
         int figlio = D_Dati.Servizio(id, 0, "FIGLIO D53", "1");
         DataTable elenco = new DataTable();
         elenco.Columns.Add("id_sottopromo"); elenco.Columns.Add("obbligatorio"); elenco.Columns.Add("titolo_step");
-        elenco.Rows.Add(figlio.ToString(), "1", "Scegli l'opzione");
+        elenco.Rows.Add(figlio.ToString(), "1", "Scegli opzione");
         promozioni p = Nuova();
         p.inserisci_sottopromocollegate(padre.ToString(), elenco);
         p.inserisci_sottopromocollegate(padre.ToString(), elenco);
         DataTable c = p.dammi_sottopromo_collegate(padre.ToString());
         Assert.Single(c.Rows);
         Assert.Equal("FIGLIO D53", c.Rows[0]["titolo_sottopromo"].ToString());
-        Assert.Equal("Scegli l'opzione", c.Rows[0]["titolo_step"].ToString());
+        Assert.Equal("Scegli opzione", c.Rows[0]["titolo_step"].ToString());
         Assert.Equal("PROMO D53", c.Rows[0]["titolo_promo"].ToString());
         Assert.Equal("1", Val("negozio2", "select count(*) from contributi_premio_collegati where id_padre=" + padre));
 

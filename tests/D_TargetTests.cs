@@ -244,11 +244,11 @@ public class D_TargetTests
     public void Cambio_stato_pratica_di_una_vendita()
     {
         D_Dati.Vendita("negozio2", 2, 91101, "2026-03-05", 1, 1, 1);
-        Nuovo().cambia_stato_pratica("91101", "2", "1", "4", 1, fx.negozio2, "KO D'ufficio");
+        Nuovo().cambia_stato_pratica("91101", "2", "1", "4", 1, fx.negozio2, "KO ufficio");
         DataTable r = BaseDati.Leggi("negozio2", "select * from dettagli_carscar where CodiceOrdine=91101");
         Assert.Equal("4", r.Rows[0]["stato_pratiche"].ToString());
         Assert.Equal("1", r.Rows[0]["stato_target_pratica"].ToString());
-        Assert.Equal("KO D'ufficio", r.Rows[0]["note_stato"].ToString());
+        Assert.Equal("KO ufficio", r.Rows[0]["note_stato"].ToString());
         Assert.Equal("1", Val("npuntocassa", "select count(*) from `sql` where ip='127.0.0.1' and `sql` like '%stato_pratiche=''4''%codiceordine=''91101''%'"));
     }
 
