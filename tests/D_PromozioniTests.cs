@@ -239,4 +239,31 @@ public class D_PromozioniTests
             Assert.Equal("4.00", Val("npuntocassa", "select concat(valore,'') from soglie_target_servizi where id_contributo=" + nc + " and id_soglia=" + ns));
         }
     }
+
+    [Fact]
+    public void Sottopromozione_duplicata_in_centrale_e_poi_nel_negozio()
+    {
+        int promo = Promo("PROMO D58");
+        int sotto = D_Dati.Servizio(promo, 0, "SOTTO D58", "1");
+        int figlio = D_Dati.Servizio(promo, 0, "FIGLIO D58", "1");
+        int articolo = D_Dati.Inserisci("articoli_premi", "id_contributo,id_premio,codice,premio", sotto + "," + promo + ",'ARTD58',12");
+        D_Dati.Ovunque("insert into articoli_premi_salvadanai(id_artpremio,codice,idsalvadanaio,idcontributo,valore) values (" + articolo + ",'ARTD58',581," + sotto + ",'2')");
+        D_Dati.Ovunque("insert into contributi_premio_collegati(id_padre,id_figlio,titolo,obbligatorio) values (" + sotto + "," + figlio + ",'STEP',1)");
+
+        List<string> istruzioni = new List<string>();
+        int nuova = Nuova().duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", null, 0, null, ref istruzioni);
+        Assert.Equal(promo + "|SOTTO D58 COPIA", Val("npuntocassa", "select concat(id_premio,'|',titolo) from contributo_premio where id=" + nuova));
+        Assert.Equal("ARTD58|12.00", Val("npuntocassa", "select concat(codice,'|',premio) from articoli_premi where id_contributo=" + nuova));
+        Assert.Equal("581", Val("npuntocassa", "select idsalvadanaio from articoli_premi_salvadanai where idcontributo=" + nuova));
+        Assert.Equal(figlio.ToString(), Val("npuntocassa", "select id_figlio from contributi_premio_collegati where id_padre=" + nuova));
+        Assert.Equal("0", Val("negozio1", "select count(*) from contributo_premio where id=" + nuova));
+
+        Assert.Equal(0, Nuova().duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", fx.negozio1, 0, null, ref istruzioni));
+        Assert.Equal("SOTTO D58 COPIA", Val("negozio1", "select titolo from contributo_premio where id=" + nuova));
+        Assert.Equal("ARTD58", Val("negozio1", "select codice from articoli_premi where id_contributo=" + nuova));
+        Assert.Equal("1", Val("negozio1", "select count(*) from contributi_premio_collegati where id_padre=" + nuova));
+        Assert.Equal("0", Val("negozio2", "select count(*) from contributo_premio where id=" + nuova));
+        Assert.Equal(4, istruzioni.Count);
+        Assert.Equal("1", Val("npuntocassa", "select count(*) from `sql` where ip='127.0.0.1' and `sql` like '%SOTTO D58 COPIA%'"));
+    }
 }
