@@ -148,6 +148,23 @@ public class D_TargetTests
     }
 
     [Fact]
+    public void Soglie_di_un_negozio_copiate_su_un_altro()
+    {
+        int id = D_Dati.Target("TGD061", "2026-01-01", "2026-01-31");
+        int gruppo = D_Dati.Pista(id, "GRUPPO D061", 1);
+        int figlia = D_Dati.Pista(id, "FIGLIA D061", 0);
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_new(idgruppo,gruppo,min,max,premio,azienda) values (" + gruppo + ",'GRUPPO D061',1,5,'40','$PDV$1'),(" + gruppo + ",'GRUPPO D061',9,9,'9','$PDV$2')");
+        string madre = Val("npuntocassa", "select id from soglie_target_new where idgruppo=" + gruppo + " and azienda='$PDV$1'");
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_new(idgruppo,gruppo,min,max,premio,azienda,id_soglia_raggruppamento) values (" + figlia + ",'FIGLIA D061',1,5,'7','$PDV$1'," + madre + ")");
+        Nuovo().copia_soglie("1", "2", gruppo.ToString());
+        DataTable copia = BaseDati.Leggi("npuntocassa", "select * from soglie_target_new where azienda='$PDV$2' and idgruppo=" + gruppo);
+        Assert.Single(copia.Rows);
+        Assert.Equal(5m, Convert.ToDecimal(copia.Rows[0]["max"]));
+        Assert.Equal(copia.Rows[0]["id"].ToString(), Val("npuntocassa", "select id_soglia_raggruppamento from soglie_target_new where azienda='$PDV$2' and idgruppo=" + figlia));
+        Assert.Equal("2", Val("npuntocassa", "select count(*) from soglie_target_new where azienda='$PDV$1' and idgruppo in (" + gruppo + "," + figlia + ")"));
+    }
+
+    [Fact]
     public void Soglie_per_negozio_e_per_servizio()
     {
         int id = D_Dati.Target("TGD07", "2026-01-01", "2026-01-31");
