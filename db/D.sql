@@ -2,53 +2,6 @@
 -- extra-contest rules, bonus, web targets, contests (gare), promotions and sub-promotions.
 -- Applied to npuntocassa and to every shop schema.
 
--- Statements queued for the shops (DB_Utility.scriviInSql).
-CREATE TABLE IF NOT EXISTS `sql` (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `sql` longtext,
-  ip varchar(100) DEFAULT '',
-  data timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP
-) DEFAULT CHARSET=latin1;
-
--- Promotions (target=0) and targets (target=1).
-CREATE TABLE IF NOT EXISTS premi (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  titolo varchar(255) DEFAULT '',
-  contributo varchar(100) DEFAULT '',
-  visibile varchar(2) DEFAULT 'SI',
-  data_dal date DEFAULT NULL,
-  data_al date DEFAULT NULL,
-  promo_mese varchar(20) DEFAULT '',
-  target int DEFAULT 0,
-  codice_target varchar(50) DEFAULT '',
-  ngiorni varchar(10) DEFAULT '0',
-  data_inizio date DEFAULT NULL,
-  visualizzato int DEFAULT 0,
-  email tinyint(1) DEFAULT 0,
-  giorni_lavorativi double DEFAULT 0,
-  homepage tinyint(1) DEFAULT 0,
-  visibile_pdv int DEFAULT 1,
-  destinatari_email varchar(500) DEFAULT '',
-  orario_email varchar(20) DEFAULT '',
-  id_operatore int DEFAULT 0,
-  id_promo_web int DEFAULT 0,
-  id_premio_web int DEFAULT 0,
-  id_target_web int DEFAULT 0,
-  versione_web varchar(20) DEFAULT '',
-  soglie_fisse tinyint(1) DEFAULT 0,
-  tipo_soglia varchar(5) DEFAULT 'A',
-  download_automatico tinyint(1) DEFAULT 0,
-  mod_vendita_wind3 int DEFAULT 0,
-  disattiva_scontrino int DEFAULT 0,
-  iva_vendita varchar(10) DEFAULT '',
-  fidelity int DEFAULT 0,
-  ck1 int DEFAULT 0,
-  ck2 int DEFAULT 0,
-  ck3 int DEFAULT 0,
-  ck4 int DEFAULT 0,
-  ck5 int DEFAULT 0
-) DEFAULT CHARSET=latin1;
-
 -- Tracks (piste) of a target.
 CREATE TABLE IF NOT EXISTS gruppi_target (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -73,94 +26,12 @@ CREATE TABLE IF NOT EXISTS gruppi_target (
   id_gruppitarget_web int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
--- Sub-promotions of a promotion, service items (voci) of a target track.
-CREATE TABLE IF NOT EXISTS contributo_premio (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  id_premio int DEFAULT 0,
-  titolo varchar(255) DEFAULT '',
-  titolo_web varchar(255) DEFAULT '',
-  valore decimal(12,2) DEFAULT 0,
-  soglia decimal(12,2) DEFAULT 0,
-  gruppo varchar(255) DEFAULT '',
-  idgruppo int DEFAULT 0,
-  visibile int DEFAULT 1,
-  valenza decimal(12,4) DEFAULT 1,
-  canone decimal(12,2) DEFAULT 0,
-  valenza_compenso varchar(20) DEFAULT '',
-  peso_percentuale decimal(12,4) DEFAULT 0,
-  punti decimal(12,4) DEFAULT 0,
-  punti_dipendente decimal(12,4) DEFAULT 0,
-  id_servizio_collegato int DEFAULT 0,
-  id_sottopromo_web int DEFAULT 0,
-  data_promo_web date DEFAULT NULL,
-  id_contributopremio_web int DEFAULT 0,
-  emetti_ddt int DEFAULT 0,
-  pagamento_tre varchar(50) DEFAULT '',
-  abilita_serv_collegato int DEFAULT 1,
-  abilita_art_collegato int DEFAULT 1
-) DEFAULT CHARSET=latin1;
-
--- Articles of a sub-promotion.
-CREATE TABLE IF NOT EXISTS articoli_premi (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  id_contributo int DEFAULT 0,
-  id_premio int DEFAULT 0,
-  codice varchar(50) DEFAULT '',
-  taggy varchar(50) DEFAULT '',
-  principale int DEFAULT 0,
-  sconto varchar(20) DEFAULT '0',
-  upfront varchar(20) DEFAULT '0',
-  scontrino varchar(20) DEFAULT '',
-  imei varchar(10) DEFAULT '0',
-  sim int DEFAULT 0,
-  fattura_ds int DEFAULT 0,
-  fatturads varchar(10) DEFAULT '0',
-  tel int DEFAULT 0,
-  cliente_pda varchar(10) DEFAULT '0',
-  raccogli_canone int DEFAULT 0,
-  vendita int DEFAULT 0,
-  id_contributo_target int DEFAULT 0,
-  id_premio_target int DEFAULT 0,
-  da_scaricare int DEFAULT 0,
-  premio decimal(12,2) DEFAULT 0,
-  prezzo varchar(20) DEFAULT '0',
-  visibile_servizio int DEFAULT 1,
-  documenti int DEFAULT 0,
-  codice_articolo varchar(50) DEFAULT '',
-  somma_canone int DEFAULT 0,
-  gestione_stato int DEFAULT 0,
-  prezzo_dinamico int DEFAULT 0,
-  is_opzione int DEFAULT 0,
-  step decimal(12,2) DEFAULT 0,
-  min_step int DEFAULT 0,
-  max_step int DEFAULT 0,
-  titolo_step varchar(255) DEFAULT '',
-  tipo varchar(5) DEFAULT '',
-  richiedi_sempre_dati int DEFAULT 0,
-  dropshipping int DEFAULT 0
-) DEFAULT CHARSET=latin1;
-
-CREATE TABLE IF NOT EXISTS articoli_premi_salvadanai (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  id_artpremio int DEFAULT 0,
-  codice varchar(50) DEFAULT '',
-  idsalvadanaio int DEFAULT 0,
-  idcontributo int DEFAULT 0,
-  valore varchar(20) DEFAULT '0'
-) DEFAULT CHARSET=latin1;
-
 CREATE TABLE IF NOT EXISTS contributi_premio_collegati (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   id_padre int DEFAULT 0,
   id_figlio int DEFAULT 0,
   obbligatorio int DEFAULT 0,
   titolo varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-
-CREATE TABLE IF NOT EXISTS contributo_salvadanai (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  idcontributo int DEFAULT 0,
-  idsalvadanaio int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
 -- Map old target/service -> duplicated target/service.
@@ -170,25 +41,6 @@ CREATE TABLE IF NOT EXISTS associazione_target_duplicati (
   id_contributo_old int DEFAULT 0,
   id_premio int DEFAULT 0,
   id_contributo int DEFAULT 0
-) DEFAULT CHARSET=latin1;
-
--- Promotion lists, customer lists and fidelity lists.
-CREATE TABLE IF NOT EXISTS premi_liste (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  id_premio int DEFAULT 0,
-  id_lista int DEFAULT 0
-) DEFAULT CHARSET=latin1;
-
-CREATE TABLE IF NOT EXISTS liste_contatti_estrazioni (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  id_lista int DEFAULT 0,
-  id_contatto int DEFAULT 0,
-  idcentro_contatto int DEFAULT 0
-) DEFAULT CHARSET=latin1;
-
-CREATE TABLE IF NOT EXISTS liste_fidelity_promo (
-  id_promo int DEFAULT 0,
-  fidelity varchar(50) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 
 -- Thresholds per company ($PDV$n for one shop), per shop and per service.
@@ -356,13 +208,6 @@ CREATE TABLE IF NOT EXISTS target_bonus (
   compenso_ottenuto varchar(20) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 
--- Results of the staff-target processing.
-CREATE TABLE IF NOT EXISTS target_dipendenti_elaborazione (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  id_target int DEFAULT 0,
-  data_elaborazione datetime DEFAULT NULL
-) DEFAULT CHARSET=latin1;
-
 CREATE TABLE IF NOT EXISTS target_dipendenti_pisteservizi (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   id_elaborazione int DEFAULT 0,
@@ -378,17 +223,6 @@ CREATE TABLE IF NOT EXISTS target_dipendenti_pisteservizi (
 ) DEFAULT CHARSET=latin1;
 
 CREATE TABLE IF NOT EXISTS target_dipendenti_pisteservizi_oggi LIKE target_dipendenti_pisteservizi;
-
-CREATE TABLE IF NOT EXISTS target_dipendenti_attivazioni (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  id_elaborazione int DEFAULT 0,
-  idcentro int DEFAULT 0,
-  idoperatore int DEFAULT 0,
-  id_sotto_premio int DEFAULT 0,
-  stato_pratiche int DEFAULT 0,
-  qta double DEFAULT 0,
-  datadoc date DEFAULT NULL
-) DEFAULT CHARSET=latin1;
 
 -- Telephone operators (carriers) and web target configuration.
 CREATE TABLE IF NOT EXISTS tabella_operatoritelefonici (
@@ -548,135 +382,54 @@ CREATE TABLE IF NOT EXISTS gare_obiettivi_dettagli (
   FOREIGN KEY (id_obiettivo) REFERENCES gare_obiettivi(id) ON DELETE CASCADE
 ) ENGINE=InnoDB DEFAULT CHARSET=latin1;
 
--- Staff (only the columns the target jobs read).
-CREATE TABLE IF NOT EXISTS operatori (
-  IDdip int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  nome varchar(100) DEFAULT '',
-  cognome varchar(100) DEFAULT ''
-) DEFAULT CHARSET=latin1;
+-- Tables created by earlier areas (A, B, C): only the columns the target and promotion jobs use
+-- that those definitions lack.
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS contributo varchar(100) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS promo_mese varchar(20) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS codice_target varchar(50) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS ngiorni varchar(10) DEFAULT '0',
+  ADD COLUMN IF NOT EXISTS data_inizio date DEFAULT NULL,
+  ADD COLUMN IF NOT EXISTS visualizzato int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS email tinyint(1) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS giorni_lavorativi double DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS homepage tinyint(1) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS visibile_pdv int DEFAULT 1,
+  ADD COLUMN IF NOT EXISTS destinatari_email varchar(500) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS orario_email varchar(20) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS id_operatore int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS id_premio_web int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS id_target_web int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS versione_web varchar(20) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS soglie_fisse tinyint(1) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS tipo_soglia varchar(5) DEFAULT 'A',
+  ADD COLUMN IF NOT EXISTS download_automatico tinyint(1) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS fidelity int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ck1 int DEFAULT 0, ADD COLUMN IF NOT EXISTS ck2 int DEFAULT 0, ADD COLUMN IF NOT EXISTS ck3 int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ck4 int DEFAULT 0, ADD COLUMN IF NOT EXISTS ck5 int DEFAULT 0;
 
--- Customers (only the columns the promotion look-ups read).
-CREATE TABLE IF NOT EXISTS contatti (
-  id int NOT NULL,
-  idcentro int NOT NULL DEFAULT 0,
-  check1 int DEFAULT 0, check2 int DEFAULT 0, check3 int DEFAULT 0, check4 int DEFAULT 0, check5 int DEFAULT 0,
-  fidelity_card varchar(50) DEFAULT '',
-  PRIMARY KEY (id, idcentro)
-) DEFAULT CHARSET=latin1;
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS titolo_web varchar(255) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS soglia decimal(12,2) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS gruppo varchar(255) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS valenza decimal(12,4) DEFAULT 1,
+  ADD COLUMN IF NOT EXISTS canone decimal(12,2) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS valenza_compenso varchar(20) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS peso_percentuale decimal(12,4) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS punti decimal(12,4) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS punti_dipendente decimal(12,4) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS id_servizio_collegato int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS id_contributopremio_web int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS emetti_ddt int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS pagamento_tre varchar(50) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS abilita_serv_collegato int DEFAULT 1,
+  ADD COLUMN IF NOT EXISTS abilita_art_collegato int DEFAULT 1;
 
--- Sales documents and articles: defined here too because area E (which sorts later) also creates them;
--- columns as in E.sql plus those the target engine reads (id_sottopromozione, num_battuta).
-CREATE TABLE IF NOT EXISTS carscar (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  idCentro int DEFAULT 0,
-  Magazzino varchar(100) DEFAULT '',
-  mag_destinazione varchar(100) DEFAULT '',
-  magazzino_destinazione varchar(100) DEFAULT '',
-  idcentro_destinazione int DEFAULT 0,
-  documento varchar(10) DEFAULT '',
-  causale varchar(20) DEFAULT '',
-  numerodoc varchar(50) DEFAULT '',
-  datadoc date DEFAULT NULL,
-  ora varchar(20) DEFAULT '',
-  data_movimento datetime DEFAULT NULL,
-  idoperatore varchar(20) DEFAULT '',
-  operatore varchar(100) DEFAULT '',
-  Pagamento varchar(50) DEFAULT '',
-  TotalePag double DEFAULT 0,
-  Pagamento2 varchar(50) DEFAULT '',
-  TotalePag2 double DEFAULT 0,
-  altro_pagamento varchar(255) DEFAULT '',
-  Totlordo double DEFAULT 0,
-  totnetto double DEFAULT 0,
-  annullato varchar(2) DEFAULT 'NO',
-  reso varchar(2) DEFAULT 'NO',
-  manuale varchar(2) DEFAULT 'NO',
-  note text,
-  note_annullato varchar(255) DEFAULT '',
-  note_spedizione varchar(255) DEFAULT '',
-  fiscale_annullato double DEFAULT 0,
-  id_oper_annullato varchar(20) DEFAULT '',
-  oper_annullato varchar(100) DEFAULT '',
-  num_scontrino_annullato varchar(50) DEFAULT '',
-  fattura varchar(20) DEFAULT '',
-  codice_lotteria varchar(50) DEFAULT '',
-  idcontatto int DEFAULT 0,
-  idcentro_contatto int DEFAULT 0,
-  idcentro_altropdv int DEFAULT 0,
-  idcarscar_doc int DEFAULT 0,
-  idcentrocarscar_doc int DEFAULT 0,
-  imei varchar(50) DEFAULT '',
-  sim varchar(50) DEFAULT '',
-  ntelefono varchar(50) DEFAULT '',
-  fatturaDS varchar(50) DEFAULT '',
-  clientepda varchar(100) DEFAULT '',
-  docacquisito varchar(50) DEFAULT '',
-  c_ragionesociale varchar(200) DEFAULT '',
-  pi varchar(20) DEFAULT '',
-  cliente varchar(50) DEFAULT '',
-  fornitore varchar(50) DEFAULT '',
-  elaborazione int DEFAULT 0,
-  inviato int DEFAULT 0
-) DEFAULT CHARSET=latin1;
+ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS taggy varchar(50) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS fattura_ds int DEFAULT 0;
 
-CREATE TABLE IF NOT EXISTS dettagli_carscar (
-  CodiceOrdine int NOT NULL DEFAULT 0,
-  idCentro int NOT NULL DEFAULT 0,
-  id_riga int NOT NULL DEFAULT 0,
-  codice varchar(50) DEFAULT '',
-  desc_articolo varchar(255) DEFAULT NULL,
-  qta double DEFAULT 0,
-  prezzo double DEFAULT 0,
-  sconto double DEFAULT 0,
-  totale double DEFAULT 0,
-  costo_ultimo double DEFAULT 0,
-  iva double DEFAULT 0,
-  codice_iva varchar(10) DEFAULT '',
-  imei varchar(50) DEFAULT '',
-  sim varchar(50) DEFAULT '',
-  ntelefono varchar(50) DEFAULT '',
-  fatturaDS varchar(50) DEFAULT '',
-  clientepda varchar(100) DEFAULT '',
-  operatore varchar(100) DEFAULT '',
-  id_premio int DEFAULT 0,
-  id_sotto_premio int DEFAULT 0,
-  canone double DEFAULT 0,
-  canone_padre double DEFAULT 0,
-  idinterno int DEFAULT 0,
-  reso varchar(2) DEFAULT 'NO',
-  scontrino varchar(2) DEFAULT 'SI',
-  note varchar(255) DEFAULT '',
-  note_riga varchar(255) DEFAULT '',
-  stato_pratiche int DEFAULT 0,
-  note_stato varchar(255) DEFAULT '',
-  stato_target_pratica int DEFAULT 0,
-  data_attivazione_servizio date DEFAULT NULL,
-  paystore_idlog int DEFAULT NULL,
-  id_sottopromozione int DEFAULT 0,
-  num_battuta int DEFAULT 0,
-  PRIMARY KEY (CodiceOrdine, idCentro, id_riga)
-) DEFAULT CHARSET=latin1;
-
-CREATE TABLE IF NOT EXISTS articolo (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  Codice varchar(50) DEFAULT '',
-  Descrizione varchar(255) DEFAULT '',
-  famiglia varchar(100) DEFAULT '',
-  categoria varchar(100) DEFAULT '',
-  marca varchar(100) DEFAULT '',
-  idgruppo int DEFAULT 0,
-  idsottogruppo int DEFAULT 0,
-  iva double DEFAULT 22,
-  target int DEFAULT 0,
-  artservizio int DEFAULT 0,
-  salvadanaio int DEFAULT 0,
-  scontrino varchar(2) DEFAULT 'SI',
-  escludi_da_vendita int DEFAULT 0,
-  docacquisito varchar(50) DEFAULT '',
-  codice_fatturazione varchar(50) DEFAULT '',
-  costo_ultimo double DEFAULT 0,
-  street_price double DEFAULT 0,
-  listino double DEFAULT 0,
-  KEY (Codice)
-) DEFAULT CHARSET=latin1;
-
+ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS canone_padre double DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS stato_pratiche int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS stato_target_pratica int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS note_stato varchar(255) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS id_sottopromozione int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS num_battuta int DEFAULT 0;

@@ -260,7 +260,7 @@ namespace AlraLix
                 string select3 = "select p.* from (select * from premi as p where target = 0 and visibile = 'SI' or (visibile = 'NO' and((data_dal <= '" + datetime + "' and data_al >= '" + datetime + "' )))) as p";
                 // Third route: the contact's fidelity_card value must appear in
                 // liste_fidelity_promo for the promotion.
-                select3 += " join (select * from (select * from contatti where id=@idcontatto and idcentro=@idcentro_contatto ) as c join liste_fidelity_promo as l on c.fidelity_card = l.fidelity) as l on p.id = l.id_promo";
+                select3 += " join (select l.* from (select * from contatti where id=@idcontatto and idcentro=@idcentro_contatto ) as c join liste_fidelity_promo as l on c.fidelity_card = l.fidelity) as l on p.id = l.id_promo";
                 string query = select + " UNION " + select2 + " UNION "+ select3;
                 MySqlDataAdapter adapter = new MySqlDataAdapter(query, connessione);
                 adapter.SelectCommand.Parameters.AddWithValue("@idcontatto", idcontatto);

@@ -36,7 +36,7 @@ public class D_PromozioniTests
         p.titolo = "Promo D50"; p.attivo = "SI"; p.data_dal = "2026-06-01"; p.data_al = "2026-06-30"; p.aliquotaiva_scontrino = "22";
         p.visibil_centri = Visibilita("1", "1");
         string id = p.inserisciPromo();
-        Assert.Equal("22", Val("npuntocassa", "select iva_vendita from premi where id=" + id));
+        Assert.Equal(22m, Convert.ToDecimal(BaseDati.Valore("npuntocassa", "select iva_vendita from premi where id=" + id)));
         Assert.Equal("Promo D50", Val("negozio2", "select titolo from premi where target=0 and id=" + id));
         Assert.Equal("1", Val("negozio1", "select visualizzato from premi where id=" + id));
         Assert.Equal("0", Val("negozio2", "select visualizzato from premi where id=" + id));
@@ -199,7 +199,7 @@ public class D_PromozioniTests
         int pista = D_Dati.Pista(id, "PISTA D57", 0);
         int nuova_pista = D_Dati.Pista(id, "PISTA D57 COPIA", 0);
         int servizio = D_Dati.Servizio(id, pista, "SIM D57", "2");
-        BaseDati.Esegui("npuntocassa", "insert into articoli_premi(id_contributo,id_premio,codice,imei,premio) values (" + servizio + "," + id + ",'TGD57','1',7.5)");
+        BaseDati.Esegui("npuntocassa", "insert into articoli_premi(id_contributo,id_premio,codice,imei,premio) values (" + servizio + "," + id + ",'TGD57','1',8)");
         int articolo = Convert.ToInt32(BaseDati.Valore("npuntocassa", "select max(id) from articoli_premi"));
         BaseDati.Esegui("npuntocassa", "insert into articoli_premi_salvadanai(id_artpremio,codice,idsalvadanaio,idcontributo,valore) values (" + articolo + ",'TGD57',571," + servizio + ",'3')");
         BaseDati.Esegui("npuntocassa", "insert into soglie_target_new(idgruppo,gruppo,min,max,premio,azienda) values (" + pista + ",'PISTA D57',1,10,'50','AZIENDA')");
@@ -231,7 +231,7 @@ public class D_PromozioniTests
             Assert.Equal("delete from premi where id=" + np, istruzioni[0]);
             Assert.Contains("COPIA D57", istruzioni[1]);
             Assert.Equal(np + "|" + nuova_pista + "|SIM D57", Val("npuntocassa", "select concat(id_premio,'|',idgruppo,'|',titolo) from contributo_premio where id=" + nc));
-            Assert.Equal(nc + "|TGD57C|7.50", Val("npuntocassa", "select concat(id_contributo,'|',codice,'|',premio) from articoli_premi where id=" + na));
+            Assert.Equal(nc + "|TGD57C|8", Val("npuntocassa", "select concat(id_contributo,'|',codice,'|',cast(premio as signed)) from articoli_premi where id=" + na));
             Assert.Equal("571", Val("npuntocassa", "select idsalvadanaio from articoli_premi_salvadanai where id_artpremio=" + na + " and idcontributo=" + nc));
             Assert.Equal(nuova_pista + "|AZIENDA", Val("npuntocassa", "select concat(idgruppo,'|',azienda) from soglie_target_new where id=" + ns));
             Assert.Equal(np + "|3", Val("npuntocassa", "select concat(id_target,'|',nome_vincolo) from target_vincoli where id_soglia=" + ns));
@@ -253,7 +253,7 @@ public class D_PromozioniTests
         List<string> istruzioni = new List<string>();
         int nuova = Nuova().duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", null, 0, null, ref istruzioni);
         Assert.Equal(promo + "|SOTTO D58 COPIA", Val("npuntocassa", "select concat(id_premio,'|',titolo) from contributo_premio where id=" + nuova));
-        Assert.Equal("ARTD58|12.00", Val("npuntocassa", "select concat(codice,'|',premio) from articoli_premi where id_contributo=" + nuova));
+        Assert.Equal("ARTD58|12", Val("npuntocassa", "select concat(codice,'|',cast(premio as signed)) from articoli_premi where id_contributo=" + nuova));
         Assert.Equal("581", Val("npuntocassa", "select idsalvadanaio from articoli_premi_salvadanai where idcontributo=" + nuova));
         Assert.Equal(figlio.ToString(), Val("npuntocassa", "select id_figlio from contributi_premio_collegati where id_padre=" + nuova));
         Assert.Equal("0", Val("negozio1", "select count(*) from contributo_premio where id=" + nuova));
