@@ -38,6 +38,7 @@ namespace VodaPcConnection
             sb.UserID = ConfigurationManager.AppSettings["mysql_user"] ?? "root";
             sb.Password = ConfigurationManager.AppSettings["mysql_password"] ?? "";
             sb.AllowUserVariables = true;
+            sb.ConnectionReset = true;
             sb.SslMode = MySqlSslMode.None;
 
             MySqlConnection conn = new MySqlConnection(sb.ConnectionString);

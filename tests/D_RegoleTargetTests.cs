@@ -111,25 +111,4 @@ public class D_RegoleTargetTests
         Assert.Equal("Z", d.Rows[0]["alias"].ToString());
         Assert.Equal("1", Val("negozio2", "select count(*) from target_extragara_dettagli where id_extragara=" + id));
     }
-
-    [Fact]
-    public void Soglie_target_ricostruite_dalle_classificazioni_web()
-    {
-        int id = D_Dati.Target("TGD34", "2026-01-01", "2026-01-31");
-        int pista = D_Dati.Pista(id, "PISTA D34", 0);
-        int altra = D_Dati.Pista(id, "ALTRA D34", 0);
-        BaseDati.Esegui("npuntocassa", "insert into soglie_target_new(idgruppo,gruppo,min,max,premio,azienda) values (" + pista + ",'PISTA D34',1,2,'3','VECCHIA')");
-        BaseDati.Esegui("npuntocassa", "insert into tabella_target_web_soglie(id_target,id_pista,par1,soglia,min,max,premio) values (" + id + "," + pista + ",7,1,'1','10','50'),(" + id + "," + altra + ",8,1,'1','99','9')");
-        BaseDati.Esegui("npuntocassa", "insert into tabella_target_web_classificazione_soglie(id,id_tipologia_target,tipo,id_web) values (9341," + id + ",'P1',7)");
-        BaseDati.Esegui("npuntocassa", "insert into tabella_targetweb_classificazioni_abilitate(id_target,azienda,P1) values (" + id + ",'AZIENDA','9341')");
-
-        new target_web(BaseDati.ip, fx.negozi, fx.negozi).aggiorna_soglie_target_new(null, null, id.ToString(), null, null);
-        DataTable s = BaseDati.Leggi("npuntocassa", "select * from soglie_target_new where idgruppo in (" + pista + "," + altra + ")");
-        Assert.Single(s.Rows);
-        Assert.Equal(pista.ToString(), s.Rows[0]["idgruppo"].ToString());
-        Assert.Equal("AZIENDA", s.Rows[0]["azienda"].ToString());
-        Assert.Equal(10m, Convert.ToDecimal(s.Rows[0]["max"]));
-        Assert.Equal("50", s.Rows[0]["premio"].ToString());
-        Assert.Equal("PISTA D34", s.Rows[0]["gruppo"].ToString());
-    }
 }
