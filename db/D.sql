@@ -161,7 +161,8 @@ CREATE TABLE IF NOT EXISTS target_extragara (
   effetto_attivazioni tinyint(1) DEFAULT 0,
   id_pista_attivazioni varchar(20) DEFAULT '',
   valore_attivazioni_effetto varchar(50) DEFAULT '',
-  formula_attivazioni_effetto varchar(500) DEFAULT ''
+  formula_attivazioni_effetto varchar(500) DEFAULT '',
+  attivo int DEFAULT 1
 ) DEFAULT CHARSET=latin1;
 
 CREATE TABLE IF NOT EXISTS target_extragara_dettagli (
@@ -298,10 +299,16 @@ CREATE TABLE IF NOT EXISTS tabella_targetweb_valenzaservizi (
 
 CREATE TABLE IF NOT EXISTS tabella_target_web_log (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  tipo varchar(50) DEFAULT '',
   id_web varchar(20) DEFAULT '',
   id_interno varchar(20) DEFAULT '',
-  data timestamp NOT NULL DEFAULT CURRENT_TIMESTAMP
+  data_aggiornamento datetime DEFAULT NULL
+) DEFAULT CHARSET=latin1;
+
+-- Variant (price list flavour) of each shop, read when a target is published to the web.
+CREATE TABLE IF NOT EXISTS daticentri_varianti (
+  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  idcentro int DEFAULT 0,
+  variante int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 
 CREATE TABLE IF NOT EXISTS export_clienti (
@@ -433,3 +440,9 @@ ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS canone_padre double DEFAUL
   ADD COLUMN IF NOT EXISTS note_stato varchar(255) DEFAULT '',
   ADD COLUMN IF NOT EXISTS id_sottopromozione int DEFAULT 0,
   ADD COLUMN IF NOT EXISTS num_battuta int DEFAULT 0;
+
+ALTER TABLE target_dipendenti_elaborazione ADD COLUMN IF NOT EXISTS data_ultima_elaborazione datetime DEFAULT NULL;
+
+ALTER TABLE target_dipendenti_attivazioni ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS id_gruppo_padre int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS stato_attivazione varchar(100) DEFAULT '';
