@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class E_VenditeTests
+{
+    readonly BaseDati fx;
+    readonly vendite v;
+
+    public E_VenditeTests(BaseDati fx)
+    {
+        this.fx = fx;
+        E_Dati.Italiano();
+        v = new vendite(BaseDati.ip, fx.negozi);
+    }
+
+    [Fact]
+    public void Incasso_del_giorno_per_la_chiusura_cassa()
+    {
+        E_Dati.Articolo("negozio1", "E501", "COVER");
+        E_Dati.Articolo("negozio1", "E502", "RICARICA", "escludi_da_vendita=1");
+        E_Dati.Testata("negozio1", 501, 1, "CO", "2024-01-05");
+        E_Dati.Riga("negozio1", 501, 1, 1, "E501", 2, 10, 1);
+        E_Dati.Riga("negozio1", 501, 1, 2, "E502", 1, 100, 0);
+        E_Dati.Testata("negozio1", 502, 1, "CO", "2024-01-05", "annullato='SI'");
+        E_Dati.Riga("negozio1", 502, 1, 1, "E501", 1, 50, 0);
+        E_Dati.Testata("negozio1", 503, 1, "CO", "2024-01-05", "reso='SI'");
+        E_Dati.Riga("negozio1", 503, 1, 1, "E501", -1, 30, 0, "reso='SI'");
+
+        // receipt 501 counts 2*10-1 (the excluded article is left out), the void 502 not at all; the return 503 counts -30
+        Assert.Equal(-11, v.getTotaleIncassato_giorno("20240105", fx.negozio1), 2);
+        Assert.Equal(-30, v.getTotaleResi_giorno("20240105", fx.negozio1), 2);
+    }
+
+    [Fact]
+    public void Vendite_del_giorno_con_il_cliente()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into contatti set id=601,idcentro=1,nome='MARIO',cognome='ROSSI',cf='RSSMRA'");
+        E_Dati.Testata("negozio1", 601, 1, "CO", "2024-01-06", "idcontatto=601,idcentro_contatto=1,totlordo=40");
+        E_Dati.Testata("negozio1", 602, 1, "RC", "2024-01-06", "totlordo=-5");
+        E_Dati.Testata("negozio1", 603, 1, "DDT", "2024-01-06");
+
+        DataTable dt = v.get_vendite_giorno("20240106", fx.negozio1, "desc");
+
+        Assert.Equal(new[] { "602", "601" }, dt.Rows.Cast<DataRow>().Select(r => r["id"].ToString()).ToArray());
+        Assert.Equal("ROSSI", dt.Rows[1]["cognome"].ToString());
+        Assert.Equal(DBNull.Value, dt.Rows[0]["cognome"]);
+    }
+
+    [Fact]
+    public void Tracciamento_imei_su_tutti_i_negozi()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into contatti set id=701,idcentro=2,nome='LUCA',cognome='BIANCHI',cf='BNCLCU'");
+        E_Dati.Articolo("negozio2", "E701", "SMARTPHONE");
+        E_Dati.Testata("negozio2", 701, 2, "CO", "2024-01-07", "idcontatto=701,idcentro_contatto=2");
+        E_Dati.Riga("negozio2", 701, 2, 1, "E701", 1, 300, 0, "imei='E7IMEI0001',operatore='ANNA'");
+        E_Dati.Testata("negozio2", 702, 2, "CO", "2024-01-07", "annullato='SI'");
+        E_Dati.Riga("negozio2", 702, 2, 1, "E701", 1, 300, 0, "imei='E7IMEI0001'");
+
+        DataTable dt = v.getImei_vendite("", "E7IMEI0001", "", "", "", "", "", "", "", "");
+
+        DataRow r = Assert.Single(dt.Rows.Cast<DataRow>());
+        Assert.Equal("NEGOZIO2", r["puntovendita"]);
+        Assert.Equal("SMARTPHONE", r["descrizione"]);
+        Assert.Equal("BIANCHI", r["cognome"]);
+        Assert.Equal("ANNA", r["operatore"]);
+    }
+
+    [Fact]
+    public void Correzione_di_una_riga_venduta_replicata_in_centrale()
+    {
+        E_Dati.Testata("negozio1", 801, 1, "CO", "2024-01-08");
+        E_Dati.Riga("negozio1", 801, 1, 1, "E801", 1, 20, 0, "imei='OLD'");
+
+        int n = v.modificaDettaglioCarscar("801", "1", "1", "NEGOZIO1", "E8IMEI", "E8SIM", "DS8", "3330000008", "PDA8", "4", "5", "SIM VOCE", "E802");
+
+        Assert.Equal(1, n);
+        DataRow r = BaseDati.Leggi("negozio1", "select * from dettagli_carscar where codiceordine=801").Rows[0];
+        Assert.Equal("E802|E8IMEI|E8SIM|DS8|3330000008|PDA8|4|5|SIM VOCE",
+            string.Join("|", new[] { "codice", "imei", "sim", "fatturads", "ntelefono", "clientepda", "id_premio", "id_sotto_premio", "desc_articolo" }.Select(c => r[c].ToString())));
+        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from `sql` where ip='127.0.0.1' and `sql` like '%E8IMEI%codiceordine=''801''%'"));
+        DataRow letta = v.getArticoloVenduto("801", "1", "1", "NEGOZIO1").Rows[0];
+        Assert.Equal("E8IMEI", letta["imei"]);
+        Assert.Equal("SIM VOCE", letta["descr_art"]);
+    }
+
+    [Fact]
+    public void Correzione_pagamenti_aggiorna_la_cassa_del_giorno()
+    {
+        E_Dati.Testata("negozio1", 901, 1, "CO", "2024-01-09", "pagamento='contanti',totalepag=50,totlordo=50");
+        E_Dati.Testata("npuntocassa", 901, 1, "CO", "2024-01-09", "pagamento='contanti',totalepag=50,totlordo=50");
+        E_Dati.Testata("negozio1", 902, 1, "CO", "2024-01-09", "pagamento='contanti',totalepag=20,totlordo=20");
+        BaseDati.Esegui("negozio1", "insert into cassaeffettiva set id=901,data='2024-01-09',importo=0,importoPC=70");
+
+        int n = v.modificaPagamenti("901", "1", "", "NEGOZIO1", "30,00", "bancomat", "20,00", "contanti", "2024-01-09", "");
+
+        Assert.Equal(1, n);
+        Assert.Equal("bancomat 30 contanti 20", BaseDati.Leggi("negozio1", "select concat(pagamento,' ',totalepag,' ',pagamento2,' ',totalepag2) from carscar where id=901").Rows[0][0]);
+        Assert.Equal("bancomat 30 contanti 20", BaseDati.Leggi("npuntocassa", "select concat(pagamento,' ',totalepag,' ',pagamento2,' ',totalepag2) from carscar where id=901").Rows[0][0]);
+        // cash of the day: 50+20 before, 20 (second payment of 901) + 20 after
+        Assert.Equal(40.0, Convert.ToDouble(BaseDati.Valore("negozio1", "select importoPC from cassaeffettiva where id=901")));
+    }
+
+    [Fact]
+    public void Registro_dei_cambi_di_pagamento()
+    {
+        E_Dati.Testata("negozio2", 1001, 2, "CO", "2024-01-10", "pagamento='bancomat',totalepag=15");
+
+        string id = v.salvaLogModificaPagamento("NEGOZIO2", "1001", "15,00", "contanti", "0", "", "", "ANNA", "7", "2024-01-10 10:00:00");
+
+        Assert.NotEqual("", id);
+        DataRow r = v.elenco_cambio_pagamenti_new("10/01/2024", "10/01/2024").Rows.Cast<DataRow>().Single(x => x["id_carscar"].ToString() == "1001");
+        Assert.Equal("NEGOZIO2", r["puntovendita"]);
+        Assert.Equal("contanti", r["pagamento"]);
+        Assert.Equal("ANNA", r["Operatore"]);
+    }
+
+    [Fact]
+    public void Elenco_buoni_e_annullamento_di_un_buono()
+    {
+        BaseDati.Esegui("negozio1", "insert into rc set id=1101,idcarscar=1101,cbuono='BUONO1101',buonovalido='SI',databuono='2024-01-11',totbuono=25,nomeCognome='MARIO ROSSI',cf='RSSMRA'");
+        BaseDati.Esegui("negozio1", "insert into configurazione_buoni set id=11,msg='PROMO NATALE'");
+        BaseDati.Esegui("negozio1", "insert into buoni_promozioni set id_carscar=1101,id_buono=1101,tipo_promozione=11");
+
+        DataRow r = v.getElencoBuoni("NEGOZIO1", "negozio1", "1", "VALIDI", "2024-01-11", "2024-01-11").Rows.Cast<DataRow>().Single(x => x["cbuono"].ToString() == "BUONO1101");
+        Assert.Equal("PROMO NATALE", r["mess_configBuono"]);
+        Assert.Equal(25m, r["totbuono"]);
+
+        v.invalida_buono("1101", "NEGOZIO1", "7", "ANNA", "SCADUTO");
+
+        Assert.Empty(v.getElencoBuoni("NEGOZIO1", "negozio1", "1", "VALIDI", "2024-01-11", "2024-01-11").Rows);
+        DataRow inv = v.getElencoBuoni("NEGOZIO1", "negozio1", "1", "NON VALIDI", "2024-01-11", "2024-01-11").Rows[0];
+        Assert.Equal("SCADUTO", inv["invalidato_note"]);
+        Assert.Equal("-2", inv["invalidato_idCarscar"]);
+        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like '%update rc set buonovalido=''NO''%where id=''1101''%'"));
+    }
+
+    [Fact]
+    public void Dati_di_vendita_per_lo_spesometro()
+    {
+        E_Dati.Articolo("negozio1", "E1201", "CUSTODIA");
+        E_Dati.Articolo("negozio1", "E1202", "SIM", "target=1");
+        E_Dati.Testata("negozio1", 1201, 1, "CO", "2024-01-12");
+        E_Dati.Riga("negozio1", 1201, 1, 1, "E1201", 2, 61, 0, "iva=22,costo_ultimo=20,scontrino='SI'");
+        E_Dati.Riga("negozio1", 1201, 1, 2, "E1202", 1, 10, 0);
+
+        DataRow r = Assert.Single(v.getVenduto_perFormSpese("2024-01-12", "2024-01-12", "NEGOZIO1").Rows.Cast<DataRow>());
+        // net of VAT 122/1.22 = 100, less cost 2*20
+        Assert.Equal(60.0, Convert.ToDouble(r["margine"]), 2);
+    }
+
+    [Fact]
+    public void Venduto_per_negozio_dalle_vendite_elaborate()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into configurazioni set cod_acconto_ordine='ACCONTO'");
+        foreach (string riga in new[] { "1,'CO','E1301',-2,10,1,19", "1,'RC','E1301',1,10,0,1", "1,'CO','ACCONTO',-1,100,0,100", "2,'CO','E1301',-1,7,0,7", "2,'DDT','E1301',-5,7,0,35" })
+            BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(idcentro,documento,codice,qta,prezzo,sconto,totale,datadoc,magazzino,target) values(" + riga + ",'2024-01-13','X',0)");
+
+        DataTable dt = v.get_totalevenduto_negozi(fx.negozi, "13/01/2024", "13/01/2024");
+
+        Assert.Equal(19.0, Convert.ToDouble(dt.Select("idcentro=1")[0]["totale"]), 2);
+        Assert.Equal(7.0, Convert.ToDouble(dt.Select("idcentro=2")[0]["totale"]), 2);
+        Assert.Equal(2, v.dammi_movimenti_elaborati_periodo("13/01/2024", "13/01/2024", new List<int> { 1 }).Rows.Count);
+    }
+
+    [Fact]
+    public void Movimenti_non_gestore_per_il_conto_economico()
+    {
+        BaseDati.Esegui("negozio1", "insert into tabella_salvadanai set id=1401,titolo='GALROTRO',galrotro=1,valore='-'");
+        E_Dati.Articolo("negozio1", "E1401", "CARICABATTERIE");
+        E_Dati.Testata("negozio1", 1401, 1, "CO", "2024-01-14", "operatore='ANNA'");
+        E_Dati.Riga("negozio1", 1401, 1, 1, "E1401", 1, 122, 0, "iva=22,scontrino='SI',costo_ultimo=50");
+        E_Dati.Riga("negozio1", 1401, 1, 2, "E1401", 1, 40, 0, "iva=22,scontrino='NO'");
+        E_Dati.Riga("negozio1", 1401, 1, 3, "E1401", 1, 99, 0, "iva=22,scontrino='SI'");
+        BaseDati.Esegui("negozio1", "insert into salvadanai_vendite set codiceordine=1401,idcentro=1,id_riga=3,id_salvadanaio=1401,valore=99");
+
+        DataTable dt = v.movimenti_vendita_nonGestore_contoEconomico("20240114", "20240114", "", "1");
+
+        Assert.Equal(2, dt.Rows.Count);
+        Assert.Equal(100.0, Convert.ToDouble(dt.Select("id_riga=1")[0]["totale"]), 2);
+        Assert.Equal(40.0, Convert.ToDouble(dt.Select("id_riga=2")[0]["totale"]), 2);
+        Assert.Equal("NEGOZIO1", dt.Rows[0]["negozio"]);
+    }
+
+    [Fact]
+    public void Note_di_credito_del_gestore()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into anagrafica set tipo='FORNITORE',pi='01234567890',ragionesociale='GALROTRO SPA'");
+        E_Dati.Testata("npuntocassa", 1501, 1, "DK", "2024-01-15", "pi='01234567890',totnetto=250");
+        E_Dati.Testata("npuntocassa", 1502, 1, "DKD", "2024-01-15", "totnetto=80");
+
+        DataTable dt = v.get_FattureGalrotro("", "", "15/01/2024", "15/01/2024", "AVERE", true);
+
+        DataRow r = Assert.Single(dt.Rows.Cast<DataRow>());
+        Assert.Equal("GALROTRO SPA", r["ragionesociale"]);
+        Assert.Equal(250.0, Convert.ToDouble(r["totnetto"]));
+    }
+}
