@@ -1372,7 +1372,7 @@ namespace AlraLix
                     //RIMOSSO RECORD DAL MAGAZZINO CHIUSO  
                     if (dr.Length > 0 && dr[0]["aperto"].ToString().Equals("SI", StringComparison.OrdinalIgnoreCase) && !dr[0]["ip"].ToString().Equals(""))
                     {
-                        string strSqlCentro = "insert into sql(sql,ip) values ('" + strSql.Replace("'", "''") + "','" + ipdb + "')";
+                        string strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + ipdb + "')";
                         MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cnConn);
                         commandMaster.ExecuteNonQuery();
                     }
@@ -1406,7 +1406,7 @@ namespace AlraLix
                 if (dtMag.Rows.Count > 0 && dtMag.Rows[0]["aperto"].ToString().Equals("SI", StringComparison.OrdinalIgnoreCase) && !dtMag.Rows[0]["ip"].ToString().Equals(""))
                 {
                     
-                    strSqlCentro = "insert into sql(sql,ip) values ('" + strSql.Replace("'", "''") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
+                    strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
                     MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cn_master);
                     commandMaster.ExecuteNonQuery();
                     commandMaster.Dispose();
@@ -1433,7 +1433,7 @@ namespace AlraLix
                 //RIMOSSO RECORD DAL MAGAZZINO CHIUSO  
                 if (obj_magazzino != null && obj_magazzino.aperto.Equals("SI", StringComparison.OrdinalIgnoreCase) && !obj_magazzino.ip_remoto.Equals(""))
                 {
-                    strSqlCentro = "insert into sql(sql,ip) values ('" + strSql.Replace("'", "''") + "','" + obj_magazzino.ip_remoto + "')";
+                    strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + obj_magazzino.ip_remoto + "')";
                     MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cn_master);
                     commandMaster.ExecuteNonQuery();
                     commandMaster.Dispose();

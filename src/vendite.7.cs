@@ -741,7 +741,7 @@ namespace AlraLix
                 sql = "select sum(tot) as totalecontanti from ("
                     + "select sum(totalepag) as tot from carscar where datadoc='" + data_vendita + "' and annullato='NO' and documento='CO' and"
                     + " pagamento='contanti'";
-                sql += "union select ifnull(sum(totalepag2), 0) as tot from carscar where datadoc = '" + data_vendita + "' and annullato = 'NO' and documento = 'CO' and pagamento2 = 'contanti') as vendite";
+                sql += "union all select ifnull(sum(totalepag2), 0) as tot from carscar where datadoc = '" + data_vendita + "' and annullato = 'NO' and documento = 'CO' and pagamento2 = 'contanti') as vendite";
 
                 command.CommandText = sql;
                 MySqlDataReader dr = command.ExecuteReader();
@@ -795,7 +795,7 @@ namespace AlraLix
                 sql = "select sum(tot) as totalecontanti from ("
                     + "select sum(totalepag) as tot from carscar where datadoc='" + data_vendita + "' and annullato='NO' and documento='CO' and"
                     + " pagamento='contanti'";
-                sql += "union select ifnull(sum(totalepag2), 0) as tot from carscar where datadoc = '" + data_vendita + "' and annullato = 'NO' and documento = 'CO' and pagamento2 = 'contanti') as vendite";
+                sql += "union all select ifnull(sum(totalepag2), 0) as tot from carscar where datadoc = '" + data_vendita + "' and annullato = 'NO' and documento = 'CO' and pagamento2 = 'contanti') as vendite";
                 command.CommandText = sql;
 
                  dr = command.ExecuteReader();

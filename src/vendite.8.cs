@@ -554,9 +554,9 @@ namespace AlraLix {
                 conn = new Connessione().connect_shop(ip, db);
 
                 sql = "insert into modificapagamento(id_carscar,id_centro,data,valorePagamento,pagamento,valorePagamento2,pagamento2,altropagamento,Operatore,id_operatore ) ";
-                // The centre id is always stored as '0'. The insert and last_insert_id() are sent
+                // The centre id is the shop's code. The insert and last_insert_id() are sent
                 // in one batch, so the id read back belongs to this insert on this connection.
-                sql += "values ('" + MySqlHelper.EscapeString(id_carscar ?? "") + "','0','" + MySqlHelper.EscapeString(dataora_modif ?? "") + "','" + MySqlHelper.EscapeString(importo_1.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag1 ?? "") + "','" + MySqlHelper.EscapeString(importo_2.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag2 ?? "") + "','" + MySqlHelper.EscapeString(altropag ?? "") + "','" + MySqlHelper.EscapeString(Operatore ?? "") + "','" + MySqlHelper.EscapeString(idOperatore ?? "") + "' ); select last_insert_id()";
+                sql += "values ('" + MySqlHelper.EscapeString(id_carscar ?? "") + "','" + nc.codice + "','" + MySqlHelper.EscapeString(dataora_modif ?? "") + "','" + MySqlHelper.EscapeString(importo_1.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag1 ?? "") + "','" + MySqlHelper.EscapeString(importo_2.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag2 ?? "") + "','" + MySqlHelper.EscapeString(altropag ?? "") + "','" + MySqlHelper.EscapeString(Operatore ?? "") + "','" + MySqlHelper.EscapeString(idOperatore ?? "") + "' ); select last_insert_id()";
 
                 MySqlCommand cmdComm = new MySqlCommand(sql, conn);
 
@@ -570,7 +570,7 @@ namespace AlraLix {
                     // already exists there.
                     sql = "delete from modificapagamento where id='" + id + "';";
                     sql += " insert into modificapagamento(id,id_carscar,id_centro,data,valorePagamento,pagamento,valorePagamento2,pagamento2,altropagamento,Operatore,id_operatore) ";
-                    sql += "values ('" + id + "','" + MySqlHelper.EscapeString(id_carscar ?? "") + "','0','" + MySqlHelper.EscapeString(dataora_modif ?? "") + "','" + MySqlHelper.EscapeString(importo_1.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag1 ?? "") + "','" + MySqlHelper.EscapeString(importo_2.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag2 ?? "") + "','" + MySqlHelper.EscapeString(altropag ?? "") + "','" + MySqlHelper.EscapeString(Operatore ?? "") + "','" + MySqlHelper.EscapeString(idOperatore ?? "") + "')";
+                    sql += "values ('" + id + "','" + MySqlHelper.EscapeString(id_carscar ?? "") + "','" + nc.codice + "','" + MySqlHelper.EscapeString(dataora_modif ?? "") + "','" + MySqlHelper.EscapeString(importo_1.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag1 ?? "") + "','" + MySqlHelper.EscapeString(importo_2.Replace(",", ".")) + "','" + MySqlHelper.EscapeString(pag2 ?? "") + "','" + MySqlHelper.EscapeString(altropag ?? "") + "','" + MySqlHelper.EscapeString(Operatore ?? "") + "','" + MySqlHelper.EscapeString(idOperatore ?? "") + "')";
 
                     db_u.scriviInSql(sql, nc.codice.ToString()??"");
 

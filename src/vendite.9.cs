@@ -242,7 +242,7 @@ namespace AlraLix
                 }
                 if (!al.Equals(""))
                 {
-                    sql += "and  c.datadoc<=@al";
+                    sql += " and  c.datadoc<=@al";
                 }
                 MySqlDataAdapter da = new MySqlDataAdapter(sql, conn);
                 da.SelectCommand.Parameters.AddWithValue("@dal", dal);

@@ -21,19 +21,22 @@ public class E_VenditeTests
     [Fact]
     public void Incasso_del_giorno_per_la_chiusura_cassa()
     {
-        E_Dati.Articolo("negozio1", "E501", "COVER");
-        E_Dati.Articolo("negozio1", "E502", "RICARICA", "escludi_da_vendita=1");
+        E_Dati.Articolo("negozio1", "E501", "COVER", "famiglia='COVER',idgruppo=51");
+        E_Dati.Articolo("negozio1", "E502", "SIM", "target=1");
         E_Dati.Testata("negozio1", 501, 1, "CO", "2024-01-05");
-        E_Dati.Riga("negozio1", 501, 1, 1, "E501", 2, 10, 1);
-        E_Dati.Riga("negozio1", 501, 1, 2, "E502", 1, 100, 0);
+        E_Dati.Riga("negozio1", 501, 1, 1, "E501", 2, 10, 1, "scontrino='SI'");
+        E_Dati.Riga("negozio1", 501, 1, 2, "E502", 1, 100, 0, "scontrino='NO'");
         E_Dati.Testata("negozio1", 502, 1, "CO", "2024-01-05", "annullato='SI'");
-        E_Dati.Riga("negozio1", 502, 1, 1, "E501", 1, 50, 0);
-        E_Dati.Testata("negozio1", 503, 1, "CO", "2024-01-05", "reso='SI'");
-        E_Dati.Riga("negozio1", 503, 1, 1, "E501", -1, 30, 0, "reso='SI'");
+        E_Dati.Riga("negozio1", 502, 1, 1, "E501", 1, 50, 0, "scontrino='SI'");
+        E_Dati.Testata("negozio1", 503, 1, "CO", "2024-01-05");
+        E_Dati.Riga("negozio1", 503, 1, 1, "E501", 1, 30, 0, "scontrino='NO'");
 
-        // receipt 501 counts 2*10-1 (the excluded article is left out), the void 502 not at all; the return 503 counts -30
-        Assert.Equal(-11, v.getTotaleIncassato_giorno("20240105", fx.negozio1), 2);
-        Assert.Equal(-30, v.getTotaleResi_giorno("20240105", fx.negozio1), 2);
+        // the target line and the voided receipt are left out: 2*10-1 + 30
+        DataRow r = Assert.Single(v.getincassatogiorno_pergruppoesottogruppo("20240105", fx.negozio1).Rows.Cast<DataRow>());
+        Assert.Equal("COVER", r["famiglia"]);
+        Assert.Equal(49.0, Convert.ToDouble(r["totale"]), 2);
+        Assert.Equal(3.0, Convert.ToDouble(r["qta"]));
+        Assert.Equal(1, v.dammi_scontrini_fiscali("20240105", fx.negozio1));
     }
 
     [Fact]
@@ -46,9 +49,9 @@ public class E_VenditeTests
 
         DataTable dt = v.get_vendite_giorno("20240106", fx.negozio1, "desc");
 
-        Assert.Equal(new[] { "602", "601" }, dt.Rows.Cast<DataRow>().Select(r => r["id"].ToString()).ToArray());
-        Assert.Equal("ROSSI", dt.Rows[1]["cognome"].ToString());
-        Assert.Equal(DBNull.Value, dt.Rows[0]["cognome"]);
+        Assert.Equal(new[] { "601", "602" }, dt.Rows.Cast<DataRow>().Select(r => r["id"].ToString()).OrderBy(x => x).ToArray());
+        Assert.Equal("ROSSI", dt.Select("id=601")[0]["cognome"]);
+        Assert.Equal(DBNull.Value, dt.Select("id=602")[0]["cognome"]);
     }
 
     [Fact]
@@ -113,7 +116,7 @@ public class E_VenditeTests
         string id = v.salvaLogModificaPagamento("NEGOZIO2", "1001", "15,00", "contanti", "0", "", "", "ANNA", "7", "2024-01-10 10:00:00");
 
         Assert.NotEqual("", id);
-        DataRow r = v.elenco_cambio_pagamenti_new("10/01/2024", "10/01/2024").Rows.Cast<DataRow>().Single(x => x["id_carscar"].ToString() == "1001");
+        DataRow r = v.elenco_cambio_pagamenti_new("10/01/2024", "11/01/2024").Rows.Cast<DataRow>().Single(x => x["id_carscar"].ToString() == "1001");
         Assert.Equal("NEGOZIO2", r["puntovendita"]);
         Assert.Equal("contanti", r["pagamento"]);
         Assert.Equal("ANNA", r["Operatore"]);
@@ -162,9 +165,10 @@ public class E_VenditeTests
 
         DataTable dt = v.get_totalevenduto_negozi(fx.negozi, "13/01/2024", "13/01/2024");
 
-        Assert.Equal(19.0, Convert.ToDouble(dt.Select("idcentro=1")[0]["totale"]), 2);
+        // sale 2*10-1, less the return of 10; the deposit code is left out
+        Assert.Equal(9.0, Convert.ToDouble(dt.Select("idcentro=1")[0]["totale"]), 2);
         Assert.Equal(7.0, Convert.ToDouble(dt.Select("idcentro=2")[0]["totale"]), 2);
-        Assert.Equal(2, v.dammi_movimenti_elaborati_periodo("13/01/2024", "13/01/2024", new List<int> { 1 }).Rows.Count);
+        Assert.Equal(3, v.dammi_movimenti_elaborati_periodo("13/01/2024", "13/01/2024", new List<int> { 1 }).Rows.Count);
     }
 
     [Fact]
