@@ -72,11 +72,11 @@ namespace AlraLix {
                     // Reprints and re-issues come from two log tables. They are merged with a
                     // fixed "tipo" label for each source, so the rows can be told apart in the
                     // merged list.
-                    string sql = "select  m.id,m.data_ristampa as data_operazione,m.id_carscar,m.idcentro_carscar,m.idOperatore,m.Operatore,c.datadoc,c.numerodoc,'RISTAMPA' as tipo";
+                    string sql = "select * from (select  m.id,m.data_ristampa as data_operazione,m.id_carscar,m.idcentro_carscar,m.idOperatore,m.Operatore,c.datadoc,c.numerodoc,'RISTAMPA' as tipo";
                     sql += " from log_ristampa_scontrino as m join carscar as c on (m.id_carscar,m.idcentro_carscar)=(c.id,c.idcentro)";
                     sql += " union ";
                     sql += "select  m.id,m.data_emissione as data_operazione,m.id_carscar,m.idcentro_carscar,m.idOperatore,m.Operatore,c.datadoc,c.numerodoc,'RIEMISSIONE' as tipo";
-                    sql += " from log_emissione_scontrino as m join carscar as c on (m.id_carscar,m.idcentro_carscar)=(c.id,c.idcentro)";
+                    sql += " from log_emissione_scontrino as m join carscar as c on (m.id_carscar,m.idcentro_carscar)=(c.id,c.idcentro)) as c";
                     if (!dal.Equals(""))
                         sql += " where c.datadoc>='" + dal + "'";
 

@@ -25,7 +25,7 @@ namespace AlraLix
             MySqlCommand cmd = conn.CreateCommand();
             data = Convert.ToDateTime(data).ToString("yyyyMMdd");
 
-            string s = "select tipo,sum(totale) as totale from log_annulliresi where data_movimento=now() group by tipo";
+            string s = "select tipo,sum(totale) as totale from log_annulliresi where date(data_movimento)='" + data + "' group by tipo";
               
             cmd.CommandText = s;
             MySqlDataReader dr = cmd.ExecuteReader();

@@ -118,7 +118,7 @@ public class E_VenditeTests
         Assert.NotEqual("", id);
         DataRow r = v.elenco_cambio_pagamenti_new("10/01/2024", "11/01/2024").Rows.Cast<DataRow>().Single(x => x["id_carscar"].ToString() == "1001");
         Assert.Equal("NEGOZIO2", r["puntovendita"]);
-        Assert.Equal("contanti", r["pagamento"]);
+        Assert.Equal("da 15,00 contanti" + Environment.NewLine + "a 15,00 bancomat", r["pagamento"]);
         Assert.Equal("ANNA", r["Operatore"]);
     }
 
@@ -202,5 +202,85 @@ public class E_VenditeTests
         DataRow r = Assert.Single(dt.Rows.Cast<DataRow>());
         Assert.Equal("GALROTRO SPA", r["ragionesociale"]);
         Assert.Equal(250.0, Convert.ToDouble(r["totnetto"]));
+    }
+
+    [Fact]
+    public void Annulli_e_resi_del_giorno_dal_registro_rt()
+    {
+        foreach (string r in new[] { "'2024-01-16 09:00:00','A',40", "'2024-01-16 10:00:00','R',15", "'2024-01-16 11:00:00','R',5", "'2024-01-17 09:00:00','A',99" })
+            BaseDati.Esegui("negozio2", "insert into log_annulliresi(data_movimento,tipo,totale) values(" + r + ")");
+        double annulli = -1, resi = -1;
+
+        v.dammi_annulli_resi_rt(fx.negozio2, "16/01/2024", ref annulli, ref resi);
+
+        Assert.Equal(40.0, annulli);
+        Assert.Equal(20.0, resi);
+    }
+
+    [Fact]
+    public void Ristampe_e_riemissioni_nel_periodo()
+    {
+        E_Dati.Testata("negozio1", 1701, 1, "CO", "2024-01-17");
+        E_Dati.Testata("negozio1", 1702, 1, "CO", "2024-02-20");
+        BaseDati.Esegui("negozio1", "insert into log_ristampa_scontrino(data_ristampa,id_carscar,idcentro_carscar,idoperatore,operatore) values('2024-01-17 12:00:00',1701,1,'7','ANNA'),('2024-02-20 12:00:00',1702,1,'7','ANNA')");
+        BaseDati.Esegui("negozio1", "insert into log_emissione_scontrino(data_emissione,id_carscar,idcentro_carscar,idoperatore,operatore) values('2024-01-17 13:00:00',1701,1,'7','ANNA')");
+
+        DataTable dt = v.elencoLogScontrino("17/01/2024", "17/01/2024");
+
+        Assert.Equal(new[] { "RIEMISSIONE 1701", "RISTAMPA 1701" }, dt.Rows.Cast<DataRow>().Select(r => r["tipo"] + " " + r["id_carscar"]).ToArray());
+        Assert.Equal("NEGOZIO1", dt.Rows[0]["puntovendita"]);
+    }
+
+    [Fact]
+    public void Vendite_del_giorno_per_l_app()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into operatori set iddip=1801,nome='ADA',cognome='BLU',mansione='AMMINISTRATORE',software=0,inservizio='si',magazzino='NEGOZIO1'");
+        E_Dati.Articolo("negozio1", "E1801", "PELLICOLA");
+        E_Dati.Testata("negozio1", 1801, 1, "CO", "2024-01-18", "ora='10:30',operatore='ADA',pagamento='contanti',totalepag=12,totlordo=12,fattura='0'");
+        E_Dati.Riga("negozio1", 1801, 1, 1, "E1801", 1, 12, 0);
+
+        DataSet ds = v.dammi_vendite_perapp("18/01/2024", 1, "1801");
+
+        DataTable t = ds.Tables["VENDITE"];
+        Assert.Equal("Vendita n° 1801|Ora 10:30|contanti € 12,00|Totale € 12,00", t.Rows[0][0] + "|" + t.Rows[0][1] + "|" + t.Rows[0][4] + "|" + t.Rows[0][7]);
+        Assert.Equal("E1801|PELLICOLA|Totale € 12,00", t.Rows[1][0] + "|" + t.Rows[1][1] + "|" + t.Rows[1][6]);
+        Assert.Contains(ds.Tables["OPERATORI"].Rows.Cast<DataRow>(), r => r["cognome"].ToString() == "ADA BLU");
+    }
+
+    [Fact]
+    public void Cambio_operatore_di_una_vendita()
+    {
+        E_Dati.Testata("npuntocassa", 1901, 1, "CO", "2024-01-19", "idoperatore='3',operatore='ROSSI',id_elaborazione=5");
+        E_Dati.Testata("negozio1", 1901, 1, "CO", "2024-01-19", "idoperatore='3',operatore='ROSSI'");
+        E_Dati.Riga("negozio1", 1901, 1, 1, "E1901", 1, 10, 0, "operatore='ROSSI'");
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli set id=1901,idcentro=1,id_riga=1,documento='CO',codice='E1901'");
+
+        v.modifica_operatore_vendita("1", "1901", "3", "ROSSI", "4", "BIANCHI", "9", "ADMIN");
+
+        Assert.Equal("4 BIANCHI", BaseDati.Valore("npuntocassa", "select concat(idoperatore,' ',operatore,ifnull(id_elaborazione,'')) from carscar where id=1901"));
+        Assert.Equal("4 BIANCHI BIANCHI", BaseDati.Valore("negozio1", "select concat(c.idoperatore,' ',c.operatore,' ',d.operatore) from carscar c join dettagli_carscar d on d.codiceordine=c.id where c.id=1901"));
+        Assert.Equal("ROSSI>BIANCHI by ADMIN", BaseDati.Valore("negozio1", "select concat(operatore_old,'>',operatore_new,' by ',operatore_modifica) from log_modifica_operatore where codiceordine=1901"));
+        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from vendite_elaborazione_dettagli where id=1901"));
+    }
+
+    [Fact]
+    public void Articoli_piu_venduti_per_gruppo()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into famiglia set id=2201,famiglia='SMARTWATCH',homepage=1");
+        foreach (string db in new[] { "negozio1", "negozio2" })
+        {
+            E_Dati.Articolo(db, "E2201", "OROLOGIO A", "famiglia='SMARTWATCH',idgruppo=2201");
+            E_Dati.Articolo(db, "E2202", "OROLOGIO B", "famiglia='SMARTWATCH',idgruppo=2201");
+        }
+        string oggi = DateTime.Now.ToString("yyyy-MM-dd");
+        E_Dati.Testata("negozio1", 2201, 1, "CO", oggi);
+        E_Dati.Riga("negozio1", 2201, 1, 1, "E2201", 3, 99, 0);
+        E_Dati.Riga("negozio1", 2201, 1, 2, "E2202", 1, 99, 0);
+        E_Dati.Testata("negozio2", 2201, 2, "CO", oggi);
+        E_Dati.Riga("negozio2", 2201, 2, 1, "E2202", 5, 99, 0);
+
+        DataTable dt = v.dammi_migliori_articoli_vendite(true, false, 5, 2, "22", 10);
+
+        Assert.Equal(new[] { "1 E2202 6", "2 E2201 3" }, dt.Select("id_grupposottogruppo='2201'").Select(r => r["posizione"] + " " + r["codice"] + " " + Convert.ToDouble(r["tot"])).ToArray());
     }
 }
