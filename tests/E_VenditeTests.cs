@@ -79,11 +79,11 @@ public class E_VenditeTests
         E_Dati.Testata("negozio1", 801, 1, "CO", "2024-01-08");
         E_Dati.Riga("negozio1", 801, 1, 1, "E801", 1, 20, 0, "imei='OLD'");
 
-        int n = v.modificaDettaglioCarscar("801", "1", "1", "NEGOZIO1", "E8IMEI", "E8SIM", "DS8", "3330000008", "PDA8", "4", "5", "SIM VOCE", "E802");
+        int n = v.modificaDettaglioCarscar("801", "1", "1", "NEGOZIO1", "E8IMEI", "E8SIM", "8008", "3330000008", "9009", "4", "5", "SIM VOCE", "E802");
 
         Assert.Equal(1, n);
         DataRow r = BaseDati.Leggi("negozio1", "select * from dettagli_carscar where codiceordine=801").Rows[0];
-        Assert.Equal("E802|E8IMEI|E8SIM|DS8|3330000008|PDA8|4|5|SIM VOCE",
+        Assert.Equal("E802|E8IMEI|E8SIM|8008|3330000008|9009|4|5|SIM VOCE",
             string.Join("|", new[] { "codice", "imei", "sim", "fatturads", "ntelefono", "clientepda", "id_premio", "id_sotto_premio", "desc_articolo" }.Select(c => r[c].ToString())));
         Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from `sql` where ip='127.0.0.1' and `sql` like '%E8IMEI%codiceordine=''801''%'"));
         DataRow letta = v.getArticoloVenduto("801", "1", "1", "NEGOZIO1").Rows[0];
@@ -282,5 +282,17 @@ public class E_VenditeTests
         DataTable dt = v.dammi_migliori_articoli_vendite(true, false, 5, 2, "22", 10);
 
         Assert.Equal(new[] { "1 E2202 6", "2 E2201 3" }, dt.Select("id_grupposottogruppo='2201'").Select(r => r["posizione"] + " " + r["codice"] + " " + Convert.ToDouble(r["tot"])).ToArray());
+    }
+
+    [Fact]
+    public void Contatti_dei_clienti_delle_vendite_dal_giorno()
+    {
+        E_Dati.Testata("npuntocassa", 2301, 1, "CO", "2030-01-23", "idcontatto=2301,idcentro_contatto=1");
+        E_Dati.Testata("npuntocassa", 2302, 2, "CO", "2030-01-24", "idcontatto=2302,idcentro_contatto=2,annullato='SI'");
+        E_Dati.Testata("npuntocassa", 2303, 2, "CO", "2030-01-20", "idcontatto=2303,idcentro_contatto=2");
+
+        DataTable dt = v.dammi_ContattiVendite_Periodo("21/01/2030");
+
+        Assert.Equal(new[] { "2301/1" }, dt.Rows.Cast<DataRow>().Select(r => r["idcontatto"] + "/" + r["idcentro_contatto"]).ToArray());
     }
 }
