@@ -21,37 +21,37 @@ public class E_TargetStatisticheTests
     [Fact]
     public void Produzione_premi_per_periodo_e_negozio()
     {
-        BaseDati.Esegui("npuntocassa", "insert into premi set id=41,titolo='TARGET APRILE',target=1,data_dal='2024-04-01',data_al='2024-04-30'");
-        BaseDati.Esegui("npuntocassa", "insert into premi set id=42,titolo='TARGET APRILE-MAGGIO',target=1,data_dal='2024-04-01',data_al='2024-05-31'");
-        BaseDati.Esegui("npuntocassa", "insert into gruppi_target set id=4101,id_target=41,gruppo='MOBILE',id_gruppo_padre=4100");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_produzione set id_elaborazione=410,id_target=41,id_magazzino=1,id_pista=4101,totale_produzione=300");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_produzione set id_elaborazione=410,id_target=41,id_magazzino=2,id_pista=4101,totale_produzione=100");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_produzione set id_elaborazione=420,id_target=42,id_magazzino=1,id_pista=4101,totale_produzione=50");
+        BaseDati.Esegui("npuntocassa", "insert into premi set id=9041,titolo='TARGET APRILE',target=1,data_dal='2024-04-01',data_al='2024-04-30'");
+        BaseDati.Esegui("npuntocassa", "insert into premi set id=9042,titolo='TARGET APRILE-MAGGIO',target=1,data_dal='2024-04-01',data_al='2024-05-31'");
+        BaseDati.Esegui("npuntocassa", "insert into gruppi_target set id=94101,id_target=9041,gruppo='MOBILE',id_gruppo_padre=94100");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_produzione set id_elaborazione=9410,id_target=9041,id_magazzino=1,id_pista=94101,totale_produzione=300");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_produzione set id_elaborazione=9410,id_target=9041,id_magazzino=2,id_pista=94101,totale_produzione=100");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_produzione set id_elaborazione=9420,id_target=9042,id_magazzino=1,id_pista=94101,totale_produzione=50");
 
         DataTable dt = ts.dammi_produzione_target("01/04/2024", "30/04/2024", new List<int> { 1 });
 
         DataRow r = Assert.Single(dt.Rows.Cast<DataRow>());
         Assert.Equal("TARGET APRILE", r["target"]);
         Assert.Equal(300.0, Convert.ToDouble(r["totale_produzione"]));
-        Assert.Equal("4100", r["id_gruppo_padre"].ToString());
+        Assert.Equal("94100", r["id_gruppo_padre"].ToString());
     }
 
     [Fact]
     public void Rilettura_di_una_elaborazione_salvata()
     {
-        BaseDati.Esegui("npuntocassa", "insert into premi set id=51,titolo='TARGET MAGGIO',target=1,data_dal='2024-05-01',data_al='2024-05-31'");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione set id=510,id_premio=51,ultima_elaborazione='2024-05-15 08:00:00',azienda='AZIENDA'");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_dtcalcolo set id_elaborazione=510,idcentro='1',idgruppo='5101',is_gruppo='',pista='MOBILE',totalepista='1.250,00 €'");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_dtcalcolo set id_elaborazione=510,idcentro='2',idgruppo='5101',is_gruppo='',pista='MOBILE',totalepista='80,00 €'");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_totalipiste set id_elaborazione=510,idcentro=1,pdv='NEGOZIO1',idgruppo=5102,id_gruppo_padre=5101,totale=4,valenza_servizio='2,5'");
-        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_totalipiste set id_elaborazione=510,idcentro=1,pdv='NEGOZIO1',idgruppo=5101,id_gruppo_padre=0,totale=2,valenza_servizio='1'");
+        BaseDati.Esegui("npuntocassa", "insert into premi set id=9051,titolo='TARGET MAGGIO',target=1,data_dal='2024-05-01',data_al='2024-05-31'");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione set id=9510,id_premio=9051,ultima_elaborazione='2024-05-15 08:00:00',azienda='AZIENDA'");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_dtcalcolo set id_elaborazione=9510,idcentro='1',idgruppo='95101',is_gruppo='',pista='MOBILE',totalepista='1.250,00 €'");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_dtcalcolo set id_elaborazione=9510,idcentro='2',idgruppo='95101',is_gruppo='',pista='MOBILE',totalepista='80,00 €'");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_totalipiste set id_elaborazione=9510,idcentro=1,pdv='NEGOZIO1',idgruppo=95102,id_gruppo_padre=95101,totale=4,valenza_servizio='2,5'");
+        BaseDati.Esegui("npuntocassa", "insert into target_elaborazione_totalipiste set id_elaborazione=9510,idcentro=1,pdv='NEGOZIO1',idgruppo=95101,id_gruppo_padre=0,totale=2,valenza_servizio='1'");
 
-        DataRow r = Assert.Single(ts.carica_datatable_elaborazione("510", "1", false, true).Rows.Cast<DataRow>());
+        DataRow r = Assert.Single(ts.carica_datatable_elaborazione("9510", "1", false, true).Rows.Cast<DataRow>());
         Assert.Equal("TARGET MAGGIO", r["titolo"]);
         Assert.Equal("1.250,00", r["totale_pista"]);
-        Assert.Equal(2, ts.carica_elaborazione_macro_target("510", "").Rows.Count);
-        Assert.Equal(6.0, Convert.ToDouble(ts.carica_pdv_macro_target("510", "5101", 0).Rows[0]["attivazioni"]));
-        Assert.Equal(12.0, Convert.ToDouble(ts.carica_pdv_macro_target("510", "5101", 1).Rows[0]["valenza"]));
+        Assert.Equal(2, ts.carica_elaborazione_macro_target("9510", "").Rows.Count);
+        Assert.Equal(6.0, Convert.ToDouble(ts.carica_pdv_macro_target("9510", "95101", 0).Rows[0]["attivazioni"]));
+        Assert.Equal(12.0, Convert.ToDouble(ts.carica_pdv_macro_target("9510", "95101", 1).Rows[0]["valenza"]));
     }
 
     [Fact]
