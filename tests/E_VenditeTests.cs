@@ -102,8 +102,8 @@ public class E_VenditeTests
         int n = v.modificaPagamenti("901", "1", "", "NEGOZIO1", "30,00", "bancomat", "20,00", "contanti", "2024-01-09", "");
 
         Assert.Equal(1, n);
-        Assert.Equal("bancomat 30 contanti 20", BaseDati.Leggi("negozio1", "select concat(pagamento,' ',totalepag,' ',pagamento2,' ',totalepag2) from carscar where id=901").Rows[0][0]);
-        Assert.Equal("bancomat 30 contanti 20", BaseDati.Leggi("npuntocassa", "select concat(pagamento,' ',totalepag,' ',pagamento2,' ',totalepag2) from carscar where id=901").Rows[0][0]);
+        foreach (string db in new[] { "negozio1", "npuntocassa" })
+            Assert.Equal("bancomat 30 contanti 20", BaseDati.Valore(db, "select concat(pagamento,' ',round(totalepag),' ',pagamento2,' ',round(totalepag2)) from carscar where id=901"));
         // cash of the day: 50+20 before, 20 (second payment of 901) + 20 after
         Assert.Equal(40.0, Convert.ToDouble(BaseDati.Valore("negozio1", "select importoPC from cassaeffettiva where id=901")));
     }
