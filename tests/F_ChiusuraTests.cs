@@ -83,10 +83,10 @@ public class F_ChiusuraTests
     public void Annullo_registrato_nel_log_e_in_coda()
     {
         chiusura z = new chiusura(BaseDati.ip, db, false, false, "", "", "it-IT");
-        z.inserisci_log_annulloreso("ANNULLO", "95001", "2", 12.5, false, "2025-03-15", "5", "MARIO");
+        z.inserisci_log_annulloreso("R", "95001", "2", 12.5, false, "2025-03-15", "5", "MARIO");
 
         var r = BaseDati.Leggi(db, "select tipo,totale,datadoc,operatore from log_annulliresi where id_carscar=95001").Rows[0];
-        Assert.Equal("ANNULLO|12,5|15/03/2025|MARIO", r["tipo"] + "|" + r["totale"] + "|" + Convert.ToDateTime(r["datadoc"]).ToString("dd/MM/yyyy") + "|" + r["operatore"]);
+        Assert.Equal("R|12,5|15/03/2025|MARIO", r["tipo"] + "|" + r["totale"] + "|" + Convert.ToDateTime(r["datadoc"]).ToString("dd/MM/yyyy") + "|" + r["operatore"]);
         Assert.Equal(1, F_Dati.Outbox(db, "INSERT INTO log_annulliresi%,'95001','2',12.5,"));
     }
 }
