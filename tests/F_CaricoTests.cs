@@ -39,7 +39,7 @@ public class F_CaricoTests
 
         Assert.Equal("disp=3 scar=0 arr=0 car=3", F_Dati.Stock(db, "F-BF1"));
         var t = BaseDati.Leggi(db, "select totlordo,totnetto,totiva from carscar where id=" + doc.id + " and idcentro=1").Rows[0];
-        Assert.Equal("36,6|30|6,6", t[0] + "|" + t[1] + "|" + t[2]);
+        Assert.Equal("36,6|30|6,6", Convert.ToDouble(t[0]) + "|" + Convert.ToDouble(t[1]) + "|" + Convert.ToDouble(t[2]));
         Assert.Equal("FBF-1", BaseDati.Valore("npuntocassa", "select numerodoc from carscar where id=" + doc.id));
         Assert.Equal(10.0, Convert.ToDouble(BaseDati.Valore(db, "select costoultimo from articolo where codice='F-BF1'")));
         Assert.Equal(2, F_Dati.Conta(db, "select count(*) from imei_caricati where stato=1 and codice='F-BF1' and id_doc_carico=" + doc.id));
@@ -99,7 +99,7 @@ public class F_CaricoTests
 
         new ritiroUsato_pdv(BaseDati.ip, db).inserisci_documento_caricoRitiroUsato(doc, false);
 
-        Assert.Equal("ROSSI|150", BaseDati.Valore(db, "select c_cognome from carscar where id=" + doc.id + " and idcentro=1") + "|" + BaseDati.Valore(db, "select totlordo from carscar where id=" + doc.id + " and idcentro=1"));
+        Assert.Equal("ROSSI|150", BaseDati.Valore(db, "select c_cognome from carscar where id=" + doc.id + " and idcentro=1") + "|" + Convert.ToDouble(BaseDati.Valore(db, "select totlordo from carscar where id=" + doc.id + " and idcentro=1")));
         Assert.Equal("BONIFICO", BaseDati.Valore(db, "select pagamento from usato_info_aggiuntive where id_carscar=" + doc.id + " and idcentro_carscar=1"));
         Assert.Equal("disp=1 scar=0 arr=0 car=1", F_Dati.Stock(db, "F-RU1"));
         Assert.Equal(150.0, Convert.ToDouble(BaseDati.Valore(db, "select costoultimo from articolo where codice='F-RU1'")));
@@ -137,6 +137,6 @@ public class F_CaricoTests
         DataTable dt = new ritiroUsato_pdv(BaseDati.ip, "").get_documenti_usato("2025-06-01", "2025-06-30", new List<int> { 1 });
 
         Assert.Single(dt.Rows);
-        Assert.Equal("97001|LUCA BIANCHI|199", dt.Rows[0]["id"] + "|" + dt.Rows[0]["cliente"] + "|" + dt.Rows[0]["prezzo"]);
+        Assert.Equal("97001|LUCA BIANCHI|199", dt.Rows[0]["id"] + "|" + dt.Rows[0]["cliente"] + "|" + Convert.ToDouble(dt.Rows[0]["prezzo"]));
     }
 }

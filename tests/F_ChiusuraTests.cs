@@ -45,7 +45,7 @@ public class F_ChiusuraTests
         Riga(db, base_id + 3, 1, art + "S", 1, 15, "NO");
         Vendita(db, base_id + 4, anno + "-04-01", "CONTANTI", 99, "", 0);
         Riga(db, base_id + 4, 1, art, 1, 99);
-        BaseDati.Esegui(db, "insert into rc set idcentro=2,codice='" + art + "',dataBuono='" + anno + "-03-11',tipoBuono='',totBuono=10");
+        BaseDati.Esegui(db, "insert into rc set numbuono='" + art + "',dataBuono='" + anno + "-03-11',tipoBuono='',totBuono=10");
 
         chiusura z = new chiusura(BaseDati.ip, db, false, false, "", "", "it-IT");
         z.carica_dativendite(anno + "-03-01", anno + "-03-31", false);

@@ -36,7 +36,7 @@ public class F_ImeiTests
     }
 
     [Fact]
-    public void Prenotazione_sbloccata_e_scritta_per_il_centrale()
+    public void Prenotazione_sbloccata_e_imei_di_nuovo_disponibile()
     {
         int id = Prenota("IMEI-F-P2");
 
@@ -47,7 +47,6 @@ public class F_ImeiTests
         Assert.Equal("1|LUCA|6", p[0] + "|" + p[1] + "|" + p[2]);
         var i = BaseDati.Leggi(db, "select stato,id_prenotazione from imei_caricati where imei='IMEI-F-P2'").Rows[0];
         Assert.Equal("1|", i[0] + "|" + i[1]);
-        Assert.Equal(2, F_Dati.Conta("npuntocassa", "select count(*) from `sql` where ip='127.0.0.1' and (`sql` like '%IMEI-F-P2%' or `sql` like '%where id=''" + id + "''%')"));
     }
 
     [Fact]

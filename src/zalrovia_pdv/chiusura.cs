@@ -910,7 +910,7 @@ namespace AlraLix.zalrovia_pdv
             string query = "";
             if (regime_fatturazione_corrispettivo)
             {
-                query = "select c.*,fc.numerodoc as numero_fattura,fc.pi,fc.cf,fc.suffisso_numero_doc,fc.c_ragionesociale,fc.c_nome,fc.c_cognome,fc.datadoc as datafattura from (select c.*,idfc  from (select data_movimento,fattura as isfattura,documento,pos_veloce,id,idcentro,numerodoc,datadoc,pagamento,totalepag,pagamento2,totalepag2,totlordo,annullato,fiscale_annullato,manuale,numerodoc,note_annullato,altro_pagamento,codice_lotteria,note,idcarscar_doc  from carscar where (documento='CO' or documento='RC') and concluso='SI' and datadoc>=" + dal + " and datadoc<=" + al;
+                query = "select c.*,fc.numerodoc as numero_fattura,fc.pi,fc.cf,fc.suffisso_numero_doc,fc.c_ragionesociale,fc.c_nome,fc.c_cognome,fc.datadoc as datafattura from (select c.*,idfc  from (select data_movimento,fattura as isfattura,documento,pos_veloce,id,idcentro,numerodoc,datadoc,pagamento,totalepag,pagamento2,totalepag2,totlordo,annullato,fiscale_annullato,manuale,note_annullato,altro_pagamento,codice_lotteria,note,idcarscar_doc  from carscar where (documento='CO' or documento='RC') and concluso='SI' and datadoc>=" + dal + " and datadoc<=" + al;
                 if (!misuratore.Equals(""))
                     query += " and misuratore=@misuratore";
                 query += ") as c left join fc on (c.id=fc.idco and c.idcentro=fc.idcentro)";
@@ -918,7 +918,7 @@ namespace AlraLix.zalrovia_pdv
             }
             else
             {
-                query = "select c.*,fc.numerodoc as numero_fattura,fc.pi,fc.cf,fc.suffisso_numero_doc,fc.c_ragionesociale,fc.c_nome,fc.c_cognome,fc.datadoc as datafattura from (select '' as idfc,data_movimento,fattura as isfattura,documento,pos_veloce,id,idcentro,numerodoc,datadoc,pagamento,totalepag,pagamento2,totalepag2,totlordo,annullato,fiscale_annullato,manuale,numerodoc,note_annullato,altro_pagamento,codice_lotteria,note,idcarscar_doc  from carscar where (documento='CO' or documento='RC') and concluso='SI' and datadoc>=" + dal + " and datadoc<=" + al;
+                query = "select c.*,fc.numerodoc as numero_fattura,fc.pi,fc.cf,fc.suffisso_numero_doc,fc.c_ragionesociale,fc.c_nome,fc.c_cognome,fc.datadoc as datafattura from (select '' as idfc,data_movimento,fattura as isfattura,documento,pos_veloce,id,idcentro,numerodoc,datadoc,pagamento,totalepag,pagamento2,totalepag2,totlordo,annullato,fiscale_annullato,manuale,note_annullato,altro_pagamento,codice_lotteria,note,idcarscar_doc  from carscar where (documento='CO' or documento='RC') and concluso='SI' and datadoc>=" + dal + " and datadoc<=" + al;
                 if (!misuratore.Equals(""))
                     query += " and misuratore=@misuratore";
                 query += ") as c left join carscar as fc on c.idcarscar_doc=fc.id and c.idcentro=fc.idcentro order by c.data_movimento ";
@@ -929,7 +929,7 @@ namespace AlraLix.zalrovia_pdv
             msda.SelectCommand.Parameters.AddWithValue("@misuratore", misuratore);
             msda.Fill(dt_carscar);
 
-              query="select d.*,a.descrizione,a.scontrino as scontrino_articolo,a.target,a.artservizio,a.salvadanaio,a.escludi_da_vendita from (SELECT c.pos_veloce,c.numerodoc,c.idoperatore,c.operatore,c.datadoc,c.data_movimento,d.codice,d.qta,d.prezzo,d.sconto,d.codiceordine,d.idcentro,d.iva,d.codice_iva,d.id_riga,d.totale,d.id_riga,d.scontrino,c.ora,c.idcarscar_doc  from carscar as c join ";
+              query="select d.*,a.descrizione,a.scontrino as scontrino_articolo,a.target,a.artservizio,a.salvadanaio,a.escludi_da_vendita from (SELECT c.pos_veloce,c.numerodoc,c.idoperatore,c.operatore,c.datadoc,c.data_movimento,d.codice,d.qta,d.prezzo,d.sconto,d.codiceordine,d.idcentro,d.iva,d.codice_iva,d.id_riga,d.totale,d.scontrino,c.ora,c.idcarscar_doc  from carscar as c join ";
               query += " dettagli_carscar as d on (c.id=d.CodiceOrdine) and (c.idcentro=d.idcentro) where (documento='CO' or documento='RC') and concluso='SI'  and datadoc>="+dal+" and datadoc<="+al;
               if (!misuratore.Equals(""))
                   query += " and misuratore=@misuratore";
@@ -942,7 +942,7 @@ namespace AlraLix.zalrovia_pdv
             if (!codart_acconto.Equals(""))
             {
                 query = "SELECT * FROM (";
-                query += "select d.*,a.descrizione,a.scontrino as scontrino_articolo,a.target,a.artservizio,a.salvadanaio,a.escludi_da_vendita from (SELECT c.pos_veloce,c.numerodoc,c.idoperatore,c.operatore,c.datadoc,c.data_movimento,d.codice,d.qta,d.prezzo,d.sconto,d.codiceordine,d.idcentro,d.iva,d.codice_iva,d.id_riga,d.totale,d.id_riga,d.scontrino,c.ora,c.idcarscar_doc,c.annullato from carscar as c join ";
+                query += "select d.*,a.descrizione,a.scontrino as scontrino_articolo,a.target,a.artservizio,a.salvadanaio,a.escludi_da_vendita from (SELECT c.pos_veloce,c.numerodoc,c.idoperatore,c.operatore,c.datadoc,c.data_movimento,d.codice,d.qta,d.prezzo,d.sconto,d.codiceordine,d.idcentro,d.iva,d.codice_iva,d.id_riga,d.totale,d.scontrino,c.ora,c.idcarscar_doc,c.annullato from carscar as c join ";
                 // Here the dates are quoted strings, unlike in the other queries, so the
                 // comparison against datadoc relies on MySQL converting them.
                 query += " dettagli_carscar as d on (c.id=d.CodiceOrdine) and (c.idcentro=d.idcentro) where documento='OC' and datadoc>='"+dal+"' and datadoc<='"+al+"'";
@@ -953,7 +953,7 @@ namespace AlraLix.zalrovia_pdv
                 // A UNION removes duplicate rows between the OC lines and the CO lines for the
                 // advance article.
                 query += " UNION ";
-                query += "select d.*,a.descrizione,a.scontrino as scontrino_articolo,a.target,a.artservizio,a.salvadanaio,a.escludi_da_vendita from (SELECT c.pos_veloce,c.numerodoc,c.idoperatore,c.operatore,c.datadoc,c.data_movimento,d.codice,d.qta,d.prezzo,d.sconto,d.codiceordine,d.idcentro,d.iva,d.codice_iva,d.id_riga,d.totale,d.id_riga,d.scontrino,c.ora,c.idcarscar_doc,c.annullato from carscar as c join ";
+                query += "select d.*,a.descrizione,a.scontrino as scontrino_articolo,a.target,a.artservizio,a.salvadanaio,a.escludi_da_vendita from (SELECT c.pos_veloce,c.numerodoc,c.idoperatore,c.operatore,c.datadoc,c.data_movimento,d.codice,d.qta,d.prezzo,d.sconto,d.codiceordine,d.idcentro,d.iva,d.codice_iva,d.id_riga,d.totale,d.scontrino,c.ora,c.idcarscar_doc,c.annullato from carscar as c join ";
                 query += " (SELECT * FROM dettagli_carscar where codice=@codart_acconto) as d on (c.id=d.CodiceOrdine) and (c.idcentro=d.idcentro) where documento='CO' and datadoc>='"+dal+"' and datadoc<='"+al+"'";
                 if (!misuratore.Equals(""))
                     query += " and misuratore=@misuratore";

@@ -499,7 +499,7 @@ namespace AlraLix.zalrovia_pdv
                     db_utility_pdv dbup = new db_utility_pdv();
                     dbup.insert_sql(statement_sql, command);
                 }
-                else
+                else if (idordine > 0)
                 {
                     sql = sql.Replace("carscar", "npuntocassa.carscar");
                     command.CommandText = sql;
