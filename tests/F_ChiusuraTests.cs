@@ -16,9 +16,9 @@ public class F_ChiusuraTests
         F_Dati.Italiano();
     }
 
-    static void Vendita(string db, int id, string data, string pag1, double imp1, string pag2, double imp2, string extra = "")
+    static void Vendita(string db, int id, string data, string pag1, double imp1, string pag2, double imp2, string fattura = "0", string extra = "")
     {
-        BaseDati.Esegui(db, "insert into carscar set id=" + id + ",idcentro=2,documento='CO',concluso='SI',fattura='0',annullato='NO',datadoc='" + data +
+        BaseDati.Esegui(db, "insert into carscar set id=" + id + ",idcentro=2,documento='CO',concluso='SI',fattura='" + fattura + "',annullato='NO',datadoc='" + data +
             "',data_movimento='" + data + " 10:00:00',numerodoc='" + id + "',pagamento='" + pag1 + "',totalepag=" + imp1 + ",pagamento2='" + pag2 +
             "',totalepag2=" + imp2 + ",totlordo=" + (imp1 + imp2) + extra);
     }
@@ -77,6 +77,27 @@ public class F_ChiusuraTests
 
         z.modifica_pagamento("94001", "2", "CONTANTI", "80", "", "0");
         Assert.Equal("contanti=95 visa=0 incassato=95", "contanti=" + z.contanti + " visa=" + z.visa + " incassato=" + z.totaleincassato);
+    }
+
+    [Fact]
+    public void Elenco_fatture_della_chiusura_resta_uno_per_fattura_dopo_il_ricalcolo()
+    {
+        BaseDati.Esegui(db, "insert into articolo set codice='F-ZF1',descrizione='TABLET',target=0,artservizio=0,scontrino='SI'");
+        BaseDati.Esegui(db, "insert into carscar set id=95150,idcentro=2,documento='FC',numerodoc='F-77',datadoc='2035-03-20',c_ragionesociale='ROSSI SRL',pi='01234567890'");
+        Vendita(db, 95101, "2035-03-20", "CONTANTI", 122, "", 0, "1", ",idcarscar_doc=95150");
+        Riga(db, 95101, 1, "F-ZF1", 1, 122);
+        Vendita(db, 95102, "2035-03-21", "BANCOMAT", 20, "", 0);
+        Riga(db, 95102, 1, "F-ZF1", 1, 20);
+        chiusura z = new chiusura(BaseDati.ip, db, false, false, "", "", "it-IT");
+        z.carica_dativendite("2035-03-01", "2035-03-31", false);
+
+        z.annulla_vendita("95102", "2", 20, false);
+
+        // one block per invoice: header, its lines, its total
+        Assert.Equal(3, z.dt_elenco_fatture.Rows.Count);
+        Assert.Contains("F-77", z.dt_elenco_fatture.Rows[0]["codice"].ToString());
+        Assert.Equal("F-ZF1|122,00", z.dt_elenco_fatture.Rows[1]["codice"] + "|" + z.dt_elenco_fatture.Rows[2]["tot"]);
+        Assert.Equal("F-77|F-77|22=122", z.dal_fattura + "|" + z.al_fattura + "|" + z.dt_fatture.Rows[0]["iva"] + "=" + z.dt_fatture.Rows[0]["totale"]);
     }
 
     [Fact]

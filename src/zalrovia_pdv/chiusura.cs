@@ -219,6 +219,7 @@ namespace AlraLix.zalrovia_pdv
             dt_scontrinati.Rows.Clear();
             dt_nonscontrinati.Rows.Clear();
             dt_fatture.Rows.Clear();            
+            dt_elenco_fatture.Rows.Clear();
             dettagli_servizi.Rows.Clear();
             dettagli_contooperatore.Rows.Clear();
             dettagli_scontrinati.Rows.Clear();
