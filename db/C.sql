@@ -1,0 +1,383 @@
+-- Area C: customers, suppliers, contacts/CRM, operators, shops, configuration, replication, messaging.
+-- Tables created by an earlier file (00_daticentri, A, B) only get the columns area C needs.
+
+CREATE TABLE IF NOT EXISTS anagrafica (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(50) DEFAULT '',
+  `tipo` varchar(20) DEFAULT '',
+  `cognome` varchar(255) DEFAULT '',
+  `nome` varchar(255) DEFAULT '',
+  `RagioneSociale` varchar(255) DEFAULT '',
+  `cf` varchar(20) DEFAULT '',
+  `pi` varchar(20) DEFAULT '',
+  `indirizzo` varchar(255) DEFAULT '',
+  `cap` varchar(10) DEFAULT '',
+  `localita` varchar(255) DEFAULT '',
+  `prov` varchar(10) DEFAULT '',
+  `telefono` varchar(255) DEFAULT '',
+  `cellulare` varchar(255) DEFAULT '',
+  `fax` varchar(255) DEFAULT '',
+  `email` varchar(255) DEFAULT '',
+  `web` varchar(255) DEFAULT '',
+  `distributore` int DEFAULT 0,
+  `cliente_finale` int DEFAULT 0,
+  `tipologia` varchar(255) DEFAULT '',
+  `nazione` varchar(255) DEFAULT '',
+  `codice_sdi` varchar(255) DEFAULT '',
+  `pec` varchar(255) DEFAULT '',
+  `note_anagrafica` text,
+  `sconto_anagrafica` decimal(10,2) DEFAULT 0,
+  `responsabile` varchar(255) DEFAULT '',
+  `autSMS` varchar(10) DEFAULT '',
+  `autEMAIL` varchar(10) DEFAULT '',
+  `luogonascita` varchar(255) DEFAULT '',
+  `datanascita` date NULL,
+  `data_ricontatto` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS contatti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idcentro` int DEFAULT 0,
+  `nome` varchar(255) DEFAULT '',
+  `cognome` varchar(255) DEFAULT '',
+  `telefono` varchar(255) DEFAULT '',
+  `cellulare` varchar(255) DEFAULT '',
+  `email` varchar(255) DEFAULT '',
+  `indirizzo` varchar(255) DEFAULT '',
+  `localita` varchar(255) DEFAULT '',
+  `cap` varchar(255) DEFAULT '',
+  `prov` varchar(255) DEFAULT '',
+  `pi` varchar(255) DEFAULT '',
+  `cf` varchar(255) DEFAULT '',
+  `luogo_nascita` varchar(255) DEFAULT '',
+  `data_nascita` date NULL,
+  `note_contatto` text,
+  `abilita_whatsapp` int DEFAULT 0,
+  `abilita_email` int DEFAULT 0,
+  `check1` int DEFAULT 0,
+  `check2` int DEFAULT 0,
+  `check3` int DEFAULT 0,
+  `check4` int DEFAULT 0,
+  `check5` int DEFAULT 0,
+  `data_ricontatto` datetime NULL,
+  `contatto_rapido` int DEFAULT 0,
+  `fidelity_card` varchar(255) DEFAULT '',
+  `idoperatore` varchar(50) DEFAULT '',
+  `operatore` varchar(255) DEFAULT '',
+  `note_operatore` text,
+  `id_stato` varchar(20) DEFAULT '',
+  `stato` varchar(255) DEFAULT '',
+  `note_stato` text,
+  `data_stato` datetime NULL,
+  `data_acquisizione` datetime NULL,
+  `stato_privacy` int DEFAULT 0,
+  `data_privacy` datetime NULL,
+  `contatto_bloccato` varchar(10) DEFAULT '',
+  `data_scadenza` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS contatti_cancellati (
+  `id` int DEFAULT 0,
+  `idcentro` int DEFAULT 0,
+  `nome` varchar(255) DEFAULT '',
+  `cognome` varchar(255) DEFAULT '',
+  `telefono` varchar(255) DEFAULT '',
+  `cellulare` varchar(255) DEFAULT '',
+  `email` varchar(255) DEFAULT '',
+  `indirizzo` varchar(255) DEFAULT '',
+  `localita` varchar(255) DEFAULT '',
+  `cap` varchar(255) DEFAULT '',
+  `prov` varchar(255) DEFAULT '',
+  `pi` varchar(255) DEFAULT '',
+  `cf` varchar(255) DEFAULT '',
+  `luogo_nascita` varchar(255) DEFAULT '',
+  `data_nascita` date NULL,
+  `note_contatto` text,
+  `abilita_whatsapp` int DEFAULT 0,
+  `abilita_email` int DEFAULT 0,
+  `check1` int DEFAULT 0,
+  `check2` int DEFAULT 0,
+  `check3` int DEFAULT 0,
+  `check4` int DEFAULT 0,
+  `check5` int DEFAULT 0,
+  `data_cancellazione` datetime NULL,
+  `operatore` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS contatti_blacklist (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `ntelefono` varchar(255) DEFAULT '',
+  `operatore` varchar(255) DEFAULT '',
+  `data_dal` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS numtel_operatori_verificati (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `ntelefono` varchar(255) DEFAULT '',
+  `oper_tel_origine` varchar(255) DEFAULT '',
+  `oper_tel_attuale` varchar(255) DEFAULT '',
+  `data_verifica_oper_tel` datetime NULL,
+  `status` varchar(255) DEFAULT '',
+  `error_code` varchar(255) DEFAULT '',
+  `error_text` varchar(255) DEFAULT '',
+  `da_import` varchar(255) DEFAULT '',
+  `risposta_servizio` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS contatti_log_modifiche (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data_oper` datetime NULL,
+  `operatore` varchar(255) DEFAULT '',
+  `id_contatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
+  `note_ricontatto_old` text,
+  `data_ricontatto_old` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS contatti_storico (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idcentro` int DEFAULT 0,
+  `id_contatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
+  `data_operazione` datetime NULL,
+  `idoperatore` int DEFAULT 0,
+  `note` text,
+  `id_stato` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_stati_contatto (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `stato` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS crm_stati_lavorazione (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `stato` varchar(255) DEFAULT '',
+  `lavorato` int DEFAULT 0,
+  `appuntamento_preso` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS operatori (
+  `idDip` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `software` int DEFAULT 0,
+  `nome` varchar(255) DEFAULT '',
+  `cognome` varchar(255) DEFAULT '',
+  `user` varchar(255) DEFAULT '',
+  `password` varchar(255) DEFAULT '',
+  `mansione` varchar(255) DEFAULT '',
+  `monteore` varchar(255) DEFAULT '',
+  `inservizio` varchar(10) DEFAULT '',
+  `magazzino` varchar(255) DEFAULT '',
+  `matricola` varchar(255) DEFAULT '',
+  `interno` varchar(50) DEFAULT '',
+  `id_device` varchar(100) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS operatori_negozi (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idOperatore` int DEFAULT 0,
+  `numcodice` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS operatori_aziende (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idDip` int DEFAULT 0,
+  `cod_azienda` varchar(255) DEFAULT '',
+  `azienda` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS dashboard_utenti_negozi (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_operatore` int DEFAULT 0,
+  `numcodice` int DEFAULT 0,
+  `magazzino` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS crm_login (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idoperatore` int DEFAULT 0,
+  `operatore` varchar(255) DEFAULT '',
+  `login` datetime NULL,
+  `logout` datetime NULL,
+  `forzato` int DEFAULT 0,
+  `forzato_da` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS reg_presenze (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idDip` int DEFAULT 0,
+  `idCentro` int DEFAULT 0,
+  `data` date NULL,
+  `ora` time NULL,
+  `tipo` varchar(255) DEFAULT '',
+  `cambio` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS carscar (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idcentro` int DEFAULT 0,
+  `c_codice_cliente` varchar(255) DEFAULT '',
+  `CF` varchar(255) DEFAULT '',
+  `PI` varchar(255) DEFAULT '',
+  `c_ragionesociale` varchar(255) DEFAULT '',
+  `c_nome` varchar(255) DEFAULT '',
+  `c_cognome` varchar(255) DEFAULT '',
+  `codice_sdi` varchar(255) DEFAULT '',
+  `pec` varchar(255) DEFAULT '',
+  `c_nazione` varchar(255) DEFAULT '',
+  `indirizzo` varchar(255) DEFAULT '',
+  `cap` varchar(255) DEFAULT '',
+  `localita` varchar(255) DEFAULT '',
+  `prov` varchar(255) DEFAULT '',
+  `codice_tipologia_anagrafica` varchar(255) DEFAULT '',
+  `idOperatore` int DEFAULT 0,
+  `Operatore` varchar(255) DEFAULT '',
+  `documento` varchar(255) DEFAULT '',
+  `datadoc` date NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS dettagli_carscar (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codiceordine` int DEFAULT 0,
+  `idcentro` int DEFAULT 0,
+  `operatore` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tipo_movimenti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(255) DEFAULT '',
+  `DESTINATARIO` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS fc (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idfc` int DEFAULT 0,
+  `idCentro` int DEFAULT 0,
+  `ragione_sociale` varchar(255) DEFAULT '',
+  `nome` varchar(255) DEFAULT '',
+  `cognome` varchar(255) DEFAULT '',
+  `codice_sdi` varchar(255) DEFAULT '',
+  `pec` varchar(255) DEFAULT '',
+  `nazione` varchar(255) DEFAULT '',
+  `indirizzo` varchar(255) DEFAULT '',
+  `cap` varchar(255) DEFAULT '',
+  `citta` varchar(255) DEFAULT '',
+  `provincia` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS mag_assistenza (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_forn` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS centri_assistenza (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_fornitore` int DEFAULT 0,
+  `titolo` varchar(255) DEFAULT '',
+  `tipo` varchar(255) DEFAULT '',
+  `emailcat` varchar(255) DEFAULT '',
+  `visibile` int DEFAULT 1
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS liste_contatti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `nome` varchar(255) DEFAULT '',
+  `id_operatore` int DEFAULT 0,
+  `operatore` varchar(255) DEFAULT '',
+  `data_creazione` datetime NULL,
+  `data_ultima_modifica` datetime NULL,
+  `data_ultimo_aggiornamento` datetime NULL,
+  `inserimento_libero` int DEFAULT 0,
+  `lista_vuota` int DEFAULT 0,
+  `interno` int DEFAULT 0,
+  `id_device` int DEFAULT 0,
+  `totale_estrazioni` int DEFAULT 0,
+  `contatti_importati` int DEFAULT 0,
+  `visibile` int DEFAULT 1
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS liste_contatti_criteri (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_lista` int DEFAULT 0,
+  `tab` varchar(255) DEFAULT '',
+  `tipo` varchar(255) DEFAULT '',
+  `valore` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS liste_contatti_estrazioni (
+  `id_lista` int DEFAULT 0,
+  `id_contatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
+  `num_tel` int DEFAULT 0,
+  `importato_dafile` int DEFAULT 0,
+  `idcentro_associazione` int DEFAULT 0,
+  `id_operatore_associazione` int DEFAULT 0,
+  `operatore_associazione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS vendite_elaborazione_dettagli (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `documento` varchar(255) DEFAULT '',
+  `idcentro` int DEFAULT 0,
+  `idcontatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
+  `numtel` int DEFAULT 0,
+  `datadoc` datetime NULL,
+  `id_premio` int DEFAULT 0,
+  `id_sotto_premio` int DEFAULT 0,
+  `id_sottopromozione` int DEFAULT 0,
+  `codice` varchar(255) DEFAULT '',
+  `target` int DEFAULT 0,
+  `id_gruppotarget` int DEFAULT 0,
+  `descrizione` varchar(255) DEFAULT '',
+  `gruppo_target` varchar(255) DEFAULT '',
+  `servizio_target` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS contatti_assegnati_operatore (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_contatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
+  `idoperatore` int DEFAULT 0,
+  `operatore` varchar(255) DEFAULT '',
+  `lavorazione_dal` datetime NULL,
+  `lavorazione_al` datetime NULL,
+  `id_lista` int DEFAULT 0,
+  `lista` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS crm_contatti_lavorazione (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_lista` int DEFAULT 0,
+  `lista` varchar(255) DEFAULT '',
+  `id_contatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
+  `idoperatore` int DEFAULT 0,
+  `operatore` varchar(255) DEFAULT '',
+  `inizio_ora` datetime NULL,
+  `fine_ora` datetime NULL,
+  `durata_sec` int DEFAULT 0,
+  `id_stato` int DEFAULT 0,
+  `note` text,
+  `in_lavorazione` int DEFAULT 0,
+  `da_richiamare` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS crm_appuntamenti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data_appuntamento` datetime NULL,
+  `idcentro_appuntamento` int DEFAULT 0,
+  `nomecentro_appuntamento` varchar(255) DEFAULT '',
+  `note_appuntamento` text,
+  `id_lavorazione` int DEFAULT 0,
+  `id_stato_gestione` int DEFAULT 0,
+  `note_gestione` text,
+  `id_carscar` int DEFAULT 0,
+  `idcentro_carscar` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS crm_messaggi (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_lista` int DEFAULT 0,
+  `titolo` varchar(255) DEFAULT '',
+  `messaggio` text,
+  `file` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS landingpage (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_wordpress` int DEFAULT 0,
+  `titolo` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS landingpage_contatti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_landing` int DEFAULT 0,
+  `tipologia` varchar(255) DEFAULT '',
+  `idcontatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
+  `data_acquisizione` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS config_landingpage (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `last_id_contatto` int DEFAULT 0,
+  `id_lista` int DEFAULT 0,
+  `id_lista_api` int DEFAULT 0,
+  `idcentro` int DEFAULT 0,
+  `indirizzo_api` varchar(255) DEFAULT '',
+  `tipologia` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS premi_liste (
+  `id_premio` int DEFAULT 0,
+  `id_lista` int DEFAULT 0
+) DEFAULT CHARSET=latin1;

@@ -1,0 +1,141 @@
+using System;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class C_ListeContattiTests
+{
+    readonly BaseDati fx;
+    public C_ListeContattiTests(BaseDati fx) { this.fx = fx; }
+
+    Lista_Contatti Nuova() { return new Lista_Contatti(BaseDati.ip, fx.negozi, fx.negozi); }
+
+    static DataTable Negozi(string numcodice)
+    {
+        DataTable dt = new DataTable();
+        dt.Columns.Add("numcodice");
+        dt.Rows.Add(numcodice);
+        return dt;
+    }
+
+    [Fact]
+    public void Lista_dai_criteri_estrae_i_numeri_venduti_nel_negozio()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(documento,idcentro,idcontatto,idcentro_contatto,numtel) values ('CO',77,8001,77,'3478000001'),('CO',77,8001,77,'3478000001'),('CO',77,8002,77,'3478000002'),('FT',77,8003,77,'3478000003'),('CO',78,8004,78,'3478000004'),('CO',77,0,0,'')");
+        Lista_Contatti lc = Nuova();
+        lc.Daticentri_selezionati = Negozi("77");
+        lc.Tutti_contatti = true;
+        int n = 0;
+        string id = lc.salva_lista_contatti(null, "CLIENTI 77", "5", "MARIO", ref n);
+        Assert.Equal(2, n);
+        Assert.Equal(2, Convert.ToInt32(BaseDati.Valore("npuntocassa", "select totale_estrazioni from liste_contatti where id=" + id)));
+        Assert.Equal("CLIENTI 77", BaseDati.Valore("negozio1", "select nome from liste_contatti where id=" + id));
+        Assert.Equal(2L, BaseDati.Valore("npuntocassa", "select count(*) from liste_contatti_estrazioni where id_lista=" + id + " and num_tel like '347800000%'"));
+
+        Lista_Contatti letta = Nuova();
+        letta.getLista(id);
+        Assert.True(letta.Tutti_contatti);
+        Assert.Equal("77", letta.Daticentri_selezionati.Rows[0]["numcodice"]);
+        Assert.Equal("CLIENTI 77", letta.getNomeLista(long.Parse(id)));
+        Assert.True(letta.nomeListaEsistente("CLIENTI 77"));
+
+        Assert.True(letta.eliminaLista(id));
+        Assert.False(letta.nomeListaEsistente("CLIENTI 77"));
+        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from liste_contatti where id=" + id));
+    }
+
+    [Fact]
+    public void Numeri_aggiunti_e_tolti_da_una_lista_vuota()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8101,1,'ADA','3478100001')");
+        Lista_Contatti lc = Nuova();
+        lc.Lista_vuota = true;
+        int n = 0;
+        string id = lc.salva_lista_contatti(null, "LISTA A MANO", "5", "MARIO", ref n);
+        Assert.Single(lc.getListe(true, false, 0).Select("id=" + id));
+
+        DataTable numeri = new DataTable();
+        foreach (string c in new[] { "idcontatto", "idcentro", "numero", "idcentro_associazione", "idoperatore_associazione", "operatore_associazione" }) numeri.Columns.Add(c);
+        numeri.Rows.Add("8101", "1", "+39 347 8100001", "", "", "");
+        numeri.Rows.Add("0", "0", "347.8100002", "", "", "");
+        Assert.True(lc.scrivi_contatti_inLista(id, numeri, "5", "MARIO", false));
+        DataTable contatti = lc.getContatti(id, false);
+        Assert.Equal(2, contatti.Rows.Count);
+        Assert.Equal("ADA", contatti.Select("id_contatto=8101")[0]["nome"]);
+        Assert.Equal(1, contatti.Select("telefono_corretto='3478100002'").Length);
+
+        DataTable togli = new DataTable();
+        togli.Columns.Add("idcontatto"); togli.Columns.Add("idcentro");
+        togli.Rows.Add("8101", "1");
+        Assert.True(lc.togli_contatti_dallaLista(id, togli, "5", "MARIO", false));
+        Assert.Single(lc.getContatti(id, false).Rows);
+    }
+
+    [Fact]
+    public void Contatti_assegnati_a_un_operatore()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8201,1,'BRUNO','3478200001')");
+        Lista_Contatti lc = Nuova();
+        DataTable ass = new DataTable();
+        foreach (string c in new[] { "id_contatto", "idcentro_contatto", "id_operatore", "operatore", "lav_dal", "lav_al" }) ass.Columns.Add(c);
+        ass.Rows.Add("8201", "1", "82", "OPERATORE CRM", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"));
+        Assert.True(lc.salva_associazione_contatti_operatore(ass, "820", "LISTA 820"));
+        DataTable dt = lc.getContatti_assegnatiOperatore("82", true);
+        Assert.Single(dt.Rows);
+        Assert.Equal("BRUNO", dt.Rows[0]["nome"]);
+        Assert.Equal("820", dt.Rows[0]["id_lista"].ToString());
+    }
+
+    [Fact]
+    public void Lavorazione_di_un_contatto_e_appuntamento_in_negozio()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8301,1,'CARLA','3478300001')");
+        BaseDati.Esegui("npuntocassa", "insert into crm_stati_lavorazione(id,stato,lavorato,appuntamento_preso) values (8301,'APPUNTAMENTO',1,1)");
+        Lista_Contatti lc = Nuova();
+        int idlav = lc.inizio_lavorazione(830, "LISTA 830", "8301", "1", 83, "OPERATORE", DateTime.Now.ToString("yyyyMMddHHmmss"));
+        Assert.True(idlav > 0);
+        Assert.True(lc.contatto_gia_inLavorazione(830, "8301", "1", 84));
+        Assert.False(lc.contatto_gia_inLavorazione(830, "8301", "1", 83));
+        Assert.Equal(1, lc.modifica_stato_lavorazione(idlav, DateTime.Now.ToString("yyyyMMddHHmmss"), "65", "8301", "FISSATO", "0", ""));
+        Assert.False(lc.contatto_gia_inLavorazione(830, "8301", "1", 84));
+
+        string giorno = DateTime.Today.AddDays(2).ToString("yyyyMMdd");
+        Assert.True(lc.salva_appuntamento_lavorazione(idlav, "1", "NEGOZIO1", giorno + "103000", "PORTA DOCUMENTI") > 0);
+        DataTable app = lc.dammi_appuntamenti_negozio("1", giorno, giorno, "", "", 0);
+        Assert.Single(app.Rows);
+        Assert.Equal("CARLA", app.Rows[0]["nome"]);
+        Assert.Equal(1, lc.modifica_stato_appuntamento("8301", "VENUTO", "830", "8301", "1"));
+        Assert.Empty(lc.dammi_appuntamenti_negozio("1", giorno, giorno, "", "", 0).Rows);
+        Assert.Single(lc.dammi_appuntamenti_lista("830", 1).Rows);
+    }
+
+    [Fact]
+    public void Messaggi_di_una_lista()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (840,'LISTA MESSAGGI')");
+        Lista_Contatti lc = Nuova();
+        lc.salva_messaggio_lista("840", "BENVENUTO", "Ciao, passa in negozio", "");
+        DataRow m = lc.getMessaggiListe().Select("id_lista=840")[0];
+        Assert.Equal("BENVENUTO", m["titolo"]);
+        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from crm_messaggi where id_lista=840"));
+        lc.elimina_messaggio_lista(m["id_mess"].ToString());
+        Assert.Empty(lc.getMessaggiListe().Select("id_lista=840"));
+    }
+
+    [Fact]
+    public void Contatti_arrivati_dalle_landing_page()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8501,0,'DINO','3478500001')");
+        BaseDati.Esegui("npuntocassa", "insert into landingpage(id_wordpress,titolo) values (85,'FIBRA 85')");
+        BaseDati.Esegui("npuntocassa", "insert into config_landingpage(id,last_id_contatto) values (85,0)");
+        Lista_Contatti lc = Nuova();
+        Assert.True(lc.assegna_contatto_a_lista(850, "8501", "0", "3478500001", "1", "5", "MARIO", "85", "FIBRA 85", "1") > 0);
+        DataTable dt = lc.get_contatti_landigpages("85");
+        Assert.Equal("DINO", dt.Rows[0]["nome"]);
+        Assert.Single(lc.get_landigpages().Select("id_wordpress=85"));
+        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from crm_appuntamenti where note_appuntamento like 'LANDING PAGE FIBRA 85%'"));
+        lc.salva_lastID_contatto_landingpage(8501, "85");
+        Assert.Equal(8501, Convert.ToInt32(BaseDati.Valore("npuntocassa", "select last_id_contatto from config_landingpage where id=85")));
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class C_OperatoriTests
+{
+    readonly BaseDati fx;
+    public C_OperatoriTests(BaseDati fx) { this.fx = fx; }
+
+    operatori Nuovo() { return new operatori(BaseDati.ip, fx.negozi, fx.negozi); }
+
+    [Fact]
+    public void Sessioni_crm_aperte_forzate_e_chiuse()
+    {
+        operatori op = Nuovo();
+        int id = op.login_operatore_crm("91", "OPERATORE CRM");
+        Assert.Single(op.dammi_operatori_loggati_crm().Select("id=" + id));
+        Assert.Empty(op.controlla_logout(id).Rows);
+        op.forza_logout(id.ToString(), "CAPO");
+        Assert.Single(op.controlla_logout(id).Rows);
+        Assert.False(op.controlla_logout_effettuato(id.ToString()));
+        op.logout_effettuato(id.ToString());
+        Assert.True(op.controlla_logout_effettuato(id.ToString()));
+        Assert.Empty(op.dammi_operatori_loggati_crm().Select("id=" + id));
+    }
+
+    [Fact]
+    public void Operatore_creato_modificato_e_cancellato_anche_nei_negozi()
+    {
+        operatori op = Nuovo();
+        op.nome = "PIERO"; op.cognome = "NUOVO"; op.user = "piero"; op.password = "pw-piero"; op.mansione = "VENDITORE";
+        op.inServizio = "SI"; op.centroRiferim = "NEGOZIO1"; op.monteOre = "40";
+        string id = op.inserisciOperatore(true);
+        Assert.Equal("piero", BaseDati.Valore("negozio2", "select user from operatori where idDip=" + id));
+
+        BaseDati.Esegui("npuntocassa", "insert into carscar(idcentro,documento,idOperatore,operatore) values (1,'CO'," + id + ",'PIERO NUOVO')");
+        operatori letto = Nuovo();
+        letto.getOperatoreById(id);
+        Assert.Equal("NEGOZIO1", letto.centroRiferim);
+        letto.cognome = "RINOMINATO";
+        Assert.True(letto.modificaOperatore());
+        Assert.Equal("PIERO RINOMINATO", BaseDati.Valore("npuntocassa", "select operatore from carscar where idOperatore=" + id));
+        Assert.Equal("RINOMINATO", BaseDati.Valore("negozio1", "select cognome from operatori where idDip=" + id));
+
+        Assert.Equal(1, letto.cancellaDipendente(id));
+        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from operatori where idDip=" + id));
+    }
+
+    [Fact]
+    public void Accesso_al_gestionale_e_al_negozio()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into operatori(software,nome,cognome,user,password,mansione,inservizio,magazzino) values (1,'ADA','GESTIONE','ada.g','pw-ada','AMMINISTRATORE','SI',''),(0,'UGO','CASSA','ugo.c','pin-ugo','VENDITORE','SI','NEGOZIO2'),(0,'LEO','FUORI','leo.f','pin-leo','VENDITORE','NO','NEGOZIO2')");
+        operatori op = Nuovo();
+        op.loginOperatore("ada.g", "pw-ada");
+        Assert.True(op.esiste);
+        Assert.Equal("GESTIONE", op.cognome);
+        operatori no = Nuovo();
+        no.loginOperatore("ada.g", "sbagliata");
+        Assert.False(no.esiste);
+        no.loginOperatore("ugo.c", "pin-ugo");
+        Assert.False(no.esiste);
+
+        operatori pdv = Nuovo();
+        pdv.loginOperatorePDV("pin-ugo");
+        Assert.Equal("NEGOZIO2", pdv.magazzino);
+        operatori fuori = Nuovo();
+        fuori.loginOperatorePDV("pin-leo");
+        Assert.Equal("", fuori.id);
+
+        Assert.True(op.superAdminExist());
+        operatori u = Nuovo();
+        u.user = "ugo.c";
+        u.userExist();
+        Assert.True(u.esiste);
+        operatori p = Nuovo();
+        p.password = "pin-ugo";
+        p.pwdExist();
+        Assert.True(p.esiste);
+    }
+
+    [Fact]
+    public void Elenchi_di_operatori_e_dipendenti()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into operatori(software,nome,cognome,mansione,inservizio,magazzino) values (0,'ELENCO','UNO','TECNICO','SI','NEGOZIO7'),(0,'ELENCO','DUE','TECNICO','NO','NEGOZIO7'),(1,'ELENCO','TRE','TECNICO','SI','NEGOZIO7')");
+        operatori op = Nuovo();
+        op.nome = "ELENCO"; op.inServizio = "SI";
+        Assert.Single(op.cercaOperatori(false, false).Rows);
+        Assert.Equal("ELENCO UNO", op.cercaOperatoriCombo(false).Rows[0]["dipendente"]);
+        op.nome = ""; op.inServizio = ""; op.mansione = "TECNICO"; op.cognome = "TRE";
+        Assert.Single(op.getOperatoriAdmin().Rows);
+        Assert.Equal(2, op.dammi_elenco_dipendenti("NEGOZIO7", "").Rows.Count);
+        Assert.Single(op.dammi_elenco_dipendenti("NEGOZIO7", "NO").Rows);
+        Assert.Equal(2, op.dammi_elenco_operatori("NEGOZIO7").Rows.Count);
+    }
+
+    [Fact]
+    public void Negozi_e_aziende_visibili_da_un_operatore()
+    {
+        operatori op = Nuovo();
+        op.inserisciAzienda("93", "AZIENDA", "AZIENDA");
+        DataTable negozi = new DataTable();
+        negozi.Columns.Add("numcodice");
+        negozi.Rows.Add("1");
+        op.salvaNegoziOperatore("93", negozi);
+        op.cercaNegoziOperatore_("93");
+        Assert.Single(op.negozi_abilitati.Rows);
+
+        Assert.Single(op.caricaAziendeAbilitate("93").Rows);
+        op.mansione = "VENDITORE";
+        DataTable aziende = null;
+        DataTable visibili = op.carica_tabella_daticentri_abilitati("93", false, ref aziende);
+        Assert.Single(visibili.Rows);
+        Assert.Equal("NEGOZIO1", visibili.Rows[0]["NomeCentro"]);
+        Assert.Equal("NEGOZIO1", BaseDati.Valore("npuntocassa", "select magazzino from dashboard_utenti_negozi where id_operatore=93"));
+
+        Assert.True(op.cancellapdvDip("93"));
+        Assert.True(op.cancellaAziendeDip("93"));
+        Assert.Empty(op.caricaAziendeAbilitate("93").Rows);
+    }
+
+    [Fact]
+    public void Operatore_con_movimenti_in_un_negozio()
+    {
+        BaseDati.Esegui("negozio2", "insert into carscar(idcentro,documento,idOperatore) values (2,'CO',94)");
+        operatori op = Nuovo();
+        Assert.True(op.esiste_movimentaz_operatore("94"));
+        Assert.False(op.esiste_movimentaz_operatore("95"));
+    }
+
+    [Fact]
+    public void Presenze_di_un_dipendente_e_riepilogo_di_tutti_i_negozi()
+    {
+        BaseDati.Esegui("negozio1", "insert into operatori(idDip,nome,cognome) values (96,'ORA','RIO')");
+        BaseDati.Esegui("negozio1", "insert into reg_presenze(idDip,idCentro,data,ora,tipo,cambio) values (96,1,'2024-03-04','09:00:00','Entrata','0'),(96,1,'2024-03-04','13:00:00','Uscita','0'),(96,1,'2024-03-04','14:00:00','Entrata','0'),(96,1,'2024-03-04','16:30:00','Uscita','0'),(96,1,'2024-03-05','09:00:00','Entrata','0'),(96,1,'2024-03-05','10:00:00','Uscita','0')");
+        Dipendenti dip = new Dipendenti(BaseDati.ip, "negozio1");
+        Assert.Equal(390d, dip.controllaOrariDipendetiInCentri("1", "96", "2024-03-04"));
+        DataTable orari = dip.dtOrariDip(new DateTime(2024, 3, 4), new DateTime(2024, 3, 5), "96");
+        Assert.Equal(3, orari.Rows.Count);
+        Assert.Equal("7:30", orari.Rows[0]["totale_date"]);
+
+        DataTable tutti = Nuovo().CaricaOrariDipendenti(new DateTime(2024, 3, 4), new DateTime(2024, 3, 5), "1", "96");
+        Assert.Equal("NEGOZIO1", tutti.Rows[0]["centro"]);
+        Assert.Equal("ORA RIO", tutti.Rows[1]["dipendente"]);
+        Assert.Equal("7:30", tutti.Rows[1]["totale_date"]);
+    }
+}
