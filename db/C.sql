@@ -201,6 +201,15 @@ CREATE TABLE IF NOT EXISTS reg_presenze (
 CREATE TABLE IF NOT EXISTS carscar (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `idcentro` int DEFAULT 0,
+  `numerodoc` int DEFAULT 0,
+  `annullato` varchar(10) DEFAULT 'NO',
+  `fiscale_annullato` decimal(14,2) DEFAULT 0,
+  `fattura` int DEFAULT 0,
+  `pagamento` varchar(255) DEFAULT '',
+  `totalepag` decimal(14,2) DEFAULT 0,
+  `pagamento2` varchar(255) DEFAULT '',
+  `totalepag2` decimal(14,2) DEFAULT 0,
+  `misuratore` varchar(255) DEFAULT '',
   `c_codice_cliente` varchar(255) DEFAULT '',
   `CF` varchar(255) DEFAULT '',
   `PI` varchar(255) DEFAULT '',
@@ -224,12 +233,9 @@ CREATE TABLE IF NOT EXISTS dettagli_carscar (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `codiceordine` int DEFAULT 0,
   `idcentro` int DEFAULT 0,
-  `operatore` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tipo_movimenti (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codice` varchar(255) DEFAULT '',
-  `DESTINATARIO` varchar(255) DEFAULT ''
+  `operatore` varchar(255) DEFAULT '',
+  `totale` decimal(14,2) DEFAULT 0,
+  `scontrino` varchar(10) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS fc (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -380,4 +386,174 @@ CREATE TABLE IF NOT EXISTS config_landingpage (
 CREATE TABLE IF NOT EXISTS premi_liste (
   `id_premio` int DEFAULT 0,
   `id_lista` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `user` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `pwd` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `priorita` int DEFAULT 0;
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `abilitato` int DEFAULT 0;
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `semaforo` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `tel` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `fax` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `pec_azienda` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `soglia_smscrediti_alert` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `mittente_emailinvio` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `smtp_emailinvio` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `porta_emailinvio` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `nomeutente_emailinvio` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `password_emailinvio` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `ssl_emailinvio` varchar(255) DEFAULT '';
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `online` int DEFAULT 0;
+CREATE TABLE IF NOT EXISTS gruppi_pdv (
+  `id_gruppo` int NOT NULL AUTO_INCREMENT,
+  KEY (id_gruppo),
+  `gruppo` varchar(255) DEFAULT '',
+  `id_centro` int DEFAULT 0,
+  `nomecentro` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS configurazioni (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `permetti_sconto` int DEFAULT 0,
+  `permetti_cambioPrezzo` int DEFAULT 0,
+  `start_rt` varchar(20) DEFAULT '',
+  `email_destinatari` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS oper_altra_data (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data_oper` datetime NULL,
+  `qta_oper` int DEFAULT 0,
+  `qta_oper_eseguite` int DEFAULT 0,
+  `tipo_oper` varchar(5) DEFAULT '',
+  `Operatore` varchar(255) DEFAULT '',
+  `id_operatore` int DEFAULT 0,
+  `note` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS log (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS cassaeffettiva (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data` date NULL,
+  `fiscale_cassa` decimal(14,2) DEFAULT 0,
+  `fondocassa` decimal(14,2) DEFAULT 0,
+  `nota` text,
+  `orario` varchar(20) DEFAULT '',
+  `isdichiusura` int DEFAULT 0,
+  `chiusure_vecchie_rt` int DEFAULT 0,
+  `data_operazione` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS prelievi (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data` datetime NULL,
+  `importo` decimal(14,2) DEFAULT 0,
+  `idcassaeffettiva` int DEFAULT 0,
+  `daCassetto` varchar(2) DEFAULT '0',
+  `misuratore` varchar(255) DEFAULT '',
+  `residuo` decimal(14,2) DEFAULT 0,
+  `note` text,
+  `operatore` varchar(255) DEFAULT '',
+  `postazione` varchar(255) DEFAULT '',
+  `idversamento` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS versamenti_chiusura (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data` datetime NULL,
+  `importo` decimal(14,2) DEFAULT 0,
+  `note` text,
+  `operatore` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_iva (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(10) DEFAULT '',
+  `aliquota` varchar(10) DEFAULT '',
+  `visibile` int DEFAULT 1,
+  `dicitura` varchar(255) DEFAULT '',
+  `natura` varchar(255) DEFAULT '',
+  `usato` int DEFAULT 0,
+  `reparto` varchar(10) NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_pagamenti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(20) DEFAULT '',
+  `pagamento` varchar(255) DEFAULT '',
+  `salda_documento` int DEFAULT 0,
+  `tipo` varchar(255) DEFAULT '',
+  `id_conto_predefinito` int DEFAULT 0,
+  `note` text,
+  `visibile_pdv` varchar(5) DEFAULT '',
+  `codice_pag_fe` varchar(255) DEFAULT '',
+  `desc_codice_pag_fe` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_rate_pagamenti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `cod_pag` varchar(20) DEFAULT '',
+  `giorni` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_conti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` varchar(255) DEFAULT '',
+  `iban` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_causali_conti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(20) DEFAULT '',
+  `descrizione` varchar(255) DEFAULT '',
+  `tipo` varchar(5) DEFAULT '',
+  `effetto_contabile` varchar(5) DEFAULT '',
+  `effetto_scadenzario` varchar(5) DEFAULT '',
+  `bloccato` varchar(5) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tipo_movimenti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(255) DEFAULT '',
+  `descrizione` varchar(255) DEFAULT '',
+  `causale` varchar(255) DEFAULT '',
+  `DESTINATARIO` varchar(255) DEFAULT '',
+  `codice_tracciato` varchar(255) DEFAULT '',
+  `fatt_elettronica` int DEFAULT 0,
+  `fatt_elettronica_automatica` int DEFAULT 0,
+  `TRASFERIMENTO` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_um (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `um` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_vettori (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `vettore` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_causali_trasporto (
+  `codice` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `causale` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_aspetto_beni (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_campi_articolo (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(255) DEFAULT '',
+  `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS config_grafica (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `nome` varchar(255) DEFAULT '',
+  `txt` varchar(255) DEFAULT '',
+  `valore` decimal(14,2) DEFAULT 0,
+  `img` varchar(255) DEFAULT '',
+  `visibile` int DEFAULT 1,
+  `tipo` varchar(255) DEFAULT '',
+  `index_padre` int DEFAULT 0,
+  `id_icona` int DEFAULT 0,
+  `idCentro` varchar(20) DEFAULT '',
+  `check_pulsante` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS config_img (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `icona_pulsante` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_pagam_codicifattelettronica (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `codice` varchar(255) DEFAULT '',
+  `descrizione` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
