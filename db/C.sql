@@ -201,6 +201,13 @@ CREATE TABLE IF NOT EXISTS reg_presenze (
 CREATE TABLE IF NOT EXISTS carscar (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `idcentro` int DEFAULT 0,
+  `invio_angelia` int DEFAULT 0,
+  `data_movimento` datetime NULL,
+  `Magazzino` varchar(255) DEFAULT '',
+  `concluso` varchar(10) DEFAULT '',
+  `Totlordo` decimal(14,2) DEFAULT 0,
+  `idcontatto` int DEFAULT 0,
+  `idcentro_contatto` int DEFAULT 0,
   `numerodoc` int DEFAULT 0,
   `annullato` varchar(10) DEFAULT 'NO',
   `fiscale_annullato` decimal(14,2) DEFAULT 0,
@@ -254,7 +261,14 @@ CREATE TABLE IF NOT EXISTS fc (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS mag_assistenza (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `id_forn` int DEFAULT 0
+  `id_forn` int DEFAULT 0,
+  `id_stato` int DEFAULT 0,
+  `stato` varchar(255) DEFAULT '',
+  `id_operatore` int DEFAULT 0,
+  `data_modifica` datetime NULL,
+  `note` text,
+  `id_carscar` int DEFAULT 0,
+  `annullata` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS centri_assistenza (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -387,6 +401,7 @@ CREATE TABLE IF NOT EXISTS premi_liste (
   `id_premio` int DEFAULT 0,
   `id_lista` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `intestazioneNonFiscale` varchar(255) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `user` varchar(255) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `pwd` varchar(255) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `priorita` int DEFAULT 0;
@@ -409,13 +424,6 @@ CREATE TABLE IF NOT EXISTS gruppi_pdv (
   `gruppo` varchar(255) DEFAULT '',
   `id_centro` int DEFAULT 0,
   `nomecentro` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS configurazioni (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `permetti_sconto` int DEFAULT 0,
-  `permetti_cambioPrezzo` int DEFAULT 0,
-  `start_rt` varchar(20) DEFAULT '',
-  `email_destinatari` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS oper_altra_data (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -556,4 +564,321 @@ CREATE TABLE IF NOT EXISTS tabella_pagam_codicifattelettronica (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `codice` varchar(255) DEFAULT '',
   `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS configurazioni (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `abilita_paystore` int DEFAULT 0,
+  `abilitaSpese` int DEFAULT 0,
+  `aggiorna_prezzi_tutticentri` int DEFAULT 0,
+  `autogenera_giftcard` int DEFAULT 0,
+  `barcode_da_codart` int DEFAULT 0,
+  `barcode_su_vendita` int DEFAULT 0,
+  `blocca_AnnulloVendita` int DEFAULT 0,
+  `bloccaPrelieviVersamenti` int DEFAULT 0,
+  `cambio_password` int DEFAULT 0,
+  `cashMachine_pos` int DEFAULT 0,
+  `check_dispo_global` int DEFAULT 0,
+  `check_stato_cassa` int DEFAULT 0,
+  `checkContattiConfig` varchar(255) DEFAULT '',
+  `chiusura_obbligatoria` int DEFAULT 0,
+  `circolarita_contatti` int DEFAULT 0,
+  `cod_acconto_ordine` varchar(255) DEFAULT '',
+  `codart_assistenza` varchar(255) DEFAULT '',
+  `codIva_esenzione` varchar(255) DEFAULT '',
+  `config_display` varchar(255) DEFAULT '',
+  `config_grafica` int DEFAULT 0,
+  `consenti_selezione_imei` int DEFAULT 0,
+  `contabilita` int DEFAULT 0,
+  `contatti_obblig` int DEFAULT 0,
+  `corrispettivi_pergruppo` int DEFAULT 0,
+  `crm_abilitato` int DEFAULT 0,
+  `crm_idcentro_default` varchar(255) DEFAULT '',
+  `crm_license` int DEFAULT 0,
+  `crm_max_lavorazioni_per_contatto` int DEFAULT 0,
+  `custom_galrotro_imei` int DEFAULT 0,
+  `disabilita_venditaArticoli` int DEFAULT 0,
+  `disabilita_vendite` int DEFAULT 0,
+  `disattiva_flag_sc` int DEFAULT 0,
+  `doc_con_scontrino` varchar(255) DEFAULT '',
+  `doc_ncgestore` varchar(255) DEFAULT '',
+  `docprenotazione_Imei` varchar(255) DEFAULT '',
+  `email_assistenza` varchar(255) DEFAULT '',
+  `email_destinatari` varchar(255) DEFAULT '',
+  `etichetta` varchar(255) DEFAULT '',
+  `fidelity_config` int DEFAULT 0,
+  `fidelity_digitale_qta_automatica` int DEFAULT 0,
+  `fidelity_digitale_soglia_min` int DEFAULT 0,
+  `fidelity_prefisso` varchar(255) DEFAULT '',
+  `file_jitw3_chiusura` int DEFAULT 0,
+  `gestione_compatibilita` int DEFAULT 0,
+  `gestione_imei` int DEFAULT 0,
+  `gestione_sim` int DEFAULT 0,
+  `grafici_homepage` int DEFAULT 0,
+  `id_operatore_autologin` varchar(255) DEFAULT '',
+  `importa_imei_tr` int DEFAULT 0,
+  `importa_sim_tr` int DEFAULT 0,
+  `installaz_locale` int DEFAULT 0,
+  `invia_vendite_angelia` int DEFAULT 0,
+  `ip_cashMachine` varchar(255) DEFAULT '',
+  `ivatr_venditaaltropdv` varchar(255) DEFAULT '',
+  `lingua` varchar(255) DEFAULT '',
+  `link_3cx` varchar(255) DEFAULT '',
+  `link_tradein` varchar(255) DEFAULT '',
+  `logicaInvertita_VenditaContatto` int DEFAULT 0,
+  `lung_scontrino` int DEFAULT 0,
+  `mag_raggruppamento` int DEFAULT 0,
+  `modello_cashMachine` varchar(255) DEFAULT '',
+  `modulo_distributore` int DEFAULT 0,
+  `multi_cassa` int DEFAULT 0,
+  `multi_postazione` int DEFAULT 0,
+  `multigestore` int DEFAULT 0,
+  `nomeProviderSms` varchar(255) DEFAULT '',
+  `nota_sconto_obblig` int DEFAULT 0,
+  `note_finanziamento_obbligatorie` int DEFAULT 0,
+  `notecredito_sucontogestore` varchar(255) DEFAULT '',
+  `NUM_CHAR_ROW_NON_FISC` int DEFAULT 0,
+  `NUM_ROWS_NON_FISC` int DEFAULT 0,
+  `numtel_automatico` int DEFAULT 0,
+  `pagamenti_tre` int DEFAULT 0,
+  `pagamento_nc_gestore` varchar(255) DEFAULT '',
+  `path_cashmatic` varchar(255) DEFAULT '',
+  `path_doc` varchar(255) DEFAULT '',
+  `path_scelta_doc` varchar(255) DEFAULT '',
+  `permetti_cambioprezzo` int DEFAULT 0,
+  `permetti_sconto` int DEFAULT 0,
+  `popupRicontatto_formAvvio` varchar(255) DEFAULT '',
+  `popupRicontatto_giorniPrima` int DEFAULT 0,
+  `popupRicontatto_sw` varchar(255) DEFAULT '',
+  `prenotazione_imei` int DEFAULT 0,
+  `prezzo_tr_ragsoc_diverse` varchar(255) DEFAULT '',
+  `privacy_obbligatoria` int DEFAULT 0,
+  `privacy_sms` int DEFAULT 0,
+  `privacy_sms_testo` varchar(255) DEFAULT '',
+  `progressivo_doc_suazienda` int DEFAULT 0,
+  `progressivo_fiscale` int DEFAULT 0,
+  `pwd_assistenza` varchar(255) DEFAULT '',
+  `pwd_ws_sms` varchar(255) DEFAULT '',
+  `raggruppa_per_piste` int DEFAULT 0,
+  `richiedi_backup` int DEFAULT 0,
+  `rimuovi_doc_scelto` int DEFAULT 0,
+  `riscossionebuono_max_giorni` varchar(255) DEFAULT '',
+  `ritiro_usato_config` varchar(255) DEFAULT '',
+  `salta_blocco_chiusura` int DEFAULT 0,
+  `salvadanai_tim` varchar(255) DEFAULT '',
+  `scontrino_smart` int DEFAULT 0,
+  `scorpora_iva_fatture` int DEFAULT 0,
+  `setting_venditaWindTre` varchar(255) DEFAULT '',
+  `sms_ordinecliente` varchar(255) DEFAULT '',
+  `stampa_codiceArt` int DEFAULT 0,
+  `stampa_etichette` int DEFAULT 0,
+  `stampa_imei_scontrino` int DEFAULT 0,
+  `stampa_numtelefono` int DEFAULT 0,
+  `stampa_operatore` int DEFAULT 0,
+  `stampa_ricevuta` varchar(255) DEFAULT '',
+  `stampaNonFiscale` varchar(255) DEFAULT '',
+  `stampaScontrinoCortesia` varchar(255) DEFAULT '',
+  `start_rt` varchar(255) DEFAULT '',
+  `street_price` int DEFAULT 0,
+  `target_con_gruppi` int DEFAULT 0,
+  `tesseraSanitaria_gestita` int DEFAULT 0,
+  `tipo_prezzo` varchar(255) DEFAULT '',
+  `tipo_report_chiusura` varchar(255) DEFAULT '',
+  `token_secondhand` varchar(255) DEFAULT '',
+  `touch` int DEFAULT 0,
+  `tr_ragsoc_diverse` varchar(255) DEFAULT '',
+  `tr_venditaaltropdv` varchar(255) DEFAULT '',
+  `user_ws_sms` varchar(255) DEFAULT '',
+  `vendita_altripdv` int DEFAULT 0,
+  `venditaaltropdv_pdvDefault` varchar(255) DEFAULT '',
+  `verifica_acq_DocCli` int DEFAULT 0,
+  `Version` varchar(50) DEFAULT '',
+  `whatsapp_license` int DEFAULT 0,
+  `ws_server_cliente` varchar(255) DEFAULT '',
+  `zalrovia_agenzie` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS accessi_gestionale (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idutente` varchar(20) DEFAULT '',
+  `tag_pulsante` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_tag_pulsanti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `tag` varchar(255) DEFAULT '',
+  `nome_pulsante` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS puntivendita (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `nome` varchar(255) DEFAULT '',
+  `indirizzo` varchar(255) DEFAULT '',
+  `citta` varchar(255) DEFAULT '',
+  `cap` varchar(255) DEFAULT '',
+  `prov` varchar(255) DEFAULT '',
+  `tel` varchar(255) DEFAULT '',
+  `carscarkey` varchar(20) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_customcliente (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `tipo` varchar(255) DEFAULT '',
+  `entry_point` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS version (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `version_pdv` varchar(50) DEFAULT '',
+  `codice_installazione` varchar(100) DEFAULT '',
+  `tipo_licenza` int DEFAULT 0,
+  `data_licenza` datetime NULL,
+  `vultima` varchar(50) DEFAULT '',
+  `inlavorazione_elaboratarget` int DEFAULT 0,
+  `start_elaboratarget` datetime NULL,
+  `contatore_riconnessioni_whatsapp` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS version_interno (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `version` varchar(50) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS config_controllo_campi (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `campo` varchar(255) DEFAULT '',
+  `obbligatorio` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_importazioni_web (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS invio_sms (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data_invio` datetime NULL,
+  `titolo` varchar(255) DEFAULT '',
+  `testo` text,
+  `esito` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS dettagli_invio_sms (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_sms` int DEFAULT 0,
+  `numero` int DEFAULT 0,
+  `id_centro` int NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS log_sms (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data_ora` datetime NULL,
+  `msg` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS `sql` (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `sql` longtext,
+  `ip` varchar(100) DEFAULT '',
+  `eseguito` varchar(2) DEFAULT 'NO'
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS sql_ingresso (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `sql` longtext,
+  `eseguito` varchar(2) DEFAULT 'NO'
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS messaggi_whatsapp_config (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `titolo` varchar(255) DEFAULT '',
+  `messaggio` text,
+  `id_lista` int DEFAULT 0,
+  `lista` varchar(255) DEFAULT '',
+  `tipo` varchar(255) DEFAULT '',
+  `attivo_dal` datetime NULL,
+  `attivo_al` datetime NULL,
+  `attivo` varchar(5) DEFAULT '',
+  `idcentro` int DEFAULT 0,
+  `punto_vendita` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS messaggi_whatsappweb (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_messaggio` int DEFAULT 0,
+  `id_lista` int DEFAULT 0,
+  `idcentro` int DEFAULT 0,
+  `numero` int DEFAULT 0,
+  `messaggio` text,
+  `inviato` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_log_messaggio_benvenuto (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `numero` int DEFAULT 0,
+  `inviato` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS mess_whatsapp_chat (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `numero_interlocutore` int DEFAULT 0,
+  `data_ora_messaggio` datetime NULL,
+  `inviato` int DEFAULT 0,
+  `letto` int DEFAULT 0,
+  `testo` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_stati (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `stato` varchar(255) DEFAULT '',
+  `sw` varchar(255) DEFAULT '',
+  `report` varchar(255) DEFAULT '',
+  `visibile` int DEFAULT 1,
+  `primo_stato` int DEFAULT 0,
+  `ultimo_stato` int DEFAULT 0,
+  `operazione` varchar(255) DEFAULT '',
+  `sms` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS moduli_assistenze (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `alias` varchar(255) DEFAULT '',
+  `note` text,
+  `visibile` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS mag_assisteza_dettaglipreventivo (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_assistenza` int DEFAULT 0,
+  `codice` varchar(255) DEFAULT '',
+  `costoultimo` decimal(14,2) DEFAULT 0,
+  `iva` varchar(255) DEFAULT '',
+  `scontrino` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS target_dipendenti_elaborazione (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_target` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS target_dipendenti_attivazioni (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_elaborazione` int DEFAULT 0,
+  `id_sotto_premio` int DEFAULT 0,
+  `datadoc` date NULL,
+  `qta` int DEFAULT 0,
+  `idoperatore` int DEFAULT 0,
+  `operatore` varchar(255) DEFAULT '',
+  `numvend` int DEFAULT 0,
+  `idcentro` int DEFAULT 0,
+  `punti` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS x_talsatec_config_garedipendenti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `mese` int DEFAULT 0,
+  `anno` int DEFAULT 0,
+  `tipo` varchar(255) DEFAULT '',
+  `compenso` decimal(14,2) DEFAULT 0,
+  `num_vincite` int DEFAULT 0,
+  `id_servizio` int DEFAULT 0,
+  `servizio` varchar(255) DEFAULT '',
+  `descrizione_tipo` varchar(255) DEFAULT '',
+  `email` varchar(255) DEFAULT '',
+  `punteggio_minimo` int DEFAULT 0,
+  `titolo` varchar(255) DEFAULT '',
+  `id_target` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS x_talsatec_compensigara (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `giorno` date NULL,
+  `dipendente` varchar(255) DEFAULT '',
+  `punti` int DEFAULT 0,
+  `compenso` decimal(14,2) DEFAULT 0,
+  `nomegara` varchar(255) DEFAULT '',
+  `tipo` varchar(255) DEFAULT '',
+  `idvendita` int DEFAULT 0,
+  `idcentro` int DEFAULT 0,
+  `id_target` int DEFAULT 0,
+  `conta` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_config_importlistini (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `last_data_doc` datetime NULL
 ) DEFAULT CHARSET=latin1;
