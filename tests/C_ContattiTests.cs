@@ -98,8 +98,8 @@ public class C_ContattiTests
         contatti c = Nuovo();
         using (MySqlConnection conn = new Connessione().connect_master(BaseDati.ip))
         {
-            c.insertVerificaOperatoreNumTel("3405000001", "TIM", "TIM", "now()", "OK", "", "", "NO", "{}", conn);
-            Assert.True(c.insertVerificaOperatoreNumTel("3405000001", "TIM", "ILIAD", "now()", "OK", "", "", "NO", "{}", conn));
+            c.insertVerificaOperatoreNumTel("3405000001", "TIM", "TIM", "now()", "OK", "", "", "NO", conn, "{}");
+            Assert.True(c.insertVerificaOperatoreNumTel("3405000001", "TIM", "ILIAD", "now()", "OK", "", "", "NO", conn, "{}"));
         }
         DataTable dt = c.dammi_verifiche_operatoreTelefonico_("3405000001");
         Assert.Single(dt.Rows);

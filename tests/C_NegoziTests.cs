@@ -38,8 +38,8 @@ public class C_NegoziTests
         DataTable tab = new DataTable();
         foreach (string c in new[] { "nomecentro", "nomedb", "ip", "idcentro" }) tab.Columns.Add(c);
         tab.Rows.Add("NEGOZIO9", "negozio1", BaseDati.ip, "9");
-        d.salva_config_azienda_(true, BaseDati.ip, tab, "NUOVA AZIENDA", "09999999999", "", "VIA ROMA 1", "ROMA", "RM", "00100", "IT", "RF01",
-            "az@example.org", "", "AZ9", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "NUOVA AZIENDA SRL", "9.0.2", "9.0.1");
+        d.salva_config_azienda_(true, BaseDati.ip, tab, "NUOVA AZIENDA", "09999999999", "", "VIA ROMA 1", "ROMA", "RM", "00100", "IT", "RF01", "az@example.org", "", "AZ9", "",
+            "", "", "", "", "", "", "", "", "", "", "", "", "", "", "NUOVA AZIENDA SRL", "9.0.2", "9.0.1");
         Assert.Equal("NUOVA AZIENDA", BaseDati.Valore("negozio1", "select ragionesociale from daticentri where NomeCentro='NEGOZIO9'"));
         Assert.Equal("9.0.1", BaseDati.Valore("npuntocassa", "select cod_fornitore from daticentri where NomeCentro='NEGOZIO9'"));
         foreach (string s in new[] { "npuntocassa", "negozio1" })

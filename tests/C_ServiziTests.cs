@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using AlraLix;
+using AlraLix.customize_clienti;
 using MySql.Data.MySqlClient;
 using VodaPcConnection;
 using Xunit;
