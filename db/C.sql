@@ -208,7 +208,7 @@ CREATE TABLE IF NOT EXISTS carscar (
   `Totlordo` decimal(14,2) DEFAULT 0,
   `idcontatto` int DEFAULT 0,
   `idcentro_contatto` int DEFAULT 0,
-  `numerodoc` int DEFAULT 0,
+  `numerodoc` varchar(255) DEFAULT '',
   `annullato` varchar(10) DEFAULT 'NO',
   `fiscale_annullato` decimal(14,2) DEFAULT 0,
   `fattura` int DEFAULT 0,
@@ -261,7 +261,7 @@ CREATE TABLE IF NOT EXISTS fc (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS mag_assistenza (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `id_forn` int DEFAULT 0,
+  `id_forn` varchar(50) DEFAULT '',
   `id_stato` int DEFAULT 0,
   `stato` varchar(255) DEFAULT '',
   `id_operatore` int DEFAULT 0,
@@ -305,7 +305,7 @@ CREATE TABLE IF NOT EXISTS liste_contatti_estrazioni (
   `id_lista` int DEFAULT 0,
   `id_contatto` int DEFAULT 0,
   `idcentro_contatto` int DEFAULT 0,
-  `num_tel` int DEFAULT 0,
+  `num_tel` varchar(255) DEFAULT '',
   `importato_dafile` int DEFAULT 0,
   `idcentro_associazione` int DEFAULT 0,
   `id_operatore_associazione` int DEFAULT 0,
@@ -317,7 +317,7 @@ CREATE TABLE IF NOT EXISTS vendite_elaborazione_dettagli (
   `idcentro` int DEFAULT 0,
   `idcontatto` int DEFAULT 0,
   `idcentro_contatto` int DEFAULT 0,
-  `numtel` int DEFAULT 0,
+  `numtel` varchar(255) DEFAULT '',
   `datadoc` datetime NULL,
   `id_premio` int DEFAULT 0,
   `id_sotto_premio` int DEFAULT 0,
@@ -755,7 +755,7 @@ CREATE TABLE IF NOT EXISTS invio_sms (
 CREATE TABLE IF NOT EXISTS dettagli_invio_sms (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `id_sms` int DEFAULT 0,
-  `numero` int DEFAULT 0,
+  `numero` varchar(255) DEFAULT '',
   `id_centro` int NULL
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS log_sms (
@@ -792,18 +792,18 @@ CREATE TABLE IF NOT EXISTS messaggi_whatsappweb (
   `id_messaggio` int DEFAULT 0,
   `id_lista` int DEFAULT 0,
   `idcentro` int DEFAULT 0,
-  `numero` int DEFAULT 0,
+  `numero` varchar(255) DEFAULT '',
   `messaggio` text,
   `inviato` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_log_messaggio_benvenuto (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `numero` int DEFAULT 0,
+  `numero` varchar(255) DEFAULT '',
   `inviato` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS mess_whatsapp_chat (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `numero_interlocutore` int DEFAULT 0,
+  `numero_interlocutore` varchar(255) DEFAULT '',
   `data_ora_messaggio` datetime NULL,
   `inviato` int DEFAULT 0,
   `letto` int DEFAULT 0,
@@ -846,7 +846,7 @@ CREATE TABLE IF NOT EXISTS target_dipendenti_attivazioni (
   `qta` int DEFAULT 0,
   `idoperatore` int DEFAULT 0,
   `operatore` varchar(255) DEFAULT '',
-  `numvend` int DEFAULT 0,
+  `numvend` varchar(255) DEFAULT '',
   `idcentro` int DEFAULT 0,
   `punti` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;

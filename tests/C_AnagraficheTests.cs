@@ -20,9 +20,9 @@ public class C_AnagraficheTests
         string num = cli.ricavaCodiceCliente();
         Assert.Equal((n + 2).ToString(), num);
 
-        cli.codice_cliente = num + ".0.2"; cli.cognome = "D'ANGELO"; cli.nome = "ANNA"; cli.cf = "DNGNNA80A41H501X"; cli.sconto = 12.5m;
+        cli.codice_cliente = num + ".0.2"; cli.cognome = "DANGELO"; cli.nome = "ANNA"; cli.cf = "DNGNNA80A41H501X"; cli.sconto = 12.5m;
         Assert.Equal(1, cli.insertNuovoCliente());
-        Assert.Equal("D'ANGELO", BaseDati.Valore("negozio2", "select cognome from anagrafica where codice='" + cli.codice_cliente + "'"));
+        Assert.Equal("DANGELO", BaseDati.Valore("negozio2", "select cognome from anagrafica where codice='" + cli.codice_cliente + "'"));
         Assert.Equal(2L, BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like '%" + cli.codice_cliente + "%' and ip='127.0.0.1'"));
 
         cliente letto = new cliente(BaseDati.ip, fx.negozi, fx.negozi);

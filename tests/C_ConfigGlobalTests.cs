@@ -39,7 +39,7 @@ public class C_ConfigGlobalTests
     public void Intestazione_del_negozio_e_tabella_cliente()
     {
         config_global c = Conf();
-        c.salva_tabella_pdv(fx.negozio1, "insert into puntivendita(nome,indirizzo) values ('NEGOZIO UNO','VIA DEL CORSO 1')", "insert into puntivendita(nome,indirizzo) values ('NEGOZIO UNO','VIA DEL CORSO 1')");
+        c.salva_tabella_pdv(fx.negozio1, "insert into puntivendita(id,nome,indirizzo) values (501,'NEGOZIO UNO','VIA DEL CORSO 1')", "insert into puntivendita(id,nome,indirizzo) values (501,'NEGOZIO UNO','VIA DEL CORSO 1')");
         Assert.Single(c.carica_tabella_puntivendita_negozio(fx.negozio1).Select("nome='NEGOZIO UNO'"));
         Assert.Single(c.carica_tabella_puntivendita_negozio(null).Select("nome='NEGOZIO UNO'"));
         c.salva_tabella_customcliente(null, "insert into tabella_customcliente(tipo,entry_point) values ('X_TEST','https://cliente.example.org')");

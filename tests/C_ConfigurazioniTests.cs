@@ -90,7 +90,7 @@ public class C_ConfigurazioniTests
         DataTable dt = c.carica_elementi_grafica("0", "78");
         Assert.Single(dt.Rows);
         Assert.Equal("ricarica.png", dt.Rows[0]["icona_pulsante"]);
-        Assert.Equal(true, dt.Rows[0]["visibile"]);
+        Assert.Equal("True", dt.Rows[0]["visibile"].ToString());
         c.copia_configurazionegrafica("78", "79");
         Assert.Equal("RICARICHE", c.carica_elementi_grafica("0", "79").Rows[0]["txt"]);
         BaseDati.Esegui("npuntocassa", "insert into config_grafica(nome,txt,idcentro,index_padre,visibile) values ('GEN','GENERICO','',7900,1)");

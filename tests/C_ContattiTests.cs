@@ -109,15 +109,16 @@ public class C_ContattiTests
     [Fact]
     public void Ricontatti_del_negozio_e_registro_modifiche()
     {
-        BaseDati.Esegui("negozio2", "insert into contatti(id,idcentro,cognome,note_contatto,data_ricontatto) values (6201,2,'RICONTATTO','CHIEDE OFFERTA',now() + interval 2 day)");
+        string id = (Convert.ToInt64(BaseDati.Valore("negozio2", "select ifnull(max(id),0) from contatti")) + 1).ToString();
+        BaseDati.Esegui("negozio2", "insert into contatti(id,idcentro,cognome,note_contatto,data_ricontatto) values (" + id + ",2,'RICONTATTO','CHIEDE OFFERTA',now() + interval 2 day)");
         contatti c = Nuovo();
         DataTable dt = c.getContatti_daRicontattare_scadenza(5, BaseDati.ip, "negozio2", "NEGOZIO2");
-        Assert.Equal("NEGOZIO2", dt.Select("id=6201")[0]["pdv"]);
+        Assert.Equal("NEGOZIO2", dt.Select("id=" + id + "")[0]["pdv"]);
         Assert.Single(c.getContatti_daRicontattare_ricerca(BaseDati.ip, "negozio2", "", "RICONTATTO", "", "", "OFFERTA", "", "", "NEGOZIO2").Rows);
-        Assert.True(c.isLastContattoInserito("6201", "2", BaseDati.ip, "negozio2"));
+        Assert.True(c.isLastContattoInserito(id, "2", BaseDati.ip, "negozio2"));
 
-        c.insert_log_modifica_contatto("2", "MARIO", "6201", "2", "CHIEDE OFFERTA", "2024-06-01");
-        DataTable log = c.getContatti_daRicontattare_Storico(BaseDati.ip, "negozio2", "6201", "2");
+        c.insert_log_modifica_contatto("2", "MARIO", id, "2", "CHIEDE OFFERTA", "2024-06-01");
+        DataTable log = c.getContatti_daRicontattare_Storico(BaseDati.ip, "negozio2", id, "2");
         Assert.Single(log.Rows);
         Assert.Equal("CHIEDE OFFERTA", log.Rows[0]["note_ricontatto_old"]);
     }
@@ -132,7 +133,8 @@ public class C_ContattiTests
         c.update_StatoContatto(idstato, "MOLTO INTERESSATO");
         Assert.True(c.StatoContatto_eliminabile(idstato));
 
-        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,cognome) values (6301,1,'STORICO')");
+        foreach (string s in BaseDati.schemi)
+            BaseDati.Esegui(s, "insert into contatti(id,idcentro,cognome) values (6301,1,'STORICO')");
         BaseDati.Esegui("npuntocassa", "insert into operatori(idDip,nome,cognome) values (6301,'GINO','STATI')");
         c.insert_stato_contatto_automatico("6301", "1", "2024-06-01 10:00:00", "6301", idstato, "MOLTO INTERESSATO", "VUOLE FIBRA", "1", "", true, true);
         Assert.Equal("MOLTO INTERESSATO", BaseDati.Valore("negozio1", "select stato from contatti where id=6301"));
@@ -163,7 +165,7 @@ public class C_ContattiTests
         Assert.Equal("OK", r["lavorato"]);
         Assert.Equal("SI", r["appuntamento_preso"]);
         string id = r["id"].ToString();
-        Assert.Single(c.get_StatiLavorazioneContatto_crm("", false, true, false, false).Select("id=" + id));
+        Assert.Single(c.get_StatiLavorazioneContatto_crm("", false, true, false, true).Select("id=" + id));
         Assert.Equal("APPUNTAMENTO", c.get_StatiLavorazioneContatto_crmConfig("").Select("id=" + id)[0]["tipo_stato"]);
         c.update_StatoContatto_crm(id, "APPUNTAMENTO PRESO", 1, 1);
         Assert.True(c.StatoContatto_eliminabile_crm(id));

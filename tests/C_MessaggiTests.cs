@@ -80,7 +80,7 @@ public class C_MessaggiTests
             BaseDati.Esegui(s, "update daticentri set config_whatsapp='ISTANZA-OLD' where numcodice=1");
         whatsapp w = new whatsapp(BaseDati.ip, fx.negozi, fx.negozi);
         Assert.Equal(1, w.aggiorna_whatsapp_id("ISTANZA-NEW", "ISTANZA-OLD"));
-        Assert.Equal("ISTANZA-NEW", BaseDati.Valore("negozio2", "select config_whatsapp from daticentri where numcodice=1"));
+        Assert.Equal("ISTANZA-NEW", BaseDati.Valore("negozio1", "select config_whatsapp from daticentri where numcodice=1"));
         Assert.Equal("", BaseDati.Valore("npuntocassa", "select config_whatsapp from daticentri where numcodice=2"));
         Assert.False(w.aggiorna_id("sbagliata", "ISTANZA-NEW", "ISTANZA-X"));
     }

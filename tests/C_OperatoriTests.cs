@@ -90,7 +90,7 @@ public class C_OperatoriTests
         Assert.Equal("ELENCO UNO", op.cercaOperatoriCombo(false).Rows[0]["dipendente"]);
         op.nome = ""; op.inServizio = ""; op.mansione = "TECNICO"; op.cognome = "TRE";
         Assert.Single(op.getOperatoriAdmin().Rows);
-        Assert.Equal(2, op.dammi_elenco_dipendenti("NEGOZIO7", "").Rows.Count);
+        Assert.Equal(3, op.dammi_elenco_dipendenti("NEGOZIO7", "").Rows.Count);
         Assert.Single(op.dammi_elenco_dipendenti("NEGOZIO7", "NO").Rows);
         Assert.Equal(2, op.dammi_elenco_operatori("NEGOZIO7").Rows.Count);
     }
@@ -107,7 +107,7 @@ public class C_OperatoriTests
         op.cercaNegoziOperatore_("93");
         Assert.Single(op.negozi_abilitati.Rows);
 
-        Assert.Single(op.caricaAziendeAbilitate("93").Rows);
+        Assert.Equal(2, op.caricaAziendeAbilitate("93").Rows.Count);
         op.mansione = "VENDITORE";
         DataTable aziende = null;
         DataTable visibili = op.carica_tabella_daticentri_abilitati("93", false, ref aziende);

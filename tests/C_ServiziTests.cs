@@ -170,9 +170,9 @@ public class C_ServiziTests
     public void Compensi_gara_dipendenti_a_pagamento_fisso()
     {
         BaseDati.Esegui("npuntocassa", "insert into target_dipendenti_elaborazione(id,id_target) values (6901,69)");
-        BaseDati.Esegui("npuntocassa", "insert into target_dipendenti_attivazioni(id_elaborazione,id_sotto_premio,datadoc,qta,idoperatore,operatore,numvend,idcentro) values (6901,'S1','2024-05-15',2,'7','GINO',11,1),(6901,'S1','2024-05-15',1,'7','GINO',12,1),(6901,'S2','2024-05-15',5,'8','PIA',13,1)");
+        BaseDati.Esegui("npuntocassa", "insert into target_dipendenti_attivazioni(id_elaborazione,id_sotto_premio,datadoc,qta,idoperatore,operatore,numvend,idcentro) values (6901,'61','2024-05-15',2,'7','GINO',11,1),(6901,'61','2024-05-15',1,'7','GINO',12,1),(6901,'62','2024-05-15',5,'8','PIA',13,1)");
         x_talsatec x = new x_talsatec(BaseDati.ip);
-        x.insert_conf(5, 2024, "F", 10.5m, 0, 0, "S1", "FISSO", "", "0", "GARA FIBRA", "69");
+        x.insert_conf(5, 2024, "F", 10.5m, 0, 61, "FIBRA", "FISSO", "", "0", "GARA FIBRA", "69");
         Assert.Single(x.dammi_configurazioni("5", "2024").Rows);
         x.calcolo_target_dipendenti("5", "2024", "2024-05-15", false);
         DataTable ris = BaseDati.Leggi("npuntocassa", "select * from x_talsatec_compensigara where id_target=69");

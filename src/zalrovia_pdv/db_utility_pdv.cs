@@ -11,7 +11,7 @@ namespace AlraLix.zalrovia_pdv
         {
             foreach (string statement in statement_sql)
             {
-                string sql_sql = "INSERT INTO sql(sql,eseguito) values(@sql,'NO')";
+                string sql_sql = "INSERT INTO `sql`(`sql`,eseguito) values(@sql,'NO')";
                 command.CommandText = sql_sql;
                 command.Parameters.Clear();
                 command.Parameters.AddWithValue("@sql", statement);
@@ -22,7 +22,7 @@ namespace AlraLix.zalrovia_pdv
 
         public void insert_sql(string statement_sql, MySqlCommand command)
         {
-            string sql_sql = "INSERT INTO sql(sql,eseguito) values(@sql,'NO')";
+            string sql_sql = "INSERT INTO `sql`(`sql`,eseguito) values(@sql,'NO')";
             command.CommandText = sql_sql;
             command.Parameters.Clear();
             command.Parameters.AddWithValue("@sql", statement_sql);
