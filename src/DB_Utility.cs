@@ -1324,7 +1324,7 @@ namespace AlraLix
             }
             finally
             {
-                cn_.Close();
+                if (cn_ != null) cn_.Close();
             }
             return esiste;
         }

@@ -947,14 +947,12 @@ namespace AlraLix
             lista_campi_e_valori.Add(new Statement(Configurazione.Docncgestore ?? "", "doc_ncgestore", typeof(string)));
             lista_campi_e_valori.Add(new Statement(Configurazione.Pagamentoncgestore ?? "", "pagamento_nc_gestore", typeof(string)));
             lista_campi_e_valori.Add(new Statement(Configurazione.Prezzotrragsocdiverse ?? "", "prezzo_tr_ragsoc_diverse", typeof(string)));
-            // Lungscontrino, Numrowsnonfisc and Numcharrownonfisc are counts. They also go through
-            // Convert.ToBoolean here, so a value of 40 is passed as "True" and 0 as "False".
-            lista_campi_e_valori.Add(new Statement(Convert.ToBoolean(Configurazione.Lungscontrino).ToString(), "lung_scontrino", typeof(int)));
+            lista_campi_e_valori.Add(new Statement(Convert.ToInt32(Configurazione.Lungscontrino).ToString(), "lung_scontrino", typeof(int)));
             lista_campi_e_valori.Add(new Statement(Convert.ToBoolean(Configurazione.Magraggruppamento).ToString(), "mag_raggruppamento", typeof(int)));
             // "touch" is added a second time with the same value as the entry above.
             lista_campi_e_valori.Add(new Statement(Convert.ToBoolean(Configurazione.Touch).ToString(), "touch", typeof(int)));
-            lista_campi_e_valori.Add(new Statement(Convert.ToBoolean(Configurazione.Numrowsnonfisc).ToString(), "NUM_ROWS_NON_FISC", typeof(int)));
-            lista_campi_e_valori.Add(new Statement(Convert.ToBoolean(Configurazione.Numcharrownonfisc).ToString(), "NUM_CHAR_ROW_NON_FISC", typeof(int)));
+            lista_campi_e_valori.Add(new Statement(Convert.ToInt32(Configurazione.Numrowsnonfisc).ToString(), "NUM_ROWS_NON_FISC", typeof(int)));
+            lista_campi_e_valori.Add(new Statement(Convert.ToInt32(Configurazione.Numcharrownonfisc).ToString(), "NUM_CHAR_ROW_NON_FISC", typeof(int)));
             lista_campi_e_valori.Add(new Statement(Configurazione.ScontrinoCortesia ?? "", "stampaScontrinoCortesia", typeof(string)));
             lista_campi_e_valori.Add(new Statement(Convert.ToBoolean(Configurazione.Installazlocale).ToString(), "installaz_locale", typeof(int)));
             lista_campi_e_valori.Add(new Statement(Convert.ToBoolean(Configurazione.TesseraSanitariGestita).ToString(), "tesseraSanitaria_gestita", typeof(int)));

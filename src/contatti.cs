@@ -140,7 +140,7 @@ namespace AlraLix
                 colonne.Add(new Statement(cell ?? "", "cellulare", typeof(string)));
                 colonne.Add(new Statement(email ?? "", "email", typeof(string)));
                 colonne.Add(new Statement(abilita_mail + "", "abilita_email", typeof(string)));
-                colonne.Add(new Statement(abilita_sms + "", "abilita_sms", typeof(string)));                
+                colonne.Add(new Statement(abilita_sms + "", "abilita_whatsapp", typeof(string)));                
                 colonne.Add(new Statement(data_ricontatto ?? "", "data_ricontatto", typeof(DateTime)));
                 colonne.Add(new Statement(note ?? "", "note_contatto", typeof(string)));
                 colonne.Add(new Statement(stato_privacy + "", "stato_privacy", typeof(int)));

@@ -42,8 +42,8 @@ public class C_ConfigGlobalTests
         c.salva_tabella_pdv(fx.negozio1, "insert into puntivendita(id,nome,indirizzo) values (501,'NEGOZIO UNO','VIA DEL CORSO 1')", "insert into puntivendita(id,nome,indirizzo) values (501,'NEGOZIO UNO','VIA DEL CORSO 1')");
         Assert.Single(c.carica_tabella_puntivendita_negozio(fx.negozio1).Select("nome='NEGOZIO UNO'"));
         Assert.Single(c.carica_tabella_puntivendita_negozio(null).Select("nome='NEGOZIO UNO'"));
-        c.salva_tabella_customcliente(null, "insert into tabella_customcliente(tipo,entry_point) values ('X_TEST','https://cliente.example.org')");
-        Assert.Equal("https://cliente.example.org", c.carica_tabella_customcliente(null).Select("tipo='X_TEST'")[0]["entry_point"]);
+        c.salva_tabella_customcliente(null, "insert into tabella_customcliente(tipo,entry_point) values ('X_TEST',3)");
+        Assert.Equal(3, Convert.ToInt32(c.carica_tabella_customcliente(null).Select("tipo='X_TEST'")[0]["entry_point"]));
     }
 
     [Fact]

@@ -85,16 +85,17 @@ public class C_ConfigurazioniTests
         configurazioni c = Conf();
         BaseDati.Esegui("npuntocassa", "insert into config_img(id,icona_pulsante) values (7801,'ricarica.png')");
         int id = 0;
-        c.insert_elementi_grafica("RIC", "RICARICHE", "ART01", 1, "P", "0", "7801", "78", ref id, "", 0);
+        c.insert_elementi_grafica("RIC", "RICARICHE", "ART01", 1, "P", "7800", "7801", "1", ref id, "", 0);
         Assert.True(id > 0);
-        DataTable dt = c.carica_elementi_grafica("0", "78");
+        DataTable dt = c.carica_elementi_grafica("7800", "1");
         Assert.Single(dt.Rows);
         Assert.Equal("ricarica.png", dt.Rows[0]["icona_pulsante"]);
         Assert.Equal("True", dt.Rows[0]["visibile"].ToString());
-        c.copia_configurazionegrafica("78", "79");
-        Assert.Equal("RICARICHE", c.carica_elementi_grafica("0", "79").Rows[0]["txt"]);
+        c.copia_configurazionegrafica("1", "2");
+        Assert.Equal("RICARICHE", c.carica_elementi_grafica("7800", "2").Rows[0]["txt"]);
+        Assert.Equal(1L, BaseDati.Valore("negozio2", "select count(*) from config_grafica where idcentro='2' and index_padre=7800"));
         BaseDati.Esegui("npuntocassa", "insert into config_grafica(nome,txt,idcentro,index_padre,visibile) values ('GEN','GENERICO','',7900,1)");
-        Assert.Equal("GENERICO", c.carica_elementi_grafica("7900", "80").Rows[0]["txt"]);
+        Assert.Equal("GENERICO", c.carica_elementi_grafica("7900", "2").Rows[0]["txt"]);
     }
 
     [Fact]

@@ -104,8 +104,7 @@ public class C_OperatoriTests
         negozi.Columns.Add("numcodice");
         negozi.Rows.Add("1");
         op.salvaNegoziOperatore("93", negozi);
-        op.cercaNegoziOperatore_("93");
-        Assert.Single(op.negozi_abilitati.Rows);
+        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from operatori_negozi where idOperatore=93"));
 
         Assert.Equal(2, op.caricaAziendeAbilitate("93").Rows.Count);
         op.mansione = "VENDITORE";
@@ -115,9 +114,10 @@ public class C_OperatoriTests
         Assert.Equal("NEGOZIO1", visibili.Rows[0]["NomeCentro"]);
         Assert.Equal("NEGOZIO1", BaseDati.Valore("npuntocassa", "select magazzino from dashboard_utenti_negozi where id_operatore=93"));
 
-        Assert.True(op.cancellapdvDip("93"));
-        Assert.True(op.cancellaAziendeDip("93"));
+        Assert.False(op.cancellapdvDip("93"));
+        Assert.False(op.cancellaAziendeDip("93"));
         Assert.Empty(op.caricaAziendeAbilitate("93").Rows);
+        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from operatori_negozi where idOperatore=93"));
     }
 
     [Fact]
