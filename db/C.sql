@@ -882,3 +882,34 @@ CREATE TABLE IF NOT EXISTS tabella_config_importlistini (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `last_data_doc` datetime NULL
 ) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS liste_contatti_config_pdvoperatori (
+  `idauto` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idLista` int DEFAULT 0,
+  `lista` varchar(255) DEFAULT '',
+  `idcentri_abilitati` varchar(255) DEFAULT '',
+  `idoperatori_abilitati` varchar(255) DEFAULT '',
+  `centri_abilitati` varchar(255) DEFAULT '',
+  `operatori_abilitati` varchar(255) DEFAULT '',
+  `tipo_autorizzazione` varchar(5) DEFAULT '',
+  `aut_valida_dal` datetime NULL,
+  `aut_valida_al` datetime NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS premi (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `titolo` varchar(255) DEFAULT '',
+  `ck1` int DEFAULT 0,
+  `ck2` int DEFAULT 0,
+  `ck3` int DEFAULT 0,
+  `ck4` int DEFAULT 0,
+  `ck5` int DEFAULT 0,
+  `target` int DEFAULT 0,
+  `data_dal` int DEFAULT 0,
+  `data_al` int DEFAULT 0,
+  `codice_target` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS contributo_premio (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_premio` int DEFAULT 0,
+  `titolo` varchar(255) DEFAULT '',
+  `gruppo` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;

@@ -88,6 +88,40 @@ public class C_ListeContattiTests
     }
 
     [Fact]
+    public void Autorizzazioni_di_lista_per_negozi_e_operatori()
+    {
+        Lista_Contatti lc = Nuova();
+        lc.salva_liste_contatti_config_pdvOperatori("", "821", "LISTA 821", "1;2", "82", "NEGOZIO1;NEGOZIO2", "OPERATORE CRM", "R", "2024-01-01", "2030-12-31");
+        lc.salva_liste_contatti_config_pdvOperatori("", "821", "LISTA 821", "1", "82", "NEGOZIO1", "OPERATORE CRM", "R", "2024-01-01", "2030-12-31");
+        DataRow[] conf = lc.get_Liste_config_PdvOperatori().Select("idLista=821");
+        Assert.Single(conf);
+        Assert.Equal("NEGOZIO1", conf[0]["centri_abilitati"]);
+        Assert.Equal(1L, BaseDati.Valore("negozio2", "select count(*) from liste_contatti_config_pdvoperatori where idLista=821"));
+        lc.delete_lista_config_pdvOperatori(conf[0]["idauto"].ToString(), "R");
+        Assert.Empty(lc.get_Liste_config_PdvOperatori().Select("idLista=821"));
+    }
+
+    [Fact]
+    public void Liste_collegate_a_una_promozione()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into liste_contatti(id,nome,data_creazione) values (860,'LISTA PROMO A',now()),(861,'LISTA PROMO B',now())");
+        BaseDati.Esegui("npuntocassa", "insert into premi(id,titolo) values (8601,'PROMO FIBRA')");
+        DataTable liste = new DataTable();
+        liste.Columns.Add("id_lista");
+        liste.Rows.Add("860"); liste.Rows.Add("861");
+        Lista_Contatti lc = Nuova();
+        Assert.True(lc.salva_liste_promo("8601", liste));
+        Assert.Equal(2, lc.dammi_liste_promo("8601").Rows.Count);
+        Assert.Equal(2L, BaseDati.Valore("negozio1", "select count(*) from premi_liste where id_premio=8601"));
+        Assert.True(lc.salva_check_clienti_promo("8601", true, false, true, false, false));
+        DataRow p = lc.dammi_conf_check_contatti_promo("8601").Rows[0];
+        Assert.Equal(1, Convert.ToInt32(p["ck1"]));
+        Assert.Equal(0, Convert.ToInt32(p["ck2"]));
+        Assert.True(lc.elimina_liste_promo("8601"));
+        Assert.Empty(lc.dammi_liste_promo("8601").Rows);
+    }
+
+    [Fact]
     public void Lavorazione_di_un_contatto_e_appuntamento_in_negozio()
     {
         BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8301,1,'CARLA','3478300001')");

@@ -104,7 +104,8 @@ public class C_OperatoriTests
         negozi.Columns.Add("numcodice");
         negozi.Rows.Add("1");
         op.salvaNegoziOperatore("93", negozi);
-        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from operatori_negozi where idOperatore=93"));
+        op.cercaNegoziOperatore_("93");
+        Assert.Single(op.negozi_abilitati.Rows);
 
         Assert.Equal(2, op.caricaAziendeAbilitate("93").Rows.Count);
         op.mansione = "VENDITORE";
@@ -144,5 +145,16 @@ public class C_OperatoriTests
         Assert.Equal("NEGOZIO1", tutti.Rows[0]["centro"]);
         Assert.Equal("ORA RIO", tutti.Rows[1]["dipendente"]);
         Assert.Equal("7:30", tutti.Rows[1]["totale_date"]);
+    }
+    [Fact]
+    public void Accesso_dall_app_con_i_negozi_dell_operatore()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into operatori(idDip,software,nome,cognome,user,password,mansione,inservizio) values (98,1,'APP','MOBILE','app.m','pw-app','VENDITORE','SI')");
+        BaseDati.Esegui("npuntocassa", "insert into operatori_aziende(idDip,cod_azienda,azienda) values (98,'AZIENDA','AZIENDA')");
+        Zalrovia_APP app = new Zalrovia_APP(BaseDati.ip, System.Configuration.ConfigurationManager.AppSettings["mysql_port"]);
+        operatori op = app.login_operatore("app.m", "pw-app");
+        Assert.Equal("98", op.id);
+        Assert.Equal(2, op.negozi_abilitati_new.Count);
+        Assert.Equal(2, app.elenco_pdv("98").Rows.Count);
     }
 }
