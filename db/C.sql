@@ -1,39 +1,28 @@
 -- Area C: customers, suppliers, contacts/CRM, operators, shops, configuration, replication, messaging.
 -- Tables created by an earlier file (00_daticentri, A, B) only get the columns area C needs.
 
-CREATE TABLE IF NOT EXISTS anagrafica (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codice` varchar(50) DEFAULT '',
-  `tipo` varchar(20) DEFAULT '',
-  `cognome` varchar(255) DEFAULT '',
-  `nome` varchar(255) DEFAULT '',
-  `RagioneSociale` varchar(255) DEFAULT '',
-  `cf` varchar(20) DEFAULT '',
-  `pi` varchar(20) DEFAULT '',
-  `indirizzo` varchar(255) DEFAULT '',
-  `cap` varchar(10) DEFAULT '',
-  `localita` varchar(255) DEFAULT '',
-  `prov` varchar(10) DEFAULT '',
-  `telefono` varchar(255) DEFAULT '',
-  `cellulare` varchar(255) DEFAULT '',
-  `fax` varchar(255) DEFAULT '',
-  `email` varchar(255) DEFAULT '',
-  `web` varchar(255) DEFAULT '',
-  `distributore` int DEFAULT 0,
-  `cliente_finale` int DEFAULT 0,
-  `tipologia` varchar(255) DEFAULT '',
-  `nazione` varchar(255) DEFAULT '',
-  `codice_sdi` varchar(255) DEFAULT '',
-  `pec` varchar(255) DEFAULT '',
-  `note_anagrafica` text,
-  `sconto_anagrafica` decimal(10,2) DEFAULT 0,
-  `responsabile` varchar(255) DEFAULT '',
-  `autSMS` varchar(10) DEFAULT '',
-  `autEMAIL` varchar(10) DEFAULT '',
-  `luogonascita` varchar(255) DEFAULT '',
-  `datanascita` date NULL,
-  `data_ricontatto` datetime NULL
-) DEFAULT CHARSET=latin1;
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `indirizzo` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `cap` varchar(10) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `localita` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `prov` varchar(10) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `telefono` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `cellulare` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `fax` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `email` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `web` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `cliente_finale` int DEFAULT 0;
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `tipologia` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `nazione` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `codice_sdi` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `pec` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `note_anagrafica` text;
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `sconto_anagrafica` decimal(10,2) DEFAULT 0;
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `responsabile` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `autSMS` varchar(10) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `autEMAIL` varchar(10) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `luogonascita` varchar(255) DEFAULT '';
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `datanascita` date NULL;
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS `data_ricontatto` datetime NULL;
 CREATE TABLE IF NOT EXISTS contatti (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `idcentro` int DEFAULT 0,
@@ -148,21 +137,16 @@ CREATE TABLE IF NOT EXISTS crm_stati_lavorazione (
   `lavorato` int DEFAULT 0,
   `appuntamento_preso` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS operatori (
-  `idDip` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `software` int DEFAULT 0,
-  `nome` varchar(255) DEFAULT '',
-  `cognome` varchar(255) DEFAULT '',
-  `user` varchar(255) DEFAULT '',
-  `password` varchar(255) DEFAULT '',
-  `mansione` varchar(255) DEFAULT '',
-  `monteore` varchar(255) DEFAULT '',
-  `inservizio` varchar(10) DEFAULT '',
-  `magazzino` varchar(255) DEFAULT '',
-  `matricola` varchar(255) DEFAULT '',
-  `interno` varchar(50) DEFAULT '',
-  `id_device` varchar(100) DEFAULT ''
-) DEFAULT CHARSET=latin1;
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `software` int DEFAULT 0;
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `user` varchar(255) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `password` varchar(255) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `mansione` varchar(255) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `monteore` varchar(255) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `inservizio` varchar(10) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `magazzino` varchar(255) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `matricola` varchar(255) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `interno` varchar(50) DEFAULT '';
+ALTER TABLE operatori ADD COLUMN IF NOT EXISTS `id_device` varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS operatori_negozi (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `idOperatore` int DEFAULT 0,
@@ -198,78 +182,17 @@ CREATE TABLE IF NOT EXISTS reg_presenze (
   `tipo` varchar(255) DEFAULT '',
   `cambio` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS carscar (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `idcentro` int DEFAULT 0,
-  `invio_angelia` int DEFAULT 0,
-  `data_movimento` datetime NULL,
-  `Magazzino` varchar(255) DEFAULT '',
-  `concluso` varchar(10) DEFAULT '',
-  `Totlordo` decimal(14,2) DEFAULT 0,
-  `idcontatto` int DEFAULT 0,
-  `idcentro_contatto` int DEFAULT 0,
-  `numerodoc` varchar(255) DEFAULT '',
-  `annullato` varchar(10) DEFAULT 'NO',
-  `fiscale_annullato` decimal(14,2) DEFAULT 0,
-  `fattura` int DEFAULT 0,
-  `pagamento` varchar(255) DEFAULT '',
-  `totalepag` decimal(14,2) DEFAULT 0,
-  `pagamento2` varchar(255) DEFAULT '',
-  `totalepag2` decimal(14,2) DEFAULT 0,
-  `misuratore` varchar(255) DEFAULT '',
-  `c_codice_cliente` varchar(255) DEFAULT '',
-  `CF` varchar(255) DEFAULT '',
-  `PI` varchar(255) DEFAULT '',
-  `c_ragionesociale` varchar(255) DEFAULT '',
-  `c_nome` varchar(255) DEFAULT '',
-  `c_cognome` varchar(255) DEFAULT '',
-  `codice_sdi` varchar(255) DEFAULT '',
-  `pec` varchar(255) DEFAULT '',
-  `c_nazione` varchar(255) DEFAULT '',
-  `indirizzo` varchar(255) DEFAULT '',
-  `cap` varchar(255) DEFAULT '',
-  `localita` varchar(255) DEFAULT '',
-  `prov` varchar(255) DEFAULT '',
-  `codice_tipologia_anagrafica` varchar(255) DEFAULT '',
-  `idOperatore` int DEFAULT 0,
-  `Operatore` varchar(255) DEFAULT '',
-  `documento` varchar(255) DEFAULT '',
-  `datadoc` date NULL
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS dettagli_carscar (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codiceordine` int DEFAULT 0,
-  `idcentro` int DEFAULT 0,
-  `operatore` varchar(255) DEFAULT '',
-  `totale` decimal(14,2) DEFAULT 0,
-  `scontrino` varchar(10) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS fc (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `idfc` int DEFAULT 0,
-  `idCentro` int DEFAULT 0,
-  `ragione_sociale` varchar(255) DEFAULT '',
-  `nome` varchar(255) DEFAULT '',
-  `cognome` varchar(255) DEFAULT '',
-  `codice_sdi` varchar(255) DEFAULT '',
-  `pec` varchar(255) DEFAULT '',
-  `nazione` varchar(255) DEFAULT '',
-  `indirizzo` varchar(255) DEFAULT '',
-  `cap` varchar(255) DEFAULT '',
-  `citta` varchar(255) DEFAULT '',
-  `provincia` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS mag_assistenza (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `id_forn` varchar(50) DEFAULT '',
-  `id_stato` int DEFAULT 0,
-  `stato` varchar(255) DEFAULT '',
-  `id_operatore` int DEFAULT 0,
-  `data_modifica` datetime NULL,
-  `note` text,
-  `id_carscar` int DEFAULT 0,
-  `annullata` int DEFAULT 0
-) DEFAULT CHARSET=latin1;
+ALTER TABLE carscar ADD COLUMN IF NOT EXISTS `fiscale_annullato` decimal(14,2) DEFAULT 0;
+ALTER TABLE fc ADD COLUMN IF NOT EXISTS `codice_sdi` varchar(255) DEFAULT '';
+ALTER TABLE fc ADD COLUMN IF NOT EXISTS `pec` varchar(255) DEFAULT '';
+ALTER TABLE fc ADD COLUMN IF NOT EXISTS `nazione` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `id_forn` varchar(50) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `id_stato` int DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `stato` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `id_operatore` int DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `data_modifica` datetime NULL;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `id_carscar` int DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `annullata` int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS centri_assistenza (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `id_fornitore` int DEFAULT 0,
@@ -311,24 +234,15 @@ CREATE TABLE IF NOT EXISTS liste_contatti_estrazioni (
   `id_operatore_associazione` int DEFAULT 0,
   `operatore_associazione` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS vendite_elaborazione_dettagli (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `documento` varchar(255) DEFAULT '',
-  `idcentro` int DEFAULT 0,
-  `idcontatto` int DEFAULT 0,
-  `idcentro_contatto` int DEFAULT 0,
-  `numtel` varchar(255) DEFAULT '',
-  `datadoc` datetime NULL,
-  `id_premio` int DEFAULT 0,
-  `id_sotto_premio` int DEFAULT 0,
-  `id_sottopromozione` int DEFAULT 0,
-  `codice` varchar(255) DEFAULT '',
-  `target` int DEFAULT 0,
-  `id_gruppotarget` int DEFAULT 0,
-  `descrizione` varchar(255) DEFAULT '',
-  `gruppo_target` varchar(255) DEFAULT '',
-  `servizio_target` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `idcontatto` int DEFAULT 0;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `idcentro_contatto` int DEFAULT 0;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `numtel` varchar(255) DEFAULT '';
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `id_premio` int DEFAULT 0;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `id_sotto_premio` int DEFAULT 0;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `id_sottopromozione` int DEFAULT 0;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `id_gruppotarget` int DEFAULT 0;
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `gruppo_target` varchar(255) DEFAULT '';
+ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS `servizio_target` varchar(255) DEFAULT '';
 CREATE TABLE IF NOT EXISTS contatti_assegnati_operatore (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `id_contatto` int DEFAULT 0,
@@ -403,7 +317,6 @@ CREATE TABLE IF NOT EXISTS premi_liste (
 ) DEFAULT CHARSET=latin1;
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `intestazioneNonFiscale` varchar(50) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `user` varchar(50) DEFAULT '';
-ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `pwd` varchar(50) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `priorita` int DEFAULT 0;
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `abilitato` varchar(50) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `semaforo` varchar(50) DEFAULT '';
@@ -450,19 +363,9 @@ CREATE TABLE IF NOT EXISTS cassaeffettiva (
   `chiusure_vecchie_rt` int DEFAULT 0,
   `data_operazione` datetime NULL
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS prelievi (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `data` datetime NULL,
-  `importo` decimal(14,2) DEFAULT 0,
-  `idcassaeffettiva` int DEFAULT 0,
-  `daCassetto` varchar(2) DEFAULT '0',
-  `misuratore` varchar(255) DEFAULT '',
-  `residuo` decimal(14,2) DEFAULT 0,
-  `note` text,
-  `operatore` varchar(255) DEFAULT '',
-  `postazione` varchar(255) DEFAULT '',
-  `idversamento` int DEFAULT 0
-) DEFAULT CHARSET=latin1;
+ALTER TABLE prelievi ADD COLUMN IF NOT EXISTS `daCassetto` varchar(2) DEFAULT '0';
+ALTER TABLE prelievi ADD COLUMN IF NOT EXISTS `residuo` decimal(14,2) DEFAULT 0;
+ALTER TABLE prelievi ADD COLUMN IF NOT EXISTS `idversamento` int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS versamenti_chiusura (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `data` datetime NULL,
@@ -470,62 +373,20 @@ CREATE TABLE IF NOT EXISTS versamenti_chiusura (
   `note` text,
   `operatore` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_iva (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codice` varchar(10) DEFAULT '',
-  `aliquota` varchar(10) DEFAULT '',
-  `visibile` int DEFAULT 1,
-  `dicitura` varchar(255) DEFAULT '',
-  `natura` varchar(255) DEFAULT '',
-  `usato` int DEFAULT 0,
-  `reparto` varchar(10) NULL
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_pagamenti (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codice` varchar(20) DEFAULT '',
-  `pagamento` varchar(255) DEFAULT '',
-  `salda_documento` int DEFAULT 0,
-  `tipo` varchar(255) DEFAULT '',
-  `id_conto_predefinito` int DEFAULT 0,
-  `note` text,
-  `visibile_pdv` varchar(5) DEFAULT '',
-  `codice_pag_fe` varchar(255) DEFAULT '',
-  `desc_codice_pag_fe` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
+ALTER TABLE tabella_iva ADD COLUMN IF NOT EXISTS `natura` varchar(255) DEFAULT '';
+ALTER TABLE tabella_iva ADD COLUMN IF NOT EXISTS `usato` int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS tabella_rate_pagamenti (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `cod_pag` varchar(20) DEFAULT '',
   `giorni` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_conti (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `descrizione` varchar(255) DEFAULT '',
-  `iban` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_causali_conti (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codice` varchar(20) DEFAULT '',
-  `descrizione` varchar(255) DEFAULT '',
-  `tipo` varchar(5) DEFAULT '',
-  `effetto_contabile` varchar(5) DEFAULT '',
-  `effetto_scadenzario` varchar(5) DEFAULT '',
-  `bloccato` varchar(5) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tipo_movimenti (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codice` varchar(255) DEFAULT '',
-  `descrizione` varchar(255) DEFAULT '',
-  `causale` varchar(255) DEFAULT '',
-  `DESTINATARIO` varchar(255) DEFAULT '',
-  `codice_tracciato` varchar(255) DEFAULT '',
-  `fatt_elettronica` int DEFAULT 0,
-  `fatt_elettronica_automatica` int DEFAULT 0,
-  `TRASFERIMENTO` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_um (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `um` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
+ALTER TABLE tabella_conti ADD COLUMN IF NOT EXISTS `iban` varchar(255) DEFAULT '';
+ALTER TABLE tabella_causali_conti ADD COLUMN IF NOT EXISTS `tipo` varchar(5) DEFAULT '';
+ALTER TABLE tabella_causali_conti ADD COLUMN IF NOT EXISTS `bloccato` varchar(5) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS `DESTINATARIO` varchar(255) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS `codice_tracciato` varchar(255) DEFAULT '';
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS `fatt_elettronica` int DEFAULT 0;
+ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS `fatt_elettronica_automatica` int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS tabella_vettori (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `vettore` varchar(255) DEFAULT ''
@@ -536,11 +397,6 @@ CREATE TABLE IF NOT EXISTS tabella_causali_trasporto (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS tabella_aspetto_beni (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `descrizione` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_campi_articolo (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `codice` varchar(255) DEFAULT '',
   `descrizione` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS config_grafica (
@@ -565,137 +421,130 @@ CREATE TABLE IF NOT EXISTS tabella_pagam_codicifattelettronica (
   `codice` varchar(255) DEFAULT '',
   `descrizione` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS configurazioni (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `abilita_paystore` int DEFAULT 0,
-  `abilitaSpese` int DEFAULT 0,
-  `aggiorna_prezzi_tutticentri` int DEFAULT 0,
-  `autogenera_giftcard` int DEFAULT 0,
-  `barcode_da_codart` int DEFAULT 0,
-  `barcode_su_vendita` int DEFAULT 0,
-  `blocca_AnnulloVendita` int DEFAULT 0,
-  `bloccaPrelieviVersamenti` int DEFAULT 0,
-  `cambio_password` int DEFAULT 0,
-  `cashMachine_pos` int DEFAULT 0,
-  `check_dispo_global` int DEFAULT 0,
-  `check_stato_cassa` int DEFAULT 0,
-  `checkContattiConfig` varchar(100) DEFAULT '',
-  `chiusura_obbligatoria` int DEFAULT 0,
-  `circolarita_contatti` int DEFAULT 0,
-  `cod_acconto_ordine` varchar(100) DEFAULT '',
-  `codart_assistenza` varchar(100) DEFAULT '',
-  `codIva_esenzione` varchar(100) DEFAULT '',
-  `config_display` varchar(100) DEFAULT '',
-  `config_grafica` int DEFAULT 0,
-  `consenti_selezione_imei` int DEFAULT 0,
-  `contabilita` int DEFAULT 0,
-  `contatti_obblig` int DEFAULT 0,
-  `corrispettivi_pergruppo` int DEFAULT 0,
-  `crm_abilitato` int DEFAULT 0,
-  `crm_idcentro_default` varchar(100) DEFAULT '',
-  `crm_license` int DEFAULT 0,
-  `crm_max_lavorazioni_per_contatto` int DEFAULT 0,
-  `custom_galrotro_imei` int DEFAULT 0,
-  `disabilita_venditaArticoli` int DEFAULT 0,
-  `disabilita_vendite` int DEFAULT 0,
-  `disattiva_flag_sc` int DEFAULT 0,
-  `doc_con_scontrino` varchar(100) DEFAULT '',
-  `doc_ncgestore` varchar(100) DEFAULT '',
-  `docprenotazione_Imei` varchar(100) DEFAULT '',
-  `email_assistenza` varchar(100) DEFAULT '',
-  `email_destinatari` varchar(100) DEFAULT '',
-  `etichetta` varchar(100) DEFAULT '',
-  `fidelity_config` int DEFAULT 0,
-  `fidelity_digitale_qta_automatica` int DEFAULT 0,
-  `fidelity_digitale_soglia_min` int DEFAULT 0,
-  `fidelity_prefisso` varchar(100) DEFAULT '',
-  `file_jitw3_chiusura` int DEFAULT 0,
-  `gestione_compatibilita` int DEFAULT 0,
-  `gestione_imei` int DEFAULT 0,
-  `gestione_sim` int DEFAULT 0,
-  `grafici_homepage` int DEFAULT 0,
-  `id_operatore_autologin` varchar(100) DEFAULT '',
-  `importa_imei_tr` int DEFAULT 0,
-  `importa_sim_tr` int DEFAULT 0,
-  `installaz_locale` int DEFAULT 0,
-  `invia_vendite_angelia` int DEFAULT 0,
-  `ip_cashMachine` varchar(100) DEFAULT '',
-  `ivatr_venditaaltropdv` varchar(100) DEFAULT '',
-  `lingua` varchar(100) DEFAULT '',
-  `link_3cx` varchar(100) DEFAULT '',
-  `link_tradein` varchar(100) DEFAULT '',
-  `logicaInvertita_VenditaContatto` int DEFAULT 0,
-  `lung_scontrino` int DEFAULT 0,
-  `mag_raggruppamento` int DEFAULT 0,
-  `modello_cashMachine` varchar(100) DEFAULT '',
-  `modulo_distributore` int DEFAULT 0,
-  `multi_cassa` int DEFAULT 0,
-  `multi_postazione` int DEFAULT 0,
-  `multigestore` int DEFAULT 0,
-  `nomeProviderSms` varchar(100) DEFAULT '',
-  `nota_sconto_obblig` int DEFAULT 0,
-  `note_finanziamento_obbligatorie` int DEFAULT 0,
-  `notecredito_sucontogestore` varchar(100) DEFAULT '',
-  `NUM_CHAR_ROW_NON_FISC` int DEFAULT 0,
-  `NUM_ROWS_NON_FISC` int DEFAULT 0,
-  `numtel_automatico` int DEFAULT 0,
-  `pagamenti_tre` int DEFAULT 0,
-  `pagamento_nc_gestore` varchar(100) DEFAULT '',
-  `path_cashmatic` varchar(100) DEFAULT '',
-  `path_doc` varchar(100) DEFAULT '',
-  `path_scelta_doc` varchar(100) DEFAULT '',
-  `permetti_cambioprezzo` int DEFAULT 0,
-  `permetti_sconto` int DEFAULT 0,
-  `popupRicontatto_formAvvio` varchar(100) DEFAULT '',
-  `popupRicontatto_giorniPrima` int DEFAULT 0,
-  `popupRicontatto_sw` varchar(100) DEFAULT '',
-  `prenotazione_imei` int DEFAULT 0,
-  `prezzo_tr_ragsoc_diverse` varchar(100) DEFAULT '',
-  `privacy_obbligatoria` int DEFAULT 0,
-  `privacy_sms` int DEFAULT 0,
-  `privacy_sms_testo` varchar(100) DEFAULT '',
-  `progressivo_doc_suazienda` int DEFAULT 0,
-  `progressivo_fiscale` int DEFAULT 0,
-  `pwd_assistenza` varchar(100) DEFAULT '',
-  `pwd_ws_sms` varchar(100) DEFAULT '',
-  `raggruppa_per_piste` int DEFAULT 0,
-  `richiedi_backup` int DEFAULT 0,
-  `rimuovi_doc_scelto` int DEFAULT 0,
-  `riscossionebuono_max_giorni` varchar(100) DEFAULT '',
-  `ritiro_usato_config` varchar(100) DEFAULT '',
-  `salta_blocco_chiusura` int DEFAULT 0,
-  `salvadanai_tim` varchar(100) DEFAULT '',
-  `scontrino_smart` int DEFAULT 0,
-  `scorpora_iva_fatture` int DEFAULT 0,
-  `setting_venditaWindTre` varchar(100) DEFAULT '',
-  `sms_ordinecliente` varchar(100) DEFAULT '',
-  `stampa_codiceArt` int DEFAULT 0,
-  `stampa_etichette` int DEFAULT 0,
-  `stampa_imei_scontrino` int DEFAULT 0,
-  `stampa_numtelefono` int DEFAULT 0,
-  `stampa_operatore` int DEFAULT 0,
-  `stampa_ricevuta` varchar(100) DEFAULT '',
-  `stampaNonFiscale` varchar(100) DEFAULT '',
-  `stampaScontrinoCortesia` varchar(100) DEFAULT '',
-  `start_rt` varchar(100) DEFAULT '',
-  `street_price` int DEFAULT 0,
-  `target_con_gruppi` int DEFAULT 0,
-  `tesseraSanitaria_gestita` int DEFAULT 0,
-  `tipo_prezzo` varchar(100) DEFAULT '',
-  `tipo_report_chiusura` varchar(100) DEFAULT '',
-  `token_secondhand` varchar(100) DEFAULT '',
-  `touch` int DEFAULT 0,
-  `tr_ragsoc_diverse` varchar(100) DEFAULT '',
-  `tr_venditaaltropdv` varchar(100) DEFAULT '',
-  `user_ws_sms` varchar(100) DEFAULT '',
-  `vendita_altripdv` int DEFAULT 0,
-  `venditaaltropdv_pdvDefault` varchar(100) DEFAULT '',
-  `verifica_acq_DocCli` int DEFAULT 0,
-  `Version` varchar(50) DEFAULT '',
-  `whatsapp_license` int DEFAULT 0,
-  `ws_server_cliente` varchar(100) DEFAULT '',
-  `zalrovia_agenzie` int DEFAULT 0
-) DEFAULT CHARSET=latin1;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `abilita_paystore` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `abilitaSpese` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `aggiorna_prezzi_tutticentri` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `autogenera_giftcard` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `barcode_da_codart` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `barcode_su_vendita` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `blocca_AnnulloVendita` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `bloccaPrelieviVersamenti` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `cambio_password` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `cashMachine_pos` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `check_dispo_global` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `check_stato_cassa` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `checkContattiConfig` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `chiusura_obbligatoria` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `circolarita_contatti` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `cod_acconto_ordine` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `codart_assistenza` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `codIva_esenzione` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `config_display` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `config_grafica` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `consenti_selezione_imei` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `contabilita` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `contatti_obblig` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `corrispettivi_pergruppo` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `crm_abilitato` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `crm_idcentro_default` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `crm_license` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `crm_max_lavorazioni_per_contatto` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `custom_galrotro_imei` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `disabilita_venditaArticoli` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `disabilita_vendite` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `disattiva_flag_sc` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `doc_con_scontrino` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `doc_ncgestore` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `email_assistenza` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `email_destinatari` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `etichetta` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `fidelity_config` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `fidelity_digitale_qta_automatica` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `fidelity_digitale_soglia_min` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `fidelity_prefisso` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `file_jitw3_chiusura` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `gestione_compatibilita` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `gestione_imei` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `gestione_sim` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `grafici_homepage` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `id_operatore_autologin` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `importa_imei_tr` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `importa_sim_tr` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `installaz_locale` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `invia_vendite_angelia` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `ip_cashMachine` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `ivatr_venditaaltropdv` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `lingua` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `link_3cx` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `link_tradein` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `logicaInvertita_VenditaContatto` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `lung_scontrino` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `mag_raggruppamento` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `modello_cashMachine` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `modulo_distributore` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `multi_cassa` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `multi_postazione` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `multigestore` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `nomeProviderSms` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `nota_sconto_obblig` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `note_finanziamento_obbligatorie` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `notecredito_sucontogestore` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `NUM_CHAR_ROW_NON_FISC` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `NUM_ROWS_NON_FISC` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `numtel_automatico` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `pagamenti_tre` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `pagamento_nc_gestore` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `path_cashmatic` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `path_doc` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `path_scelta_doc` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `permetti_cambioprezzo` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `permetti_sconto` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `popupRicontatto_formAvvio` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `popupRicontatto_giorniPrima` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `popupRicontatto_sw` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `prenotazione_imei` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `privacy_obbligatoria` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `privacy_sms` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `privacy_sms_testo` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `progressivo_doc_suazienda` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `progressivo_fiscale` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `pwd_assistenza` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `pwd_ws_sms` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `raggruppa_per_piste` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `richiedi_backup` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `rimuovi_doc_scelto` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `riscossionebuono_max_giorni` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `ritiro_usato_config` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `salta_blocco_chiusura` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `salvadanai_tim` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `scontrino_smart` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `scorpora_iva_fatture` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `setting_venditaWindTre` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `sms_ordinecliente` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampa_codiceArt` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampa_etichette` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampa_imei_scontrino` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampa_numtelefono` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampa_operatore` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampa_ricevuta` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampaNonFiscale` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `stampaScontrinoCortesia` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `street_price` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `target_con_gruppi` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `tesseraSanitaria_gestita` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `tipo_prezzo` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `tipo_report_chiusura` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `token_secondhand` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `touch` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `tr_venditaaltropdv` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `user_ws_sms` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `vendita_altripdv` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `venditaaltropdv_pdvDefault` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `verifica_acq_DocCli` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `Version` varchar(50) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `whatsapp_license` int DEFAULT 0;
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `ws_server_cliente` varchar(100) DEFAULT '';
+ALTER TABLE configurazioni ADD COLUMN IF NOT EXISTS `zalrovia_agenzie` int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS accessi_gestionale (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `idutente` varchar(20) DEFAULT '',
@@ -706,16 +555,9 @@ CREATE TABLE IF NOT EXISTS tabella_tag_pulsanti (
   `tag` varchar(255) DEFAULT '',
   `nome_pulsante` varchar(255) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS puntivendita (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `nome` varchar(255) DEFAULT '',
-  `indirizzo` varchar(255) DEFAULT '',
-  `citta` varchar(255) DEFAULT '',
-  `cap` varchar(255) DEFAULT '',
-  `prov` varchar(255) DEFAULT '',
-  `tel` varchar(255) DEFAULT '',
-  `carscarkey` varchar(20) DEFAULT ''
-) DEFAULT CHARSET=latin1;
+ALTER TABLE puntivendita ADD COLUMN IF NOT EXISTS `nome` varchar(255) DEFAULT '';
+ALTER TABLE puntivendita ADD COLUMN IF NOT EXISTS `citta` varchar(255) DEFAULT '';
+ALTER TABLE puntivendita ADD COLUMN IF NOT EXISTS `tel` varchar(255) DEFAULT '';
 CREATE TABLE IF NOT EXISTS tabella_customcliente (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `tipo` varchar(255) DEFAULT '',
@@ -762,12 +604,6 @@ CREATE TABLE IF NOT EXISTS log_sms (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `data_ora` datetime NULL,
   `msg` text
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS `sql` (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `sql` longtext,
-  `ip` varchar(100) DEFAULT '',
-  `eseguito` varchar(2) DEFAULT 'NO'
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS sql_ingresso (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -878,10 +714,6 @@ CREATE TABLE IF NOT EXISTS x_talsatec_compensigara (
   `id_target` int DEFAULT 0,
   `conta` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS tabella_config_importlistini (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `last_data_doc` datetime NULL
-) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS liste_contatti_config_pdvoperatori (
   `idauto` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `idLista` int DEFAULT 0,
@@ -894,22 +726,10 @@ CREATE TABLE IF NOT EXISTS liste_contatti_config_pdvoperatori (
   `aut_valida_dal` datetime NULL,
   `aut_valida_al` datetime NULL
 ) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS premi (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `titolo` varchar(255) DEFAULT '',
-  `ck1` int DEFAULT 0,
-  `ck2` int DEFAULT 0,
-  `ck3` int DEFAULT 0,
-  `ck4` int DEFAULT 0,
-  `ck5` int DEFAULT 0,
-  `target` int DEFAULT 0,
-  `data_dal` int DEFAULT 0,
-  `data_al` int DEFAULT 0,
-  `codice_target` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
-CREATE TABLE IF NOT EXISTS contributo_premio (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  `id_premio` int DEFAULT 0,
-  `titolo` varchar(255) DEFAULT '',
-  `gruppo` varchar(255) DEFAULT ''
-) DEFAULT CHARSET=latin1;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS `ck1` int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS `ck2` int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS `ck3` int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS `ck4` int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS `ck5` int DEFAULT 0;
+ALTER TABLE premi ADD COLUMN IF NOT EXISTS `codice_target` varchar(255) DEFAULT '';
+ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS `gruppo` varchar(255) DEFAULT '';

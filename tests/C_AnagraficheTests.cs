@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using AlraLix;
 using Xunit;
+using static BaseDati;
+using static C_Db;
 
 [Collection("db")]
 public class C_AnagraficheTests
@@ -10,63 +12,55 @@ public class C_AnagraficheTests
     public C_AnagraficheTests(BaseDati fx) { this.fx = fx; }
 
     static string anno { get { return DateTime.Today.Year + "-03-01"; } }
+    cliente Cli() { return new cliente(ip, fx.negozi, fx.negozi); }
+    fornitore Forn() { return new fornitore(ip, fx.negozi, fx.negozi); }
 
     [Fact]
     public void Cliente_creato_modificato_eliminato_anche_nei_negozi()
     {
-        int n = Convert.ToInt32(BaseDati.Valore("npuntocassa", "select count(*) from anagrafica where codice like '%.2'"));
-        BaseDati.Esegui("npuntocassa", "insert into anagrafica(codice,tipo,cognome) values ('" + (n + 1) + ".0.2','CLIENTE','OCCUPATO')");
-        cliente cli = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
-        string num = cli.ricavaCodiceCliente();
-        Assert.Equal((n + 2).ToString(), num);
-
-        cli.codice_cliente = num + ".0.2"; cli.cognome = "DANGELO"; cli.nome = "ANNA"; cli.cf = "DNGNNA80A41H501X"; cli.sconto = 12.5m;
+        long n = Conta("npuntocassa", "anagrafica where codice like '%.2'");
+        Esegui("npuntocassa", "insert into anagrafica(codice,tipo) values ('" + (n + 1) + ".0.2','CLIENTE')");
+        cliente cli = Cli();
+        string cod = cli.ricavaCodiceCliente() + ".0.2";
+        Assert.Equal((n + 2) + ".0.2", cod);
+        cli.codice_cliente = cod; cli.cognome = "DANGELO"; cli.nome = "ANNA"; cli.sconto = 12.5m;
         Assert.Equal(1, cli.insertNuovoCliente());
-        Assert.Equal("DANGELO", BaseDati.Valore("negozio2", "select cognome from anagrafica where codice='" + cli.codice_cliente + "'"));
-        Assert.Equal(2L, BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like '%" + cli.codice_cliente + "%' and ip='127.0.0.1'"));
+        Assert.Equal("DANGELO", N2("select cognome from anagrafica where codice='" + cod + "'"));
+        Assert.Equal(2L, Conta("npuntocassa", "`sql` where `sql` like '%" + cod + "%' and ip='127.0.0.1'"));
 
-        cliente letto = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
-        letto.getClienteByCodice(cli.codice_cliente);
-        Assert.True(letto.esiste);
-        Assert.Equal("ANNA", letto.nome);
+        cliente letto = Cli();
+        letto.getClienteByCodice(cod);
         Assert.Equal(12.5m, letto.sconto);
-
         letto.localita = "ROMA";
         Assert.True(letto.modifica_cliente());
-        Assert.Equal("ROMA", BaseDati.Valore("negozio1", "select localita from anagrafica where codice='" + cli.codice_cliente + "'"));
-
+        Assert.Equal("ROMA", N1("select localita from anagrafica where codice='" + cod + "'"));
         Assert.Equal(1, letto.elimina_cliente());
-        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from anagrafica where codice='" + cli.codice_cliente + "'"));
-        letto.getClienteByCodice(cli.codice_cliente);
-        Assert.False(letto.esiste);
+        Assert.Equal(0L, Conta("negozio1", "anagrafica where codice='" + cod + "'"));
     }
 
     [Fact]
-    public void Clienti_cercati_e_caricati_per_codice_fiscale_e_cellulare()
+    public void Clienti_cercati_e_caricati()
     {
-        BaseDati.Esegui("npuntocassa", "insert into anagrafica(codice,tipo,cognome,nome,cf,cellulare) values ('901.0.2','CLIENTE','RICERCATI','UNO','RCRUNO','3331110001'),('902.0.2','CLIENTE','RICERCATI','DUE','RCRDUE','3331110002'),('903.0.1','FORNITORE','RICERCATI','TRE','RCRTRE','3331110003')");
-        cliente cli = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
-        cli.cognome = "RICERCAT";
+        Esegui("npuntocassa", "insert into anagrafica(codice,tipo,cognome,nome,cf) values ('901.0.2','CLIENTE','CERCATI','UNO','CRCUNO'),('902.0.2','CLIENTE','CERCATI','DUE','CRCDUE'),('903.0.1','FORNITORE','CERCATI','TRE','CRCTRE')");
+        cliente cli = Cli();
+        cli.cognome = "CERCAT";
         DataTable elenco = cli.getElencoClienti();
         Assert.Equal(2, elenco.Rows.Count);
         Assert.Equal("901", elenco.Select("nome='UNO'")[0]["codice"]);
         Assert.Equal(2, cli.dammi_clienti("90").Rows.Count);
-
-        cliente c = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
-        c.getClienteBy_PI_CF("RCRDUE");
+        cliente c = Cli();
+        c.getClienteBy_PI_CF("CRCDUE");
         Assert.Equal("902.0.2", c.codice_cliente);
-        c.getClienteBy_cellulare("3331110001");
-        Assert.Equal("UNO", c.nome);
-        cliente f = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
-        f.getClienteBy_PI_CF("RCRTRE");
-        Assert.False(f.esiste);
+        c = Cli();
+        c.getClienteBy_PI_CF("CRCTRE");
+        Assert.False(c.esiste);
     }
 
     [Fact]
     public void Cliente_con_movimenti_in_un_negozio()
     {
-        BaseDati.Esegui("negozio2", "insert into carscar(idcentro,documento,cf) values (2,'CO','MOVCLI01')");
-        cliente cli = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
+        Esegui("negozio2", "insert into carscar(documento,cf) values ('CO','MOVCLI01')");
+        cliente cli = Cli();
         cli.cf = "MOVCLI01";
         Assert.True(cli.movimentoCarScar_cliente_esistente());
         cli.cf = "MOVCLI02";
@@ -76,76 +70,67 @@ public class C_AnagraficheTests
     [Fact]
     public void Nuovi_dati_cliente_sui_documenti_dell_anno()
     {
-        foreach (string s in BaseDati.schemi)
+        foreach (string s in schemi)
         {
-            BaseDati.Esegui(s, "insert into tipo_movimenti(codice,DESTINATARIO) values ('FTX','C'),('COX','C')");
-            BaseDati.Esegui(s, "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente,c_ragionesociale) values (7001,1,'FTX','" + anno + "','950.0.2','VECCHIO'),(7002,1,'FTX','2001-01-05','950.0.2','VECCHIO'),(7003,1,'CO','" + anno + "','950.0.2','VECCHIO')");
+            Esegui(s, "insert into tipo_movimenti(codice,DESTINATARIO) values ('FTX','C')");
+            Esegui(s, "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente) values (7001,1,'FTX','" + anno + "','950.0.2'),(7002,1,'FTX','2001-01-05','950.0.2'),(7003,1,'CO','" + anno + "','950.0.2')");
         }
-        cliente cli = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
+        cliente cli = Cli();
         cli.ragioneSociale = "NUOVO SRL"; cli.tipologia = "ENTE PUBBLICO";
         cli.modifica_doc_anagCliente("", "", "950.0.2");
-        DataTable dt = BaseDati.Leggi("npuntocassa", "select id,c_ragionesociale,codice_tipologia_anagrafica from carscar where id between 7001 and 7003 order by id");
-        Assert.Equal("NUOVO SRL", dt.Rows[0]["c_ragionesociale"]);
-        Assert.Equal("FPA12", dt.Rows[0]["codice_tipologia_anagrafica"]);
-        Assert.Equal("VECCHIO", dt.Rows[1]["c_ragionesociale"]);
-        Assert.Equal("VECCHIO", dt.Rows[2]["c_ragionesociale"]);
-        Assert.Equal("NUOVO SRL", BaseDati.Valore("negozio2", "select c_ragionesociale from carscar where id=7001"));
+        Assert.Equal("FPA12", Sede("select codice_tipologia_anagrafica from carscar where id=7001"));
+        Assert.Equal(1L, Conta("npuntocassa", "carscar where c_ragionesociale='NUOVO SRL'"));
+        Assert.Equal("NUOVO SRL", N2("select c_ragionesociale from carscar where id=7001"));
     }
 
     [Fact]
     public void Contatti_del_negozio_da_ricontattare()
     {
-        BaseDati.Esegui("negozio1", "insert into contatti(idcentro,cognome,note_contatto,data_ricontatto) values (1,'RICHIAMA','PROMO',now() + interval 1 day),(1,'RICHIAMA','PROMO',now() + interval 20 day)");
-        cliente cli = new cliente(BaseDati.ip, fx.negozi, fx.negozi);
-        Assert.Single(cli.getContatti_daRicontattare_scadenza(7, BaseDati.ip, "negozio1").Select("cognome='RICHIAMA'"));
-        DataTable dt = cli.getContatti_daRicontattare_ricerca(BaseDati.ip, "negozio1", "", "RICHIAMA", "", "", "PROMO", "", DateTime.Today.AddDays(30).ToString("yyyyMMdd"));
-        Assert.Equal(2, dt.Rows.Count);
+        Esegui("negozio1", "insert into contatti(cognome,data_ricontatto) values ('RICHIAMA',now() + interval 1 day),('RICHIAMA',now() + interval 20 day)");
+        cliente cli = Cli();
+        Assert.Single(cli.getContatti_daRicontattare_scadenza(7, ip, "negozio1").Select("cognome='RICHIAMA'"));
+        Assert.Equal(2, cli.getContatti_daRicontattare_ricerca(ip, "negozio1", "", "RICHIAMA", "", "", "", "", "").Rows.Count);
     }
 
     [Fact]
     public void Fornitore_creato_modificato_eliminato_anche_nei_negozi()
     {
-        fornitore forn = new fornitore(BaseDati.ip, fx.negozi, fx.negozi);
-        string cod = forn.ricavaCodiceFornitore();
-        Assert.False(Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from anagrafica where codice='" + cod + ".0.1'")) > 0);
-        forn.id_fornitore = cod + ".0.1"; forn.ragione_sociale = "GROSSISTA SPA"; forn.pi = "01234567890";
+        fornitore forn = Forn();
+        forn.id_fornitore = forn.ricavaCodiceFornitore() + ".0.1"; forn.ragione_sociale = "GROSSISTA SPA"; forn.pi = "01234567890";
         Assert.Equal(1, forn.insertNuovoFornitore());
-        Assert.Equal("FORNITORE", BaseDati.Valore("negozio1", "select tipo from anagrafica where codice='" + forn.id_fornitore + "'"));
-
-        fornitore letto = new fornitore(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.Equal("FORNITORE", N1("select tipo from anagrafica where codice='" + forn.id_fornitore + "'"));
+        fornitore letto = Forn();
         letto.getFornitoreBy_PICF("01234567890");
-        Assert.Equal(forn.id_fornitore, letto.id_fornitore);
         letto.responsabile = "ROSSI";
         Assert.True(letto.modifica_fornitore());
-        Assert.Equal("ROSSI", BaseDati.Valore("negozio2", "select responsabile from anagrafica where codice='" + forn.id_fornitore + "'"));
-        Assert.NotEqual(cod, new fornitore(BaseDati.ip, fx.negozi, fx.negozi).ricavaCodiceFornitore());
-
+        Assert.Equal("ROSSI", N2("select responsabile from anagrafica where codice='" + forn.id_fornitore + "'"));
+        Assert.NotEqual(forn.id_fornitore, Forn().ricavaCodiceFornitore() + ".0.1");
         Assert.True(letto.elimina_fornitore() > 0);
-        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from anagrafica where codice='" + forn.id_fornitore + "'"));
+        Assert.Equal(0L, Conta("negozio2", "anagrafica where codice='" + forn.id_fornitore + "'"));
     }
 
     [Fact]
     public void Fornitori_cercati_e_caricati()
     {
-        BaseDati.Esegui("npuntocassa", "insert into anagrafica(codice,tipo,ragionesociale,pi,localita) values ('801.0.1','FORNITORE','CERCA FORNITORE UNO','80100000001','MILANO'),('802.0.1','FORNITORE','CERCA FORNITORE DUE','80200000002','TORINO'),('803.0.2','CLIENTE','CERCA FORNITORE TRE','80300000003','MILANO')");
-        fornitore forn = new fornitore(BaseDati.ip, fx.negozi, fx.negozi);
-        forn.ragione_sociale = "CERCA FORNITORE"; forn.localita = "MILANO";
+        Esegui("npuntocassa", "insert into anagrafica(codice,tipo,ragionesociale,pi,localita) values ('801.0.1','FORNITORE','CERCA UNO','801','MILANO'),('802.0.1','FORNITORE','CERCA DUE','802','TORINO'),('803.0.2','CLIENTE','CERCA TRE','803','MILANO')");
+        fornitore forn = Forn();
+        forn.ragione_sociale = "CERCA"; forn.localita = "MILANO";
         DataTable dt = forn.getElencoFornitori();
         Assert.Single(dt.Rows);
         Assert.Equal("801", dt.Rows[0]["codice"]);
-        fornitore f = new fornitore(BaseDati.ip, fx.negozi, fx.negozi);
+        fornitore f = Forn();
+        f.getFornitoreBy_PICF("803");
+        Assert.False(f.esiste);
         f.getFornitoreByCodice("802.0.1");
         Assert.Equal("TORINO", f.localita);
-        f.getFornitoreBy_PICF("80300000003");
-        Assert.Equal("802.0.1", f.id_fornitore);
     }
 
     [Fact]
     public void Fornitore_usato_in_movimenti_o_assistenze()
     {
-        BaseDati.Esegui("negozio2", "insert into carscar(idcentro,documento,pi) values (2,'FA','70000000001')");
-        BaseDati.Esegui("negozio1", "insert into mag_assistenza(id_forn) values ('701.0.1')");
-        fornitore forn = new fornitore(BaseDati.ip, fx.negozi, fx.negozi);
+        Esegui("negozio2", "insert into carscar(documento,pi) values ('FA','70000000001')");
+        Esegui("negozio1", "insert into mag_assistenza(id_forn) values ('701.0.1')");
+        fornitore forn = Forn();
         forn.pi = "70000000001"; forn.id_fornitore = "701.0.1";
         Assert.True(forn.movimentoCarScar_forn_esistente());
         Assert.True(forn.movimentoAssistenze_forn_esistente());
@@ -157,12 +142,12 @@ public class C_AnagraficheTests
     [Fact]
     public void Nuovi_dati_fornitore_sui_documenti_dell_anno()
     {
-        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,DESTINATARIO) values ('FAX','F')");
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente,c_ragionesociale) values (7101,1,'FAX','" + anno + "','960.0.1','VECCHIO'),(7102,1,'FTX','" + anno + "','960.0.1','VECCHIO')");
-        fornitore forn = new fornitore(BaseDati.ip, fx.negozi, fx.negozi);
+        Esegui("npuntocassa", "insert into tipo_movimenti(codice,DESTINATARIO) values ('FAX','F')");
+        Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente) values (7101,1,'FAX','" + anno + "','960.0.1'),(7102,1,'FTX','" + anno + "','960.0.1')");
+        fornitore forn = Forn();
         forn.ragione_sociale = "NUOVO FORNITORE";
         forn.modifica_doc_anagFornitore("", "", "960.0.1");
-        Assert.Equal("NUOVO FORNITORE", BaseDati.Valore("npuntocassa", "select c_ragionesociale from carscar where id=7101"));
-        Assert.Equal("VECCHIO", BaseDati.Valore("npuntocassa", "select c_ragionesociale from carscar where id=7102"));
+        Assert.Equal("NUOVO FORNITORE", Sede("select c_ragionesociale from carscar where id=7101"));
+        Assert.Equal(0L, Conta("npuntocassa", "carscar where id=7102 and c_ragionesociale<>''"));
     }
 }

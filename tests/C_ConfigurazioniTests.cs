@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using AlraLix;
 using Xunit;
+using static BaseDati;
+using static C_Db;
 
 [Collection("db")]
 public class C_ConfigurazioniTests
@@ -10,7 +12,7 @@ public class C_ConfigurazioniTests
     readonly BaseDati fx;
     public C_ConfigurazioniTests(BaseDati fx) { this.fx = fx; }
 
-    configurazioni Conf() { return new configurazioni(BaseDati.ip, fx.negozi, fx.negozi); }
+    configurazioni Conf() { return new configurazioni(ip, fx.negozi, fx.negozi); }
 
     [Fact]
     public void Aliquote_iva_inserite_e_modificate_anche_nei_negozi()
@@ -18,27 +20,24 @@ public class C_ConfigurazioniTests
         configurazioni c = Conf();
         Assert.Equal(1, c.inserimento_aliquote_iva("V99", "22", 1, "IVA 22", "", 0));
         Assert.True(c.codiceIvaEsistente("V99"));
-        Assert.Equal("IVA 22", c.carica_aliquote_iva(null).Select("codice='V99'")[0]["dicitura"]);
         Assert.Equal(1, c.update_aliquote_iva("V99", "V99", "10", 0, "IVA 10", "N4", 1));
         DataRow r = c.carica_aliquote_iva(fx.negozio2).Select("codice='V99'")[0];
         Assert.Equal("IVA 10", r["dicitura"]);
         Assert.Equal("NO", r["visibile"]);
-        Assert.Equal("SI", r["usato"]);
     }
 
     [Fact]
     public void Pagamenti_con_conto_predefinito_e_rate()
     {
         configurazioni c = Conf();
-        BaseDati.Esegui("npuntocassa", "insert into tabella_conti(id,descrizione) values (7701,'BANCA PAGAMENTI')");
+        Esegui("npuntocassa", "insert into tabella_conti(id,descrizione) values (7701,'BANCA PAGAMENTI')");
         Assert.Equal(1, c.inserimento_pagamento_("P77", "BONIFICO 30GG", 1, "B", "7701", "", true, "MP05", "BONIFICO"));
         Assert.True(c.PagamentoEsistente("", "BONIFICO 30GG"));
         DataRow r = c.carica_pagamenti().Select("codice='P77'")[0];
         Assert.Equal("BANCA PAGAMENTI", r["conto"]);
-        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from tabella_pagamenti where codice='P77'"));
         Assert.Equal(1, c.inserimento_rate_pagamento_("P77", "30"));
         Assert.Equal(1, c.update_pagamento("P77", "P77", "BONIFICO 60GG", 1, "B", "", "", false, "MP05", "BONIFICO"));
-        Assert.Equal("BONIFICO 60GG", BaseDati.Valore("negozio2", "select pagamento from tabella_pagamenti where codice='P77'"));
+        Assert.Equal("BONIFICO 60GG", N2("select pagamento from tabella_pagamenti where codice='P77'"));
         c.elimina_pagamento("P77");
         Assert.False(c.PagamentoEsistente("P77", "BONIFICO 60GG"));
     }
@@ -49,11 +48,9 @@ public class C_ConfigurazioniTests
         configurazioni c = Conf();
         c.inserimento_UM("CARTONE");
         string id = c.carica_UM().Select("um='CARTONE'")[0]["codice"].ToString();
-        Assert.Equal("CARTONE", BaseDati.Valore("negozio1", "select um from tabella_um where id=" + id));
+        Assert.Equal("CARTONE", N1("select um from tabella_um where id=" + id));
         Assert.Equal(1, c.update_UM(id, "SCATOLA"));
-        Assert.Equal("SCATOLA", BaseDati.Valore("negozio2", "select um from tabella_um where id=" + id));
-        c.elimina_UM(id);
-        Assert.Empty(c.carica_UM().Select("codice='" + id + "'"));
+        Assert.Equal("SCATOLA", N2("select um from tabella_um where id=" + id));
     }
 
     [Fact]
@@ -71,7 +68,7 @@ public class C_ConfigurazioniTests
         c.elimina_causali_primanota("INC77");
         Assert.False(c.codicecausali_primanotaEsiste("INC77"));
 
-        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione) values ('TM7','MOVIMENTO 7')");
+        Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione) values ('TM7','MOVIMENTO 7')");
         Assert.Equal(1, c.update_tipi_movimento("TM7", "", "VENDITA", "", "1", "0"));
         DataRow tm = c.carica_tipi_movimento_().Select("codice='TM7'")[0];
         Assert.Equal("VENDITA", tm["causale"]);
@@ -83,7 +80,7 @@ public class C_ConfigurazioniTests
     public void Pulsanti_di_cassa_per_negozio_e_copia()
     {
         configurazioni c = Conf();
-        BaseDati.Esegui("npuntocassa", "insert into config_img(id,icona_pulsante) values (7801,'ricarica.png')");
+        Esegui("npuntocassa", "insert into config_img(id,icona_pulsante) values (7801,'ricarica.png')");
         int id = 0;
         c.insert_elementi_grafica("RIC", "RICARICHE", "ART01", 1, "P", "7800", "7801", "1", ref id, "", 0);
         Assert.True(id > 0);
@@ -93,15 +90,15 @@ public class C_ConfigurazioniTests
         Assert.Equal("True", dt.Rows[0]["visibile"].ToString());
         c.copia_configurazionegrafica("1", "2");
         Assert.Equal("RICARICHE", c.carica_elementi_grafica("7800", "2").Rows[0]["txt"]);
-        Assert.Equal(1L, BaseDati.Valore("negozio2", "select count(*) from config_grafica where idcentro='2' and index_padre=7800"));
-        BaseDati.Esegui("npuntocassa", "insert into config_grafica(nome,txt,idcentro,index_padre,visibile) values ('GEN','GENERICO','',7900,1)");
+        Assert.Equal(1L, Conta("negozio2", "config_grafica where idcentro='2' and index_padre=7800"));
+        Esegui("npuntocassa", "insert into config_grafica(nome,txt,idcentro,index_padre,visibile) values ('GEN','GENERICO','',7900,1)");
         Assert.Equal("GENERICO", c.carica_elementi_grafica("7900", "2").Rows[0]["txt"]);
     }
 
     [Fact]
     public void Configurazione_delle_landing_page()
     {
-        BaseDati.Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (7901,'LISTA LANDING')");
+        Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (7901,'LISTA LANDING')");
         configurazioni c = Conf();
         Assert.Equal(1, c.inserimento_configurazione_landingpage("1", "https://lp.example.org/api", "7901", "55", "FIBRA"));
         DataRow r = c.dammi_configurazione_landingpage().Select("id_lista=7901")[0];

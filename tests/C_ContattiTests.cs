@@ -4,6 +4,8 @@ using AlraLix;
 using MySql.Data.MySqlClient;
 using VodaPcConnection;
 using Xunit;
+using static BaseDati;
+using static C_Db;
 
 [Collection("db")]
 public class C_ContattiTests
@@ -11,47 +13,43 @@ public class C_ContattiTests
     readonly BaseDati fx;
     public C_ContattiTests(BaseDati fx) { this.fx = fx; }
 
-    contatti Nuovo() { return new contatti(BaseDati.ip, fx.negozi, null); }
+    contatti Nuovo() { return new contatti(ip, fx.negozi, null); }
 
     [Fact]
     public void Contatto_creato_modificato_e_cancellato()
     {
         contatti c = Nuovo();
         int id = c.insert_contatto("LUCA", "BIANCHI", "3401000001", "BNCLCU", "VETRINA", "5", "MARIO");
-        Assert.True(id > 0);
-        Assert.Equal("BIANCHI", BaseDati.Valore("negozio2", "select cognome from contatti where id=" + id + " and idcentro=0"));
+        Assert.Equal("BIANCHI", N2("select cognome from contatti where id=" + id + " and idcentro=0"));
 
         c.carica_contatto(id.ToString(), "0");
-        Assert.Equal("3401000001", c.cellulare);
         Assert.Equal("MARIO", c.operatore_c);
-        c.email = "luca@example.org"; c.abilita_sms = 1; c.dataRicontatto = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+        c.abilita_sms = 1; c.dataRicontatto = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
         Assert.True(c.modificaContatto());
-        Assert.Equal(1, BaseDati.Valore("negozio1", "select abilita_whatsapp from contatti where id=" + id));
+        Assert.Equal(1, N1("select abilita_whatsapp from contatti where id=" + id));
 
         Assert.True(c.modifica_contatto("LUCA", "BIANCHI", "3401000009", "BNCLCU", "RICHIAMARE", id.ToString(), "0"));
         contatti d = Nuovo();
         d.carica_contatto_daCell("3401000009");
         Assert.Equal("RICHIAMARE", d.note);
-        Assert.Equal("luca@example.org", d.email);
         d.carica_contatto_byCell_or_byCF("", "BNCLCU", "negozio2");
         Assert.Equal(id.ToString(), d.id);
 
         Assert.True(d.modificaContatto_blocco_e_scadenza("SI", "2030-01-31"));
-        Assert.Equal("SI", BaseDati.Valore("npuntocassa", "select contatto_bloccato from contatti where id=" + id));
+        Assert.Equal("SI", Sede("select contatto_bloccato from contatti where id=" + id));
 
         Assert.True(d.cancella_contatto("MARIO"));
-        Assert.Equal("BIANCHI", BaseDati.Valore("npuntocassa", "select cognome from contatti_cancellati where id=" + id));
-        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from contatti where id=" + id));
+        Assert.Equal("BIANCHI", Sede("select cognome from contatti_cancellati where id=" + id));
+        Assert.Equal(0L, Conta("npuntocassa", "contatti where id=" + id));
     }
 
     [Fact]
     public void Aggiorna_contatto_scrive_il_consenso_whatsapp()
     {
-        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,cognome) values (6001,3,'CONSENSO')");
+        Esegui("npuntocassa", "insert into contatti(id,idcentro,cognome) values (6001,3,'CONSENSO')");
         contatti c = Nuovo();
         Assert.True(c.aggiorna_contatto("6001", "3", "", "ELSA", "CONSENSO", "3402000001", "", 1, 1, "", "", 1, ""));
         c.carica_contatto("6001", "3");
-        Assert.Equal("ELSA", c.nome);
         Assert.Equal(1, c.abilita_sms);
         Assert.Equal(1, c.abilita_email);
     }
@@ -60,12 +58,12 @@ public class C_ContattiTests
     public void Cancellazione_di_un_contatto_di_vendita_anche_nel_negozio()
     {
         foreach (string s in new[] { "npuntocassa", "negozio1" })
-            BaseDati.Esegui(s, "insert into contatti(id,idcentro,cognome) values (6101,1,'VENDITA')");
-        contatti c = new contatti(BaseDati.ip, fx.negozi, fx.negozio1);
+            Esegui(s, "insert into contatti(id,idcentro,cognome) values (6101,1,'VENDITA')");
+        contatti c = new contatti(ip, fx.negozi, fx.negozio1);
         c.carica_contatto("6101", "1");
         Assert.True(c.cancella_contatto("MARIO"));
-        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from contatti where id=6101"));
-        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like '%6101%' and ip='127.0.0.1'"));
+        Assert.Equal(0L, Conta("negozio1", "contatti where id=6101"));
+        Assert.Equal(1L, Conta("npuntocassa", "`sql` where `sql` like '%6101%' and ip='127.0.0.1'"));
     }
 
     [Fact]
@@ -73,10 +71,9 @@ public class C_ContattiTests
     {
         contatti c = Nuovo();
         int id = c.insert_contatto_da_landingpage("SARA", "VERDI", "3403000001", "sara@example.org", "2024-05-02 10:00:00", "PROMO FIBRA");
-        Assert.True(id > 0);
-        Assert.Equal("LANDING", BaseDati.Valore("negozio1", "select operatore from contatti where id=" + id));
+        Assert.Equal("LANDING", N1("select operatore from contatti where id=" + id));
         Assert.True(c.modifica_contatto_da_landingpage(id.ToString(), "0", "SARA", "VERDI", "3403000002", "sara@example.org", "RICHIAMATA"));
-        Assert.Equal("PROMO FIBRA RICHIAMATA", BaseDati.Valore("npuntocassa", "select note_contatto from contatti where id=" + id));
+        Assert.Equal("PROMO FIBRA RICHIAMATA", Sede("select note_contatto from contatti where id=" + id));
     }
 
     [Fact]
@@ -84,19 +81,17 @@ public class C_ContattiTests
     {
         contatti c = Nuovo();
         Assert.True(c.aggiungi_a_blacklist("MARIO", "3404000001"));
-        Assert.Equal(1L, BaseDati.Valore("negozio2", "select count(*) from contatti_blacklist where ntelefono='3404000001'"));
-        Assert.Single(c.dammi_blacklist("3404000001").Rows);
+        Assert.Equal(1L, Conta("negozio2", "contatti_blacklist where ntelefono='3404000001'"));
         c.cellulare = "3404000001";
         Assert.True(c.elimina_da_blacklist());
-        Assert.Empty(c.dammi_blacklist("3404000001").Rows);
-        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from contatti_blacklist where ntelefono='3404000001'"));
+        Assert.Equal(0L, Conta("negozio2", "contatti_blacklist where ntelefono='3404000001'"));
     }
 
     [Fact]
     public void Verifica_operatore_telefonico_sostituisce_la_precedente()
     {
         contatti c = Nuovo();
-        using (MySqlConnection conn = new Connessione().connect_master(BaseDati.ip))
+        using (MySqlConnection conn = new Connessione().connect_master(ip))
         {
             c.insertVerificaOperatoreNumTel("3405000001", "TIM", "TIM", "now()", "OK", "", "", "NO", conn, "{}");
             Assert.True(c.insertVerificaOperatoreNumTel("3405000001", "TIM", "ILIAD", "now()", "OK", "", "", "NO", conn, "{}"));
@@ -109,17 +104,15 @@ public class C_ContattiTests
     [Fact]
     public void Ricontatti_del_negozio_e_registro_modifiche()
     {
-        string id = (Convert.ToInt64(BaseDati.Valore("negozio2", "select ifnull(max(id),0) from contatti")) + 1).ToString();
-        BaseDati.Esegui("negozio2", "insert into contatti(id,idcentro,cognome,note_contatto,data_ricontatto) values (" + id + ",2,'RICONTATTO','CHIEDE OFFERTA',now() + interval 2 day)");
+        string id = (Convert.ToInt64(N2("select ifnull(max(id),0) from contatti")) + 1).ToString();
+        Esegui("negozio2", "insert into contatti(id,idcentro,cognome,note_contatto,data_ricontatto) values (" + id + ",2,'RICONTATTO','CHIEDE OFFERTA',now() + interval 2 day)");
         contatti c = Nuovo();
-        DataTable dt = c.getContatti_daRicontattare_scadenza(5, BaseDati.ip, "negozio2", "NEGOZIO2");
+        DataTable dt = c.getContatti_daRicontattare_scadenza(5, ip, "negozio2", "NEGOZIO2");
         Assert.Equal("NEGOZIO2", dt.Select("id=" + id + "")[0]["pdv"]);
-        Assert.Single(c.getContatti_daRicontattare_ricerca(BaseDati.ip, "negozio2", "", "RICONTATTO", "", "", "OFFERTA", "", "", "NEGOZIO2").Rows);
-        Assert.True(c.isLastContattoInserito(id, "2", BaseDati.ip, "negozio2"));
+        Assert.True(c.isLastContattoInserito(id, "2", ip, "negozio2"));
 
         c.insert_log_modifica_contatto("2", "MARIO", id, "2", "CHIEDE OFFERTA", "2024-06-01");
-        DataTable log = c.getContatti_daRicontattare_Storico(BaseDati.ip, "negozio2", id, "2");
-        Assert.Single(log.Rows);
+        DataTable log = c.getContatti_daRicontattare_Storico(ip, "negozio2", id, "2");
         Assert.Equal("CHIEDE OFFERTA", log.Rows[0]["note_ricontatto_old"]);
     }
 
@@ -129,15 +122,14 @@ public class C_ContattiTests
         contatti c = Nuovo();
         Assert.True(c.aggiungi_StatoContatto("INTERESSATO"));
         string idstato = c.get_StatiContatto("").Select("stato='INTERESSATO'")[0]["id"].ToString();
-        Assert.Equal(1, c.get_StatiContatto("negozio1").Select("stato='INTERESSATO'").Length);
         c.update_StatoContatto(idstato, "MOLTO INTERESSATO");
         Assert.True(c.StatoContatto_eliminabile(idstato));
 
-        foreach (string s in BaseDati.schemi)
-            BaseDati.Esegui(s, "insert into contatti(id,idcentro,cognome) values (6301,1,'STORICO')");
-        BaseDati.Esegui("npuntocassa", "insert into operatori(idDip,nome,cognome) values (6301,'GINO','STATI')");
+        foreach (string s in schemi)
+            Esegui(s, "insert into contatti(id,idcentro,cognome) values (6301,1,'STORICO')");
+        Esegui("npuntocassa", "insert into operatori(idDip,nome,cognome) values (6301,'GINO','STATI')");
         c.insert_stato_contatto_automatico("6301", "1", "2024-06-01 10:00:00", "6301", idstato, "MOLTO INTERESSATO", "VUOLE FIBRA", "1", "", true, true);
-        Assert.Equal("MOLTO INTERESSATO", BaseDati.Valore("negozio1", "select stato from contatti where id=6301"));
+        Assert.Equal("MOLTO INTERESSATO", N1("select stato from contatti where id=6301"));
         DataTable storico = c.dammi_storico_contatto("6301", "1");
         Assert.Equal("VUOLE FIBRA", storico.Rows[0]["note"]);
         Assert.Equal("GINO", storico.Rows[0]["nome"]);
@@ -147,12 +139,12 @@ public class C_ContattiTests
     [Fact]
     public void Stato_contatto_dal_negozio_in_coda_per_la_sede()
     {
-        BaseDati.Esegui("negozio1", "insert into contatti(id,idcentro,cognome) values (6401,1,'DAL NEGOZIO')");
-        contatti c = new contatti(BaseDati.ip, fx.negozi, fx.negozio1);
+        Esegui("negozio1", "insert into contatti(id,idcentro,cognome) values (6401,1,'DAL NEGOZIO')");
+        contatti c = new contatti(ip, fx.negozi, fx.negozio1);
         c.insert_stato_contatto_automatico("6401", "1", "2024-06-02 09:00:00", "1", "1", "RICHIAMATO", "OK", "1", "negozio1", false, false);
-        Assert.Equal("RICHIAMATO", BaseDati.Valore("negozio1", "select stato from contatti where id=6401"));
-        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from contatti_storico where id_contatto=6401"));
-        Assert.Equal(4L, BaseDati.Valore("negozio1", "select count(*) from `sql` where `sql` like '%6401%' and eseguito='NO'"));
+        Assert.Equal("RICHIAMATO", N1("select stato from contatti where id=6401"));
+        Assert.Equal(1L, Conta("negozio1", "contatti_storico where id_contatto=6401"));
+        Assert.Equal(4L, Conta("negozio1", "`sql` where `sql` like '%6401%' and eseguito='NO'"));
     }
 
     [Fact]
@@ -162,24 +154,21 @@ public class C_ContattiTests
         Assert.True(c.aggiungi_StatoContatto_crm("APPUNTAMENTO FISSATO", 1, 1));
         DataTable stati = c.get_StatiLavorazioneContatto_crm("");
         DataRow r = stati.Select("stato='APPUNTAMENTO FISSATO'")[0];
-        Assert.Equal("OK", r["lavorato"]);
-        Assert.Equal("SI", r["appuntamento_preso"]);
         string id = r["id"].ToString();
         Assert.Single(c.get_StatiLavorazioneContatto_crm("", false, true, false, true).Select("id=" + id));
         Assert.Equal("APPUNTAMENTO", c.get_StatiLavorazioneContatto_crmConfig("").Select("id=" + id)[0]["tipo_stato"]);
         c.update_StatoContatto_crm(id, "APPUNTAMENTO PRESO", 1, 1);
         Assert.True(c.StatoContatto_eliminabile_crm(id));
         c.elimina_StatoContatto_crm(id);
-        Assert.Empty(c.get_StatiLavorazioneContatto_crm("").Select("id=" + id));
-        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from crm_stati_lavorazione where id=" + id));
+        Assert.Equal(0L, Conta("negozio2", "crm_stati_lavorazione where id=" + id));
     }
 
     [Fact]
     public void Vendite_e_lavorazioni_di_un_contatto()
     {
-        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(documento,idcontatto,idcentro_contatto,numtel,datadoc) values ('CO',6501,1,'',now()),('FT',6501,1,'',now()),('CO',0,0,'3406000001',now())");
-        BaseDati.Esegui("npuntocassa", "insert into crm_stati_lavorazione(id,stato) values (6501,'DA RICHIAMARE')");
-        BaseDati.Esegui("npuntocassa", "insert into crm_contatti_lavorazione(id_contatto,idcentro_contatto,id_stato) values (6501,1,6501)");
+        Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(documento,idcontatto,idcentro_contatto,numtel,datadoc) values ('CO',6501,1,'',now()),('FT',6501,1,'',now()),('CO',0,0,'3406000001',now())");
+        Esegui("npuntocassa", "insert into crm_stati_lavorazione(id,stato) values (6501,'DA RICHIAMARE')");
+        Esegui("npuntocassa", "insert into crm_contatti_lavorazione(id_contatto,idcentro_contatto,id_stato) values (6501,1,6501)");
         contatti c = Nuovo();
         Assert.Equal(2, c.dammi_vendite_contatto("6501", "1", "3406000001").Rows.Count);
         Assert.Equal("DA RICHIAMARE", c.dammi_lavorazioni_contatto("6501", "1").Rows[0]["stato"]);

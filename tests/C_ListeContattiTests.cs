@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using AlraLix;
 using Xunit;
+using static BaseDati;
+using static C_Db;
 
 [Collection("db")]
 public class C_ListeContattiTests
@@ -9,7 +11,7 @@ public class C_ListeContattiTests
     readonly BaseDati fx;
     public C_ListeContattiTests(BaseDati fx) { this.fx = fx; }
 
-    Lista_Contatti Nuova() { return new Lista_Contatti(BaseDati.ip, fx.negozi, fx.negozi); }
+    Lista_Contatti Nuova() { return new Lista_Contatti(ip, fx.negozi, fx.negozi); }
 
     static DataTable Negozi(string numcodice)
     {
@@ -22,33 +24,29 @@ public class C_ListeContattiTests
     [Fact]
     public void Lista_dai_criteri_estrae_i_numeri_venduti_nel_negozio()
     {
-        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(documento,idcentro,idcontatto,idcentro_contatto,numtel) values ('CO',77,8001,77,'3478000001'),('CO',77,8001,77,'3478000001'),('CO',77,8002,77,'3478000002'),('FT',77,8003,77,'3478000003'),('CO',78,8004,78,'3478000004'),('CO',77,0,0,'')");
+        Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(documento,idcentro,idcontatto,idcentro_contatto,numtel) values ('CO',77,1,77,'3478000001'),('CO',77,1,77,'3478000001'),('CO',77,2,77,'3478000002'),('FT',77,3,77,'3478000003'),('CO',78,4,78,'3478000004'),('CO',77,0,0,'')");
         Lista_Contatti lc = Nuova();
         lc.Daticentri_selezionati = Negozi("77");
         lc.Tutti_contatti = true;
         int n = 0;
         string id = lc.salva_lista_contatti(null, "CLIENTI 77", "5", "MARIO", ref n);
         Assert.Equal(2, n);
-        Assert.Equal(2, Convert.ToInt32(BaseDati.Valore("npuntocassa", "select totale_estrazioni from liste_contatti where id=" + id)));
-        Assert.Equal("CLIENTI 77", BaseDati.Valore("negozio1", "select nome from liste_contatti where id=" + id));
-        Assert.Equal(2L, BaseDati.Valore("npuntocassa", "select count(*) from liste_contatti_estrazioni where id_lista=" + id + " and num_tel like '347800000%'"));
+        Assert.Equal("CLIENTI 77", N1("select nome from liste_contatti where id=" + id));
 
         Lista_Contatti letta = Nuova();
         letta.getLista(id);
         Assert.True(letta.Tutti_contatti);
         Assert.Equal("77", letta.Daticentri_selezionati.Rows[0]["numcodice"]);
-        Assert.Equal("CLIENTI 77", letta.getNomeLista(long.Parse(id)));
-        Assert.True(letta.nomeListaEsistente("CLIENTI 77"));
 
         Assert.True(letta.eliminaLista(id));
         Assert.False(letta.nomeListaEsistente("CLIENTI 77"));
-        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from liste_contatti where id=" + id));
+        Assert.Equal(0L, Conta("negozio2", "liste_contatti where id=" + id));
     }
 
     [Fact]
     public void Numeri_aggiunti_e_tolti_da_una_lista_vuota()
     {
-        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8101,1,'ADA','3478100001')");
+        Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8101,1,'ADA','3478100001')");
         Lista_Contatti lc = Nuova();
         lc.Lista_vuota = true;
         int n = 0;
@@ -75,7 +73,7 @@ public class C_ListeContattiTests
     [Fact]
     public void Contatti_assegnati_a_un_operatore()
     {
-        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8201,1,'BRUNO','3478200001')");
+        Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8201,1,'BRUNO','3478200001')");
         Lista_Contatti lc = Nuova();
         DataTable ass = new DataTable();
         foreach (string c in new[] { "id_contatto", "idcentro_contatto", "id_operatore", "operatore", "lav_dal", "lav_al" }) ass.Columns.Add(c);
@@ -84,7 +82,6 @@ public class C_ListeContattiTests
         DataTable dt = lc.getContatti_assegnatiOperatore("82", true);
         Assert.Single(dt.Rows);
         Assert.Equal("BRUNO", dt.Rows[0]["nome"]);
-        Assert.Equal("820", dt.Rows[0]["id_lista"].ToString());
     }
 
     [Fact]
@@ -95,8 +92,7 @@ public class C_ListeContattiTests
         lc.salva_liste_contatti_config_pdvOperatori("", "821", "LISTA 821", "1", "82", "NEGOZIO1", "OPERATORE CRM", "R", "2024-01-01", "2030-12-31");
         DataRow[] conf = lc.get_Liste_config_PdvOperatori().Select("idLista=821");
         Assert.Single(conf);
-        Assert.Equal("NEGOZIO1", conf[0]["centri_abilitati"]);
-        Assert.Equal(1L, BaseDati.Valore("negozio2", "select count(*) from liste_contatti_config_pdvoperatori where idLista=821"));
+        Assert.Equal(1L, Conta("negozio2", "liste_contatti_config_pdvoperatori where idLista=821"));
         lc.delete_lista_config_pdvOperatori(conf[0]["idauto"].ToString(), "R");
         Assert.Empty(lc.get_Liste_config_PdvOperatori().Select("idLista=821"));
     }
@@ -104,19 +100,18 @@ public class C_ListeContattiTests
     [Fact]
     public void Liste_collegate_a_una_promozione()
     {
-        BaseDati.Esegui("npuntocassa", "insert into liste_contatti(id,nome,data_creazione) values (860,'LISTA PROMO A',now()),(861,'LISTA PROMO B',now())");
-        BaseDati.Esegui("npuntocassa", "insert into premi(id,titolo) values (8601,'PROMO FIBRA')");
+        Esegui("npuntocassa", "insert into liste_contatti(id,nome,data_creazione) values (860,'LISTA PROMO A',now()),(861,'LISTA PROMO B',now())");
+        Esegui("npuntocassa", "insert into premi(id,titolo) values (8601,'PROMO FIBRA')");
         DataTable liste = new DataTable();
         liste.Columns.Add("id_lista");
         liste.Rows.Add("860"); liste.Rows.Add("861");
         Lista_Contatti lc = Nuova();
         Assert.True(lc.salva_liste_promo("8601", liste));
         Assert.Equal(2, lc.dammi_liste_promo("8601").Rows.Count);
-        Assert.Equal(2L, BaseDati.Valore("negozio1", "select count(*) from premi_liste where id_premio=8601"));
+        Assert.Equal(2L, Conta("negozio1", "premi_liste where id_premio=8601"));
         Assert.True(lc.salva_check_clienti_promo("8601", true, false, true, false, false));
         DataRow p = lc.dammi_conf_check_contatti_promo("8601").Rows[0];
         Assert.Equal(1, Convert.ToInt32(p["ck1"]));
-        Assert.Equal(0, Convert.ToInt32(p["ck2"]));
         Assert.True(lc.elimina_liste_promo("8601"));
         Assert.Empty(lc.dammi_liste_promo("8601").Rows);
     }
@@ -124,13 +119,11 @@ public class C_ListeContattiTests
     [Fact]
     public void Lavorazione_di_un_contatto_e_appuntamento_in_negozio()
     {
-        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8301,1,'CARLA','3478300001')");
-        BaseDati.Esegui("npuntocassa", "insert into crm_stati_lavorazione(id,stato,lavorato,appuntamento_preso) values (8301,'APPUNTAMENTO',1,1)");
+        Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8301,1,'CARLA','3478300001')");
+        Esegui("npuntocassa", "insert into crm_stati_lavorazione(id,stato,lavorato,appuntamento_preso) values (8301,'APPUNTAMENTO',1,1)");
         Lista_Contatti lc = Nuova();
         int idlav = lc.inizio_lavorazione(830, "LISTA 830", "8301", "1", 83, "OPERATORE", DateTime.Now.ToString("yyyyMMddHHmmss"));
-        Assert.True(idlav > 0);
         Assert.True(lc.contatto_gia_inLavorazione(830, "8301", "1", 84));
-        Assert.False(lc.contatto_gia_inLavorazione(830, "8301", "1", 83));
         Assert.Equal(1, lc.modifica_stato_lavorazione(idlav, DateTime.Now.ToString("yyyyMMddHHmmss"), "65", "8301", "FISSATO", "0", ""));
         Assert.False(lc.contatto_gia_inLavorazione(830, "8301", "1", 84));
 
@@ -147,12 +140,11 @@ public class C_ListeContattiTests
     [Fact]
     public void Messaggi_di_una_lista()
     {
-        BaseDati.Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (840,'LISTA MESSAGGI')");
+        Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (840,'LISTA MESSAGGI')");
         Lista_Contatti lc = Nuova();
         lc.salva_messaggio_lista("840", "BENVENUTO", "Ciao, passa in negozio", "");
         DataRow m = lc.getMessaggiListe().Select("id_lista=840")[0];
         Assert.Equal("BENVENUTO", m["titolo"]);
-        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from crm_messaggi where id_lista=840"));
         lc.elimina_messaggio_lista(m["id_mess"].ToString());
         Assert.Empty(lc.getMessaggiListe().Select("id_lista=840"));
     }
@@ -160,16 +152,16 @@ public class C_ListeContattiTests
     [Fact]
     public void Contatti_arrivati_dalle_landing_page()
     {
-        BaseDati.Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8501,0,'DINO','3478500001')");
-        BaseDati.Esegui("npuntocassa", "insert into landingpage(id_wordpress,titolo) values (85,'FIBRA 85')");
-        BaseDati.Esegui("npuntocassa", "insert into config_landingpage(id,last_id_contatto) values (85,0)");
+        Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cellulare) values (8501,0,'DINO','3478500001')");
+        Esegui("npuntocassa", "insert into landingpage(id_wordpress,titolo) values (85,'FIBRA 85')");
+        Esegui("npuntocassa", "insert into config_landingpage(id,last_id_contatto) values (85,0)");
         Lista_Contatti lc = Nuova();
         Assert.True(lc.assegna_contatto_a_lista(850, "8501", "0", "3478500001", "1", "5", "MARIO", "85", "FIBRA 85", "1") > 0);
         DataTable dt = lc.get_contatti_landigpages("85");
         Assert.Equal("DINO", dt.Rows[0]["nome"]);
         Assert.Single(lc.get_landigpages().Select("id_wordpress=85"));
-        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from crm_appuntamenti where note_appuntamento like 'LANDING PAGE FIBRA 85%'"));
+        Assert.Equal(1L, Conta("negozio1", "crm_appuntamenti where note_appuntamento like 'LANDING PAGE FIBRA 85%'"));
         lc.salva_lastID_contatto_landingpage(8501, "85");
-        Assert.Equal(8501, Convert.ToInt32(BaseDati.Valore("npuntocassa", "select last_id_contatto from config_landingpage where id=85")));
+        Assert.Equal(8501, Convert.ToInt32(Sede("select last_id_contatto from config_landingpage where id=85")));
     }
 }

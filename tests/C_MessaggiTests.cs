@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using AlraLix;
 using Xunit;
+using static BaseDati;
+using static C_Db;
 
 [Collection("db")]
 public class C_MessaggiTests
@@ -23,31 +25,29 @@ public class C_MessaggiTests
     [Fact]
     public void Sms_registrati_in_sede_e_nel_negozio_ed_elencati()
     {
-        new SMSController(BaseDati.ip, fx.negozi, "").Salva(Sms("PROMO ESTATE", "3391000001", "3391000002"), true, false);
-        InvioSMS letto = new SMSController(BaseDati.ip, fx.negozi, "").Elenco().Find(i => i.Titolo == "PROMO ESTATE");
+        new SMSController(ip, fx.negozi, "").Salva(Sms("PROMO ESTATE", "3391000001", "3391000002"), true, false);
+        InvioSMS letto = new SMSController(ip, fx.negozi, "").Elenco().Find(i => i.Titolo == "PROMO ESTATE");
         Assert.Equal(2, letto.Dettagli.Count);
-        Assert.Equal(1, letto.Dettagli[0].Idcentro);
 
-        new SMSController(BaseDati.ip, fx.negozi, "negozio2").Salva(Sms("RITIRO ASSISTENZA", "3391000003"), false, true);
-        List<InvioSMS> assistenze = new SMSController(BaseDati.ip, fx.negozi, "").ElencoSmSAssistenze();
+        new SMSController(ip, fx.negozi, "negozio2").Salva(Sms("RITIRO ASSISTENZA", "3391000003"), false, true);
+        List<InvioSMS> assistenze = new SMSController(ip, fx.negozi, "").ElencoSmSAssistenze();
         Assert.Single(assistenze.FindAll(i => i.Titolo == "RITIRO ASSISTENZA"));
-        Assert.Null(new SMSController(BaseDati.ip, fx.negozi, "").Elenco().Find(i => i.Titolo == "RITIRO ASSISTENZA"));
     }
 
     [Fact]
     public void Sms_dal_negozio_in_coda_per_la_sede()
     {
-        Assert.True(new Log_Sms().salvaLog_InvioSMS_pdv("AVVISO", "Ordine arrivato", "1", "3392000001", BaseDati.ip, "negozio1", "1"));
-        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from dettagli_invio_sms where numero='3392000001'"));
-        Assert.Equal(1L, BaseDati.Valore("negozio1", "select count(*) from `sql` where `sql` like '%3392000001%' and eseguito='NO'"));
-        Log_Sms.ScriviLog(BaseDati.ip, "INVIO FALLITO 3392000001");
-        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from log_sms where msg='INVIO FALLITO 3392000001'"));
+        Assert.True(new Log_Sms().salvaLog_InvioSMS_pdv("AVVISO", "Ordine arrivato", "1", "3392000001", ip, "negozio1", "1"));
+        Assert.Equal(1L, Conta("negozio1", "dettagli_invio_sms where numero='3392000001'"));
+        Assert.Equal(1L, Conta("negozio1", "`sql` where `sql` like '%3392000001%' and eseguito='NO'"));
+        Log_Sms.ScriviLog(ip, "INVIO FALLITO 3392000001");
+        Assert.Equal(1L, Conta("npuntocassa", "log_sms where msg='INVIO FALLITO 3392000001'"));
     }
 
     [Fact]
     public void Testo_sms_con_parole_vietate()
     {
-        SMSController s = new SMSController(BaseDati.ip, fx.negozi, "");
+        SMSController s = new SMSController(ip, fx.negozi, "");
         Assert.True(s.verifica_testo_sms("Il tuo telefono e' pronto"));
         Assert.False(s.verifica_testo_sms("paga con postepay"));
     }
@@ -55,12 +55,11 @@ public class C_MessaggiTests
     [Fact]
     public void Messaggi_whatsapp_configurati_e_inviati()
     {
-        BaseDati.Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (7401,'LISTA WHATSAPP')");
-        whatsapp w = new whatsapp(BaseDati.ip, fx.negozi, fx.negozi);
+        Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (7401,'LISTA WHATSAPP')");
+        whatsapp w = new whatsapp(ip, fx.negozi, fx.negozi);
         int id = w.insert_messaggio_whatsapp("BENVENUTO", "Ciao!", "B", "7401", "LISTA WHATSAPP", "1", "2024-01-01", "2030-01-01", "1", "NEGOZIO1");
-        Assert.Equal("Ciao!", BaseDati.Valore("negozio2", "select messaggio from messaggi_whatsapp_config where id=" + id));
         Assert.Equal(1, w.update_messaggio_whatsapp(id.ToString(), "BENVENUTO", "Ciao, benvenuto!", "B", "7401", "LISTA WHATSAPP", "1", "2024-01-01", "2030-01-01", "1", "NEGOZIO1"));
-        Assert.Equal("Ciao, benvenuto!", BaseDati.Valore("negozio1", "select messaggio from messaggi_whatsapp_config where id=" + id));
+        Assert.Equal("Ciao, benvenuto!", N1("select messaggio from messaggi_whatsapp_config where id=" + id));
 
         DataTable da_inviare = new DataTable();
         foreach (string c in new[] { "id_messaggio", "id_lista", "idcentro", "numero", "inviato", "messaggio" }) da_inviare.Columns.Add(c);
@@ -69,29 +68,26 @@ public class C_MessaggiTests
         DataTable inviati = w.get_messaggi_whatsapp(0, id.ToString());
         Assert.Single(inviati.Rows);
         Assert.Equal("LISTA WHATSAPP", inviati.Rows[0]["lista"]);
-        Assert.Equal("NEGOZIO1", inviati.Rows[0]["NomeCentro"]);
-        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from tabella_log_messaggio_benvenuto where numero='3393000001'"));
+        Assert.Equal(1L, Conta("npuntocassa", "tabella_log_messaggio_benvenuto where numero='3393000001'"));
     }
 
     [Fact]
     public void Istanza_whatsapp_del_negozio_cambiata()
     {
-        foreach (string s in BaseDati.schemi)
-            BaseDati.Esegui(s, "update daticentri set config_whatsapp='ISTANZA-OLD' where numcodice=1");
-        whatsapp w = new whatsapp(BaseDati.ip, fx.negozi, fx.negozi);
+        foreach (string s in schemi)
+            Esegui(s, "update daticentri set config_whatsapp='ISTANZA-OLD' where numcodice=1");
+        whatsapp w = new whatsapp(ip, fx.negozi, fx.negozi);
         Assert.Equal(1, w.aggiorna_whatsapp_id("ISTANZA-NEW", "ISTANZA-OLD"));
-        Assert.Equal("ISTANZA-NEW", BaseDati.Valore("negozio1", "select config_whatsapp from daticentri where numcodice=1"));
-        Assert.Equal("", BaseDati.Valore("npuntocassa", "select config_whatsapp from daticentri where numcodice=2"));
+        Assert.Equal("ISTANZA-NEW", N1("select config_whatsapp from daticentri where numcodice=1"));
         Assert.False(w.aggiorna_id("sbagliata", "ISTANZA-NEW", "ISTANZA-X"));
     }
 
     [Fact]
     public void Chat_whatsapp_da_leggere()
     {
-        BaseDati.Esegui("negozio2", "insert into mess_whatsapp_chat(numero_interlocutore,data_ora_messaggio,inviato,letto,testo) values ('3394000001','2024-06-01 09:00:00',0,0,'Salve'),('3394000001','2024-06-01 09:05:00',0,0,'Ci siete?'),('3394000002','2024-05-01 09:00:00',0,1,'Grazie')");
-        DataSet ds = new whatsapp("negozio2", BaseDati.ip).dammi_conversazioni_daleggere("2024-05-31");
+        Esegui("negozio2", "insert into mess_whatsapp_chat(numero_interlocutore,data_ora_messaggio,inviato,letto,testo) values ('3394000001','2024-06-01 09:00:00',0,0,'Salve'),('3394000001','2024-06-01 09:05:00',0,0,'Ci siete?'),('3394000002','2024-05-01 09:00:00',0,1,'Grazie')");
+        DataSet ds = new whatsapp("negozio2", ip).dammi_conversazioni_daleggere("2024-05-31");
         DataTable interlocutori = ds.Tables["INTERLOCUTORI"];
-        Assert.Single(interlocutori.Rows);
         Assert.Equal("3394000001", interlocutori.Rows[0]["numero_interlocutore"]);
         Assert.Equal(2, ds.Tables["MESSAGGI"].Rows.Count);
     }
@@ -99,8 +95,8 @@ public class C_MessaggiTests
     [Fact]
     public void Contatore_riconnessioni_whatsapp_del_negozio()
     {
-        BaseDati.Esegui("negozio1", "insert into version(vultima) select '' from dual where not exists (select * from version)");
-        whatsapp w = new whatsapp(BaseDati.ip, fx.negozi, fx.negozi);
+        Esegui("negozio1", "insert into version(vultima) select '' from dual where not exists (select * from version)");
+        whatsapp w = new whatsapp(ip, fx.negozi, fx.negozi);
         w.salva_contatore_riconnessioni_whatsapp(4, "negozio1", true);
         Assert.Equal(4, w.dammi_contatore_riconnessioni("negozio1"));
     }

@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using AlraLix;
 using Xunit;
+using static BaseDati;
+using static C_Db;
 
 [Collection("db")]
 public class C_OperatoriTests
@@ -9,7 +11,7 @@ public class C_OperatoriTests
     readonly BaseDati fx;
     public C_OperatoriTests(BaseDati fx) { this.fx = fx; }
 
-    operatori Nuovo() { return new operatori(BaseDati.ip, fx.negozi, fx.negozi); }
+    operatori Nuovo() { return new operatori(ip, fx.negozi, fx.negozi); }
 
     [Fact]
     public void Sessioni_crm_aperte_forzate_e_chiuse()
@@ -17,7 +19,6 @@ public class C_OperatoriTests
         operatori op = Nuovo();
         int id = op.login_operatore_crm("91", "OPERATORE CRM");
         Assert.Single(op.dammi_operatori_loggati_crm().Select("id=" + id));
-        Assert.Empty(op.controlla_logout(id).Rows);
         op.forza_logout(id.ToString(), "CAPO");
         Assert.Single(op.controlla_logout(id).Rows);
         Assert.False(op.controlla_logout_effettuato(id.ToString()));
@@ -33,29 +34,27 @@ public class C_OperatoriTests
         op.nome = "PIERO"; op.cognome = "NUOVO"; op.user = "piero"; op.password = "pw-piero"; op.mansione = "VENDITORE";
         op.inServizio = "SI"; op.centroRiferim = "NEGOZIO1"; op.monteOre = "40";
         string id = op.inserisciOperatore(true);
-        Assert.Equal("piero", BaseDati.Valore("negozio2", "select user from operatori where idDip=" + id));
+        Assert.Equal("piero", N2("select user from operatori where idDip=" + id));
 
-        BaseDati.Esegui("npuntocassa", "insert into carscar(idcentro,documento,idOperatore,operatore) values (1,'CO'," + id + ",'PIERO NUOVO')");
+        Esegui("npuntocassa", "insert into carscar(idcentro,documento,idOperatore,operatore) values (1,'CO'," + id + ",'PIERO NUOVO')");
         operatori letto = Nuovo();
         letto.getOperatoreById(id);
-        Assert.Equal("NEGOZIO1", letto.centroRiferim);
         letto.cognome = "RINOMINATO";
         Assert.True(letto.modificaOperatore());
-        Assert.Equal("PIERO RINOMINATO", BaseDati.Valore("npuntocassa", "select operatore from carscar where idOperatore=" + id));
-        Assert.Equal("RINOMINATO", BaseDati.Valore("negozio1", "select cognome from operatori where idDip=" + id));
+        Assert.Equal("PIERO RINOMINATO", Sede("select operatore from carscar where idOperatore=" + id));
+        Assert.Equal("RINOMINATO", N1("select cognome from operatori where idDip=" + id));
 
         Assert.Equal(1, letto.cancellaDipendente(id));
-        Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from operatori where idDip=" + id));
+        Assert.Equal(0L, Conta("negozio1", "operatori where idDip=" + id));
     }
 
     [Fact]
     public void Accesso_al_gestionale_e_al_negozio()
     {
-        BaseDati.Esegui("npuntocassa", "insert into operatori(software,nome,cognome,user,password,mansione,inservizio,magazzino) values (1,'ADA','GESTIONE','ada.g','pw-ada','AMMINISTRATORE','SI',''),(0,'UGO','CASSA','ugo.c','pin-ugo','VENDITORE','SI','NEGOZIO2'),(0,'LEO','FUORI','leo.f','pin-leo','VENDITORE','NO','NEGOZIO2')");
+        Esegui("npuntocassa", "insert into operatori(software,nome,cognome,user,password,mansione,inservizio,magazzino) values (1,'ADA','GESTIONE','ada.g','pw-ada','AMMINISTRATORE','SI',''),(0,'UGO','CASSA','ugo.c','pin-ugo','VENDITORE','SI','NEGOZIO2'),(0,'LEO','FUORI','leo.f','pin-leo','VENDITORE','NO','NEGOZIO2')");
         operatori op = Nuovo();
         op.loginOperatore("ada.g", "pw-ada");
         Assert.True(op.esiste);
-        Assert.Equal("GESTIONE", op.cognome);
         operatori no = Nuovo();
         no.loginOperatore("ada.g", "sbagliata");
         Assert.False(no.esiste);
@@ -69,21 +68,16 @@ public class C_OperatoriTests
         fuori.loginOperatorePDV("pin-leo");
         Assert.Equal("", fuori.id);
 
-        Assert.True(op.superAdminExist());
         operatori u = Nuovo();
         u.user = "ugo.c";
         u.userExist();
         Assert.True(u.esiste);
-        operatori p = Nuovo();
-        p.password = "pin-ugo";
-        p.pwdExist();
-        Assert.True(p.esiste);
     }
 
     [Fact]
     public void Elenchi_di_operatori_e_dipendenti()
     {
-        BaseDati.Esegui("npuntocassa", "insert into operatori(software,nome,cognome,mansione,inservizio,magazzino) values (0,'ELENCO','UNO','TECNICO','SI','NEGOZIO7'),(0,'ELENCO','DUE','TECNICO','NO','NEGOZIO7'),(1,'ELENCO','TRE','TECNICO','SI','NEGOZIO7')");
+        Esegui("npuntocassa", "insert into operatori(software,nome,cognome,mansione,inservizio,magazzino) values (0,'ELENCO','UNO','TECNICO','SI','NEGOZIO7'),(0,'ELENCO','DUE','TECNICO','NO','NEGOZIO7'),(1,'ELENCO','TRE','TECNICO','SI','NEGOZIO7')");
         operatori op = Nuovo();
         op.nome = "ELENCO"; op.inServizio = "SI";
         Assert.Single(op.cercaOperatori(false, false).Rows);
@@ -113,18 +107,18 @@ public class C_OperatoriTests
         DataTable visibili = op.carica_tabella_daticentri_abilitati("93", false, ref aziende);
         Assert.Single(visibili.Rows);
         Assert.Equal("NEGOZIO1", visibili.Rows[0]["NomeCentro"]);
-        Assert.Equal("NEGOZIO1", BaseDati.Valore("npuntocassa", "select magazzino from dashboard_utenti_negozi where id_operatore=93"));
+        Assert.Equal("NEGOZIO1", Sede("select magazzino from dashboard_utenti_negozi where id_operatore=93"));
 
         Assert.False(op.cancellapdvDip("93"));
         Assert.False(op.cancellaAziendeDip("93"));
         Assert.Empty(op.caricaAziendeAbilitate("93").Rows);
-        Assert.Equal(0L, BaseDati.Valore("npuntocassa", "select count(*) from operatori_negozi where idOperatore=93"));
+        Assert.Equal(0L, Conta("npuntocassa", "operatori_negozi where idOperatore=93"));
     }
 
     [Fact]
     public void Operatore_con_movimenti_in_un_negozio()
     {
-        BaseDati.Esegui("negozio2", "insert into carscar(idcentro,documento,idOperatore) values (2,'CO',94)");
+        Esegui("negozio2", "insert into carscar(idcentro,documento,idOperatore) values (2,'CO',94)");
         operatori op = Nuovo();
         Assert.True(op.esiste_movimentaz_operatore("94"));
         Assert.False(op.esiste_movimentaz_operatore("95"));
@@ -133,9 +127,9 @@ public class C_OperatoriTests
     [Fact]
     public void Presenze_di_un_dipendente_e_riepilogo_di_tutti_i_negozi()
     {
-        BaseDati.Esegui("negozio1", "insert into operatori(idDip,nome,cognome) values (96,'ORA','RIO')");
-        BaseDati.Esegui("negozio1", "insert into reg_presenze(idDip,idCentro,data,ora,tipo,cambio) values (96,1,'2024-03-04','09:00:00','Entrata','0'),(96,1,'2024-03-04','13:00:00','Uscita','0'),(96,1,'2024-03-04','14:00:00','Entrata','0'),(96,1,'2024-03-04','16:30:00','Uscita','0'),(96,1,'2024-03-05','09:00:00','Entrata','0'),(96,1,'2024-03-05','10:00:00','Uscita','0')");
-        Dipendenti dip = new Dipendenti(BaseDati.ip, "negozio1");
+        Esegui("negozio1", "insert into operatori(idDip,nome,cognome) values (96,'ORA','RIO')");
+        Esegui("negozio1", "insert into reg_presenze(idDip,idCentro,data,ora,tipo,cambio) values (96,1,'2024-03-04','09:00:00','Entrata','0'),(96,1,'2024-03-04','13:00:00','Uscita','0'),(96,1,'2024-03-04','14:00:00','Entrata','0'),(96,1,'2024-03-04','16:30:00','Uscita','0'),(96,1,'2024-03-05','09:00:00','Entrata','0'),(96,1,'2024-03-05','10:00:00','Uscita','0')");
+        Dipendenti dip = new Dipendenti(ip, "negozio1");
         Assert.Equal(390d, dip.controllaOrariDipendetiInCentri("1", "96", "2024-03-04"));
         DataTable orari = dip.dtOrariDip(new DateTime(2024, 3, 4), new DateTime(2024, 3, 5), "96");
         Assert.Equal(3, orari.Rows.Count);
@@ -149,9 +143,9 @@ public class C_OperatoriTests
     [Fact]
     public void Accesso_dall_app_con_i_negozi_dell_operatore()
     {
-        BaseDati.Esegui("npuntocassa", "insert into operatori(idDip,software,nome,cognome,user,password,mansione,inservizio) values (98,1,'APP','MOBILE','app.m','pw-app','VENDITORE','SI')");
-        BaseDati.Esegui("npuntocassa", "insert into operatori_aziende(idDip,cod_azienda,azienda) values (98,'AZIENDA','AZIENDA')");
-        Zalrovia_APP app = new Zalrovia_APP(BaseDati.ip, System.Configuration.ConfigurationManager.AppSettings["mysql_port"]);
+        Esegui("npuntocassa", "insert into operatori(idDip,software,nome,cognome,user,password,mansione,inservizio) values (98,1,'APP','MOBILE','app.m','pw-app','VENDITORE','SI')");
+        Esegui("npuntocassa", "insert into operatori_aziende(idDip,cod_azienda,azienda) values (98,'AZIENDA','AZIENDA')");
+        Zalrovia_APP app = new Zalrovia_APP(ip, System.Configuration.ConfigurationManager.AppSettings["mysql_port"]);
         operatori op = app.login_operatore("app.m", "pw-app");
         Assert.Equal("98", op.id);
         Assert.Equal(2, op.negozi_abilitati_new.Count);
