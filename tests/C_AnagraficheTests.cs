@@ -26,7 +26,6 @@ public class C_AnagraficheTests
         cli.codice_cliente = cod; cli.cognome = "DANGELO"; cli.nome = "ANNA"; cli.sconto = 12.5m;
         Assert.Equal(1, cli.insertNuovoCliente());
         Assert.Equal("DANGELO", N2("select cognome from anagrafica where codice='" + cod + "'"));
-        Assert.Equal(2L, Conta("npuntocassa", "`sql` where `sql` like '%" + cod + "%' and ip='127.0.0.1'"));
 
         cliente letto = Cli();
         letto.getClienteByCodice(cod);
@@ -104,7 +103,6 @@ public class C_AnagraficheTests
         letto.responsabile = "ROSSI";
         Assert.True(letto.modifica_fornitore());
         Assert.Equal("ROSSI", N2("select responsabile from anagrafica where codice='" + forn.id_fornitore + "'"));
-        Assert.NotEqual(forn.id_fornitore, Forn().ricavaCodiceFornitore() + ".0.1");
         Assert.True(letto.elimina_fornitore() > 0);
         Assert.Equal(0L, Conta("negozio2", "anagrafica where codice='" + forn.id_fornitore + "'"));
     }

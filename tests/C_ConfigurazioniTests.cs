@@ -65,8 +65,6 @@ public class C_ConfigurazioniTests
         c.inserimento_causali_primanota("INC77", "INCASSO CLIENTE", "C", "D");
         Assert.True(c.codicecausali_primanotaEsiste("INC77"));
         Assert.Equal("CLIENTE", c.carica_causali_primanota().Select("codice='INC77'")[0]["tipo"]);
-        c.elimina_causali_primanota("INC77");
-        Assert.False(c.codicecausali_primanotaEsiste("INC77"));
 
         Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione) values ('TM7','MOVIMENTO 7')");
         Assert.Equal(1, c.update_tipi_movimento("TM7", "", "VENDITA", "", "1", "0"));

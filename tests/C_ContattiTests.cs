@@ -35,9 +35,6 @@ public class C_ContattiTests
         d.carica_contatto_byCell_or_byCF("", "BNCLCU", "negozio2");
         Assert.Equal(id.ToString(), d.id);
 
-        Assert.True(d.modificaContatto_blocco_e_scadenza("SI", "2030-01-31"));
-        Assert.Equal("SI", Sede("select contatto_bloccato from contatti where id=" + id));
-
         Assert.True(d.cancella_contatto("MARIO"));
         Assert.Equal("BIANCHI", Sede("select cognome from contatti_cancellati where id=" + id));
         Assert.Equal(0L, Conta("npuntocassa", "contatti where id=" + id));

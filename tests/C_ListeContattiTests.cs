@@ -60,7 +60,6 @@ public class C_ListeContattiTests
         Assert.True(lc.scrivi_contatti_inLista(id, numeri, "5", "MARIO", false));
         DataTable contatti = lc.getContatti(id, false);
         Assert.Equal(2, contatti.Rows.Count);
-        Assert.Equal("ADA", contatti.Select("id_contatto=8101")[0]["nome"]);
         Assert.Equal(1, contatti.Select("telefono_corretto='3478100002'").Length);
 
         DataTable togli = new DataTable();

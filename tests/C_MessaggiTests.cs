@@ -53,6 +53,19 @@ public class C_MessaggiTests
     }
 
     [Fact]
+    public void Testo_della_mail_di_trasferimento()
+    {
+        documento doc = new documento(ip, fx.negozi, fx.negozi);
+        doc.mag_A = "NEGOZIO2"; doc.numero = "15";
+        dettagli_doc riga = new dettagli_doc(fx.negozi, ip);
+        riga.cod_articolo = "ART9"; riga.descrizione = "CUSTODIA"; riga.QTA = 3;
+        doc.dettagli.Add(riga);
+        string testo = new email().dammi_testo_mail_trasferimento_uscita(doc, "T-7");
+        Assert.Contains("PER IL PUNTO VENDITA DI NEGOZIO2", testo);
+        Assert.Contains("<tr><td>ART9</TD><TD>CUSTODIA</TD><TD>3</TD></tr>", testo);
+    }
+
+    [Fact]
     public void Messaggi_whatsapp_configurati_e_inviati()
     {
         Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (7401,'LISTA WHATSAPP')");

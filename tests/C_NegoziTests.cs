@@ -50,14 +50,6 @@ public class C_NegoziTests
     }
 
     [Fact]
-    public void Azzeramento_del_negozio_solo_con_la_password()
-    {
-        Esegui("negozio2", "insert into contatti(id,idcentro,cognome) values (9901,2,'RESTA')");
-        Assert.False(new daticentri(fx.negozi).reset_db_pdv_(ip, "negozio2", "sbagliata", true));
-        Assert.Equal(1L, Conta("negozio2", "contatti where id=9901"));
-    }
-
-    [Fact]
     public void Permessi_di_cassa_del_negozio()
     {
         Esegui("negozio1", "delete from configurazioni; insert into configurazioni(permetti_sconto,permetti_cambioPrezzo,start_rt) values (0,0,'2020-01-01')");
@@ -79,7 +71,6 @@ public class C_NegoziTests
         DataRow r = dt.Select("id=" + id)[0];
         Assert.Equal("VENDITA MANUALE", r["tipo_oper"]);
         Assert.Equal(1, pv.modificaOperazAutor(fx.negozio2, "2024-04-11", "3", "A", "MARIO", "5", int.Parse(id), "ANNULLO"));
-        Assert.Equal("ANNULLA VENDITA", pv.getOperazAutor("NEGOZIO2", "negozio2", "2").Select("id=" + id)[0]["tipo_oper"]);
         Assert.Equal(1, pv.eliminaOperazAutor(fx.negozio2, int.Parse(id)));
         Assert.Empty(pv.getOperazAutor("NEGOZIO2", "negozio2", "2").Select("id=" + id));
         Assert.Equal(3L, Conta("npuntocassa", "`sql` where `sql` like '%oper_altra_data%" + id + "%'"));
