@@ -331,6 +331,7 @@ ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `nomeutente_emailinvio` varchar(
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `password_emailinvio` varchar(50) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `ssl_emailinvio` varchar(50) DEFAULT '';
 ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `online` int DEFAULT 0;
+ALTER TABLE daticentri ADD COLUMN IF NOT EXISTS `whatsapp_webhook_url` varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS gruppi_pdv (
   `id_gruppo` int NOT NULL AUTO_INCREMENT,
   KEY (id_gruppo),
@@ -733,3 +734,49 @@ ALTER TABLE premi ADD COLUMN IF NOT EXISTS `ck4` int DEFAULT 0;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS `ck5` int DEFAULT 0;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS `codice_target` varchar(255) DEFAULT '';
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS `gruppo` varchar(255) DEFAULT '';
+CREATE TABLE IF NOT EXISTS versamenti (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data` datetime NULL,
+  `importo` decimal(14,2) DEFAULT 0,
+  `misuratore` varchar(255) DEFAULT '',
+  `operatore` varchar(255) DEFAULT '',
+  `note` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS tabella_targetweb_associazionesalvadanai (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `id_targetabilitato` int DEFAULT 0,
+  `salvadanaio_web` varchar(255) DEFAULT '',
+  `salvadanaio_interno` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS backup (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS cassaeffettiva_ripetute (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `data` date NULL
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS imei_azzerati (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `imei` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS log_fatturazione_ricevute (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS log_paystore (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS log_syncro (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `descrizione` varchar(255) DEFAULT ''
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS mess_scontrino (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `messaggio` text
+) DEFAULT CHARSET=latin1;
+CREATE TABLE IF NOT EXISTS target_elaborazione_elenconegozi (
+  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `idcentro` int DEFAULT 0
+) DEFAULT CHARSET=latin1;
