@@ -4,7 +4,7 @@
 # keeping what they receive in /tmp/alralix-servizi) first.
 set -e
 cd "$(dirname "$0")"
-export MONO_IOMAP=all LANG=it_IT.UTF-8
+export MONO_IOMAP=all LANG=it_IT.UTF-8 DOTNET_CLI_UI_LANGUAGE=en
 bash db/server.sh
 dotnet build -v q -nologo -clp:ErrorsOnly stubs/servizi/Servizi.csproj
 rm -rf /tmp/alralix-servizi
