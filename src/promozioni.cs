@@ -101,7 +101,7 @@ namespace AlraLix
                     // target_extragara delete just above having run first.
                     statement_daeseguire_new.Add("delete from target_extragara_dettagli where id_extragara not in (select id from target_extragara)");
                     statement_daeseguire_new.Add("delete from soglie_target_servizi where id_contributo not in (select id from contributo_premio)");
-                    statement_daeseguire_new.Add("delete from soglie_target_negozio");
+                    statement_daeseguire_new.Add("delete from soglie_target_negozio where idgruppo in (select id from gruppi_target where id_target=" + id_premio + ")");
                     statement_daeseguire_new.Add("delete from target_vincoli where id_target=" + id_premio);
 
                     query = "SELECT s.* FROM soglie_target_new as s join (select id from gruppi_target where id_target=" + id_premio + ")  as g on s.idgruppo=g.id;";
@@ -260,7 +260,7 @@ namespace AlraLix
                 string select3 = "select p.* from (select * from premi as p where target = 0 and visibile = 'SI' or (visibile = 'NO' and((data_dal <= '" + datetime + "' and data_al >= '" + datetime + "' )))) as p";
                 // Third route: the contact's fidelity_card value must appear in
                 // liste_fidelity_promo for the promotion.
-                select3 += " join (select * from (select * from contatti where id=@idcontatto and idcentro=@idcentro_contatto ) as c join liste_fidelity_promo as l on c.fidelity_card = l.fidelity) as l on p.id = l.id_promo";
+                select3 += " join (select l.* from (select * from contatti where id=@idcontatto and idcentro=@idcentro_contatto ) as c join liste_fidelity_promo as l on c.fidelity_card = l.fidelity) as l on p.id = l.id_promo";
                 string query = select + " UNION " + select2 + " UNION "+ select3;
                 MySqlDataAdapter adapter = new MySqlDataAdapter(query, connessione);
                 adapter.SelectCommand.Parameters.AddWithValue("@idcontatto", idcontatto);
@@ -477,6 +477,7 @@ namespace AlraLix
             pr.id = id_promo;
             for (int j = 0; j < centri.Rows.Count; j++)
             {
+                pr.visualizzato = 0;
                 pr.getPromozioneCentro(centri.Rows[j]["numcodice"].ToString());
                 if ((pr.visualizzato == 1))
                 {
