@@ -1,13 +1,7 @@
 -- Area B: documents, transfers, orders, JIT, vouchers/gift/fidelity, accounting, price lists.
 -- Every file of db/ is applied, in name order, to npuntocassa and to every shop schema.
 
-ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS distributore varchar(100) DEFAULT '';
-ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS classificazioni_opzione varchar(100) DEFAULT '';
-ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
-ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS id_nuovo int DEFAULT 0;
-ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
-ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS idsalvadanaio int DEFAULT 0;
-ALTER TABLE articoli_premi ADD COLUMN IF NOT EXISTS valore decimal(14,4) DEFAULT 0;
+ALTER TABLE anagrafica ADD COLUMN IF NOT EXISTS distributore int DEFAULT 0;
 ALTER TABLE articolo ADD COLUMN IF NOT EXISTS categoria_veloce int DEFAULT 0;
 ALTER TABLE articolo ADD COLUMN IF NOT EXISTS veloce int DEFAULT 0;
 CREATE TABLE IF NOT EXISTS buoni_promozioni (
@@ -57,7 +51,6 @@ ALTER TABLE carscar ADD COLUMN IF NOT EXISTS localita_spedizione varchar(100) DE
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS magazzino_scarico varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS misuratore varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS note_interne varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS numdoc varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pagamento varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pagamento2 varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS pec varchar(100) DEFAULT '';
@@ -76,7 +69,6 @@ ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_cup varchar(100) DEFAU
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_data datetime DEFAULT NULL;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_doc varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS splitpayment_num varchar(100) DEFAULT '';
-ALTER TABLE carscar ADD COLUMN IF NOT EXISTS stato varchar(100) DEFAULT '';
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS tot_pagare decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totalepag decimal(14,4) DEFAULT 0;
 ALTER TABLE carscar ADD COLUMN IF NOT EXISTS totalepag2 decimal(14,4) DEFAULT 0;
@@ -146,36 +138,9 @@ CREATE TABLE IF NOT EXISTS configurazioni (
   tr_ragsoc_diverse varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS classificazioni_opzione varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS cliente_pda varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS data_promo_web datetime DEFAULT NULL;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS fatturads varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_contributo int DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_nuovo int DEFAULT 0;
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_premio int DEFAULT 0;
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS id_sottopromo_web int DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS idsalvadanaio int DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS imei varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS is_opzione varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS max_step varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS min_step varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS premio varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS prezzo_dinamico decimal(14,4) DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS principale varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS richiedi_sempre_dati varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS sconto decimal(14,4) DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS scontrino varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS sim varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS step int DEFAULT 0;
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS tel varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS tipo varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS titolo_step varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS upfront varchar(100) DEFAULT '';
-ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS vendita varchar(100) DEFAULT '';
 ALTER TABLE contributo_premio ADD COLUMN IF NOT EXISTS visibile varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS costi (
   id int NOT NULL AUTO_INCREMENT,
@@ -190,25 +155,15 @@ CREATE TABLE IF NOT EXISTS costi (
   KEY (id)
 ) DEFAULT CHARSET=latin1;
 ALTER TABLE costicambiati ADD COLUMN IF NOT EXISTS magazzino varchar(100) DEFAULT '';
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS blocca_cambio_prezzo varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS categoria varchar(100) DEFAULT '';
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_ean varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_fatturazione varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codice_prodotto varchar(100) DEFAULT '';
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codicebarre varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS codici_articoli varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS commissione decimal(14,4) DEFAULT 0;
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS costoultimo decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS descrizione varchar(100) DEFAULT '';
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS descrizione_web varchar(100) DEFAULT '';
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS etichetta_scontrino varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS famiglia varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS fascia_punti decimal(14,4) DEFAULT 0;
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS id_categoria int DEFAULT 0;
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS idsottogruppo int DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS imei varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_acq decimal(14,4) DEFAULT 0;
@@ -216,9 +171,7 @@ ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_acquisto decimal(14,4) DEF
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_vend decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS iva_vendita decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS jit varchar(100) DEFAULT '';
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS link varchar(100) DEFAULT '';
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS marca varchar(100) DEFAULT '';
-ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo_ivato decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS prezzo_no_iva decimal(14,4) DEFAULT 0;
 ALTER TABLE dett_listino ADD COLUMN IF NOT EXISTS punti_anticipabili decimal(14,4) DEFAULT 0;
@@ -241,10 +194,7 @@ ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS descrizione_scontrino varc
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS formula text;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS formule text;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
-ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS id_salvadanaio int DEFAULT 0;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
-ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS iddoccentro int DEFAULT 0;
-ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS idmaster int DEFAULT 0;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_da_eseguire varchar(100) DEFAULT '';
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_esito varchar(100) DEFAULT '';
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_idoperazione varchar(100) DEFAULT '';
@@ -252,8 +202,6 @@ ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS paystore_tid varchar(100) 
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS prezzo_anagrafica decimal(14,4) DEFAULT 0;
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS scontrino varchar(100) DEFAULT '';
 ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS street_price decimal(14,4) DEFAULT 0;
-ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS v2 decimal(14,4) DEFAULT 0;
-ALTER TABLE dettagli_carscar ADD COLUMN IF NOT EXISTS valoresalv decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS dettagli_docsospesi (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -377,33 +325,7 @@ CREATE TABLE IF NOT EXISTS giftcard_movimenti (
   valore decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS canone decimal(14,4) DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS causale varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS codiceordine varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS data_nc datetime DEFAULT NULL;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS datadoc datetime DEFAULT NULL;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS doc varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS doc_nc varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS formula text;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_documento int DEFAULT 0;
 ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_inventario int DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_riga int DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS id_vendita int DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idcentro_documento int DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idcentro_vendita int DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS idriga_vendita varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS mag_a varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS nc varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numdoc varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numero_nc varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS numerodoc varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS prezzo_anagrafica decimal(14,4) DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS rivalutazione decimal(14,4) DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS salvadanaio_galrotro varchar(100) DEFAULT '';
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS street_price decimal(14,4) DEFAULT 0;
-ALTER TABLE imei_caricati ADD COLUMN IF NOT EXISTS totsalv decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS indirizzi_spedizione (
   id int NOT NULL AUTO_INCREMENT,
   cap varchar(100) DEFAULT '',
@@ -545,11 +467,9 @@ CREATE TABLE IF NOT EXISTS msg_letti (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS operatori (
-  id int NOT NULL AUTO_INCREMENT,
+  IDdip int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   cognome varchar(100) DEFAULT '',
-  iddip int DEFAULT 0,
-  nome varchar(100) DEFAULT '',
-  PRIMARY KEY (id)
+  nome varchar(100) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS ordine (
   id int NOT NULL AUTO_INCREMENT,
@@ -586,41 +506,13 @@ CREATE TABLE IF NOT EXISTS prelievi (
   postazione varchar(100) DEFAULT '',
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS classificazioni_opzione varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS cliente_pda varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS data_al datetime DEFAULT NULL;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS data_dal datetime DEFAULT NULL;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS disattiva_scontrino varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS fatturads varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_contributo int DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_famiglia int DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_nuovo int DEFAULT 0;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS id_promo_web int DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS idsalvadanaio int DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS imei varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS is_opzione varchar(100) DEFAULT '';
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS iva_vendita decimal(14,4) DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS max_step varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS min_step varchar(100) DEFAULT '';
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS mod_vendita_wind3 varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS premio varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS prezzo decimal(14,4) DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS prezzo_dinamico decimal(14,4) DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS principale varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS richiedi_sempre_dati varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS sconto decimal(14,4) DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS scontrino varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS sim varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS step int DEFAULT 0;
 ALTER TABLE premi ADD COLUMN IF NOT EXISTS target varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS tel varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS tipo varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS titolo_step varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS upfront varchar(100) DEFAULT '';
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS valore decimal(14,4) DEFAULT 0;
-ALTER TABLE premi ADD COLUMN IF NOT EXISTS vendita varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS prenotazione_imei (
   id int NOT NULL AUTO_INCREMENT,
   codice varchar(100) DEFAULT '',
@@ -699,7 +591,6 @@ CREATE TABLE IF NOT EXISTS registro_corrispettivi_dettagli (
 ) DEFAULT CHARSET=latin1;
 ALTER TABLE salvadanai_vendite ADD COLUMN IF NOT EXISTS formula text;
 ALTER TABLE salvadanai_vendite ADD COLUMN IF NOT EXISTS id_notacredito int DEFAULT 0;
-ALTER TABLE salvadanai_vendite ADD COLUMN IF NOT EXISTS totsalvadanaio decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS scadenzario (
   id int NOT NULL AUTO_INCREMENT,
   codice_anagrafica varchar(100) DEFAULT '',
@@ -772,10 +663,7 @@ CREATE TABLE IF NOT EXISTS tabella_conti (
 ) DEFAULT CHARSET=latin1;
 ALTER TABLE tabella_iva ADD COLUMN IF NOT EXISTS dicitura varchar(100) DEFAULT '';
 ALTER TABLE tabella_iva ADD COLUMN IF NOT EXISTS reparto varchar(100) DEFAULT '';
-ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS codice varchar(100) DEFAULT '';
 ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS galrotro varchar(100) DEFAULT '';
-ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS operatore varchar(100) DEFAULT '';
-ALTER TABLE tabella_salvadanai ADD COLUMN IF NOT EXISTS v1 decimal(14,4) DEFAULT 0;
 CREATE TABLE IF NOT EXISTS tabella_template_import (
   id int NOT NULL AUTO_INCREMENT,
   crea_art_auto varchar(100) DEFAULT '',
@@ -847,14 +735,10 @@ CREATE TABLE IF NOT EXISTS ticket (
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS causale varchar(100) DEFAULT '';
-ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS segui_numerazione varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS suffisso_doc varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS suffisso_numerazione varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS trasferimento varchar(100) DEFAULT '';
-ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS annullato varchar(100) DEFAULT '';
-ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS datadoc datetime DEFAULT NULL;
-ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS documento varchar(100) DEFAULT '';
 ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS v7 decimal(14,4) DEFAULT 0;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS centro_arrivo varchar(100) DEFAULT '';
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS centro_partenza varchar(100) DEFAULT '';
@@ -867,7 +751,6 @@ ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_ordine_arrivo int DEFAULT 0;
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS idcentro_vendita_trautomatico int DEFAULT 0;
 ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS id_riga int DEFAULT 0;
 ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS target varchar(100) DEFAULT '';
-ALTER TABLE vendite_elaborazione_dettagli ADD COLUMN IF NOT EXISTS vendite_elaborazione varchar(100) DEFAULT '';
 CREATE TABLE IF NOT EXISTS listino_old LIKE listino;
 CREATE TABLE IF NOT EXISTS dett_listino_old LIKE dett_listino;
 CREATE TABLE IF NOT EXISTS primanota_cancellazioni LIKE primanota;

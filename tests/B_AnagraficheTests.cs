@@ -5,9 +5,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_AnagraficheTests
+public class B_AnagraficheTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_AnagraficheTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     [Fact]
@@ -74,13 +76,13 @@ public class B_AnagraficheTests
     [Fact]
     public void Statement_costruisce_insert_update_e_copia_righe_nel_negozio()
     {
-        List<Statement> campi = new List<Statement> { new Statement("5301", "id", typeof(int)), new Statement("Cena dell'anno", "descrizione", typeof(string)), new Statement("12,5", "importo", typeof(decimal)), new Statement("31/12/2030", "data_spesa", typeof(DateTime)) };
+        List<Statement> campi = new List<Statement> { new Statement("64531", "id", typeof(int)), new Statement("Cena dell'anno", "descrizione", typeof(string)), new Statement("12,5", "importo", typeof(decimal)), new Statement("31/12/2030", "data_spesa", typeof(DateTime)) };
         BaseDati.Esegui("npuntocassa", new Statement().crea_insert("costi", campi));
-        BaseDati.Esegui("npuntocassa", new Statement().crea_update("costi", new List<Statement> { new Statement("True", "incasso", typeof(bool)) }) + " where id=5301");
+        BaseDati.Esegui("npuntocassa", new Statement().crea_update("costi", new List<Statement> { new Statement("True", "incasso", typeof(bool)) }) + " where id=64531");
         using (MySql.Data.MySqlClient.MySqlConnection conn = new VodaPcConnection.Connessione().connect_master(BaseDati.ip))
-            foreach (string sql in new Statement().crea_insert_datatable(conn, "select id,descrizione,importo,data_spesa,incasso from costi where id=5301", "costi"))
+            foreach (string sql in new Statement().crea_insert_datatable(conn, "select id,descrizione,importo,data_spesa,incasso from costi where id=64531", "costi"))
                 BaseDati.Esegui("negozio2", sql);
-        DataRow r = BaseDati.Leggi("negozio2", "select * from costi where id=5301").Rows[0];
+        DataRow r = BaseDati.Leggi("negozio2", "select * from costi where id=64531").Rows[0];
         Assert.Equal("Cena dell'anno", r["descrizione"]);
         Assert.Equal(12.5m, Convert.ToDecimal(r["importo"]));
         Assert.Equal(new DateTime(2030, 12, 31), Convert.ToDateTime(r["data_spesa"]));

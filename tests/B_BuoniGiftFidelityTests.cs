@@ -5,9 +5,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_BuoniGiftFidelityTests
+public class B_BuoniGiftFidelityTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_BuoniGiftFidelityTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     [Fact]
@@ -34,33 +36,33 @@ public class B_BuoniGiftFidelityTests
     [Fact]
     public void Buono_sceglie_promozioni_e_sottopromozioni()
     {
-        BaseDati.Esegui("npuntocassa", "insert into premi(id,titolo,target,visibile,data_dal,data_al) values (8801,'PROMO BUONI',0,'SI','20200101','20200201')");
-        BaseDati.Esegui("npuntocassa", "insert into contributo_premio(id,id_premio,titolo,visibile) values (8802,8801,'SOTTO BUONI',1)");
+        BaseDati.Esegui("npuntocassa", "insert into premi(id,titolo,target,visibile,data_dal,data_al) values (64881,'PROMO BUONI',0,'SI','20200101','20200201')");
+        BaseDati.Esegui("npuntocassa", "insert into contributo_premio(id,id_premio,titolo,visibile) values (64882,64881,'SOTTO BUONI',1)");
         buono b = new buono(BaseDati.ip, fx.negozi, fx.negozi);
-        Assert.Single(b.dammi_promozioni(null, null).Select("id_promo=8801"));
-        DataRow[] sotto = b.dammi_sottopromozioni().Select("id_sottopromo=8802");
+        Assert.Single(b.dammi_promozioni(null, null).Select("id_promo=64881"));
+        DataRow[] sotto = b.dammi_sottopromozioni().Select("id_sottopromo=64882");
         Assert.Equal("PROMO BUONI", sotto[0]["titolo_promo"]);
     }
 
     [Fact]
     public void GiftCard_attivata_spesa_ripristinata_e_annullata()
     {
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino) values (9101,1,'CO','15','20240301','NEGOZIO1')");
-        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC50','91010',1,1,9100,50,50)");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino) values (64911,1,'CO','15','20240301','NEGOZIO1')");
+        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC50','91010',1,1,64910,50,50)");
         giftCard g = new giftCard(BaseDati.ip, fx.negozi, fx.negozi);
         Assert.True(g.giftcard_vendibile("91010"));
         Assert.Equal(-3m, g.dammi_saldo_giftcard("91010"));
-        Assert.True(g.attiva_giftcard("91010", 9101, 1));
+        Assert.True(g.attiva_giftcard("91010", 64911, 1));
         Assert.Equal(50m, g.dammi_saldo_giftcard("91010"));
 
         int mov = g.spendi_giftcard("91010", 12.345m, 1);
         Assert.True(mov > 0);
         Assert.Equal(37.66m, g.dammi_saldo_giftcard("91010"));
-        g.aggiorna_vendita_giftcard("91010", mov, 9101);
+        g.aggiorna_vendita_giftcard("91010", mov, 64911);
         DataTable movimenti = g.dammi_movimenti("91010");
         Assert.Equal("15", movimenti.Rows[0]["numerodoc"].ToString());
 
-        Assert.True(g.ripristino_credito_giftcard("91010", 9101, 1));
+        Assert.True(g.ripristino_credito_giftcard("91010", 64911, 1));
         Assert.Equal(50.005m, g.dammi_saldo_giftcard("91010"));
         Assert.True(g.annulla_attivazione_giftcard("91010", 3, "mario"));
         Assert.Equal(-3m, g.dammi_saldo_giftcard("91010"));
@@ -69,12 +71,12 @@ public class B_BuoniGiftFidelityTests
     [Fact]
     public void GiftCard_elenchi_ed_eliminazione()
     {
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino) values (9201,2,'BF','3','20240301','NEGOZIO2')");
-        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC92','92010',1,2,9201,25,25)");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino) values (64921,2,'BF','3','20240301','NEGOZIO2')");
+        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC92','92010',1,2,64921,25,25)");
         BaseDati.Esegui("negozio1", "insert into giftcard_caricate(codart,idgiftcard,stato) values ('GC92','92010',1)");
         giftCard g = new giftCard(BaseDati.ip, fx.negozi, fx.negozi);
         Assert.Equal("NEGOZIO2", g.get_giftCard("GC92").Rows[0]["nomecentro"]);
-        Assert.True(g.elimina_idGiftCardCaricate("92010", "9201"));
+        Assert.True(g.elimina_idGiftCardCaricate("92010", "64921"));
         Assert.Empty(g.get_giftCard("GC92").Rows);
         Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from giftcard_caricate where idgiftcard='92010'"));
     }

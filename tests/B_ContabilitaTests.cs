@@ -4,9 +4,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_ContabilitaTests
+public class B_ContabilitaTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_ContabilitaTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static DataTable Rate(params object[] rate)
@@ -69,19 +71,19 @@ public class B_ContabilitaTests
     {
         Causali();
         BaseDati.Esegui("npuntocassa", "insert into anagrafica(codice,ragionesociale,tipo,pi) values ('C703','CLIENTE 703','CLIENTE','0703')");
-        BaseDati.Esegui("npuntocassa", "insert into primanota(id,tipo_movimento,data_movimento,ragionesociale) values (7030,'FT','20240501','AZSC')");
+        BaseDati.Esegui("npuntocassa", "insert into primanota(id,tipo_movimento,data_movimento,ragionesociale) values (64703,'FT','20240501','AZSC')");
         scadenzario s = new scadenzario(BaseDati.ip);
-        s.inserisci_scadenziario_documento_("CLIENTE 703", "0703", "C703", Rate(60, 60, "2024-06-30", 40, 40, "2024-07-31", 10, 5, "2024-08-31"), 0, 7030);
+        s.inserisci_scadenziario_documento_("CLIENTE 703", "0703", "C703", Rate(60, 60, "2024-06-30", 40, 40, "2024-07-31", 10, 5, "2024-08-31"), 0, 64703);
 
         DataTable aperte = s.dammi_scadenzario("", "CLIENTE", "C703", "", "", "", "");
         Assert.Equal(2, aperte.Rows.Count);
         Assert.Equal(60m, Convert.ToDecimal(aperte.Rows[0]["importo"]));
         Assert.Empty(s.dammi_scadenzario("", "FORNITORE", "C703", "", "", "", "").Rows);
         BaseDati.Esegui("npuntocassa", "insert into anagrafica(codice,ragionesociale,tipo,pi) values ('F703','FORNITORE 703','FORNITORE','1703')");
-        s.inserisci_scadenziario_documento_("FORNITORE 703", "1703", "F703", Rate(25, 25, "2024-06-15"), 0, 7030);
+        s.inserisci_scadenziario_documento_("FORNITORE 703", "1703", "F703", Rate(25, 25, "2024-06-15"), 0, 64703);
         Assert.Equal(-25m, Convert.ToDecimal(s.dammi_scadenzario("", "FORNITORE", "F703", "", "", "", "").Rows[0]["importo"]));
 
-        DataTable rate = s.getScadenziarioDoc(-1, 7030);
+        DataTable rate = s.getScadenziarioDoc(-1, 64703);
         s.update_riga(rate.Rows[0]["id"].ToString(), 20);
         Assert.Equal(1, s.dammi_scadenzario("", "", "C703", "", "20240601", "20240630", "").Rows.Count);
         Assert.Equal(20m, Convert.ToDecimal(s.dammi_scadenzario("", "", "C703", "", "20240601", "20240630", "").Rows[0]["importo"]));
@@ -90,18 +92,18 @@ public class B_ContabilitaTests
         pn.caricaDareAvere("C703");
         Assert.Equal(40, pn.totale_dare);
 
-        s.elimina_scadenziario_documento_(7030);
-        Assert.Empty(s.getScadenziarioDoc(-1, 7030).Rows);
+        s.elimina_scadenziario_documento_(64703);
+        Assert.Empty(s.getScadenziarioDoc(-1, 64703).Rows);
     }
 
     [Fact]
     public void Prima_nota_riepilogo_iva_e_tabelle_di_scelta()
     {
         Causali();
-        BaseDati.Esegui("npuntocassa", "insert into tabella_conti(id,descrizione) values (7401,'CASSA PN')");
+        BaseDati.Esegui("npuntocassa", "insert into tabella_conti(id,descrizione) values (64741,'CASSA PN')");
         prima_nota pn = new prima_nota(BaseDati.ip);
-        pn.inserisci_documento("FT", "20250505", "Con iva", "1", "", "", "7401", "1", "CLIENTE", "C704", "0704", 61, 11, "", "AZPN3", "BB", "", null, "NEGOZIO1", "+", "20250505");
-        pn.inserisci_documento("FT", "20250506", "Senza iva", "2", "", "", "7401", "1", "CLIENTE", "C704", "0704", 50, 0, "", "AZPN3", "BB", "", null, "NEGOZIO1", "+", "20250506");
+        pn.inserisci_documento("FT", "20250505", "Con iva", "1", "", "", "64741", "1", "CLIENTE", "C704", "0704", 61, 11, "", "AZPN3", "BB", "", null, "NEGOZIO1", "+", "20250505");
+        pn.inserisci_documento("FT", "20250506", "Senza iva", "2", "", "", "64741", "1", "CLIENTE", "C704", "0704", 50, 0, "", "AZPN3", "BB", "", null, "NEGOZIO1", "+", "20250506");
         DataTable iva = pn.dammi_RiepilogoIva("AZPN3", "01/05/2025", "31/05/2025");
         Assert.Single(iva.Rows);
         Assert.Equal(11m, Convert.ToDecimal(iva.Rows[0]["iva_dare"]));

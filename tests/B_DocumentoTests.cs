@@ -5,9 +5,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_DocumentoTests
+public class B_DocumentoTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_DocumentoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static DataRow TipoCarico()
@@ -76,14 +78,14 @@ public class B_DocumentoTests
     [Fact]
     public void Inventario_confrontato_con_il_suo_azzeramento()
     {
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc) values (8101,0,'INV','1','2047-06-30'),(8102,0,'INV','2','2048-06-30')");
-        BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,numerodoc,datadoc) values (8100,5,'AZZ','1','2047-06-29'),(8101,0,'INV','1','2047-06-30')");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc) values (64101,0,'INV','1','2047-06-30'),(64102,0,'INV','2','2048-06-30')");
+        BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,numerodoc,datadoc) values (64100,5,'AZZ','1','2047-06-29'),(64101,0,'INV','1','2047-06-30')");
         BaseDati.Esegui("negozio2", "insert into articolo(codice,descrizione) values ('INV1','Custodia'),('INV2','Pellicola')");
-        BaseDati.Esegui("negozio2", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,costo_ultimo) values (8100,5,1,'INV1',2,10),(8101,0,1,'INV1',3,10),(8101,0,2,'INV2',1,5)");
+        BaseDati.Esegui("negozio2", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,costo_ultimo) values (64100,5,1,'INV1',2,10),(64101,0,1,'INV1',3,10),(64101,0,2,'INV2',1,5)");
         documento d = new documento(BaseDati.ip, fx.negozi, fx.negozi);
         Assert.Single(d.cercaInventari("20470101", "20471231", "").Rows);
-        Assert.Equal("8100", d.cercaaIdAzzeramentoInventario("8101", "NEGOZIO2"));
-        DataTable diff = d.cercaDettInventario("8101", "8100", "NEGOZIO2", "0", "5");
+        Assert.Equal("64100", d.cercaaIdAzzeramentoInventario("64101", "NEGOZIO2"));
+        DataTable diff = d.cercaDettInventario("64101", "64100", "NEGOZIO2", "0", "5");
         Assert.Equal(2, diff.Rows.Count);
         DataRow r = diff.Select("codice='INV1'")[0];
         Assert.Equal(2, Convert.ToInt32(r["qta_azz"]));
@@ -95,8 +97,8 @@ public class B_DocumentoTests
     {
         BaseDati.Esegui("npuntocassa", "insert into causali_ritenuta(codice,descrizione) values ('RA1','Lavoro autonomo')");
         BaseDati.Esegui("npuntocassa", "insert into tabella_campi_articolo(codice,descrizione) values ('COL','Colore')");
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,c_codice_cliente) values (8201,1,'DDT','7','2049-01-01','CL82'),(8202,1,'DDT','8','2049-01-02','CL82')");
-        BaseDati.Esegui("npuntocassa", "insert into documenti_ordini(iddocmaster,idmaster,iddoccentro,idcentro) values (8202,1,9000,1)");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,c_codice_cliente) values (64201,1,'DDT','7','2049-01-01','CL82'),(64202,1,'DDT','8','2049-01-02','CL82')");
+        BaseDati.Esegui("npuntocassa", "insert into documenti_ordini(iddocmaster,idmaster,iddoccentro,idcentro) values (64202,1,64900,1)");
         documento d = new documento(BaseDati.ip, fx.negozi, fx.negozi);
         Assert.Equal("Lavoro autonomo", d.getCausaleRitenutaByCod("RA1"));
         Assert.Equal("Colore", d.getCampoByCod("COL"));
@@ -109,8 +111,8 @@ public class B_DocumentoTests
     [Fact]
     public void Righe_del_documento_lette_dalla_sede_con_quantita_arrivate()
     {
-        BaseDati.Esegui("npuntocassa", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,qtaarr,costo_ultimo,iva,prezzo) values (8301,0,1,'RD1',4,3,12,22,20)");
-        DataTable righe = new dettagli_doc(fx.negozi, BaseDati.ip) { idDocumento = 8301 }.getDettDoc();
+        BaseDati.Esegui("npuntocassa", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,qtaarr,costo_ultimo,iva,prezzo) values (64301,0,1,'RD1',4,3,12,22,20)");
+        DataTable righe = new dettagli_doc(fx.negozi, BaseDati.ip) { idDocumento = 64301 }.getDettDoc();
         Assert.Single(righe.Rows);
         Assert.Equal(3, Convert.ToInt32(righe.Rows[0]["qta_arrivata"]));
     }

@@ -5,9 +5,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_JitTests
+public class B_JitTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_JitTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     [Fact]
@@ -33,8 +35,8 @@ public class B_JitTests
     public void Fattura_jit_in_revisione_se_il_negozio_ha_scarichi_nel_periodo()
     {
         BaseDati.Esegui("negozio2", "insert into articolo(codice,descrizione) values ('RIC20','Ricarica 20')");
-        BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc,annullato) values (4501,0,'SC','2041-03-10','NO')");
-        BaseDati.Esegui("negozio2", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,operatore) values (4501,0,1,'RIC20',2,'mario')");
+        BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc,annullato) values (64501,0,'SC','2041-03-10','NO')");
+        BaseDati.Esegui("negozio2", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta,operatore) values (64501,0,1,'RIC20',2,'mario')");
         Assert.Single(new ordini(BaseDati.ip, false, fx.negozi).caricaDettOrdine("2", "2041-03-01", "2041-03-31").Rows);
         string id = new fattura_jit(BaseDati.ip, fx.negozi).inserisciFatturaJit("2", "FJ200", "2041-03-31", "2041-03-01", "2041-03-31", "NEGOZIO2", "20", "", "OPERATORE SPA");
         Assert.Equal("REVISIONE", BaseDati.Valore("npuntocassa", "select stato from fatture_jit where id=" + id));
@@ -75,8 +77,8 @@ public class B_JitTests
     public void Stato_jit_vendite_controllate_e_sospesi()
     {
         BaseDati.Esegui("npuntocassa", "insert into articolo(codice,descrizione,jit) values ('JS1','Ricarica 15','SI')");
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc,annullato,idcentro_altropdv) values (4601,1,'CO','2042-05-10','NO',0)");
-        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,id_riga,documento,target,datadoc,codice) values (4601,1,1,'CO',0,'2042-05-10','JS1')");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc,annullato,idcentro_altropdv) values (64601,1,'CO','2042-05-10','NO',0)");
+        BaseDati.Esegui("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,id_riga,documento,target,datadoc,codice) values (64601,1,1,'CO',0,'2042-05-10','JS1')");
         Jit j = new Jit(BaseDati.ip, fx.negozi, fx.negozi);
         DataTable vendite = j.dammi_jit(new DateTime(2042, 5, 1), new DateTime(2042, 5, 31), new List<int> { 1 }, "", "");
         Assert.Single(vendite.Rows);

@@ -5,9 +5,11 @@ using MySql.Data.MySqlClient;
 using Xunit;
 
 [Collection("db")]
-public class B_MovimentazioneTests
+public class B_MovimentazioneTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_MovimentazioneTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static void Movimenti(string codice, int dispo)
@@ -28,9 +30,9 @@ public class B_MovimentazioneTests
     public void Statistiche_degli_articoli_selezionati_nel_negozio()
     {
         Movimenti("MV1", 3);
-        Documento(8401, 1, "COM", "2050-01-10", "MV1", 1);
-        Documento(8402, 1, "COM", "2050-02-01", "MV1", 2);
-        Documento(8403, 0, "BFM", "2050-01-05", "MV1", 4);
+        Documento(64401, 1, "COM", "2050-01-10", "MV1", 1);
+        Documento(64402, 1, "COM", "2050-02-01", "MV1", 2);
+        Documento(64403, 0, "BFM", "2050-01-05", "MV1", 4);
         BaseDati.Esegui("npuntocassa", "insert into tmp_table(operatore,v1) values ('OPM','MV1')");
         movimentazione m = new movimentazione(BaseDati.ip, fx.negozi);
         using (MySqlConnection conn = new VodaPcConnection.Connessione().connect_shop(BaseDati.ip, "negozio1"))
@@ -44,7 +46,7 @@ public class B_MovimentazioneTests
             DataTable mag = m.dammi_magazzino_articolitmptable(fx.negozio1, "OPM", conn);
             Assert.Equal(30m, Convert.ToDecimal(mag.Rows[0]["valdispo"]));
         }
-        Assert.Equal(2L, m.dammi_dati_daquery(fx.negozio1, "select count(*) as n from carscar where documento='COM' and id in (8401,8402)").Rows[0]["n"]);
+        Assert.Equal(2L, m.dammi_dati_daquery(fx.negozio1, "select count(*) as n from carscar where documento='COM' and id in (64401,64402)").Rows[0]["n"]);
     }
 
     [Fact]
@@ -52,8 +54,8 @@ public class B_MovimentazioneTests
     {
         Movimenti("MV2", 5);
         Movimenti("MV3", 0);
-        Documento(8411, 1, "COM", "2051-03-10", "MV2", 1);
-        Documento(8412, 1, "COM", "2051-03-11", "MV3", 1);
+        Documento(64411, 1, "COM", "2051-03-10", "MV2", 1);
+        Documento(64412, 1, "COM", "2051-03-11", "MV3", 1);
         movimentazione m = new movimentazione(BaseDati.ip, fx.negozi);
         DataTable fermi = m.getMovimentazione("negozio1", "", "MARCAM", "", "", "DISPONIBILI", "20510401", "");
         Assert.Single(fermi.Select("codice='MV2'"));
@@ -79,5 +81,6 @@ public class B_MovimentazioneTests
         Assert.Single(pdv.getFornitori().Select("pi='0999'"));
         Assert.Equal("Articolo pdv", pdv.getArticoloByCod("MVA").Rows[0]["descrizione"]);
         Assert.Equal("AZIENDA", pdv.getCodiceAzienda());
+        BaseDati.Esegui("negozio2", "delete from famiglia where id=77;delete from categorie where id_famiglia=77");
     }
 }

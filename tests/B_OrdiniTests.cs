@@ -4,9 +4,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_OrdiniTests
+public class B_OrdiniTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_OrdiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static DataTable Testate(params object[] righe)
@@ -71,7 +73,7 @@ public class B_OrdiniTests
     public void Ricerca_documenti_per_tipo_stato_e_data()
     {
         BaseDati.Esegui("npuntocassa", "insert into tabella_pagamenti(codice,pagamento) values ('RB','RIBA')");
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino,c_ragionesociale,concluso,codice_pagamento) values (4701,1,'DDT','5','2044-02-02','NEGOZIO1','ROSSI SRL','NO','RB'),(4702,1,'DDT','6','2044-02-03','NEGOZIO1','BIANCHI SRL','SI','RB')");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino,c_ragionesociale,concluso,codice_pagamento) values (64701,1,'DDT','5','2044-02-02','NEGOZIO1','ROSSI SRL','NO','RB'),(64702,1,'DDT','6','2044-02-03','NEGOZIO1','BIANCHI SRL','SI','RB')");
         BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,schermata) values ('DDT','S')");
         ordini o = new ordini(BaseDati.ip, true, fx.negozi);
         DataTable aperti = o.cercaOrdini_new("", "20440101", "20441231", "APERTO", "", "", "Documento='DDT'");
@@ -86,10 +88,10 @@ public class B_OrdiniTests
     [Fact]
     public void Proposta_ordine_da_listino_con_giacenze_di_ogni_negozio()
     {
-        BaseDati.Esegui("npuntocassa", "insert into listino(id,nome) values (4801,'PROPOSTA');insert into dett_listino(idlist,codice_kit,prezzo_no_iva) values (4801,'PO1',8)");
+        BaseDati.Esegui("npuntocassa", "insert into listino(id,nome) values (64801,'PROPOSTA');insert into dett_listino(idlist,codice_kit,prezzo_no_iva) values (64801,'PO1',8)");
         foreach (string s in new[] { "negozio1", "negozio2" }) BaseDati.Esegui(s, "insert into articolo(codice,descrizione) values ('PO1','Cavo');insert into magazzino(codice,disponibilita,arrivo) values ('PO1'," + (s == "negozio1" ? 2 : 5) + ",1)");
-        BaseDati.Esegui("negozio2", "insert into ordine(id,concluso,annullato) values (4802,'NO','NO');insert into dettagli_ordine(idordine,codice,qta) values (4802,'PO1',3)");
-        DataRow r = new ordini_da_list(BaseDati.ip, fx.negozi, fx.negozi).creDtMag("4801").Rows[0];
+        BaseDati.Esegui("negozio2", "insert into ordine(id,concluso,annullato) values (64802,'NO','NO');insert into dettagli_ordine(idordine,codice,qta) values (64802,'PO1',3)");
+        DataRow r = new ordini_da_list(BaseDati.ip, fx.negozi, fx.negozi).creDtMag("64801").Rows[0];
         Assert.Equal("Cavo", r["articolo"]);
         Assert.Equal("7", r["totGiac"].ToString());
         Assert.Equal("5", r["giacenza2"].ToString());

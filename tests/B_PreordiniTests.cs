@@ -5,9 +5,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_PreordiniTests
+public class B_PreordiniTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_PreordiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static void Articolo(string schema, string codice, string descrizione, int disponibilita)
@@ -64,19 +66,19 @@ public class B_PreordiniTests
     public void Trasferimento_vecchio_letto_elencato_annullato_e_chiuso()
     {
         Articolo("negozio1", "TRO1", "Caricatore", 2);
-        BaseDati.Esegui("negozio1", "insert into documenti_sospesi(id,idcentro,idcentrodestinazione,datadoc,ora,stato,colli,porto,trasporto,peso,trasferito) values (6601,1,2,'2024-06-01','09:30','APERTO','2','FRANCO','MITTENTE','3','NO')");
-        BaseDati.Esegui("negozio1", "insert into dettagli_docsospesi(codiceordine,idcentro,codice,qta) values (6601,1,'TRO1',2)");
-        trasferimento_old t = new trasferimento_old(BaseDati.ip, "1", fx.negozi) { id = 6601 };
+        BaseDati.Esegui("negozio1", "insert into documenti_sospesi(id,idcentro,idcentrodestinazione,datadoc,ora,stato,colli,porto,trasporto,peso,trasferito) values (64661,1,2,'2024-06-01','09:30','APERTO','2','FRANCO','MITTENTE','3','NO')");
+        BaseDati.Esegui("negozio1", "insert into dettagli_docsospesi(codiceordine,idcentro,codice,qta) values (64661,1,'TRO1',2)");
+        trasferimento_old t = new trasferimento_old(BaseDati.ip, "1", fx.negozi) { id = 64661 };
         t.carica();
         Assert.Equal("01/06/2024", t.data);
         Assert.Equal("NEGOZIO2", t.magazzino_dest);
-        Assert.Single(t.getTrasferimenti(" and id=6601", new DataTable()).Rows);
+        Assert.Single(t.getTrasferimenti(" and id=64661", new DataTable()).Rows);
         DataTable righe = t.getDettTrasferimento();
         Assert.Equal("Caricatore", righe.Rows[0]["descrizione"]);
 
         Assert.True(t.annullaTrasferimento());
-        Assert.Equal("ANNULLATO", BaseDati.Valore("negozio1", "select stato from documenti_sospesi where id=6601"));
+        Assert.Equal("ANNULLATO", BaseDati.Valore("negozio1", "select stato from documenti_sospesi where id=64661"));
         Assert.True(t.chiudiTrasferimento());
-        Assert.Equal("CHIUSO", BaseDati.Valore("negozio1", "select stato from documenti_sospesi where id=6601"));
+        Assert.Equal("CHIUSO", BaseDati.Valore("negozio1", "select stato from documenti_sospesi where id=64661"));
     }
 }

@@ -4,9 +4,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_RegistroCorrispettiviTests
+public class B_RegistroCorrispettiviTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_RegistroCorrispettiviTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     [Fact]
@@ -26,8 +28,8 @@ public class B_RegistroCorrispettiviTests
         Assert.Equal(30m, Convert.ToDecimal(righe.Select("codiceiva='22 FATTURE'")[0]["importo"]));
         Assert.Single(reg.Elenco(fx.negozio2).Select("id=" + id));
         Assert.True(Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like '%registro_corrispettivi_dettagli%'")) >= 2);
-        BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc) values (7901,2,'CO','2033-04-04')");
-        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc) values (7902,2,'CO','2034-04-04')");
+        BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc) values (64901,2,'CO','2033-04-04')");
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc) values (64902,2,'CO','2034-04-04')");
         Assert.Single(reg.GetAnni_pdv(fx.negozio2).Select("anno=2033"));
         Assert.Single(reg.GetAnni().Select("anno=2034"));
     }

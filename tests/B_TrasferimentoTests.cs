@@ -5,9 +5,11 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_TrasferimentoTests
+public class B_TrasferimentoTests : IDisposable
 {
     readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
     public B_TrasferimentoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
 
     static void Prepara(string codice, int dispo)
@@ -63,14 +65,14 @@ public class B_TrasferimentoTests
     [Fact]
     public void Richiesta_annullata_e_trasferimento_eliminato()
     {
-        foreach (string s in new[] { "npuntocassa", "negozio1" }) BaseDati.Esegui(s, "insert into documenti_sospesi(id,idcentro,stato) values (9501,1,'APERTO')");
-        foreach (string s in BaseDati.schemi) BaseDati.Esegui(s, "insert into tr(numero,idcentro,idcentrodestinatario,data_trasferimento) values ('9601',1,2,'2052-01-01')");
-        trasferimento t = new trasferimento(BaseDati.ip, fx.negozi, new daticentri(fx.negozi), new daticentri(fx.negozi)) { numero = "9601", id_centro_mitt = "1", id_centro_dest = "2" };
-        t.annulla_trasferimento("9501", "1");
-        Assert.Equal("ANNULLATO", BaseDati.Valore("negozio1", "select stato from documenti_sospesi where id=9501"));
-        Assert.Equal("ANNULLATO", BaseDati.Valore("npuntocassa", "select stato from documenti_sospesi where id=9501"));
+        foreach (string s in new[] { "npuntocassa", "negozio1" }) BaseDati.Esegui(s, "insert into documenti_sospesi(id,idcentro,stato) values (64951,1,'APERTO')");
+        foreach (string s in BaseDati.schemi) BaseDati.Esegui(s, "insert into tr(numero,idcentro,idcentrodestinatario,data_trasferimento) values ('64961',1,2,'2052-01-01')");
+        trasferimento t = new trasferimento(BaseDati.ip, fx.negozi, new daticentri(fx.negozi), new daticentri(fx.negozi)) { numero = "64961", id_centro_mitt = "1", id_centro_dest = "2" };
+        t.annulla_trasferimento("64951", "1");
+        Assert.Equal("ANNULLATO", BaseDati.Valore("negozio1", "select stato from documenti_sospesi where id=64951"));
+        Assert.Equal("ANNULLATO", BaseDati.Valore("npuntocassa", "select stato from documenti_sospesi where id=64951"));
         Assert.Equal(1, t.elimina_tr_new("3", "mario", "errato"));
-        Assert.Equal("TRA", BaseDati.Valore("npuntocassa", "select documento from doc_cancellati where id=9601"));
-        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from tr where numero='9601'"));
+        Assert.Equal("TRA", BaseDati.Valore("npuntocassa", "select documento from doc_cancellati where id=64961"));
+        Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from tr where numero='64961'"));
     }
 }
