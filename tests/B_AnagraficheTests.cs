@@ -4,13 +4,19 @@ using System.Data;
 using AlraLix;
 using Xunit;
 
-[Collection("db")]
-public class B_AnagraficheTests : IDisposable
+/// <summary>Area B tests run under the shops' Italian culture, restored after each test.</summary>
+public abstract class B_Base : IDisposable
 {
-    readonly BaseDati fx;
+    protected readonly BaseDati fx;
     readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    protected B_Base(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
     public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_AnagraficheTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+}
+
+[Collection("db")]
+public class B_AnagraficheTests : B_Base
+{
+    public B_AnagraficheTests(BaseDati fx) : base(fx) { }
 
     [Fact]
     public void Ticket_salvato_letto_e_aggiornato_dal_server()

@@ -5,12 +5,9 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_BuoniGiftFidelityTests : IDisposable
+public class B_BuoniGiftFidelityTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_BuoniGiftFidelityTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_BuoniGiftFidelityTests(BaseDati fx) : base(fx) { }
 
     [Fact]
     public void Buono_configurato_nei_negozi_disattivato_ed_eliminato()

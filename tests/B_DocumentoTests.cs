@@ -5,12 +5,9 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_DocumentoTests : IDisposable
+public class B_DocumentoTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_DocumentoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_DocumentoTests(BaseDati fx) : base(fx) { }
 
     static DataRow TipoCarico()
     {

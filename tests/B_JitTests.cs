@@ -5,12 +5,9 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_JitTests : IDisposable
+public class B_JitTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_JitTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_JitTests(BaseDati fx) : base(fx) { }
 
     [Fact]
     public void Fattura_jit_registrata_cercata_e_cambiata_di_stato()

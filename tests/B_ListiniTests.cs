@@ -5,12 +5,9 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_ListiniTests : IDisposable
+public class B_ListiniTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_ListiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_ListiniTests(BaseDati fx) : base(fx) { }
 
     static DataTable Righe(string idlist, params string[] codici)
     {
@@ -104,12 +101,9 @@ public class B_ListiniTests : IDisposable
 }
 
 [Collection("db")]
-public class B_ImportListinoTests : IDisposable
+public class B_ImportListinoTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_ImportListinoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_ImportListinoTests(BaseDati fx) : base(fx) { }
 
     static long Importa(BaseDati fx, string nome, string tipo, string dal, params string[] codici)
     {

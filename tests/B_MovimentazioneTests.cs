@@ -5,12 +5,9 @@ using MySql.Data.MySqlClient;
 using Xunit;
 
 [Collection("db")]
-public class B_MovimentazioneTests : IDisposable
+public class B_MovimentazioneTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_MovimentazioneTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_MovimentazioneTests(BaseDati fx) : base(fx) { }
 
     static void Movimenti(string codice, int dispo)
     {

@@ -4,12 +4,9 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_OrdiniTests : IDisposable
+public class B_OrdiniTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_OrdiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_OrdiniTests(BaseDati fx) : base(fx) { }
 
     static DataTable Testate(params object[] righe)
     {

@@ -5,12 +5,9 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_PreordiniTests : IDisposable
+public class B_PreordiniTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_PreordiniTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_PreordiniTests(BaseDati fx) : base(fx) { }
 
     static void Articolo(string schema, string codice, string descrizione, int disponibilita)
     {

@@ -4,12 +4,9 @@ using AlraLix;
 using Xunit;
 
 [Collection("db")]
-public class B_RegistroCorrispettiviTests : IDisposable
+public class B_RegistroCorrispettiviTests : B_Base
 {
-    readonly BaseDati fx;
-    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
-    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
-    public B_RegistroCorrispettiviTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public B_RegistroCorrispettiviTests(BaseDati fx) : base(fx) { }
 
     [Fact]
     public void Registro_corrispettivi_stampato_salvato_e_riletto()
