@@ -309,7 +309,7 @@ ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS id_attivazione int DEFAUL
 ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS id_doc_carico int DEFAULT 0;
 ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idcentro_attivazione int DEFAULT 0;
 ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idcentro_carico int DEFAULT 0;
-ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idgiftcard int DEFAULT 0;
+ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idgiftcard varchar(50) DEFAULT '';
 ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS idoperatore_annullo varchar(100) DEFAULT '';
 ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS operatore_annullo varchar(100) DEFAULT '';
 ALTER TABLE giftcard_caricate ADD COLUMN IF NOT EXISTS prog int DEFAULT 0;
@@ -321,7 +321,7 @@ CREATE TABLE IF NOT EXISTS giftcard_movimenti (
   annullato int DEFAULT 0,
   id_doc_scarico int DEFAULT 0,
   idcentro_scarico int DEFAULT 0,
-  idgiftcard int DEFAULT 0,
+  idgiftcard varchar(50) DEFAULT '',
   valore decimal(14,4) DEFAULT 0,
   PRIMARY KEY (id)
 ) DEFAULT CHARSET=latin1;

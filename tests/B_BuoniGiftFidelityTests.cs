@@ -45,24 +45,24 @@ public class B_BuoniGiftFidelityTests : B_Base
     public void GiftCard_attivata_spesa_ripristinata_e_annullata()
     {
         BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,magazzino) values (64911,1,'CO','15','20240301','NEGOZIO1')");
-        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC50','91010',1,1,64910,50,50)");
+        BaseDati.Esegui("npuntocassa", "insert into giftcard_caricate(codart,idgiftcard,stato,idcentro_carico,id_doc_carico,valore,valore_residuo) values ('GC50','9900001000017',1,1,64910,50,50)");
         giftCard g = new giftCard(BaseDati.ip, fx.negozi, fx.negozi);
-        Assert.True(g.giftcard_vendibile("91010"));
-        Assert.Equal(-3m, g.dammi_saldo_giftcard("91010"));
-        Assert.True(g.attiva_giftcard("91010", 64911, 1));
-        Assert.Equal(50m, g.dammi_saldo_giftcard("91010"));
+        Assert.True(g.giftcard_vendibile("9900001000017"));
+        Assert.Equal(-3m, g.dammi_saldo_giftcard("9900001000017"));
+        Assert.True(g.attiva_giftcard("9900001000017", 64911, 1));
+        Assert.Equal(50m, g.dammi_saldo_giftcard("9900001000017"));
 
-        int mov = g.spendi_giftcard("91010", 12.345m, 1);
+        int mov = g.spendi_giftcard("9900001000017", 12.345m, 1);
         Assert.True(mov > 0);
-        Assert.Equal(37.66m, g.dammi_saldo_giftcard("91010"));
-        g.aggiorna_vendita_giftcard("91010", mov, 64911);
-        DataTable movimenti = g.dammi_movimenti("91010");
+        Assert.Equal(37.66m, g.dammi_saldo_giftcard("9900001000017"));
+        g.aggiorna_vendita_giftcard("9900001000017", mov, 64911);
+        DataTable movimenti = g.dammi_movimenti("9900001000017");
         Assert.Equal("15", movimenti.Rows[0]["numerodoc"].ToString());
 
-        Assert.True(g.ripristino_credito_giftcard("91010", 64911, 1));
-        Assert.Equal(50.005m, g.dammi_saldo_giftcard("91010"));
-        Assert.True(g.annulla_attivazione_giftcard("91010", 3, "mario"));
-        Assert.Equal(-3m, g.dammi_saldo_giftcard("91010"));
+        Assert.True(g.ripristino_credito_giftcard("9900001000017", 64911, 1));
+        Assert.Equal(50.005m, g.dammi_saldo_giftcard("9900001000017"));
+        Assert.True(g.annulla_attivazione_giftcard("9900001000017", 3, "mario"));
+        Assert.Equal(-3m, g.dammi_saldo_giftcard("9900001000017"));
     }
 
     [Fact]
