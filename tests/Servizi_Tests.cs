@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using AlraLix;
@@ -44,6 +45,26 @@ public class Servizi_Tests
             Assert.Equal("1", BaseDati.Valore(s, "select prenotazione_sbloccata from prenotazione_imei where id=" + id).ToString());
             Assert.Equal("1", BaseDati.Valore(s, "select stato from imei_caricati where imei='350000000000077'").ToString());
         }
+    }
+
+    [Fact]
+    public void Vendita_su_conto_operatore_passata_all_altro_negozio_con_il_documento()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,scarico,esistenza,dispo) values ('VAP','Vendita altro pdv','S','S','+','-','-')");
+        foreach (string s in BaseDati.schemi)
+        {
+            BaseDati.Esegui(s, "insert into articolo(codice,descrizione,iva) values ('ART88','RICARICA',22)");
+            BaseDati.Esegui(s, "insert into tabella_salvadanai(id,titolo,valore,galrotro) values (8801,'CONTO OPERATORE','+','1')");
+        }
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento) values (88001,1,'SC')");
+        BaseDati.Esegui("negozio1", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,desc_articolo,codice_iva) values (88001,1,1,'ART88','RICARICA 50','22')");
+        BaseDati.Esegui("negozio1", "insert into salvadanai_vendite(codiceordine,idcentro,id_riga,id_salvadanaio,valore) values (88001,1,1,8801,50)");
+
+        new prenotazione_imei(BaseDati.ip, "negozio1", false, fx.negozi).trasferisci_vendita_altropdv("88001", "1", "2", "5", "MARIO", url_server, "", "VAP");
+
+        Assert.Equal("1", BaseDati.Valore("negozio1", "select tr_altropdv from carscar where id=88001").ToString());
+        DataTable doc = BaseDati.Leggi("negozio1", "select c.id,d.desc_articolo from carscar as c join dettagli_carscar as d on d.codiceordine=c.id and d.idcentro=c.idcentro where c.documento='VAP'");
+        Assert.Equal("ART88 RICARICA 50", Assert.Single(doc.Rows)["desc_articolo"]);
     }
 
     [Fact]
