@@ -338,7 +338,7 @@ namespace AlraLix
                         }
                         if (risposta.Equals("false") == false && aperto.Equals("SI") && ipr.Equals("") == false)
                         {
-                            command_mastert.CommandText = "insert into sql(sql,ip) values('$DELETEARTICOLI;" + iddoc + ";[" + risposta + "]$','" + ipr + "')";
+                            command_mastert.CommandText = "insert into `sql`(`sql`,ip) values('$DELETEARTICOLI;" + iddoc + ";[" + risposta + "]$','" + ipr + "')";
                             command_mastert.ExecuteNonQuery();
                         }
                         else if (aperto.Equals("SI") && ipr.Equals("") == false)

@@ -609,10 +609,10 @@ namespace AlraLix
 
                     // The sql queues are emptied and then reseeded with id 1 marked as executed,
                     // so the queue restarts from a known processed row.
-                    comand += "DELETE FROM sql;";
+                    comand += "DELETE FROM `sql`;";
                     comand += "DELETE FROM sql_ingresso;";
 
-                    comand += "INSERT INTO sql(`id`,`eseguito`) VALUES('1', 'SI');";
+                    comand += "INSERT INTO `sql`(`id`,`eseguito`) VALUES('1', 'SI');";
                     comand += "INSERT INTO sql_ingresso(`id`,`eseguito`) VALUES('1', 'SI');";
                     comand += "DELETE FROM carscar;";
                     comand += "DELETE FROM contatti;";

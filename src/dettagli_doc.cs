@@ -367,7 +367,7 @@ namespace AlraLix
                     string sql1 = "update " + mag.nomedb + ".salvadanai_vendite set id_notacredito=" + id_notacredito + " where codiceordine=" + codiceordine + " and id_salvadanaio=" + id_salvadanaio + " and id_riga=" + id_riga;
                     string sql_tosql = "update salvadanai_vendite set id_notacredito = " + id_notacredito + " where codiceordine = " + codiceordine + " and id_salvadanaio = " + id_salvadanaio + " and id_riga = " + id_riga;
                     if (mag.aperto.Equals("SI", StringComparison.OrdinalIgnoreCase))
-                        sql1 +=";insert into sql(sql,ip) values('" + sql_tosql+"','"+mag.ip_remoto+"')";
+                        sql1 +=";insert into `sql`(`sql`,ip) values('" + sql_tosql+"','"+mag.ip_remoto+"')";
                     
                     command.CommandText = sql1;
                     command.ExecuteNonQuery();

@@ -1302,7 +1302,7 @@ namespace AlraLix
                     //Scrivo in locale per performance miglioirate
                     if (!updates.Equals("false") && aperto.Equals("SI") && !ip.Equals(""))
                     {
-                        comm.CommandText = "insert into sql(sql,ip) values('$LISTINO;" + id + ";[" + updates + "]$','" + ip + "')";
+                        comm.CommandText = "insert into `sql`(`sql`,ip) values('$LISTINO;" + id + ";[" + updates + "]$','" + ip + "')";
                         comm.ExecuteNonQuery();
                     }
                     else if (aperto.Equals("SI") && !ip.Equals(""))
@@ -1312,7 +1312,7 @@ namespace AlraLix
                             string row3 = row2;
                             row3 = row3.Replace("'", "''");
                             row3 = row3.Replace("\\", "\\\\");
-                            comm.CommandText = "insert into sql(sql,ip) values('" + row3 + "','" + ip + "')";
+                            comm.CommandText = "insert into `sql`(`sql`,ip) values('" + row3 + "','" + ip + "')";
                             comm.ExecuteNonQuery();
                         }
                     }
