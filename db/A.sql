@@ -129,7 +129,6 @@ CREATE TABLE IF NOT EXISTS dettagli_carscar (
   CodiceOrdine int NOT NULL DEFAULT 0,
   id_riga int DEFAULT 0,
   Codice varchar(50) DEFAULT '',
-  descrizione varchar(255) DEFAULT '',
   desc_articolo varchar(255) DEFAULT '',
   qta int DEFAULT 0,
   qtaarr int DEFAULT 0,
@@ -453,10 +452,10 @@ CREATE TABLE IF NOT EXISTS tabella_campi_articolo (
 ) DEFAULT CHARSET=latin1;
 
 -- Transport data of transfer documents.
+-- numero: the transfer number, the central insert's auto-increment id (trasferimento.inserimentoTrasferimento).
 CREATE TABLE IF NOT EXISTS tr (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  numero int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   idCentro int DEFAULT 0,
-  numero varchar(20) DEFAULT '',
   idCentroDestinatario int DEFAULT 0,
   colli int DEFAULT 0,
   porto varchar(50) DEFAULT '',

@@ -23,7 +23,6 @@ ALTER TABLE dettagli_carscar
 
 ALTER TABLE articolo
   ADD COLUMN IF NOT EXISTS docacquisito varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS costo_ultimo double DEFAULT 0,
   ADD COLUMN IF NOT EXISTS listino double DEFAULT 0;
 
 ALTER TABLE contatti

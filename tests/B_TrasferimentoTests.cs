@@ -40,7 +40,7 @@ public class B_TrasferimentoTests : B_Base
         Assert.Equal("NEGOZIO1", tr["centro_partenza"]);
         Assert.Equal("NEGOZIO2", tr["centro_arrivo"]);
         string scarico = tr["id_doc_partenza"].ToString(), ordine = tr["id_ordine_arrivo"].ToString();
-        Assert.Equal("NEGOZIO2", BaseDati.Valore("npuntocassa", "select centro_arrivo from tr where id=" + t.numero));
+        Assert.Equal("NEGOZIO2", BaseDati.Valore("npuntocassa", "select centro_arrivo from tr where numero=" + t.numero));
         Assert.Equal("DDTR", BaseDati.Valore("negozio1", "select documento from carscar where id=" + scarico));
         Assert.Equal("OF", BaseDati.Valore("negozio2", "select documento from carscar where id=" + ordine));
         Assert.StartsWith("Trasferimento n°" + t.numero, BaseDati.Valore("negozio2", "select note from carscar where id=" + ordine).ToString());

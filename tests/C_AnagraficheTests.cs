@@ -58,7 +58,7 @@ public class C_AnagraficheTests
     [Fact]
     public void Cliente_con_movimenti_in_un_negozio()
     {
-        Esegui("negozio2", "insert into carscar(documento,cf) values ('CO','MOVCLI01')");
+        Esegui("negozio2", "insert into carscar(id,documento,cf) values (66201,'CO','MOVCLI01')");
         cliente cli = Cli();
         cli.cf = "MOVCLI01";
         Assert.True(cli.movimentoCarScar_cliente_esistente());
@@ -72,14 +72,14 @@ public class C_AnagraficheTests
         foreach (string s in schemi)
         {
             Esegui(s, "insert into tipo_movimenti(codice,DESTINATARIO) values ('FTX','C')");
-            Esegui(s, "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente) values (7001,1,'FTX','" + anno + "','950.0.2'),(7002,1,'FTX','2001-01-05','950.0.2'),(7003,1,'CO','" + anno + "','950.0.2')");
+            Esegui(s, "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente) values (66001,1,'FTX','" + anno + "','950.0.2'),(66002,1,'FTX','2001-01-05','950.0.2'),(66003,1,'CO','" + anno + "','950.0.2')");
         }
         cliente cli = Cli();
         cli.ragioneSociale = "NUOVO SRL"; cli.tipologia = "ENTE PUBBLICO";
         cli.modifica_doc_anagCliente("", "", "950.0.2");
-        Assert.Equal("FPA12", Sede("select codice_tipologia_anagrafica from carscar where id=7001"));
+        Assert.Equal("FPA12", Sede("select codice_tipologia_anagrafica from carscar where id=66001"));
         Assert.Equal(1L, Conta("npuntocassa", "carscar where c_ragionesociale='NUOVO SRL'"));
-        Assert.Equal("NUOVO SRL", N2("select c_ragionesociale from carscar where id=7001"));
+        Assert.Equal("NUOVO SRL", N2("select c_ragionesociale from carscar where id=66001"));
     }
 
     [Fact]
@@ -95,11 +95,11 @@ public class C_AnagraficheTests
     public void Fornitore_creato_modificato_eliminato_anche_nei_negozi()
     {
         fornitore forn = Forn();
-        forn.id_fornitore = forn.ricavaCodiceFornitore() + ".0.1"; forn.ragione_sociale = "GROSSISTA SPA"; forn.pi = "01234567890";
+        forn.id_fornitore = forn.ricavaCodiceFornitore() + ".0.1"; forn.ragione_sociale = "GROSSISTA SPA"; forn.pi = "66000000001";
         Assert.Equal(1, forn.insertNuovoFornitore());
         Assert.Equal("FORNITORE", N1("select tipo from anagrafica where codice='" + forn.id_fornitore + "'"));
         fornitore letto = Forn();
-        letto.getFornitoreBy_PICF("01234567890");
+        letto.getFornitoreBy_PICF("66000000001");
         letto.responsabile = "ROSSI";
         Assert.True(letto.modifica_fornitore());
         Assert.Equal("ROSSI", N2("select responsabile from anagrafica where codice='" + forn.id_fornitore + "'"));
@@ -126,7 +126,7 @@ public class C_AnagraficheTests
     [Fact]
     public void Fornitore_usato_in_movimenti_o_assistenze()
     {
-        Esegui("negozio2", "insert into carscar(documento,pi) values ('FA','70000000001')");
+        Esegui("negozio2", "insert into carscar(id,documento,pi) values (66202,'FA','70000000001')");
         Esegui("negozio1", "insert into mag_assistenza(id_forn) values ('701.0.1')");
         fornitore forn = Forn();
         forn.pi = "70000000001"; forn.id_fornitore = "701.0.1";
@@ -141,11 +141,11 @@ public class C_AnagraficheTests
     public void Nuovi_dati_fornitore_sui_documenti_dell_anno()
     {
         Esegui("npuntocassa", "insert into tipo_movimenti(codice,DESTINATARIO) values ('FAX','F')");
-        Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente) values (7101,1,'FAX','" + anno + "','960.0.1'),(7102,1,'FTX','" + anno + "','960.0.1')");
+        Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc,c_codice_cliente) values (66101,1,'FAX','" + anno + "','960.0.1'),(66102,1,'FTX','" + anno + "','960.0.1')");
         fornitore forn = Forn();
         forn.ragione_sociale = "NUOVO FORNITORE";
         forn.modifica_doc_anagFornitore("", "", "960.0.1");
-        Assert.Equal("NUOVO FORNITORE", Sede("select c_ragionesociale from carscar where id=7101"));
-        Assert.Equal(0L, Conta("npuntocassa", "carscar where id=7102 and c_ragionesociale<>''"));
+        Assert.Equal("NUOVO FORNITORE", Sede("select c_ragionesociale from carscar where id=66101"));
+        Assert.Equal(0L, Conta("npuntocassa", "carscar where id=66102 and c_ragionesociale<>''"));
     }
 }

@@ -101,8 +101,8 @@ public class C_NegoziTests
     [Fact]
     public void Scarico_fiscale_della_giornata()
     {
-        Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc,annullato,fiscale_annullato,fattura,numerodoc) values (9501,2,'CO','2024-05-06','NO',0,0,''),(9502,2,'CO','2024-05-06','SI',15,0,''),(9503,2,'FC','2024-05-06','NO',0,1,'12'),(9504,2,'FC','2024-05-06','NO',0,1,'14')");
-        Esegui("negozio2", "insert into dettagli_carscar(codiceordine,idcentro,totale,scontrino) values (9501,2,100.50,'SI'),(9501,2,20,'NO'),(9502,2,15,'SI')");
+        Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc,annullato,fiscale_annullato,fattura,numerodoc) values (66401,2,'CO','2024-05-06','NO',0,0,''),(66402,2,'CO','2024-05-06','SI',15,0,''),(66403,2,'FC','2024-05-06','NO',0,1,'12'),(66404,2,'FC','2024-05-06','NO',0,1,'14')");
+        Esegui("negozio2", "insert into dettagli_carscar(codiceordine,idcentro,totale,scontrino) values (66401,2,100.50,'SI'),(66401,2,20,'NO'),(66402,2,15,'SI')");
         Esegui("negozio2", "insert into cassaeffettiva(data,fiscale_cassa) values ('2024-05-06',100.5)");
         double fiscale = 0, annullato = 0, cassa = 0; string da = "", a = "";
         Pdv().dammi_scarico_fiscale(ref fiscale, ref annullato, ref cassa, new DateTime(2024, 5, 6), "NEGOZIO2", ref da, ref a, false);
@@ -115,7 +115,7 @@ public class C_NegoziTests
     [Fact]
     public void Contanti_e_prelievi_di_cassa()
     {
-        Esegui("negozio1", "insert into carscar(idcentro,documento,datadoc,annullato,pagamento,totalepag,pagamento2,totalepag2) values (1,'CO','2024-05-07','NO','contanti',50,'bancomat',30),(1,'CO','2024-05-07','NO','bancomat',40,'contanti',10),(1,'CO','2024-05-07','SI','contanti',99,'',0)");
+        Esegui("negozio1", "insert into carscar(id,idcentro,documento,datadoc,annullato,pagamento,totalepag,pagamento2,totalepag2) values (66411,1,'CO','2024-05-07','NO','contanti',50,'bancomat',30),(66412,1,'CO','2024-05-07','NO','bancomat',40,'contanti',10),(66413,1,'CO','2024-05-07','SI','contanti',99,'',0)");
         Esegui("negozio1", "insert into prelievi(data,importo,idcassaeffettiva,daCassetto) values ('2024-05-07 12:00:00',20,0,'0'),('2024-05-07 19:00:00',35,7,'0'),('2024-05-07 19:30:00',100,0,'1')");
         puntiVendita pv = Pdv();
         Assert.Equal(60d, pv.getTotContantiCassa("2024-05-07", "NEGOZIO1", ""));

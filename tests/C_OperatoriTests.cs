@@ -36,7 +36,7 @@ public class C_OperatoriTests
         string id = op.inserisciOperatore(true);
         Assert.Equal("piero", N2("select user from operatori where idDip=" + id));
 
-        Esegui("npuntocassa", "insert into carscar(idcentro,documento,idOperatore,operatore) values (1,'CO'," + id + ",'PIERO NUOVO')");
+        Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,idOperatore,operatore) values (66501,1,'CO'," + id + ",'PIERO NUOVO')");
         operatori letto = Nuovo();
         letto.getOperatoreById(id);
         letto.cognome = "RINOMINATO";
@@ -118,7 +118,7 @@ public class C_OperatoriTests
     [Fact]
     public void Operatore_con_movimenti_in_un_negozio()
     {
-        Esegui("negozio2", "insert into carscar(idcentro,documento,idOperatore) values (2,'CO',94)");
+        Esegui("negozio2", "insert into carscar(id,idcentro,documento,idOperatore) values (66502,2,'CO',94)");
         operatori op = Nuovo();
         Assert.True(op.esiste_movimentaz_operatore("94"));
         Assert.False(op.esiste_movimentaz_operatore("95"));

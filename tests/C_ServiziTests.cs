@@ -189,11 +189,11 @@ public class C_ServiziTests
     public void Carico_segnato_come_inviato_ad_angelia()
     {
         foreach (string s in new[] { "npuntocassa", "negozio1" })
-            Esegui(s, "insert into carscar(id,idcentro,documento,data_movimento) values (6951,1,'CA',now())");
+            Esegui(s, "insert into carscar(id,idcentro,documento,data_movimento) values (66601,1,'CA',now())");
         Esegui("negozio1", "insert into tabella_config_importlistini(id,last_data_doc) select 2,'2000-01-01' from dual where not exists (select * from tabella_config_importlistini where id=2)");
         W3 w = new W3(ip, fx.negozi);
-        Assert.False(w.isInviato_isAntecedente_Angelia("6951", "1", "NEGOZIO1", ""));
-        w.chiudi_importazione_caricoangelia_gest("6951", "1", "NEGOZIO1");
-        Assert.True(w.isInviato_isAntecedente_Angelia("6951", "1", "NEGOZIO1", ""));
+        Assert.False(w.isInviato_isAntecedente_Angelia("66601", "1", "NEGOZIO1", ""));
+        w.chiudi_importazione_caricoangelia_gest("66601", "1", "NEGOZIO1");
+        Assert.True(w.isInviato_isAntecedente_Angelia("66601", "1", "NEGOZIO1", ""));
     }
 }

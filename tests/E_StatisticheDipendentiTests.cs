@@ -21,7 +21,7 @@ public class E_StatisticheDipendentiTests
     void Vendite_operatore_21()
     {
         if (Convert.ToInt64(BaseDati.Valore("negozio2", "select count(*) from carscar where id=2101")) > 0) return;
-        E_Dati.Articolo("negozio2", "E2101", "CUSTODIA", "famiglia='ACCESSORI',idgruppo=21,target=0,costo_ultimo=5");
+        E_Dati.Articolo("negozio2", "E2101", "CUSTODIA", "famiglia='ACCESSORI',idgruppo=21,target=0,costoultimo=5");
         E_Dati.Articolo("negozio2", "E2102", "ATTIVAZIONE", "target=1");
         BaseDati.Esegui("negozio2", "insert into contributo_premio set id=2101,id_premio=21,idgruppo=2101,gruppo='PISTA MOBILE',titolo='MOBILE 5',valenza=5");
         BaseDati.Esegui("negozio2", "insert into gruppi_target set id=2101,id_target=21,gruppo='PISTA MOBILE',id_gruppo_padre=0");

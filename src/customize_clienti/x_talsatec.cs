@@ -28,7 +28,7 @@ namespace AlraLix.customize_clienti {
                 dt_risultati_gara.Columns.Add("GIORNO");
                 dt_risultati_gara.Columns.Add("DIPENDENTE");
                 dt_risultati_gara.Columns.Add("PUNTI");
-                dt_risultati_gara.Columns.Add("COMPENSO");
+                dt_risultati_gara.Columns.Add("COMPENSO", typeof(decimal));
                 dt_risultati_gara.Columns.Add("NOMEGARA");
                 dt_risultati_gara.Columns.Add("TIPO");
                 dt_risultati_gara.Columns.Add("IDvendita");
