@@ -21,10 +21,6 @@ ALTER TABLE dettagli_carscar
   ADD COLUMN IF NOT EXISTS data_attivazione_servizio date DEFAULT NULL,
   ADD COLUMN IF NOT EXISTS paystore_idlog int DEFAULT NULL;
 
-ALTER TABLE articolo
-  ADD COLUMN IF NOT EXISTS docacquisito varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS listino double DEFAULT 0;
-
 ALTER TABLE contatti
   ADD COLUMN IF NOT EXISTS daricontattare int DEFAULT 0;
 

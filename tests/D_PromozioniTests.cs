@@ -146,9 +146,9 @@ public class D_PromozioniTests
         int promo = Promo("PROMO D55");
         int sim = D_Dati.Servizio(promo, 0, "SIM D55", "1");
         int adsl = D_Dati.Servizio(promo, 0, "ADSL D55", "1");
-        D_Dati.Vendita("negozio1", 1, 95501, "2026-06-02", 1, promo, sim, sim);
-        D_Dati.Vendita("negozio1", 1, 95502, "2026-06-03", 1, promo, sim, adsl);
-        D_Dati.Vendita("negozio1", 1, 95503, "2026-06-03", 1, promo, sim);
+        D_Dati.Vendita("negozio1", 1, 92501, "2026-06-02", 1, promo, sim, sim);
+        D_Dati.Vendita("negozio1", 1, 92502, "2026-06-03", 1, promo, sim, adsl);
+        D_Dati.Vendita("negozio1", 1, 92503, "2026-06-03", 1, promo, sim);
         promozioni p = Nuova();
         DataTable v = p.getArticoloPromozioneVenduto(fx.negozio1, "ART", promo.ToString(), "20260601", "20260630");
         Assert.Equal(5, v.Rows.Count);
