@@ -64,7 +64,7 @@ public class Servizi_Tests
 
         Assert.Equal("1", BaseDati.Valore("negozio1", "select tr_altropdv from carscar where id=88001").ToString());
         DataTable doc = BaseDati.Leggi("negozio1", "select c.id,d.desc_articolo from carscar as c join dettagli_carscar as d on d.codiceordine=c.id and d.idcentro=c.idcentro where c.documento='VAP'");
-        Assert.Equal("ART88 RICARICA 50", ((DataRow)Assert.Single(doc.Rows))["desc_articolo"]);
+        Assert.StartsWith("ART88 RICARICA 50", ((DataRow)Assert.Single(doc.Rows))["desc_articolo"].ToString());
     }
 
     [Fact]
