@@ -422,12 +422,12 @@ namespace AlraLix
                         da2.Fill(tab_gruppi);
 
                         DataTable tab_soglie_collegate = new DataTable();
-                        // Pairs thresholds inside the new target. s1 carries its group's columns,
+                        // Pairs thresholds inside the new target. s1 carries its group's gruppo_padre,
                         // and it is matched to s2 when s1's group gruppo_padre equals s2.gruppo
                         // and min, max and azienda are all equal. Only thresholds of groups with
                         // id_target equal to the new id are considered.
                         sql = " select s1.id,s1.idgruppo,s2.id as id_nuovo from "
-                        + "(select * from (select * from soglie_target_new where idgruppo in (select id from gruppi_target where gruppi_target.id_target=" + insid + ")) as s join gruppi_target as g "
+                        + "(select s.*,g.gruppo_padre from (select * from soglie_target_new where idgruppo in (select id from gruppi_target where gruppi_target.id_target=" + insid + ")) as s join gruppi_target as g "
                         + " on s.idgruppo=g.id) as s1 join (select * from soglie_target_new where idgruppo in (select id from gruppi_target where gruppi_target.id_target=" + insid + ")) as s2 "
                         + " on (s1.gruppo_padre=s2.gruppo) and (s1.min=s2.min) and (s1.max=s2.max) and (s1.azienda=s2.azienda)";
                         da2 = new MySqlDataAdapter(sql, connMaster);
