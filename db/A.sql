@@ -251,7 +251,6 @@ CREATE TABLE IF NOT EXISTS categoria_web (
 ) DEFAULT CHARSET=latin1;
 
 CREATE TABLE IF NOT EXISTS tabella_iva (
-  id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   codice varchar(10) DEFAULT '',
   aliquota decimal(5,2) DEFAULT 0,
   visibile varchar(2) DEFAULT '1'

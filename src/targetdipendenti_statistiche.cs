@@ -184,7 +184,7 @@ namespace AlraLix
                     dt_calcolo_risultati.ImportRow(ri);
             }
 
-            sql = "select t.*,i.magazzino from (select t.* from target_dipendenti_elaborazione as e join (select *from target_dipendenti_calcolo as t join target_dipendenti_dettaglicalcolo as d on t.idinterno = d.idinterno) as t on e.id = t.id_elaborazione " +sqlattivazioni + ") as t join operatori as i on t.idoperatore=i.iddip ";
+            sql = "select t.*,i.magazzino from (select t.* from target_dipendenti_elaborazione as e join (select t.*,d.attivazioni,d.valenza,d.canone,d.punti,d.formula_applicata from target_dipendenti_calcolo as t join target_dipendenti_dettaglicalcolo as d on t.idinterno = d.idinterno) as t on e.id = t.id_elaborazione " +sqlattivazioni + ") as t join operatori as i on t.idoperatore=i.iddip ";
             da = new MySqlDataAdapter(sql, cn);
             da.SelectCommand.Parameters.AddWithValue("@id_target", id_target);
             dt = new DataTable();
@@ -561,7 +561,7 @@ namespace AlraLix
                     
                     string nomedb = dr["nomedb"]?.ToString() ?? "";
                     string centro = dr["numcodice"]?.ToString() ?? "";
-                    sql = "select v.*,t.stato as stato_attivazione from (select v.*,c.* from (select v.*,d.nomecentro as magazzino_destinazione from (select v.*,g.id_gruppo_padre,g.gruppo_padre from (select v.*,IFNULL(t.valenza,v.valenza_servizio) as valenza from " +
+                    sql = "select v.*,t.stato as stato_attivazione from (select v.*,c.nome,c.cognome,c.cf,c.pi,c.cellulare,c.email from (select v.*,d.nomecentro as magazzino_destinazione from (select v.*,g.id_gruppo_padre,g.gruppo_padre from (select v.*,IFNULL(t.valenza,v.valenza_servizio) as valenza from " +
                           " (select v.*,c.titolo, c.gruppo, c.idgruppo, c.valenza as valenza_servizio from (select c.ora,c.numerodoc,c.idcentro_altropdv as idcentro_destinazione,c.idcentro, c.magazzino, c.datadoc, c.idOperatore, c.Operatore, d.id_sotto_premio, d.qta, d.canone,d.stato_pratiche, d.canone_padre,d.imei,d.fatturaDS,d.ntelefono,d.sim,c.idcontatto,c.idcentro_contatto from " + nomedb + ".carscar as c";
                     sql += "  join " + nomedb + ".dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro where c.documento = 'CO' and c.datadoc >= '" + dal_target_selezionato + "' and c.datadoc <= '" + al_target_selezionato + "' and c.annullato = 'NO' AND d.codice = '" + codice_target_selezionato + "') as v join";
                     sql += " (select titolo, gruppo, idgruppo, c.id, IFNULL(v.valenza, c.valenza) as valenza from " + nomedb + ".contributo_premio as c LEFT JOIN ";

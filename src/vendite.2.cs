@@ -136,7 +136,7 @@ namespace AlraLix
                     if (elenco_tmp_table.Rows.Count == 0)
                     {
                        
-                        string query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare  from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                        string query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare  from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                         if(!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
                        
@@ -169,7 +169,7 @@ namespace AlraLix
                     else
                     {
                        
-                        string query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 ,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare   from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                        string query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 ,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare   from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                         if(!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
                        
@@ -196,7 +196,7 @@ namespace AlraLix
 
                         adp.Fill(dati_export_tmp);
                         dati_export.Merge(dati_export_tmp);
-                         query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare   from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                         query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare   from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                          if(!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
                         if (dal != "" && al != "") query += " and c.datadoc>='" + dal + "' and c.datadoc<='" + al + "'";
@@ -221,7 +221,7 @@ namespace AlraLix
                          adp.Fill(dati_export_tmp);
                         dati_export.Merge(dati_export_tmp);
 
-                        query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare    from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                        query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare    from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                         if (!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
                        
@@ -248,7 +248,7 @@ namespace AlraLix
                         adp.Fill(dati_export_tmp);
                         dati_export.Merge(dati_export_tmp);
 
-                        query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare    from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                        query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare    from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                         if (!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
                        

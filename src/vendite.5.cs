@@ -374,7 +374,7 @@ namespace AlraLix
 
 
                     //reso e storno
-                    sqlQuery = "select c.*,ct.nome,ct.cognome,ct.cf,ct.id as idcontatto,ct.idcentro as idcentro_contatto from (select * from carscar as c join dettagli_carscar as d on (c.id = d.codiceordine) and(c.idcentro = d.idcentro) where d.imei=@imei and(d.reso = 'SI' or d.qta < 0) and c.documento = 'CO')";
+                    sqlQuery = "select c.*,ct.nome,ct.cognome,ct.cf,ct.id as idcontatto,ct.idcentro as idcentro_contatto from (select c.*,d.codice,d.desc_articolo,d.qta,d.imei,d.sim,d.fatturads,d.ntelefono from carscar as c join dettagli_carscar as d on (c.id = d.codiceordine) and(c.idcentro = d.idcentro) where d.imei=@imei and(d.reso = 'SI' or d.qta < 0) and c.documento = 'CO')";
                     sqlQuery += "  as c LEFT JOIN npuntocassa.contatti as ct on c.idcontatto = ct.id and c.idcentro_Contatto = ct.idcentro";
                     cmd = new MySqlCommand(sqlQuery, connessioneDB);
                     cmd.Parameters.AddWithValue("@imei", imei);

@@ -168,7 +168,7 @@ namespace AlraLix
                 // keeps lines whose code has no article, but the outer where filter on
                 // escludi_da_vendita then drops them.
                 string query =
-                    "select sum(qta*prezzo-dt.sconto) as totale from (select articolo.iva,d.* from articolo RIGHT join (select d.* from dettagli_carscar as d join carscar as c on c.id=d.codiceordine and c.idcentro=d.idcentro where documento='CO'";
+                    "select sum(qta*prezzo-dt.sconto) as totale from (select d.* from articolo RIGHT join (select d.* from dettagli_carscar as d join carscar as c on c.id=d.codiceordine and c.idcentro=d.idcentro where documento='CO'";
                 query +=
                     " and annullato='NO' and datadoc>=@data and datadoc<=@data) as d on articolo.Codice=d.Codice where articolo.escludi_da_vendita=0) as dt ";
                 var myCommand = new MySqlCommand(query, Conn);
@@ -344,7 +344,7 @@ namespace AlraLix
                 string ip = centro.ip;
                 Conn = connessione.connect_shop(ip, dbName);
                 string query =
-                    "select sum(qta*prezzo-dt.sconto) as totale from (select articolo.iva,d.* from articolo join (select d.* from dettagli_carscar as d join carscar as c on c.id=d.codiceordine and c.idcentro=d.idcentro where documento='CO'";
+                    "select sum(qta*prezzo-dt.sconto) as totale from (select d.* from articolo join (select d.* from dettagli_carscar as d join carscar as c on c.id=d.codiceordine and c.idcentro=d.idcentro where documento='CO'";
                 query +=
                     " and annullato='NO' and c.reso='SI' and datadoc>=@data and datadoc<=@data) as d on articolo.Codice=d.Codice and articolo.escludi_da_vendita=0) as dt ";
                 var myCommand = new MySqlCommand(query, Conn);
@@ -382,7 +382,7 @@ namespace AlraLix
                 string ip = centro.ip;
                 Conn = connessione.connect_shop(ip, dbName);
                 string query =
-                    "select sum(qta*prezzo-dt.sconto) as totale from (select articolo.iva,d.* from articolo RIGHT join (select d.* from (select * from dettagli_carscar where codice=@codArt_acconto" +
+                    "select sum(qta*prezzo-dt.sconto) as totale from (select d.* from articolo RIGHT join (select d.* from (select * from dettagli_carscar where codice=@codArt_acconto" +
                     ") as d join carscar as c on c.id=d.codiceordine and c.idcentro=d.idcentro where documento='CO'";
                 query +=
                     " and annullato='NO' and datadoc>=@data and datadoc<=@data) as d on articolo.Codice=d.Codice and articolo.escludi_da_vendita=0) as dt ";

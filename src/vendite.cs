@@ -260,7 +260,7 @@ namespace AlraLix
                 // With no filter rows, the query returns every valid sale in range.
                 if (dt2.Rows.Count == 0)
                 { sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
-                    "from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                    "from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                   // When solotelefono is false, only sales with a contact are kept and the contact
                   // join is an inner join. When it is true, the LEFT join keeps sales that have no
                   // contact, with empty contact columns.
@@ -285,7 +285,7 @@ namespace AlraLix
                 else
                 {
                     sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
-                    " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                    " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                     if (!solotelefono)
                         sql1 = sql1 + " idcontatto>0 and ";
                     sql1 = sql1 + " c.documento='CO'";
@@ -302,7 +302,7 @@ namespace AlraLix
                     dttotale.Merge(dt);
 
                       sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
-                  " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                  " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                     if (!solotelefono)
                         sql1 = sql1 + " idcontatto>0 and ";
                     sql1 = sql1 + " c.documento='CO'";
@@ -320,7 +320,7 @@ namespace AlraLix
                     dttotale.Merge(dt);
 
                     sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
-                   " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                   " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                     if(!solotelefono)
                     sql1 = sql1 + " idcontatto>0 and ";
                     sql1 = sql1 + " c.documento='CO'";
@@ -336,7 +336,7 @@ namespace AlraLix
                     da1.Fill(dt);
                     dttotale.Merge(dt);
                     sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
-                  " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,c.operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
+                  " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                     if (!solotelefono)
                         sql1 = sql1 + " idcontatto>0 and ";
                     sql1 = sql1 + " c.documento='CO'";

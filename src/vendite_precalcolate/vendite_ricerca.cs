@@ -511,7 +511,7 @@ namespace AlraLix.vendite_precalcolate
             
             // qta is negated, so the stored quantity is shown with the opposite sign.
             string select = "select v.magazzino,v.codice,v.descrizione,v.documento,v.numerodoc,v.datadoc,v.data_movimento,v.idoperatore,v.operatore,v.qta*-1 as qta,v.imei,v.id,v.idcentro,v.id_riga,l.avviso,l.errore,if(l.id>0,'SI','NO') as inviato,if(l.id>0,if ((l.avviso is null or l.avviso='') and (l.errore is null or l.errore=''),'OK','KO'),' ') as stato_invio";
-            select += " from (select * from vendite_elaborazione_dettagli as v join";
+            select += " from (select v.* from vendite_elaborazione_dettagli as v join";
             select += " (select * from articolo where jit='NO' and artservizio='0' and (famiglia='LISTINO SBS' or famiglia='LISTINO WIND3')) as a";
             select+=  " on v.codice=a.codice where documento='CO' and v.target=0";
             if (!da.Equals(""))
@@ -549,7 +549,7 @@ namespace AlraLix.vendite_precalcolate
         public DataTable dammi_articoliVenduti_NONinviati()
         {
             string select = "select v.famiglia as gruppo,v.categoria as sottogruppo,v.magazzino,v.codice,v.descrizione,v.documento,v.numerodoc,v.datadoc,v.data_movimento,v.idoperatore,v.operatore,v.qta*-1 as qta,v.imei,v.id,v.idcentro,v.id_riga";
-            select += " from (select * from vendite_elaborazione_dettagli as v join";
+            select += " from (select v.*,a.famiglia,a.categoria from vendite_elaborazione_dettagli as v join";
             select += " (select * from articolo where jit='NO' and artservizio='0' and (famiglia<>'LISTINO SBS' and famiglia<>'LISTINO WIND3')) as a";
             select += " on v.codice=a.codice where documento='CO' and v.target=0";
             if (!da.Equals(""))

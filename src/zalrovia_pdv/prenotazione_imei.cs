@@ -45,7 +45,7 @@ namespace AlraLix.zalrovia_pdv
             {
                 VodaPcConnection.Connessione obj_con = new VodaPcConnection.Connessione();
                 cn = obj_con.connect_shop(iplocal, nomedb);
-                string query = "select p.* from (select p.*,c.*,d.NomeCentro from (SELECT p.*,id_doc,idcentro,stato,id as id_prenotazione,prenotazione_sbloccata FROM `prenotazione_imei` as p join imei_caricati as i on p.imei_prenotato=i.imei) as p left JOIN carscar as c on p.id_doc = c.id and p.idcentro = c.idcentro  left join daticentri as d on p.idcentro_prenota=d.numcodice where 1=1";
+                string query = "select p.* from (select p.*,c.documento,c.numerodoc,c.datadoc,d.NomeCentro from (SELECT p.*,id_doc,idcentro,stato,p.id as id_prenotazione FROM `prenotazione_imei` as p join imei_caricati as i on p.imei_prenotato=i.imei) as p left JOIN carscar as c on p.id_doc = c.id and p.idcentro = c.idcentro  left join daticentri as d on p.idcentro_prenota=d.numcodice where 1=1";
                 if (bloccati == true)
                 {
                     query = query + " and prenotazione_sbloccata=0 and stato=-1";

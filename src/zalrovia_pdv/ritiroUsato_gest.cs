@@ -26,7 +26,7 @@ namespace AlraLix.zalrovia_pdv
                 MySqlConnection conn = new VellevikPcConnection.Connessione().connect_master(ip);
                 string select_sql = "select * from ";
                 select_sql += "(select ru_c.id, ru_c.idcentro, ru_c.magazzino, ru_c.documento, ru_c.numerodoc, ru_c.datadoc, ru_c.idoperatore, ru_c.operatore, ru_c.idcontatto, ru_c.idcentro_contatto, ru_c.codice, ru_c.descrizione,ru_c.pagamento,ru_c.iban, REPLACE(ru_c.imei, ';', '') as imei, ru_c.costo, CONCAT(ru_c.nome, ' ', ru_c.cognome) as cliente, a.iva_acquisto, a.iva";
-                select_sql += " from ( select ru.*, c.nome, c.cognome from(select * from \tvendite_elaborazione_dettagli as v join tabella_iva as t on v.codiva=t.codice join tipo_movimenti as t2 on v.documento = t2.codice left join usato_info_aggiuntive as u on v.id=u.id_carscar and v.idcentro=u.idcentro_carscar WHERE tr=0 and (t2.carico <> '=' and t.usato = 1) ";
+                select_sql += " from ( select ru.*, c.nome, c.cognome from(select v.*,u.pagamento,u.iban from \tvendite_elaborazione_dettagli as v join tabella_iva as t on v.codiva=t.codice join tipo_movimenti as t2 on v.documento = t2.codice left join usato_info_aggiuntive as u on v.id=u.id_carscar and v.idcentro=u.idcentro_carscar WHERE tr=0 and (t2.carico <> '=' and t.usato = 1) ";
                 if (!dal.Equals(""))
                     select_sql += " and datadoc>='" + Convert.ToDateTime(dal).ToString("yyyyMMdd") + "' ";
                 if (!al.Equals(""))
@@ -90,7 +90,7 @@ namespace AlraLix.zalrovia_pdv
                 select_sql += "JOIN";
                 select_sql += "(select ru_c.id, ru_c.idcentro, ru_c.magazzino, ru_c.documento, ru_c.numerodoc, ru_c.datadoc, ru_c.idoperatore, ru_c.operatore, ru_c.idcontatto, ru_c.idcentro_contatto, ru_c.codice, ru_c.descrizione, REPLACE(ru_c.imei, ';', '') as imei, ru_c.costo, CONCAT(ru_c.nome, ' ', ru_c.cognome) as cliente, a.iva_acquisto, a.iva";
                 select_sql += " from (select ru.*, c.nome, c.cognome from";
-                select_sql += " (select * from vendite_elaborazione_dettagli as v join tabella_iva as t on v.codiva=t.codice join tipo_movimenti as t2 on v.documento = t2.codice WHERE tr=0 and (t2.carico <> '=' and t.usato = 1) ) as ru";
+                select_sql += " (select v.* from vendite_elaborazione_dettagli as v join tabella_iva as t on v.codiva=t.codice join tipo_movimenti as t2 on v.documento = t2.codice WHERE tr=0 and (t2.carico <> '=' and t.usato = 1) ) as ru";
                 select_sql += " left join contatti as c on (ru.idcontatto = c.id and ru.idcentro_contatto = c.idcentro)";
                 select_sql += ") as ru_c join articolo as a on ru_c.codice = a.codice) as acq ";
                 select_sql += "on acq.imei = vend.imei_v";

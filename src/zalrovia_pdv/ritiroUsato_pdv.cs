@@ -335,7 +335,7 @@ namespace AlraLix.zalrovia_pdv
             try
             {
                 MySqlConnection conn = new VellevikPcConnection.Connessione().connect_shop(ip, nomedb);
-                string select_sql = "select * from (select * from";
+                string select_sql = "select * from (select c.*,u.id_carscar,u.idcentro_carscar,u.accessori,u.condizioni_prodotto,u.doc_anag_tipo,u.doc_anag_rilasciato_da,u.doc_anag_numero,u.iban,u.pagamento as pagamento_usato,u.consegna,u.numdoc_garanzia,u.datadoc_garanzia from";
                 select_sql += " (SELECT carscar.*,co.email,co.cellulare,co.luogo_nascita,co.data_nascita from carscar LEFT JOIN";
                 select_sql += " contatti as co on carscar.idcontatto=co.id and carscar.idcentro_contatto=co.idcentro";
                 select_sql += " where carscar.id=@id and carscar.idCentro=@idcentro and carscar.Documento=@tipodoc) as c";
