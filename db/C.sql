@@ -676,7 +676,6 @@ CREATE TABLE IF NOT EXISTS target_dipendenti_elaborazione (
   `id_target` int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS target_dipendenti_attivazioni (
-  `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `id_elaborazione` int DEFAULT 0,
   `id_sotto_premio` int DEFAULT 0,
   `datadoc` date NULL,

@@ -2329,7 +2329,7 @@ namespace AlraLix
                     
                     //estrazione liste d'autorizzazione con inserimento di contatti liberi...
                     sql += " UNION ALL ";
-                    sql += "SELECT 0 as conta, idoperatori_abilitati as idoperatore, operatori_abilitati as operatore,lc.id as id_lista,nome,aut_valida_dal as lavorazione_dal,aut_valida_al as lavorazione_al,cast(DATE_FORMAT(aut_valida_dal,\"%Y%m%d\") as char) as dal_formattato,cast(DATE_FORMAT(aut_valida_al,\"%Y%m%d\") as char) as al_formattato,1 as attiva from (select * from liste_contatti left join liste_contatti_estrazioni on liste_contatti.id = liste_contatti_estrazioni.id_lista where inserimento_libero = 1 and ISNULL(liste_contatti_estrazioni.id)) as lc join (select * from liste_contatti_config_pdvoperatori where tipo_autorizzazione='" + tipo_autorizzazione + "' and  cast(IFNULL(aut_valida_dal,20000101) as date)<=cast(now() as date) and cast(IFNULL(aut_valida_al,20990101) as date)>=cast(now() as date) and (idoperatori_abilitati<>'' and not ISNULL(idoperatori_abilitati))) as lo on lc.id=lo.idLista group by idoperatore,id_lista";
+                    sql += "SELECT 0 as conta, idoperatori_abilitati as idoperatore, operatori_abilitati as operatore,lc.id as id_lista,nome,aut_valida_dal as lavorazione_dal,aut_valida_al as lavorazione_al,cast(DATE_FORMAT(aut_valida_dal,\"%Y%m%d\") as char) as dal_formattato,cast(DATE_FORMAT(aut_valida_al,\"%Y%m%d\") as char) as al_formattato,1 as attiva from (select * from liste_contatti left join liste_contatti_estrazioni on liste_contatti.id = liste_contatti_estrazioni.id_lista where inserimento_libero = 1 and ISNULL(liste_contatti_estrazioni.id_lista)) as lc join (select * from liste_contatti_config_pdvoperatori where tipo_autorizzazione='" + tipo_autorizzazione + "' and  cast(IFNULL(aut_valida_dal,20000101) as date)<=cast(now() as date) and cast(IFNULL(aut_valida_al,20990101) as date)>=cast(now() as date) and (idoperatori_abilitati<>'' and not ISNULL(idoperatori_abilitati))) as lo on lc.id=lo.idLista group by idoperatore,id_lista";
                 }
                 else
                 {
@@ -2342,7 +2342,7 @@ namespace AlraLix
                     
                     //estrazione liste d'autorizzazione con inserimento di contatti liberi...
                     sql += " UNION ALL ";
-                    sql += "SELECT 0 as conta,lc.id  as id_lista,nome,aut_valida_dal as lavorazione_dal,aut_valida_al as lavorazione_al,cast(DATE_FORMAT(aut_valida_dal,\"%Y%m%d\") as char) as dal_formattato,cast(DATE_FORMAT(aut_valida_al,\"%Y%m%d\") as char) as al_formattato,1 as attiva from (select * from liste_contatti left join liste_contatti_estrazioni on liste_contatti.id = liste_contatti_estrazioni.id_lista where inserimento_libero = 1 and ISNULL(liste_contatti_estrazioni.id)) as lc join (select * from liste_contatti_config_pdvoperatori where tipo_autorizzazione='" + tipo_autorizzazione + "' and  cast(IFNULL(aut_valida_dal,20000101) as date)<=cast(now() as date) and cast(IFNULL(aut_valida_al,20990101) as date)>=cast(now() as date) and (idoperatori_abilitati = '" + idoperatore + "' or idoperatori_abilitati like '%|" + idoperatore + "' or idoperatori_abilitati like '" + idoperatore + "|%' or idoperatori_abilitati like '%|" + idoperatore + "|%')) as lo on lc.id=lo.idLista group by id_lista";
+                    sql += "SELECT 0 as conta,lc.id  as id_lista,nome,aut_valida_dal as lavorazione_dal,aut_valida_al as lavorazione_al,cast(DATE_FORMAT(aut_valida_dal,\"%Y%m%d\") as char) as dal_formattato,cast(DATE_FORMAT(aut_valida_al,\"%Y%m%d\") as char) as al_formattato,1 as attiva from (select * from liste_contatti left join liste_contatti_estrazioni on liste_contatti.id = liste_contatti_estrazioni.id_lista where inserimento_libero = 1 and ISNULL(liste_contatti_estrazioni.id_lista)) as lc join (select * from liste_contatti_config_pdvoperatori where tipo_autorizzazione='" + tipo_autorizzazione + "' and  cast(IFNULL(aut_valida_dal,20000101) as date)<=cast(now() as date) and cast(IFNULL(aut_valida_al,20990101) as date)>=cast(now() as date) and (idoperatori_abilitati = '" + idoperatore + "' or idoperatori_abilitati like '%|" + idoperatore + "' or idoperatori_abilitati like '" + idoperatore + "|%' or idoperatori_abilitati like '%|" + idoperatore + "|%')) as lo on lc.id=lo.idLista group by id_lista";
                 }
 
                 MySqlDataAdapter CMDLst = new MySqlDataAdapter(sql, CNSDB);
@@ -3789,7 +3789,7 @@ namespace AlraLix
                 connection = new VodaPcConnection.Connessione().connect_master(ip_server);
            
                 sql = "select a.*,operatori.interno from";
-                sql += " (select * from (select lavorazioni.*,stati.stato,if(stati.lavorato=1,'COMPLETATO OK',if(stati.lavorato=2,'COMPLETATO KO','IN LAVORAZIONE')) AS completo from ";
+                sql += " (select l.*,c.nome,c.cognome,c.telefono,c.cellulare,c.email from (select lavorazioni.*,stati.stato,if(stati.lavorato=1,'COMPLETATO OK',if(stati.lavorato=2,'COMPLETATO KO','IN LAVORAZIONE')) AS completo from ";
                 sql += " (select * from crm_contatti_lavorazione";
                 if (!filtro.Equals(""))
                 {

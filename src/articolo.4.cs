@@ -129,7 +129,7 @@ namespace AlraLix
                 // only documents whose movement type unloads stock (SCARICO='+') on screen 'P',
                 // and dropping cancelled ones. Each line also gets its IMEI revaluation amount, or
                 // 0 when none exists.
-                strSql1 = "select vend.*,salv.tot_salv_riga from (select d.*,IFNULL(i.importo,0) as importo_rivalutazione from ( select *,d.sconto as sconto_riga,d.iva from carscar as c join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idCentro=d.idcentro) where";
+                strSql1 = "select vend.*,salv.tot_salv_riga from (select d.*,IFNULL(i.importo,0) as importo_rivalutazione from ( select c.id,c.datadoc,c.data_movimento,d.*,d.sconto as sconto_riga from carscar as c join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idCentro=d.idcentro) where";
                 strSql1 += " codice=@codart  and annullato='NO' and c.documento in (select codice from tipo_movimenti where SCARICO='+' and schermata='P')";
 
                 // An empty bound leaves that side of the date range open. @da and @a are still
@@ -259,7 +259,7 @@ namespace AlraLix
             string strSql1 = "";
             try
             {
-                strSql1 = @"select vend.*,salv.tot_salv_riga from (select m.* from (select d.*,IFNULL(i.importo,0) as importo_rivalutazione from (select *,d.sconto as sconto_riga from carscar as c join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idCentro=d.idcentro) where";
+                strSql1 = @"select vend.*,salv.tot_salv_riga from (select m.* from (select d.*,IFNULL(i.importo,0) as importo_rivalutazione from (select c.id,c.datadoc,c.data_movimento,d.*,d.sconto as sconto_riga from carscar as c join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idCentro=d.idcentro) where";
                 strSql1 += " datadoc=@datadoc  and annullato='NO' and c.documento in (select codice from tipo_movimenti where SCARICO='+' and schermata='P')) as d LEFT JOIN imei_rivalutati as i on d.imei=i.imei) as m join articolo as a on m.codice=a.codice";
                 strSql1 += " where ((a.scontrino='NO') or (a.scontrino='SI' and m.scontrino='SI')))";
                 strSql1 += " as vend LEFT JOIN (select sum(s.valore*Concat(t.valore,\"1\")) as tot_salv_riga,codiceordine,idcentro,id_riga  from salvadanai_vendite as s ";

@@ -46,7 +46,7 @@ namespace AlraLix
 
 
             string query = "select sum(qta) as totpezzi,sum(((qta*prezzo)-d.sconto)/(1+iva/100)) as totvenduto,sum(((qta*prezzo)-d.sconto)/(1+iva/100))+sum(IFNULL(s.totsalvadanaio,0)) as totsalvadanaio,operatore,idoperatore from ";
-            query += " (select c.idOperatore,c.Operatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idCentro=d.idCentro where ";
+            query += " (select c.idOperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idCentro=d.idCentro where ";
             query += " documento='CO' and annullato='NO' and datadoc>=" + dalok + " and datadoc<=" + alok + " and d.codice in (select v1 from npuntocassa.tmp_table where operatore='" + escape_sql(operatore) + "')";
 
             if (escludi_conto_gestore)
@@ -107,10 +107,10 @@ namespace AlraLix
 
             DataTable dt = new DataTable();
             string query = "select codice,sum(tot) as tot, sum(totcosti) as totcosti, sum(totvendite) as totvendite,imei,descrizione,doc_vendita,data_vendita from (select c.datadoc as data_vendita,Concat(c.documento,' n ',c.numerodoc,' del ',DATE_FORMAT(c.datadoc,'%d/%m/%Y')) as doc_vendita,d.v2 as descrizione,d.imei,d.Codice,ifnull(sum(qta),0) as tot,sum(qta*costo_ultimo) as totcosti, ";
-            query += " sum(((qta*d.prezzo)-d.sconto)/(1+iva/100)) as totvendite from (select * from carscar as c join tipo_movimenti as t on c.documento=t.codice where SCARICO='+' ";
+            query += " sum(((qta*d.prezzo)-d.sconto)/(1+iva/100)) as totvendite from (select c.* from carscar as c join tipo_movimenti as t on c.documento=t.codice where SCARICO='+' ";
             if (solo_corrispettivi) query += " and schermata='P'  ";
             query += " and datadoc>=" + dalok + " and datadoc<=" + alok + " and c.annullato='NO' ) as c ";
-            query += "  JOIN (select * from dettagli_carscar as d join npuntocassa.tmp_table as t on d.codice=t.v1 where t.operatore='" + escape_sql(operatore) + "' ) as d on c.id=d.codiceordine and c.idcentro=d.idcentro ";
+            query += "  JOIN (select d.*,t.v2 from dettagli_carscar as d join npuntocassa.tmp_table as t on d.codice=t.v1 where t.operatore='" + escape_sql(operatore) + "' ) as d on c.id=d.codiceordine and c.idcentro=d.idcentro ";
             if (!conto_gestore.Equals("") && conto_gestore.Equals("NO"))
             {
                 query += " and (codiceordine,d.idcentro,id_riga) not in (select codiceordine,idcentro,id_riga from salvadanai_vendite as s join tabella_salvadanai as t on s.id_salvadanaio=t.id where galrotro=1)";
@@ -145,7 +145,7 @@ namespace AlraLix
 
             DataTable dt = new DataTable();
 
-            string query = "select  codice,sum(v.valore*(CONCAT(t.valore,\"1\"))) as valore  from (select * from (select codice,CodiceOrdine,d.idcentro,id_riga from carscar as c JOIN dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where datadoc>=" + dalok;
+            string query = "select  codice,sum(v.valore*(CONCAT(t.valore,\"1\"))) as valore  from (select v.codice,s.valore,s.id_salvadanaio from (select codice,CodiceOrdine,d.idcentro,id_riga from carscar as c JOIN dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where datadoc>=" + dalok;
             query += " and datadoc<=" + alok + " and c.annullato='NO'  and Documento in (select codice from tipo_movimenti where SCARICO='+' and schermata='P') and codice in (select v1 from npuntocassa.tmp_table where operatore='" + escape_sql(operatore) + "') ";
 
             if (escludi_conto_gestore)
