@@ -276,3 +276,13 @@ CREATE TABLE IF NOT EXISTS target_elaborazione_produzione_reale LIKE target_elab
 -- articoli_premi: defined by an earlier area with every column used here
 
 -- target_stati_servizi: defined by an earlier area with every column used here
+
+-- Outcome of each sale line sent to Angelia (read by vendite_ricerca.dammi_esiti_invii_angelia).
+CREATE TABLE IF NOT EXISTS log_angelia_inviovendite (
+  id int NOT NULL DEFAULT 0,
+  idcentro int NOT NULL DEFAULT 0,
+  id_riga int NOT NULL DEFAULT 0,
+  avviso text,
+  errore text,
+  KEY (id, idcentro, id_riga)
+) DEFAULT CHARSET=latin1;

@@ -166,7 +166,7 @@ namespace AlraLix
                     dt_centro.caricaMagazzinoBynome(centro);
                     MySqlConnection conn_locale = new VellevikPcConnection.Connessione().connect_shop(dt_centro.ip, dt_centro.nomedb);
 
-                    string sql = "select d.codiceordine as id,d.idcentro,d.id_riga,d.magazzino,d.datadoc,d.numerodoc,d.qta,d.codice,a.Descrizione,d.prezzo,d.ntelefono as numero from (select * from carscar as c join dettagli_carscar " + 
+                    string sql = "select d.codiceordine as id,d.idcentro,d.id_riga,d.magazzino,d.datadoc,d.numerodoc,d.qta,d.codice,a.Descrizione,d.prezzo,d.ntelefono as numero from (select c.magazzino,c.datadoc,c.numerodoc,d.* from carscar as c join dettagli_carscar " + 
                         " as d on (c.id = d.CodiceOrdine) and(c.idcentro = d.idcentro) where c.datadoc >= "+dal+" and c.datadoc <= "+al+" and c.idcentro_altropdv = "+codice_negozio.ToString()+" " + 
                         " and c.annullato = 'NO') as d join articolo as a on d.codice = a.codice where a.jit = 'SI'";
 
