@@ -445,4 +445,9 @@ ALTER TABLE target_dipendenti_elaborazione ADD COLUMN IF NOT EXISTS data_ultima_
 
 ALTER TABLE target_dipendenti_attivazioni ADD COLUMN IF NOT EXISTS idgruppo int DEFAULT 0,
   ADD COLUMN IF NOT EXISTS id_gruppo_padre int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS stato_attivazione varchar(100) DEFAULT '';
+  ADD COLUMN IF NOT EXISTS stato_attivazione varchar(100) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS magazzino varchar(100) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS idcentro_destinazione int DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS valenza decimal(12,2) DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS titolo varchar(255) DEFAULT '',
+  ADD COLUMN IF NOT EXISTS gruppo varchar(255) DEFAULT '';

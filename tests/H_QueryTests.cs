@@ -327,4 +327,17 @@ public class H_QueryTests
 
         Assert.Equal("HOPLIB", r["operatore"]);
     }
+    [Fact]
+    public void H_Avanzamento_target_del_negozio()
+    {
+        Esegui("npuntocassa", "insert into premi set id=98030,titolo='HT',codice_target='HT',data_dal='2031-04-01',data_al='2031-04-30'");
+        Esegui("npuntocassa", "insert into gruppi_target set id=98030,id_target=98030,gruppo='HPISTA',avanzamento_visibile='1'");
+        Esegui("npuntocassa", "insert into target_dipendenti_elaborazione set id=98030,id_target=98030,data_ultima_elaborazione=now()");
+        Esegui("npuntocassa", "insert into target_dipendenti_attivazioni set id_elaborazione=98030,datadoc='2031-04-02',qta=3,idgruppo=98030,magazzino='NEGOZIO1',idcentro=1");
+
+        DataSet ds = new target(ip, fx.negozi, fx.negozi).getAvanzamentoTarget_sudata("NEGOZIO1", "01/04/2031", "30/04/2031", "98030", "HT", "01/04/2031", "30/04/2031", false);
+
+        DataRow r = Assert.Single(ds.Tables["TOTALI"].Rows.Cast<DataRow>());
+        Assert.Equal("HPISTA|3", r["titolo_pista"] + "|" + r["qta"]);
+    }
 }
