@@ -814,9 +814,9 @@ namespace AlraLix
                     valore = Convert.ToDouble(dati[5]);
                     dr["finanziamenti"] = obj_db_utility.importo(valore);
                     int pos = 11;
-                    // For example, with 3 cash boxes, dati[6..8] go to columns 11..13. dati must
-                    // hold at least 6 plus the number of cash boxes entries, or indexing throws.
-                    for (int i = 6; i < dtsalvad.Rows.Count + 6; i++)
+                    // The cash boxes follow the 8 fixed entries of get_corrispettivi_del_giorno: with 3
+                    // cash boxes, dati[8..10] go to columns 11..13.
+                    for (int i = 8; i < dtsalvad.Rows.Count + 8; i++)
                     {
                         dr[pos] = dati[i];
                         pos++;
