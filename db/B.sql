@@ -133,7 +133,7 @@ CREATE TABLE IF NOT EXISTS configurazione_buoni_eliminati (
 CREATE TABLE IF NOT EXISTS configurazioni (
   id int NOT NULL AUTO_INCREMENT,
   docprenotazione_imei varchar(100) DEFAULT '',
-  prezzo_tr_ragsoc_diverse decimal(14,4) DEFAULT 0,
+  prezzo_tr_ragsoc_diverse varchar(100) DEFAULT NULL,
   start_rt varchar(100) DEFAULT '',
   tr_ragsoc_diverse varchar(100) DEFAULT '',
   PRIMARY KEY (id)

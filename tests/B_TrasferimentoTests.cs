@@ -72,4 +72,18 @@ public class B_TrasferimentoTests : B_Base
         Assert.Equal("TRA", BaseDati.Valore("npuntocassa", "select documento from doc_cancellati where id=64961"));
         Assert.Equal(0L, BaseDati.Valore("negozio2", "select count(*) from tr where numero='64961'"));
     }
+
+    [Fact]
+    public void Trasferimento_tra_aziende_diverse_prezzato_con_la_formula_configurata()
+    {
+        Prepara("TRA3", 2);
+        foreach (string s in BaseDati.schemi) BaseDati.Esegui(s, "delete from configurazioni; insert into configurazioni(tr_ragsoc_diverse,prezzo_tr_ragsoc_diverse) values ('DDTR','C*1,1')");
+        DataTable negozi = fx.negozi.Copy();
+        negozi.Select("nomecentro='NEGOZIO2'")[0]["azienda"] = "ALTRA AZIENDA";
+        trasferimento t = new trasferimento(BaseDati.ip, negozi, new daticentri(negozi), new daticentri(negozi));
+        t.genera_trasferimento("NEGOZIO1", "NEGOZIO2", new List<dettagli_trasferimento> { new dettagli_trasferimento { codice = "TRA3", qta = 1, imei = "", iva_vendita = "22" } }, "mario", "", "", false, "", "", "");
+
+        string scarico = BaseDati.Valore("negozio1", "select id_doc_partenza from tr where numero='" + t.numero + "'").ToString();
+        Assert.Equal(165m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select prezzo from dettagli_carscar where codiceordine=" + scarico + " and codice='TRA3'")));
+    }
 }
