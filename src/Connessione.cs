@@ -38,6 +38,7 @@ namespace VodaPcConnection
             sb.UserID = ConfigurationManager.AppSettings["mysql_user"] ?? "root";
             sb.Password = ConfigurationManager.AppSettings["mysql_password"] ?? "";
             sb.AllowUserVariables = true;
+            // Una connessione ripresa dal pool riparte pulita: alcuni lavori lasciano SET AUTOCOMMIT=0.
             sb.ConnectionReset = true;
             sb.SslMode = MySqlSslMode.None;
 
