@@ -6,6 +6,8 @@ set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all LANG=it_IT.UTF-8 DOTNET_CLI_UI_LANGUAGE=en
 bash db/server.sh
+pgrep -x cupsd >/dev/null || cupsd
+lpstat -p PDF >/dev/null 2>&1 || { lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd && lpoptions -d PDF >/dev/null; }
 dotnet build -v q -nologo -clp:ErrorsOnly stubs/servizi/Servizi.csproj
 rm -rf /tmp/alralix-servizi
 (cd stubs/servizi/bin/Debug/net48 && exec mono Servizi.exe 8081 2525 /tmp/alralix-servizi) &

@@ -1,6 +1,7 @@
 // Stands in for the ReportViewer's LocalReport (Microsoft.Reporting.WinForms), a report renderer: it
 // renders nothing. It records each Render call (format, report path, parameters) in Renders and hands
-// the callback one empty stream.
+// the callback one stream holding a blank EMF page (a header and an end-of-file record).
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -40,7 +41,9 @@ namespace Microsoft.Reporting.WinForms
         public void Render(string format, string deviceInfo, CreateStreamCallback createStream, out Warning[] warnings)
         {
             Renders.Add(format + " " + ReportPath + " " + string.Join(";", Parameters.Select(p => p.Name + "=" + p.Value)));
-            createStream(Path.GetFileNameWithoutExtension(ReportPath), "emf", Encoding.UTF8, "image/emf", true);
+            Stream pagina = createStream(Path.GetFileNameWithoutExtension(ReportPath), "emf", Encoding.UTF8, "image/emf", true);
+            foreach (int n in new[] { 1, 88, 0, 0, 99, 99, 0, 0, 2540, 2540, 0x464D4520, 0x10000, 108, 2, 1, 0, 0, 0, 100, 100, 25, 25, 14, 20, 0, 16, 20 })
+                pagina.Write(BitConverter.GetBytes(n), 0, 4);
             warnings = new Warning[0];
         }
     }
