@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
-# Builds the library and runs all its tests: starts the throw-away database (db/server.sh) and the
-# stand-ins of the outside servers (stubs/servizi: SOAP on 127.0.0.1:8081, SMTP on 127.0.0.1:2525,
-# keeping what they receive in /tmp/alralix-servizi) first.
+# Builds the library and runs all its tests: starts the throw-away database (db/server.sh), the CUPS
+# PDF printer that Mono's printing needs, and the stand-ins of the outside servers (stubs/servizi: SOAP
+# on 127.0.0.1:8081, SMTP on 127.0.0.1:2525, keeping what they receive in /tmp/alralix-servizi) first.
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all LANG=it_IT.UTF-8 DOTNET_CLI_UI_LANGUAGE=en
