@@ -739,7 +739,7 @@ ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS segui_numerazione varchar(10
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS suffisso_doc varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS suffisso_numerazione varchar(100) DEFAULT '';
 ALTER TABLE tipo_movimenti ADD COLUMN IF NOT EXISTS trasferimento varchar(100) DEFAULT '';
-ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS v7 decimal(14,4) DEFAULT 0;
+ALTER TABLE tmp_table ADD COLUMN IF NOT EXISTS v7 varchar(255) DEFAULT '';
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS centro_arrivo varchar(100) DEFAULT '';
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS centro_partenza varchar(100) DEFAULT '';
 ALTER TABLE tr ADD COLUMN IF NOT EXISTS data_trasferimento datetime DEFAULT NULL;
