@@ -1,0 +1,33 @@
+using System;
+using System.Data;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class K_ListiniPromoTests : B_Base
+{
+    public K_ListiniPromoTests(BaseDati fx) : base(fx) { }
+
+    static DataTable Tabella(params string[] colonne)
+    {
+        DataTable t = new DataTable();
+        foreach (string c in colonne) t.Columns.Add(c);
+        return t;
+    }
+
+    [Fact]
+    public void Offerta_abbonamento_importata_con_articoli_e_salvadanai_su_tutti_i_negozi()
+    {
+        DataTable articoli = Tabella("id", "codice", "tipo", "step", "principale", "imei", "scontrino", "sim", "fatturads", "richiedi_sempre_dati", "tel", "premio", "cliente_pda", "sconto", "upfront", "prezzo", "prezzo_dinamico", "vendita", "is_opzione", "min_step", "max_step", "titolo_step", "classificazioni_opzione");
+        articoli.Rows.Add("81511", "KAB1", "", "0", "1", "1", "1", "0", "0", "0", "1", "0", "0", "", "49", "199", "0", "1", "0", "0", "0", "", "");
+        DataTable salvadanai = Tabella("id_artpremio", "idsalvadanaio", "valore", "codice");
+        salvadanai.Rows.Add("81511", "7", "12", "KAB1");
+
+        new listini_promo(BaseDati.ip, fx.negozi, fx.negozi).importa_listino_abbonamento("81501", "81502", "Offerta K", "Listino K", "1", "01/01/2046", "31/12/2046", "02/01/2046", articoli, salvadanai, "1", "0", "0", "", false, false, Tabella("id_vecchio", "id_nuovo"));
+
+        string premio = BaseDati.Valore("npuntocassa", "select id from premi where id_promo_web=81501").ToString();
+        string contributo = BaseDati.Valore("npuntocassa", "select id from contributo_premio where id_sottopromo_web='81502' and id_premio=" + premio).ToString();
+        Assert.Equal("49", BaseDati.Valore("negozio2", "select upfront from articoli_premi where codice='KAB1' and id_contributo=" + contributo).ToString());
+        Assert.Equal(12m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select valore from articoli_premi_salvadanai where idsalvadanaio=7 and idcontributo=" + contributo)));
+    }
+}
