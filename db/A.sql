@@ -543,7 +543,7 @@ CREATE TABLE IF NOT EXISTS tmp_table (
   v6 varchar(255) DEFAULT '',
   d1 int DEFAULT 0,
   d2 decimal(12,2) DEFAULT 0,
-  d3 int DEFAULT 0,
+  d3 decimal(12,2) DEFAULT 0,
   d4 int DEFAULT 0,
   d5 int DEFAULT 0
 ) DEFAULT CHARSET=latin1;

@@ -20,5 +20,13 @@ public class K_JitTests : B_Base
         DataRow r = j.getArticoliJit("20430201", "20430228", false, fx.negozi.Select("nomecentro='NEGOZIO1'").CopyToDataTable(), "").Select("codArt='KJ1'")[0];
         Assert.Equal(3, r["consumo0"]);
         Assert.Equal(72m, r["valore0"]);
+
+        r = j.getArticoliJit("NEGOZIO 1 SRL", new DateTime(2043, 2, 1), new DateTime(2043, 3, 31), true).Select("codArt='KJ1'")[0];
+        Assert.Equal(8, r["consumo0"]);
+        Assert.Equal(24d, r["importo"]);
+
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,datadoc,annullato) values (81003,1,'CO',curdate(),'NO')");
+        BaseDati.Esegui("negozio1", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta) values (81003,1,1,'KJ1',4)");
+        Assert.Equal(4, j.getConsumo("1", "KJ1", DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy")));
     }
 }
