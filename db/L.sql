@@ -33,3 +33,6 @@ ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `importo_ricambi` decimal(14
 ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `preventivo_bloccato` int DEFAULT 0;
 ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `pratica_chiusa` int DEFAULT 0;
 ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `barcode_assistenza` varchar(100) DEFAULT '';
+-- the repair parts of a case's quote (assistenza.getElenco_artRiparazione reads their description and price)
+ALTER TABLE mag_assisteza_dettaglipreventivo ADD COLUMN IF NOT EXISTS `descrizione` varchar(255) DEFAULT '';
+ALTER TABLE mag_assisteza_dettaglipreventivo ADD COLUMN IF NOT EXISTS `prezzo` decimal(14,2) DEFAULT 0;

@@ -148,6 +148,31 @@ public class L_LavoriTests : IDisposable
     }
 
     [Fact]
+    public void Pratiche_di_assistenza_del_negozio_per_imei_uscito()
+    {
+        Esegui("negozio2", "insert into operatori(IDdip,nome,cognome) values (82011,'LIA','TECNICA')");
+        Esegui("negozio2", "insert into mag_assistenza(id,num_pratica,id_operatore,cliente,imei_uscito,data_inizio,data_modifica) values (82011,'L82011',82011,'BIANCHI SRL','358820110000001','2031-05-04','2031-05-04'),(82012,'L82012',82011,'BIANCHI SRL','','2031-05-04','2031-05-04')");
+
+        DataTable dt = new assistenza(BaseDati.ip, fx.negozi, fx.negozi).getElencoAssistenzepdv("NEGOZIO2", "negozio2", "", "", "", "", "", false, "", "358820110000001");
+
+        Assert.Single(dt.Rows);
+        Assert.Equal("82011|BIANCHI SRL|LIA TECNICA|negozio2|True", string.Join("|", dt.Rows[0]["id"], dt.Rows[0]["cliente"], dt.Rows[0]["operatore"], dt.Rows[0]["nomedb"], dt.Rows[0]["selez"]));
+    }
+
+    [Fact]
+    public void Ricambi_del_preventivo_di_una_pratica()
+    {
+        Esegui("negozio1", "insert into articolo(codice,descrizione) values ('L-RIC1','DISPLAY L82')");
+        Esegui("negozio1", "insert into mag_assisteza_dettaglipreventivo(id_assistenza,codice,descrizione,prezzo) values (82013,'L-RIC1','DISPLAY L82',79.9),(82013,'L-NONCE','SENZA ARTICOLO',5)");
+
+        DataTable dt = new assistenza(BaseDati.ip, fx.negozi, fx.negozi).getElenco_artRiparazione("82013", "negozio1");
+
+        Assert.Single(dt.Rows);
+        Assert.Equal("L-RIC1|DISPLAY L82", dt.Rows[0]["codice"] + "|" + dt.Rows[0]["descrizione"]);
+        Assert.Equal(79.9, Convert.ToDouble(dt.Rows[0]["prezzo"]));
+    }
+
+    [Fact]
     public void Risultati_della_gara_dipendenti_con_il_contatto_della_vendita()
     {
         Esegui("npuntocassa", "insert into x_talsatec_compensigara(giorno,dipendente,punti,compenso,idvendita,idcentro) values ('2031-06-05','L ROSSI',4,12.5,82008,1)");
