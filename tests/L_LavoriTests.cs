@@ -179,10 +179,18 @@ public class L_LavoriTests : IDisposable
         Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,idcontatto,idcentro_contatto) values (82008,1,'CO','82008','2031-06-05',82008,1)");
         Esegui("npuntocassa", "insert into contatti(id,idcentro,nome,cognome) values (82008,1,'ANNA','VERDI')");
 
-        DataTable dt = new x_talsatec(BaseDati.ip).dammi_risultati("6", "2031");
+        try
+        {
+            DataTable dt = new x_talsatec(BaseDati.ip).dammi_risultati("6", "2031");
 
-        Assert.Single(dt.Rows);
-        Assert.Equal("L ROSSI|12.50|ANNA VERDI", string.Join("|", dt.Rows[0]["dipendente"], Convert.ToDecimal(dt.Rows[0]["compenso"]).ToString(System.Globalization.CultureInfo.InvariantCulture), dt.Rows[0]["nome"] + " " + dt.Rows[0]["cognome"]));
+            Assert.Single(dt.Rows);
+            Assert.Equal("L ROSSI|12.50|ANNA VERDI", string.Join("|", dt.Rows[0]["dipendente"], Convert.ToDecimal(dt.Rows[0]["compenso"]).ToString(System.Globalization.CultureInfo.InvariantCulture), dt.Rows[0]["nome"] + " " + dt.Rows[0]["cognome"]));
+        }
+        finally
+        {
+            // the sale would show in the other tests' lists of sales from a day on
+            Esegui("npuntocassa", "delete from carscar where id=82008 and idcentro=1");
+        }
     }
 
     [Fact]
