@@ -1,0 +1,38 @@
+-- Area L: columns of the repair cases (mag_assistenza) that the case listings read (assistenza.getElencoAssistenze)
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `tipo_assist` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `data_inizio` datetime NULL;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `cf` varchar(50) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `cliente` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `ragione_sociale` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `nome` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `cognome` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `indirizzo` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `cap` varchar(10) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `citta` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `provincia` varchar(10) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `tel` varchar(50) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `cell` varchar(50) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `email` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `centro_assist` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `tipo` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `num_pratica` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `codice_rientrato` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `note_rientrato` text;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `art_cortesia` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `id_moduli_assistenze` int DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `codice_uscito` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `descr_uscito` varchar(255) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `imei_uscito` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `numero_gestore` varchar(100) DEFAULT '';
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `garanzia` int DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `preventivo` decimal(14,2) DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `esame_visivo` text;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `esame_visivo_img` text;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `importo_manodopera` decimal(14,2) DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `importo_ricambi` decimal(14,2) DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `preventivo_bloccato` int DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `pratica_chiusa` int DEFAULT 0;
+ALTER TABLE mag_assistenza ADD COLUMN IF NOT EXISTS `barcode_assistenza` varchar(100) DEFAULT '';
+-- the repair parts of a case's quote (assistenza.getElenco_artRiparazione reads their description and price)
+ALTER TABLE mag_assisteza_dettaglipreventivo ADD COLUMN IF NOT EXISTS `descrizione` varchar(255) DEFAULT '';
+ALTER TABLE mag_assisteza_dettaglipreventivo ADD COLUMN IF NOT EXISTS `prezzo` decimal(14,2) DEFAULT 0;
