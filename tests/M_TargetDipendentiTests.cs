@@ -1,0 +1,49 @@
+using System;
+using System.Data;
+using System.Linq;
+using AlraLix;
+using Xunit;
+
+[Collection("db")]
+public class M_TargetDipendentiTests
+{
+    readonly BaseDati fx;
+
+    public M_TargetDipendentiTests(BaseDati fx)
+    {
+        this.fx = fx;
+        E_Dati.Italiano();
+    }
+
+    [Fact]
+    public void Calcolo_dei_risultati_dipendenti_con_soglie_su_pista_e_rilettura()
+    {
+        // target 83001 (sale code M83001), track 83011, service 83021 worth 2; operator 83041 sells 3 in March 2024
+        BaseDati.Esegui("npuntocassa", "insert into premi set id=83001,titolo='TARGET M',target=1,codice_target='M83001',data_dal='2024-03-01',data_al='2024-03-31'");
+        foreach (string db in new[] { "npuntocassa", "negozio1" })
+        {
+            BaseDati.Esegui(db, "insert into gruppi_target set id=83011,id_target=83001,gruppo='MOBILE M',id_gruppo_padre=0");
+            BaseDati.Esegui(db, "insert into contributo_premio set id=83021,id_premio=83001,idgruppo=83011,gruppo='MOBILE M',titolo='SIM M',valenza=2");
+        }
+        BaseDati.Esegui("npuntocassa", "insert into operatori set iddip=83041,nome='MARA',cognome='BIANCHI',inservizio='SI',magazzino='NEGOZIO1'");
+        E_Dati.Testata("negozio1", 83031, 1, "CO", "2024-03-05", "idoperatore='83041',operatore='MARA BIANCHI'");
+        E_Dati.Riga("negozio1", 83031, 1, 1, "M83001", 3, 0, 0, "id_premio=83001,id_sotto_premio=83021,canone=10");
+        // every operator: tier 1 from 2 activations pays A*10, tier 2 from 5 pays A*20
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_pista='83011',id_servizio=null,s1='2',s2='5',c1='A*10',c2='A*20',soglie_suattivazioni=1,id_target=83001,id_target_riferimento=83001");
+        targetdipendenti_statistiche t = new targetdipendenti_statistiche(BaseDati.ip, fx.negozi, fx.negozi);
+
+        t.avvia_calcolo("83001", "", "", "", "");
+        t.carica_target_dipendenti("83001", "", "", false);
+
+        DataRow calcolo = Assert.Single(t.dt_calcolo_risultati.Select("idoperatore=83041"));
+        // 3 activations: tier 1 reached, 2 short of tier 2 (5), 3*10 earned
+        Assert.Equal(new[] { 3m, 6m, 1m, 2m, 30m, 5m }, new[] { "totattivato", "totvalenza", "soglia", "delta", "maturato", "target_soglia" }.Select(c => Convert.ToDecimal(calcolo[c])).ToArray());
+        DataRow dettaglio = Assert.Single(t.dt_calcolo_completo.Select("idoperatore=83041"));
+        Assert.Equal("A*10", dettaglio["formula_applicata"]);
+        Assert.Equal(3.0, Convert.ToDouble(dettaglio["attivazioni"]));
+        DataRow attivazione = Assert.Single(t.dt_attivazioni_dipendenti.Select("idoperatore=83041"));
+        Assert.Equal("NEGOZIO1|SIM M|3", attivazione["magazzino"] + "|" + attivazione["titolo"] + "|" + attivazione["qta"]);
+        DataRow servizio = Assert.Single(t.dt_piste_servizitarget_visualizzabile.Rows.Cast<DataRow>().Where(r => r["SERVIZIO"].Equals("SIM M")));
+        Assert.Equal("3", servizio["MARA\nBIANCHI"]);
+    }
+}
