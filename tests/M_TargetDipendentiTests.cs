@@ -43,7 +43,7 @@ public class M_TargetDipendentiTests
         Assert.Equal(3.0, Convert.ToDouble(dettaglio["attivazioni"]));
         DataRow attivazione = Assert.Single(t.dt_attivazioni_dipendenti.Select("idoperatore=83041"));
         Assert.Equal("NEGOZIO1|SIM M|3", attivazione["magazzino"] + "|" + attivazione["titolo"] + "|" + attivazione["qta"]);
-        DataRow servizio = Assert.Single(t.dt_piste_servizitarget_visualizzabile.Rows.Cast<DataRow>().Where(r => r["SERVIZIO"].Equals("SIM M")));
+        DataRow servizio = Assert.Single(t.dt_piste_servizitarget_visualizzabile.Rows.Cast<DataRow>(), r => r["SERVIZIO"].Equals("SIM M"));
         Assert.Equal("3", servizio["MARA\nBIANCHI"]);
     }
 }
