@@ -882,8 +882,8 @@ namespace AlraLix
             {
                 string id_elaborazione = r["id"]?.ToString() ?? "";
                 string sqldel = "delete from target_dipendenti_attivazioni where id_elaborazione=" + id_elaborazione + ";delete from target_dipendenti_calcolo where id_elaborazione=" + id_elaborazione + ";" +
-                                " delete from target_dipendenti_dettaglicalcolo where id_elaborazione=" + id_elaborazione + ";delete from target_dipendenti_elaborazione where id=" + id_elaborazione + ";delete from target_dipendenti_pisteservizi where id=" + id_elaborazione + ";" +
-                                "delete from target_dipendenti_pisteservizi_ieri where id=" + id_elaborazione + ";delete from target_dipendenti_pisteservizi_oggi where id=" + id_elaborazione + ";delete from target_dipendenti_pisteservizi_settimana where id=" + id_elaborazione + ";";
+                                " delete from target_dipendenti_dettaglicalcolo where id_elaborazione=" + id_elaborazione + ";delete from target_dipendenti_elaborazione where id=" + id_elaborazione + ";delete from target_dipendenti_pisteservizi where id_elaborazione=" + id_elaborazione + ";" +
+                                "delete from target_dipendenti_pisteservizi_ieri where id_elaborazione=" + id_elaborazione + ";delete from target_dipendenti_pisteservizi_oggi where id_elaborazione=" + id_elaborazione + ";delete from target_dipendenti_pisteservizi_settimana where id_elaborazione=" + id_elaborazione + ";";
                 MySqlCommand cmd = connessione.CreateCommand();
                 cmd.CommandText = sqldel;
                 cmd.ExecuteNonQuery();

@@ -16,7 +16,7 @@ public class M_TargetDipendentiTests
     }
 
     [Fact]
-    public void Calcolo_dei_risultati_dipendenti_con_soglie_su_pista_e_rilettura()
+    public void Calcolo_ripetuto_dei_risultati_dipendenti_con_soglie_su_pista_e_rilettura()
     {
         // target 83001 (sale code M83001), track 83011, service 83021 worth 2; operator 83041 sells 3 in March 2024
         BaseDati.Esegui("npuntocassa", "insert into premi set id=83001,titolo='TARGET M',target=1,codice_target='M83001',data_dal='2024-03-01',data_al='2024-03-31'");
@@ -30,10 +30,15 @@ public class M_TargetDipendentiTests
         E_Dati.Riga("negozio1", 83031, 1, 1, "M83001", 3, 0, 0, "id_premio=83001,id_sotto_premio=83021,canone=10");
         // every operator: tier 1 from 2 activations pays A*10, tier 2 from 5 pays A*20
         BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_pista='83011',id_servizio=null,s1='2',s2='5',c1='A*10',c2='A*20',soglie_suattivazioni=1,id_target=83001,id_target_riferimento=83001");
+        new targetdipendenti_statistiche(BaseDati.ip, fx.negozi, fx.negozi).avvia_calcolo("83001", "", "", "", "");
+        string primo = BaseDati.Valore("npuntocassa", "select id from target_dipendenti_elaborazione where id_target=83001").ToString();
         targetdipendenti_statistiche t = new targetdipendenti_statistiche(BaseDati.ip, fx.negozi, fx.negozi);
 
+        // the run again, as the nightly batch does: it replaces the first one
         t.avvia_calcolo("83001", "", "", "", "");
         t.carica_target_dipendenti("83001", "", "", false);
+
+        Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from target_dipendenti_pisteservizi where id_elaborazione=" + primo)));
 
         DataRow calcolo = Assert.Single(t.dt_calcolo_risultati.Select("idoperatore=83041"));
         // 3 activations: tier 1 reached, 2 short of tier 2 (5), 3*10 earned
