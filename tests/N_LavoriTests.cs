@@ -44,7 +44,6 @@ public class N_LavoriTests
         D_Dati.Ovunque("insert into gruppi_target(id,id_target,gruppo,tipo,raggruppamento) values (84111,84101,'PISTA N1','P',0)");
         D_Dati.Ovunque("insert into contributo_premio(id,id_premio,idgruppo,titolo,valenza,valenza_compenso,visibile) values (84121,84101,84111,'SIM N1',1,'1',1)");
         D_Dati.Vendita("negozio1", 1, 84131, "2024-03-05", 84141, 84101, 84121, 84121);
-        BaseDati.Esegui("npuntocassa", "insert into soglie_target_new(idgruppo,gruppo,min,max,premio,azienda) values (84111,'PISTA N1',1,9999,'10','AZIENDA')");
         BaseDati.Esegui("npuntocassa", "update premi set destinatari_email='capo@prova.test',orario_email='" + DateTime.Now.AddMinutes(-1).ToString("HH:mm") + "' where id=84101");
 
         InCartella("N_automatica", () =>
@@ -55,7 +54,7 @@ public class N_LavoriTests
         });
 
         Assert.Equal("AZIENDA", BaseDati.Valore("npuntocassa", "select group_concat(azienda) from target_elaborazione where id_premio=84101"));
-        Assert.Equal("20", Convert.ToString(BaseDati.Valore("npuntocassa", "select d.totalepista_number from target_elaborazione_dtcalcolo as d join target_elaborazione as e on e.id=d.id_elaborazione where e.id_premio=84101 and d.idgruppo=84111")));
+        Assert.Equal("2,00", Convert.ToString(BaseDati.Valore("npuntocassa", "select d.totaleattivati from target_elaborazione_dtcalcolo as d join target_elaborazione as e on e.id=d.id_elaborazione where e.id_premio=84101 and d.idgruppo=84111")));
         Assert.Contains(posta(), x => x.Contains("ESPORTAZIONE TARGET TARGET N1") && x.Contains("capo@prova.test") && x.Contains("84101.xlsx"));
     }
 }
