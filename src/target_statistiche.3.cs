@@ -228,7 +228,7 @@ namespace AlraLix
                 // come from the pipe-separated shop codes.
                 if (!azienda.Equals(""))
                 {
-                    DataRow[] drs= elenco_negozi.Select("ragionesociale='"+azienda.Replace("'","''")+"'");
+                    DataRow[] drs= elenco_negozi.Select("azienda='"+azienda.Replace("'","''")+"'");
                     foreach (DataRow r in drs) id_magazzini.Add(r["numcodice"]?.ToString() ?? "");
                 } else
                 {

@@ -57,4 +57,26 @@ public class N_LavoriTests
         Assert.Equal("2,00", Convert.ToString(BaseDati.Valore("npuntocassa", "select d.totaleattivati from target_elaborazione_dtcalcolo as d join target_elaborazione as e on e.id=d.id_elaborazione where e.id_premio=84101 and d.idgruppo=84111")));
         Assert.Contains(posta(), x => x.Contains("ESPORTAZIONE TARGET TARGET N1") && x.Contains("capo@prova.test") && x.Contains("84101.xlsx"));
     }
+
+    [Fact]
+    public void Bonus_a_volumi_della_elaborazione_automatica_paga_la_fascia_raggiunta()
+    {
+        D_Dati.Ovunque("insert into premi(id,titolo,codice_target,target,visibile,tipo_soglia,data_dal,data_al,visibile_pdv) values (84201,'TARGET N2','N84201',1,'SI','A','2024-03-01','2024-03-31',1)");
+        D_Dati.Ovunque("insert into gruppi_target(id,id_target,gruppo,tipo,raggruppamento) values (84211,84201,'PISTA N2','P',0)");
+        D_Dati.Ovunque("insert into contributo_premio(id,id_premio,idgruppo,titolo,valenza,valenza_compenso,visibile,peso_percentuale) values (84221,84201,84211,'SIM N2',1,'1',1,1)");
+        D_Dati.Vendita("negozio1", 1, 84231, "2024-03-05", 84241, 84201, 84221, 84221, 84221);
+        // bonus type 6 (volumes): from 2 points 100, from 5 points 300
+        BaseDati.Esegui("npuntocassa", "insert ignore into tabella_target_bonus(id,titolo,ordine_calcolo) values (6,'COMMITTENZA VOLUMI',1)");
+        BaseDati.Esegui("npuntocassa", "insert into target_bonus(id,id_premio,id_tipo_bonus,titolo,s1,s2,c1,c2,azienda) values (84251,84201,6,'VOLUMI N2','2','5','100','300','AZIENDA')");
+
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_new(idgruppo,gruppo,min,max,premio,azienda) values (84211,'PISTA N2',1,9999,'10','AZIENDA')");
+
+        InCartella("N_bonus", () => new target_statistiche(BaseDati.ip, fx.negozi, fx.negozi).avvia_elaborazione_automatica("", false, "84201"));
+        // M_TargetStatisticheTests asserts the ids of its own thresholds: the counter goes back
+        BaseDati.Esegui("npuntocassa", "delete from soglie_target_new where idgruppo=84211; alter table soglie_target_new auto_increment=1");
+
+        Assert.Equal("VOLUMI N2|1|100", Convert.ToString(BaseDati.Valore("npuntocassa", "select concat(d.pista,'|',d.soglia,'|',d.totalepista_number) from target_elaborazione_dtcalcolo as d join target_elaborazione as e on e.id=d.id_elaborazione where e.id_premio=84201 and e.bonus=1")));
+        // the whole bonus goes to NEGOZIO1, the only shop of AZIENDA that sold
+        Assert.Equal(100.0, BaseDati.Valore("npuntocassa", "select totale from target_elaborazione_produzione where id_target=84201 and nome_pista='VOLUMI N2' and id_magazzino=1"));
+    }
 }
