@@ -71,8 +71,7 @@ public class N_LavoriTests
         BaseDati.Esegui("npuntocassa", "insert into soglie_target_new(idgruppo,gruppo,min,max,premio,azienda) values (84211,'PISTA N2',1,9999,'10','AZIENDA')");
 
         InCartella("N_bonus", () => new target_statistiche(BaseDati.ip, fx.negozi, fx.negozi).avvia_elaborazione_automatica("", false, "84201"));
-        // M_TargetStatisticheTests asserts the ids of its own thresholds: the counter goes back
-        BaseDati.Esegui("npuntocassa", "delete from soglie_target_new where idgruppo=84211; alter table soglie_target_new auto_increment=1");
+        BaseDati.Esegui("npuntocassa", "delete from soglie_target_new where idgruppo=84211");
 
         Assert.Equal("VOLUMI N2|1|100", Convert.ToString(BaseDati.Valore("npuntocassa", "select concat(d.pista,'|',d.soglia,'|',d.totalepista_number) from target_elaborazione_dtcalcolo as d join target_elaborazione as e on e.id=d.id_elaborazione where e.id_premio=84201 and e.bonus=1")));
         // the whole bonus goes to NEGOZIO1, the only shop of AZIENDA that sold
