@@ -262,7 +262,6 @@ CREATE TABLE IF NOT EXISTS doc_cancellati (
 ) DEFAULT CHARSET=latin1;
 CREATE TABLE IF NOT EXISTS documenti_sospesi (
   id int NOT NULL AUTO_INCREMENT,
-  centrodest varchar(100) DEFAULT '',
   codice varchar(100) DEFAULT '',
   colli int DEFAULT 0,
   datadoc datetime DEFAULT NULL,
