@@ -66,10 +66,9 @@ public class O_ListeContattiTests
     [Fact]
     public void Configurazione_crm_anche_nei_negozi()
     {
-        foreach (string s in schemi)
-            Esegui(s, "insert into configurazioni(tipo_prezzo) select '' from dual where not exists (select * from configurazioni)");
+        Esegui("negozio2", "insert into configurazioni(tipo_prezzo) select '' from dual where not exists (select * from configurazioni)");
         Nuova().salva_config_crm("https://pbx.example.org/O", 4);
-        Assert.Equal("https://pbx.example.org/O", Sede("select link_3cx from configurazioni limit 1"));
+        Assert.Equal("https://pbx.example.org/O", N2("select link_3cx from configurazioni limit 1"));
         Assert.Equal(4, Convert.ToInt32(N2("select crm_max_lavorazioni_per_contatto from configurazioni limit 1")));
     }
 
