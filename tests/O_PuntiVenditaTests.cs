@@ -32,6 +32,24 @@ public class O_PuntiVenditaTests
         Assert.Equal(80d, pv.getResiduo_DepositoIncassi("NEGOZIO2"));
         Assert.Equal(2, pv.getElencoPrelieviDeposito("NEGOZIO2", false, false).Rows.Count);
         Assert.Equal(3, pv.getElencoPrelieviDeposito("NEGOZIO2", false, true).Rows.Count);
+        Assert.Equal(2, pv.getMovimentiDepositoIncassi("2085-02-03", "2085-02-03", "NEGOZIO2", false, 0).Rows.Count);
+        Assert.Equal(12d, Convert.ToDouble(Assert.Single(pv.getElencoPrelieviCassa("03/02/2085", "03/02/2085", "NEGOZIO2", true, 0).Rows.Cast<DataRow>())["importo"]));
+    }
+
+    [Fact]
+    public void Chiusura_successiva_e_prima_utile_dopo_un_prelievo()
+    {
+        Esegui("negozio2", "insert into cassaeffettiva(id,data) values (85141,'2085-04-01'),(85143,'2085-04-03')");
+        puntiVendita pv = Pdv();
+        Assert.Equal(85143, Convert.ToInt32(pv.get_CassaEffettiva_successiva("NEGOZIO2", 85141).Rows[0]["id"]));
+        Assert.Equal(85143, Convert.ToInt32(pv.get_primaCassaEffettiva_utile_("NEGOZIO2", "02/04/2085").Rows[0]["id"]));
+    }
+
+    [Fact]
+    public void Corrispettivo_di_un_altro_pagamento_nella_giornata()
+    {
+        Esegui("negozio2", "insert into carscar(id,idcentro,documento,datadoc,pagamento,totalepag,pagamento2,totalepag2,altro_pagamento) values (85151,2,'CO','2085-04-05','altro pagamento',20,'',0,'satispay'),(85152,2,'CO','2085-04-05','contanti',5,'altro pagamento',15,'SATISPAY'),(85153,2,'CO','2085-04-05','altro pagamento',9,'',0,'PAYPAL')");
+        Assert.Equal(35f, Pdv().get_tot_corrispettivo_altro_pagamento_giornata(new DateTime(2085, 4, 5), ip, "negozio2", "SATISPAY"));
     }
 
     [Fact]
