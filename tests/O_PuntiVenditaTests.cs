@@ -79,6 +79,21 @@ public class O_PuntiVenditaTests
     }
 
     [Fact]
+    public void Costo_del_venduto_e_salvadanai_della_giornata()
+    {
+        Esegui("negozio1", "insert into carscar(id,idcentro,documento,datadoc,annullato) values (85161,1,'CO','2085-04-10','NO'),(85162,1,'CO','2085-04-10','SI')");
+        Esegui("negozio1", "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (85161,1,'O85161',2,30),(85162,1,'O85161',1,99)");
+        Esegui("negozio1", "insert into cassaeffettiva(data,importo) values ('2085-04-10',140)");
+        Esegui("negozio1", "insert into salvadanai_vendite(codiceordine,idcentro,id_salvadanaio,salvadanaio,valore) values (85161,1,851,'O CASSETTO',4),(85161,1,851,'O CASSETTO',6),(85162,1,851,'O CASSETTO',50)");
+        puntiVendita pv = Pdv();
+        ArrayList cu = pv.get_cassa_totcu("2085-04-10", new VodaPcConnection.Connessione().connect_shop(ip, "negozio1"));
+        Assert.Equal(140d, Convert.ToDouble(cu[1]));
+        Assert.Equal(60d, Convert.ToDouble(cu[2]));
+        DataRow promo = Assert.Single(pv.get_promo("2085-04-10", new VodaPcConnection.Connessione().connect_shop(ip, "negozio1")).Rows.Cast<DataRow>());
+        Assert.Equal(10d, Convert.ToDouble(promo["valore"]));
+    }
+
+    [Fact]
     public void Negozi_attivi_dei_gruppi()
     {
         puntiVendita pv = Pdv();
