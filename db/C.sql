@@ -404,7 +404,7 @@ CREATE TABLE IF NOT EXISTS config_grafica (
   `id` int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `nome` varchar(255) DEFAULT '',
   `txt` varchar(255) DEFAULT '',
-  `valore` decimal(14,2) DEFAULT 0,
+  `valore` varchar(255) DEFAULT '',
   `img` varchar(255) DEFAULT '',
   `visibile` int DEFAULT 1,
   `tipo` varchar(255) DEFAULT '',

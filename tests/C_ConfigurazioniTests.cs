@@ -85,6 +85,7 @@ public class C_ConfigurazioniTests
         DataTable dt = c.carica_elementi_grafica("7800", "1");
         Assert.Single(dt.Rows);
         Assert.Equal("ricarica.png", dt.Rows[0]["icona_pulsante"]);
+        Assert.Equal("ART01", dt.Rows[0]["valore"]);
         Assert.Equal("True", dt.Rows[0]["visibile"].ToString());
         c.copia_configurazionegrafica("1", "2");
         Assert.Equal("RICARICHE", c.carica_elementi_grafica("7800", "2").Rows[0]["txt"]);
