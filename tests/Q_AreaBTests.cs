@@ -58,4 +58,13 @@ public class Q_AreaBTests : B_Base
         Assert.True(j.modifica_stato_verifica("1", "2053-05-07", "VERIFICATO", "ok", "3", "anna"));
         Assert.Equal("VERIFICATO", BaseDati.Valore("npuntocassa", "select verifica_stato from jit_log_file_import where idcentro=1 and data_import='2053-05-07'"));
     }
+
+    [Fact]
+    public void Richiesta_vecchia_nome_centro_e_numero_successivo()
+    {
+        BaseDati.Esegui("npuntocassa", "insert into carscar(id,idCentro,documento,numerodoc,magazzino,datadoc) values (87031,0,'TRU','41','QMAG87031',curdate())");
+        trasferimento_old t = new trasferimento_old(BaseDati.ip, "1", fx.negozi) { magazzino = "QMAG87031" };
+        Assert.Equal("NEGOZIO1", t.getNomeCentro("1"));
+        Assert.Equal(42L, t.getNumTrasferimento());
+    }
 }
