@@ -550,7 +550,7 @@ CREATE TABLE IF NOT EXISTS tmp_table (
 
 CREATE TABLE IF NOT EXISTS log_ricalcolomag (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  data datetime DEFAULT NULL,
+  data_ricalcolo datetime DEFAULT NULL,
   idcentro int DEFAULT 0
 ) DEFAULT CHARSET=latin1;
 

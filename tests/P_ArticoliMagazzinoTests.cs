@@ -1,0 +1,133 @@
+using System;
+using System.Data;
+using AlraLix;
+using MySql.Data.MySqlClient;
+using VodaPcConnection;
+using Xunit;
+
+/// <summary>Area A jobs without a test yet: stock counters, reclassing of articles, class master data.</summary>
+[Collection("db")]
+public class P_ArticoliMagazzinoTests : IDisposable
+{
+    readonly BaseDati fx;
+    readonly System.Globalization.CultureInfo cultura = System.Globalization.CultureInfo.CurrentCulture;
+    public P_ArticoliMagazzinoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
+    public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
+
+    static void Scrivi(string schema, string sql, params object[] valori)
+    {
+        using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
+        {
+            MySqlCommand cmd = new MySqlCommand(sql, conn);
+            for (int i = 0; i < valori.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valori[i]);
+            cmd.ExecuteNonQuery();
+        }
+    }
+
+    static object Leggi(string schema, string sql, params object[] valori)
+    {
+        using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
+        {
+            MySqlCommand cmd = new MySqlCommand(sql, conn);
+            for (int i = 0; i < valori.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valori[i]);
+            return cmd.ExecuteScalar();
+        }
+    }
+
+    static void NuovoCodice(string codice, string iva, string marca)
+    {
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "insert into articolo(codice,descrizione,iva,marca) values (@p0,'ART P',@p1,@p2);insert into magazzino(codice) values (@p0)", codice, iva, marca);
+    }
+
+    [Fact]
+    public void P_Merce_in_arrivo_incrementata_in_centrale_e_nel_negozio()
+    {
+        NuovoCodice("P86001", "22", "");
+        magazzino m = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1);
+
+        Assert.True(m.incrementaArt_InArrivo("P86001", "3", "1"));
+
+        Assert.Equal(3, Convert.ToInt32(Leggi("npuntocassa", "select arrivo from magazzino where codice=@p0", "P86001")));
+        Assert.Equal(3, Convert.ToInt32(Leggi("negozio1", "select arrivo from magazzino where codice=@p0", "P86001")));
+        Assert.Equal(0, Convert.ToInt32(Leggi("negozio2", "select arrivo from magazzino where codice=@p0", "P86001")));
+    }
+
+    [Fact]
+    public void P_Costo_medio_dei_carichi_per_magazzino()
+    {
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "insert ignore into tipo_movimenti(codice,carico,scarico) values ('P_CA','+','='),('P_SC','=','+')");
+        Scrivi("npuntocassa", "insert into vendite_elaborazione_dettagli(id,idcentro,magazzino,documento,codice,qta,costo,sconto) values " +
+            "(86001,1,'NEGOZIO1','P_CA','P86002',2,10,0),(86002,1,'NEGOZIO1','P_CA','P86002',1,16,1),(86003,1,'NEGOZIO1','P_SC','P86002',5,99,0)");
+        DataTable articoli = new DataTable();
+        articoli.Columns.Add("codice");
+        articoli.Rows.Add("P86002");
+
+        DataTable dt = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1).dammi_costomedio_articoli("NEGOZIO1", articoli);
+
+        Assert.Single(dt.Rows);
+        Assert.Equal(11.6667m, Math.Round(Convert.ToDecimal(dt.Rows[0]["costo_medio"]), 4));
+    }
+
+    [Fact]
+    public void P_Data_dell_ultimo_ricalcolo_di_magazzino()
+    {
+        Scrivi("npuntocassa", "insert into log_ricalcolomag(data_ricalcolo) values (@p0)", new DateTime(2026, 11, 3, 10, 0, 0));
+
+        DateTime data = new magazzino(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1).ultimo_ricalcolo_magazzino();
+
+        Assert.True(data >= new DateTime(2026, 11, 3, 10, 0, 0));
+    }
+
+    [Fact]
+    public void P_Iva_di_vendita_cambiata_su_tutti_gli_articoli()
+    {
+        NuovoCodice("P86003", "86", "");
+
+        new articolo(BaseDati.ip, fx.negozi, fx.negozi).updateIvaArt("86", "87", "v");
+
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal("87", Leggi(s, "select iva from articolo where codice=@p0", "P86003").ToString());
+    }
+
+    [Fact]
+    public void P_Marca_rinominata_su_tutti_gli_articoli()
+    {
+        NuovoCodice("P86004", "22", "PMARCA'1");
+
+        Assert.Equal(1, new articolo(BaseDati.ip, fx.negozi, fx.negozi).updateMarcaArt("PMARCA'1", "PMARCA2"));
+
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal("PMARCA2", Leggi(s, "select marca from articolo where codice=@p0", "P86004").ToString());
+    }
+
+    [Fact]
+    public void P_Gruppo_rinominato_in_centrale_e_nei_negozi()
+    {
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "insert into famiglia(id,famiglia) values (86001,'PGRUPPO')");
+
+        Assert.Equal(1, new cls_gruppo_sottogruppo_marche(BaseDati.ip, fx.negozi, fx.negozi).updateGruppo("PGRUPPO2", "86001", true));
+
+        Assert.Equal(1, Convert.ToInt32(Leggi("npuntocassa", "select homepage from famiglia where id=86001")));
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal("PGRUPPO2", Leggi(s, "select famiglia from famiglia where id=86001").ToString());
+    }
+
+    [Fact]
+    public void P_Sottogruppo_eliminato_e_tolto_dagli_articoli()
+    {
+        NuovoCodice("P86005", "22", "");
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "insert into categorie(id,categoria,id_famiglia) values (86002,'PSOTTO',1);update articolo set categoria='PSOTTO',idsottogruppo=86002 where codice=@p0", "P86005");
+
+        Assert.True(new cls_gruppo_sottogruppo_marche(BaseDati.ip, fx.negozi, fx.negozi).deleteSottoGruppo("86002") > 0);
+
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal(0L, Convert.ToInt64(Leggi(s, "select count(*) from categorie where id=86002")));
+            Assert.Equal("", Leggi(s, "select categoria from articolo where codice=@p0", "P86005").ToString());
+        }
+    }
+}
