@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using AlraLix;
 using MySql.Data.MySqlClient;
 using VodaPcConnection;
@@ -129,5 +130,48 @@ public class P_ArticoliMagazzinoTests : IDisposable
             Assert.Equal(0L, Convert.ToInt64(Leggi(s, "select count(*) from categorie where id=86002")));
             Assert.Equal("", Leggi(s, "select categoria from articolo where codice=@p0", "P86005").ToString());
         }
+    }
+
+    [Fact]
+    public void P_Imei_di_un_articolo_con_il_documento_di_carico()
+    {
+        Scrivi("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,magazzino) values (86001,1,'BF','P1','NEGOZIO1');" +
+            "insert into imei_caricati(codice,imei,stato,id_doc_carico,idcentro_carico) values (@p0,'350000000086001',1,86001,1)", "P86006");
+
+        DataTable dt = new imei(fx.negozi, fx.negozi, BaseDati.ip).dammi_tuttiimei_articolo("NEGOZIO1", "P86006");
+
+        Assert.Single(dt.Rows);
+        Assert.Equal("350000000086001", dt.Rows[0]["imei"].ToString());
+        Assert.Equal("NEGOZIO1", dt.Rows[0]["magazzino"].ToString());
+        Assert.Equal("P1", dt.Rows[0]["numerodoc"].ToString());
+    }
+
+    [Fact]
+    public void P_Campi_di_riga_scritti_nella_transazione_del_documento()
+    {
+        using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, "negozio1"))
+        {
+            MySqlTransaction tx = conn.BeginTransaction();
+            new dettagli_campi().inserisciCampiDett(new System.Collections.Generic.List<dettagli_campi> {
+                new dettagli_campi { idDocumento = 86002, IDRIGA = 1, cod_articolo = "P86007", cod_campo = "PCOLORE", valore_campo = "NERO" },
+                new dettagli_campi { idDocumento = 86002, IDRIGA = 2, cod_articolo = "P86007", cod_campo = "PCOLORE", valore_campo = "BIANCO" } }, tx);
+            tx.Commit();
+        }
+
+        DataTable dt = BaseDati.Leggi("negozio1", "select id_riga,valore_campo from dettagli_carscar_campi where codiceordine=86002 order by id_riga");
+        Assert.Equal(2, dt.Rows.Count);
+        Assert.Equal("NERO", dt.Rows[0]["valore_campo"].ToString());
+        Assert.Equal("BIANCO", dt.Rows[1]["valore_campo"].ToString());
+    }
+
+    [Fact]
+    public void P_Codici_compatibili_solo_di_tipo_1()
+    {
+        Scrivi("npuntocassa", "insert into codici_compatibili(codice,codice_compatibile,tipo) values ('P86008','P86009',1),('P86008','P86010',0)");
+
+        DataTable dt = new articolo(BaseDati.ip, fx.negozi, fx.negozi).dammi_codici_articoli_compatibili(true);
+
+        Assert.Contains(dt.Rows.Cast<DataRow>(), r => r["codice_compatibile"].ToString() == "P86009");
+        Assert.DoesNotContain(dt.Rows.Cast<DataRow>(), r => r["codice_compatibile"].ToString() == "P86010");
     }
 }
