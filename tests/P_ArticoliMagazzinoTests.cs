@@ -174,4 +174,37 @@ public class P_ArticoliMagazzinoTests : IDisposable
         Assert.Contains(dt.Rows.Cast<DataRow>(), r => r["codice_compatibile"].ToString() == "P86009");
         Assert.DoesNotContain(dt.Rows.Cast<DataRow>(), r => r["codice_compatibile"].ToString() == "P86010");
     }
+
+    [Fact]
+    public void P_Costo_ultimo_cambiato_con_valore_di_esistenza()
+    {
+        NuovoCodice("P86011", "22", "");
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "update magazzino set disponibilita=4 where codice=@p0", "P86011");
+        articolo a = new articolo(BaseDati.ip, fx.negozi, fx.negozi);
+        a.codice = "P86011"; a.costo_ultimo = 7.5;
+
+        Assert.True(a.modificaCostoUltimoArticolo());
+
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal(7.5m, Convert.ToDecimal(Leggi(s, "select costoultimo from articolo where codice=@p0", "P86011")));
+            Assert.Equal(30m, Convert.ToDecimal(Leggi(s, "select valesistenza from magazzino where codice=@p0", "P86011")));
+        }
+    }
+
+    [Fact]
+    public void P_Articoli_di_servizio_di_un_salvadanaio_nascosti()
+    {
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "insert into articolo(codice,descrizione,artservizio,salvadanaio,visibile) values ('P86012','SERVIZIO P','1','86001','1'),('P86013','ALTRO P','1','86002','1')");
+
+        Assert.Equal(1, new articolo(BaseDati.ip, fx.negozi, fx.negozi).update_visibil_art_salvad("0", "86001"));
+
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal("0", Leggi(s, "select visibile from articolo where codice='P86012'").ToString());
+            Assert.Equal("1", Leggi(s, "select visibile from articolo where codice='P86013'").ToString());
+        }
+    }
 }
