@@ -207,4 +207,20 @@ public class P_ArticoliMagazzinoTests : IDisposable
             Assert.Equal("1", Leggi(s, "select visibile from articolo where codice='P86013'").ToString());
         }
     }
+
+    [Fact]
+    public void P_Costo_iniziale_di_un_imei_rivalutato_aggiornato()
+    {
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "insert into imei_rivalutati(codice,imei,costo_iniziale) values ('P86014','350000000086014',100),('P86014','350000000086015',100)");
+        System.Collections.ArrayList script = new System.Collections.ArrayList();
+
+        new imei(fx.negozi, fx.negozi, BaseDati.ip).aggiorna_costo_imei_rivalutato("P86014", "350000000086014", "123,45", ref script);
+
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal(123.45m, Convert.ToDecimal(Leggi(s, "select costo_iniziale from imei_rivalutati where imei='350000000086014'")));
+            Assert.Equal(100m, Convert.ToDecimal(Leggi(s, "select costo_iniziale from imei_rivalutati where imei='350000000086015'")));
+        }
+    }
 }
