@@ -223,4 +223,19 @@ public class P_ArticoliMagazzinoTests : IDisposable
             Assert.Equal(100m, Convert.ToDecimal(Leggi(s, "select costo_iniziale from imei_rivalutati where imei='350000000086015'")));
         }
     }
+
+    [Fact]
+    public void P_Salvadanai_di_un_contributo_nel_periodo()
+    {
+        Scrivi("npuntocassa", "insert into tabella_salvadanai(id,titolo,visibile_inPromo,visibilevendita,dal,al) values " +
+            "(86001,'P NOV',1,1,'2026-11-01','2026-11-30'),(86002,'P GEN',1,1,'2027-01-01','2027-01-31');" +
+            "insert into contributo_salvadanai(idcontributo,idsalvadanaio) values (86001,86001),(86001,86002)");
+        articoli_contributi ac = new articoli_contributi(BaseDati.ip, "", fx.negozi, fx.negozi);
+        ac.id_contributo = 86001;
+
+        DataTable dt = ac.getSalvadanaiContributo("2026-11-10", "2026-11-20", true);
+
+        Assert.Single(dt.Rows);
+        Assert.Equal("P NOV", dt.Rows[0]["titolo"].ToString());
+    }
 }
