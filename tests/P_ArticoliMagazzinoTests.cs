@@ -238,4 +238,16 @@ public class P_ArticoliMagazzinoTests : IDisposable
         Assert.Single(dt.Rows);
         Assert.Equal("P NOV", dt.Rows[0]["titolo"].ToString());
     }
+
+    [Fact]
+    public void P_Costo_ultimo_di_un_articolo_alla_data()
+    {
+        Scrivi("negozio1", "insert ignore into tipo_movimenti(codice,carico,scarico) values ('P_CA','+','=');" +
+            "insert into carscar(id,idcentro,documento,datadoc,data_movimento) values (86011,1,'P_CA','2026-10-01','2026-10-01 09:00'),(86012,1,'P_CA','2026-11-15','2026-11-15 09:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo,scontov_ordine) values (86011,1,@p0,1,10,1),(86012,1,@p0,1,12,0)", "P86015");
+
+        decimal costo = new articolo(BaseDati.ip, fx.negozi, fx.negozi).dammi_costoultimo_articolo_alladata(fx.negozio1, "P86015", "31/10/2026");
+
+        Assert.Equal(9m, costo);
+    }
 }
