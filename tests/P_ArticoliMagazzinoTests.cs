@@ -250,4 +250,20 @@ public class P_ArticoliMagazzinoTests : IDisposable
 
         Assert.Equal(9m, costo);
     }
+
+    [Fact]
+    public void P_Fornitori_di_un_articolo_con_l_ultimo_acquisto()
+    {
+        Scrivi("negozio2", "insert ignore into tipo_movimenti(codice,carico,scarico,valcarico,tipo) values ('P_BF','+','=','+','C');" +
+            "insert into anagrafica(tipo,ragionesociale,pi) values ('fornitore','P FORNITORE','86000000001');" +
+            "insert into carscar(id,idcentro,documento,numerodoc,pi,datadoc,data_movimento) values (86021,2,'P_BF','P1','86000000001','2026-10-01','2026-10-01 09:00'),(86022,2,'P_BF','P2','86000000001','2026-11-02','2026-11-02 09:00');" +
+            "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo,scontov_ordine) values (86021,2,@p0,3,10,0),(86022,2,@p0,2,11,1)", "P86016");
+
+        DataTable dt = new articolo(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio2).dammi_fornitori_articolo("P86016");
+
+        Assert.Single(dt.Rows);
+        Assert.Equal("P FORNITORE", dt.Rows[0]["ragionesociale"].ToString());
+        Assert.Equal("P2", dt.Rows[0]["numerodoc"].ToString());
+        Assert.Equal(10m, Convert.ToDecimal(dt.Rows[0]["costo"]));
+    }
 }
