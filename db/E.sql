@@ -225,8 +225,6 @@ CREATE TABLE IF NOT EXISTS target_elaborazione_dtcalcolo (
   totalepista_number varchar(50) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
 
-CREATE TABLE IF NOT EXISTS target_elaborazione_dtcalcolo_proiezione LIKE target_elaborazione_dtcalcolo;
-
 CREATE TABLE IF NOT EXISTS target_elaborazione_totalipiste (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   id_elaborazione int DEFAULT 0,
@@ -238,8 +236,6 @@ CREATE TABLE IF NOT EXISTS target_elaborazione_totalipiste (
   totale double DEFAULT 0,
   valenza_servizio varchar(20) DEFAULT ''
 ) DEFAULT CHARSET=latin1;
-
-CREATE TABLE IF NOT EXISTS target_elaborazione_totalipiste_proiezione LIKE target_elaborazione_totalipiste;
 
 CREATE TABLE IF NOT EXISTS target_elaborazione_soglienegozi (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -268,8 +264,6 @@ CREATE TABLE IF NOT EXISTS target_elaborazione_produzione (
   totale_produzione double DEFAULT 0,
   totale_produzione_proiezione double DEFAULT 0
 ) DEFAULT CHARSET=latin1;
-
-CREATE TABLE IF NOT EXISTS target_elaborazione_produzione_reale LIKE target_elaborazione_produzione;
 
 -- operatori_negozi: defined by an earlier area with every column used here
 

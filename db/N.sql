@@ -1,4 +1,4 @@
--- Columns of the result tables that target_statistiche.salva_elaborazione_target saves (target_statistiche.9.cs crea_datatable_) and the batch run needs.
+-- Columns of the result tables (their _proiezione / _reale copies are made from them here) that target_statistiche.salva_elaborazione_target saves (target_statistiche.9.cs crea_datatable_) and the batch run needs.
 ALTER TABLE target_elaborazione_dtcalcolo
   ADD COLUMN IF NOT EXISTS idtarget varchar(50) DEFAULT '',
   ADD COLUMN IF NOT EXISTS totaleattivati varchar(50) DEFAULT '',
@@ -72,80 +72,7 @@ ALTER TABLE target_elaborazione_dtcalcolo
   ADD COLUMN IF NOT EXISTS attivazioni varchar(50) DEFAULT '',
   ADD COLUMN IF NOT EXISTS moltiplicatore_canone varchar(50) DEFAULT '',
   ADD COLUMN IF NOT EXISTS attivazioni_percompenso varchar(50) DEFAULT '';
-
-ALTER TABLE target_elaborazione_dtcalcolo_proiezione
-  ADD COLUMN IF NOT EXISTS idtarget varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS totaleattivati varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS proiezione varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS soglia varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS delta_soglia varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS premio varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS totalebase varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS premiomedio varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA1 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA1 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA2 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA2 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA3 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA3 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA4 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA4 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA5 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA5 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA6 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA6 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA7 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA7 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA8 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA8 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA9 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA9 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA10 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA10 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA11 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA11 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA12 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA12 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA13 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA13 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA14 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA14 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA15 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA15 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA16 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA16 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA17 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA17 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA18 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA18 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA19 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA19 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA20 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA20 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA21 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA21 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA22 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA22 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA23 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA23 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA24 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA24 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA25 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA25 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA26 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA26 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA27 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA27 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA28 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA28 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA29 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA29 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS SOGLIA30 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS ATTSOGLIA30 varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS escludi_totale varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS attivazioni varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS moltiplicatore_canone varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS attivazioni_percompenso varchar(50) DEFAULT '';
+CREATE TABLE IF NOT EXISTS target_elaborazione_dtcalcolo_proiezione LIKE target_elaborazione_dtcalcolo;
 
 CREATE TABLE IF NOT EXISTS target_elaborazione_indiceproiezione (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -176,28 +103,7 @@ ALTER TABLE target_elaborazione_totalipiste
   ADD COLUMN IF NOT EXISTS gruppo varchar(255) DEFAULT '',
   ADD COLUMN IF NOT EXISTS nome_servizio varchar(255) DEFAULT '',
   ADD COLUMN IF NOT EXISTS dipendente varchar(255) DEFAULT '';
-
-ALTER TABLE target_elaborazione_totalipiste_proiezione
-  ADD COLUMN IF NOT EXISTS giorni_scarico int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS totali_aggiunti int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS peso_percentuale varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS punti varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS punti_dipendente varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS valenza_compenso varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS valenza_sudata varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS id_premio varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS id_sotto_premio varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS valore varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS canone_attivazione varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS canone varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS idoperatore varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS datadoc varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS idcentro_partenza varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS totale_canone varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS valenza varchar(50) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS gruppo varchar(255) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS nome_servizio varchar(255) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS dipendente varchar(255) DEFAULT '';
+CREATE TABLE IF NOT EXISTS target_elaborazione_totalipiste_proiezione LIKE target_elaborazione_totalipiste;
 
 ALTER TABLE target_elaborazione_soglienegozi
   ADD COLUMN IF NOT EXISTS magazzino varchar(255) DEFAULT '',
@@ -245,22 +151,7 @@ ALTER TABLE target_elaborazione_produzione
   ADD COLUMN IF NOT EXISTS totale_realeproiezione double DEFAULT 0,
   ADD COLUMN IF NOT EXISTS premio double DEFAULT 0,
   ADD COLUMN IF NOT EXISTS premio_medio double DEFAULT 0;
-
-ALTER TABLE target_elaborazione_produzione_reale
-  ADD COLUMN IF NOT EXISTS is_gruppo varchar(20) DEFAULT '',
-  ADD COLUMN IF NOT EXISTS id_magazzino_cliente int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS id_magazzino_operatore int DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS attivazioni double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS attivazioni_negozio double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS attivazioni_negozioproiezione double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS attivazione_media double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS attivazione_mediaproiezione double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS totale double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS totale_proiezione double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS totale_reale double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS totale_realeproiezione double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS premio double DEFAULT 0,
-  ADD COLUMN IF NOT EXISTS premio_medio double DEFAULT 0;
+CREATE TABLE IF NOT EXISTS target_elaborazione_produzione_reale LIKE target_elaborazione_produzione;
 
 CREATE TABLE IF NOT EXISTS target_elaborazione_produzionedipendente (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
