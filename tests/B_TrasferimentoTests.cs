@@ -9,7 +9,7 @@ public class B_TrasferimentoTests : B_Base
 {
     public B_TrasferimentoTests(BaseDati fx) : base(fx) { }
 
-    static void Prepara(string codice, int dispo)
+    internal static void Prepara(string codice, int dispo)
     {
         BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,trasferimento,scarico,esistenza,dispo,valscarico) select 'DDTR','Ddt trasferimento','S','S','1','+','-','-','+' from dual where not exists (select 1 from tipo_movimenti where codice='DDTR')");
         BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,arrivo,valarrivo) select 'OF','Ordine fornitore','O','C','+','+' from dual where not exists (select 1 from tipo_movimenti where codice='OF')");

@@ -9,17 +9,6 @@ public class K_TrasferimentoTests : B_Base
 {
     public K_TrasferimentoTests(BaseDati fx) : base(fx) { }
 
-    static void Prepara(string codice, int dispo)
-    {
-        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,trasferimento,scarico,esistenza,dispo,valscarico) select 'DDTR','Ddt trasferimento','S','S','1','+','-','-','+' from dual where not exists (select 1 from tipo_movimenti where codice='DDTR')");
-        BaseDati.Esegui("npuntocassa", "insert into tipo_movimenti(codice,descrizione,tipo,schermata,arrivo,valarrivo) select 'OF','Ordine fornitore','O','C','+','+' from dual where not exists (select 1 from tipo_movimenti where codice='OF')");
-        foreach (string s in BaseDati.schemi)
-        {
-            BaseDati.Esegui(s, "insert into articolo(codice,descrizione,costoultimo,prezzo,iva_acquisto,iva) values ('" + codice + "','Tablet " + codice + "',150,300,'22','22')");
-            BaseDati.Esegui(s, "insert into magazzino(codice,disponibilita,esistenza,arrivo) values ('" + codice + "'," + (s == "negozio1" ? dispo : 0) + "," + (s == "negozio1" ? dispo : 0) + ",0)");
-        }
-    }
-
     trasferimento Nuovo() { return new trasferimento(BaseDati.ip, fx.negozi, new daticentri(fx.negozi), new daticentri(fx.negozi)); }
 
     trasferimento Genera(string codice, int qta)
@@ -37,7 +26,7 @@ public class K_TrasferimentoTests : B_Base
     [Fact]
     public void Richiesta_sbloccata_diventa_trasferimento_e_si_chiude()
     {
-        Prepara("KTR1", 4);
+        B_TrasferimentoTests.Prepara("KTR1", 4);
         BaseDati.Esegui("npuntocassa", "insert into documenti_sospesi(id,idcentro,idcentrodestinazione,stato) values (81201,2,1,'APERTO')");
         BaseDati.Esegui("negozio2", "insert into documenti_sospesi(id,idcentro,idcentrodestinazione,stato) values (81201,2,1,'APERTO')");
         BaseDati.Esegui("negozio2", "insert into dettagli_docsospesi(codiceordine,idcentro,codice,qta) values (81201,2,'KTR1',3)");
@@ -51,7 +40,7 @@ public class K_TrasferimentoTests : B_Base
     [Fact]
     public void Prenotazione_imei_diventa_trasferimento_parziale()
     {
-        Prepara("KTR2", 1);
+        B_TrasferimentoTests.Prepara("KTR2", 1);
         BaseDati.Esegui("negozio1", "insert into imei_caricati(codice,imei,stato) values ('KTR2','IMKTR2',1)");
         BaseDati.Esegui("npuntocassa", "insert into prenotazione_imei(id,idcentro_destinazione,idcentro_prenota,codice,imei_prenotato,operatore,idoperatore_prenota) values (81211,1,2,'KTR2','IMKTR2','anna',3)");
 
@@ -66,7 +55,7 @@ public class K_TrasferimentoTests : B_Base
     [Fact]
     public void Articoli_tolti_dal_trasferimento_tornano_al_mittente()
     {
-        Prepara("KTR3", 5);
+        B_TrasferimentoTests.Prepara("KTR3", 5);
         trasferimento t = Genera("KTR3", 2);
         DataRow tr = BaseDati.Leggi("negozio1", "select * from tr where numero='" + t.numero + "'").Rows[0];
         string riga = BaseDati.Valore("negozio1", "select id_riga from dettagli_carscar where codiceordine=" + tr["id_doc_partenza"]).ToString();
@@ -81,7 +70,7 @@ public class K_TrasferimentoTests : B_Base
     [Fact]
     public void Imei_del_mittente_legati_al_ddt_di_trasferimento()
     {
-        Prepara("KTR4", 2);
+        B_TrasferimentoTests.Prepara("KTR4", 2);
         trasferimento t = Genera("KTR4", 1);
         BaseDati.Esegui("negozio1", "insert into imei_caricati(codice,imei,stato,id_doc) values ('KTR4','IMKTR4',1,5)");
         t.inserisci_imei_mittente(fx.negozio1, new[] { "IMKTR4" }, "KTR4");
@@ -93,7 +82,7 @@ public class K_TrasferimentoTests : B_Base
     [Fact]
     public void Elenco_trasferimenti_con_lo_stato_dei_documenti()
     {
-        Prepara("KTR5", 3);
+        B_TrasferimentoTests.Prepara("KTR5", 3);
         trasferimento t = Genera("KTR5", 1);
         DataRow r = Nuovo().getTrasferimenti_new("", "", "", "", t.numero, "", "").Rows[0];
         Assert.Equal("NEGOZIO1", r["centro_partenza"]);
