@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// Fresh central schema npuntocassa and two shop schemas (negozio1, negozio2) from db/*.sql on the
-/// server of db/server.sh; the two shops are registered in daticentri with ip and iplocal on this machine.
+/// server of db/server.sh, and the stand-ins' schemas from stubs/**/*.sql; the two shops are registered in daticentri with ip and iplocal on this machine.
 /// </summary>
 public class BaseDati
 {
@@ -43,6 +43,9 @@ public class BaseDati
             Esegui("mysql", "drop database if exists " + schema + "; create database " + schema + " default charset latin1");
             foreach (string f in file) new MySqlScript(new Connessione().connect_shop(ip, schema), File.ReadAllText(f)).Execute();
         }
+        // The stand-ins' own schemas (stubs/): each file creates its schema anew.
+        foreach (string f in Directory.GetFiles(Path.Combine(dir, "stubs"), "*.sql", SearchOption.AllDirectories))
+            new MySqlScript(new Connessione().connect_master(ip), File.ReadAllText(f)).Execute();
         for (int i = 1; i <= 2; i++)
         {
             string riga = "insert into daticentri (NomeCentro,numcodice,codpas,carScarKey,Nomedb,ip,iplocal,azienda,ragionesociale,denominazioneFattura,cod_part_doc)" +
