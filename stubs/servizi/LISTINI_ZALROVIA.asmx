@@ -1,0 +1,1 @@
+<%@ WebService Class="Servizi.LISTINI_ZALROVIA, Servizi" %>
