@@ -713,7 +713,7 @@ namespace AlraLix
                     string ip = dtMag.Rows[i]["ip"] == null ? "" : dtMag.Rows[i]["ip"].ToString();
                     if (aperto.Equals("SI", StringComparison.OrdinalIgnoreCase) && !ip.Equals(""))
                     {
-                        strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + dtMag.Rows[i]["ip"].ToString() + "')";
+                        strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''").Replace("\\", "\\\\") + "','" + dtMag.Rows[i]["ip"].ToString() + "')";
                         MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cn_master);
                         commandMaster.ExecuteNonQuery();
                         commandMaster.Dispose();
@@ -753,7 +753,7 @@ namespace AlraLix
                         string aperto = dr[0]["aperto"] == null ? "" : dr[0]["aperto"].ToString();
                         if (aperto.Equals("SI", StringComparison.OrdinalIgnoreCase) && !ip.Equals(""))
                         {
-                            strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + ss.sql.Replace("'", "''") + "','" + ss.magazzino + "')";
+                            strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + ss.sql.Replace("'", "''").Replace("\\", "\\\\") + "','" + ss.magazzino + "')";
                             commandMaster.CommandText = strSqlCentro;
                             commandMaster.ExecuteNonQuery();
                         }
@@ -786,7 +786,7 @@ namespace AlraLix
                     string ip = dtMag.Rows[i]["ip"].ToString() == null ? "" : dtMag.Rows[i]["ip"].ToString();
                     if (aperto.Equals("SI", StringComparison.OrdinalIgnoreCase) && !ip.Equals(""))
                     {
-                        strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + dtMag.Rows[i]["ip"].ToString() + "')";
+                        strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''").Replace("\\", "\\\\") + "','" + dtMag.Rows[i]["ip"].ToString() + "')";
                         command_principale.CommandText = strSqlCentro;
                         command_principale.ExecuteNonQuery();
                     }
@@ -1042,7 +1042,7 @@ namespace AlraLix
                         {
                             try
                             {
-                                strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + dtSql.Rows[j]["sql"].ToString().Replace("'", "''") + "','" + dtMag.Rows[i]["ip"].ToString() + "')";
+                                strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + dtSql.Rows[j]["sql"].ToString().Replace("'", "''").Replace("\\", "\\\\") + "','" + dtMag.Rows[i]["ip"].ToString() + "')";
                                 commandMaster.CommandText = strSqlCentro;
                                 commandMaster.ExecuteNonQuery();
                             }
@@ -1346,7 +1346,7 @@ namespace AlraLix
                     //RIMOSSO RECORD DAL MAGAZZINO CHIUSO  
                     if (dr.Length > 0 && dr[0]["aperto"].ToString().Equals("SI", StringComparison.OrdinalIgnoreCase) && !dr[0]["ip"].ToString().Equals(""))
                     {
-                        strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + ipdb + "')";
+                        strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''").Replace("\\", "\\\\") + "','" + ipdb + "')";
                         MySqlCommand commandMaster = cn_master.CreateCommand();
                         commandMaster.CommandText = strSqlCentro;
                         commandMaster.ExecuteNonQuery();
@@ -1372,7 +1372,7 @@ namespace AlraLix
                     //RIMOSSO RECORD DAL MAGAZZINO CHIUSO  
                     if (dr.Length > 0 && dr[0]["aperto"].ToString().Equals("SI", StringComparison.OrdinalIgnoreCase) && !dr[0]["ip"].ToString().Equals(""))
                     {
-                        string strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + ipdb + "')";
+                        string strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''").Replace("\\", "\\\\") + "','" + ipdb + "')";
                         MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cnConn);
                         commandMaster.ExecuteNonQuery();
                     }
@@ -1406,7 +1406,7 @@ namespace AlraLix
                 if (dtMag.Rows.Count > 0 && dtMag.Rows[0]["aperto"].ToString().Equals("SI", StringComparison.OrdinalIgnoreCase) && !dtMag.Rows[0]["ip"].ToString().Equals(""))
                 {
                     
-                    strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
+                    strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''").Replace("\\", "\\\\") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
                     MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cn_master);
                     commandMaster.ExecuteNonQuery();
                     commandMaster.Dispose();
@@ -1433,7 +1433,7 @@ namespace AlraLix
                 //RIMOSSO RECORD DAL MAGAZZINO CHIUSO  
                 if (obj_magazzino != null && obj_magazzino.aperto.Equals("SI", StringComparison.OrdinalIgnoreCase) && !obj_magazzino.ip_remoto.Equals(""))
                 {
-                    strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''") + "','" + obj_magazzino.ip_remoto + "')";
+                    strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + strSql.Replace("'", "''").Replace("\\", "\\\\") + "','" + obj_magazzino.ip_remoto + "')";
                     MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cn_master);
                     commandMaster.ExecuteNonQuery();
                     commandMaster.Dispose();
@@ -1562,7 +1562,7 @@ namespace AlraLix
                         {
                             try
                             {
-                                strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + dtSql[j].ToString().Replace("'", "''") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
+                                strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + dtSql[j].ToString().Replace("'", "''").Replace("\\", "\\\\") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
                                 MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cn_master);
                                 commandMaster.ExecuteNonQuery();
                                 commandMaster.Dispose();
@@ -1612,7 +1612,7 @@ namespace AlraLix
                         {
                             try
                             {
-                                strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + dtSql.Rows[j]["sql"].ToString().Replace("'", "''") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
+                                strSqlCentro = "insert into `sql`(`sql`,ip) values ('" + dtSql.Rows[j]["sql"].ToString().Replace("'", "''").Replace("\\", "\\\\") + "','" + dtMag.Rows[0]["ip"].ToString() + "')";
                                 MySqlCommand commandMaster = new MySqlCommand(strSqlCentro, cn_master);
                                 commandMaster.ExecuteNonQuery();
                                 commandMaster.Dispose();

@@ -263,7 +263,7 @@ namespace AlraLix
 
                         valuess = valuess + valore_finale + ",";
                     }
-                    else if (listelem.tipo == typeof(long) || listelem.tipo == typeof(Int64) || listelem.tipo == typeof(int))
+                    else if (listelem.tipo == typeof(long) || listelem.tipo == typeof(Int64) || listelem.tipo == typeof(int) || listelem.tipo == typeof(short) || listelem.tipo == typeof(sbyte) || listelem.tipo == typeof(byte) || listelem.tipo == typeof(ushort) || listelem.tipo == typeof(uint) || listelem.tipo == typeof(ulong))
                     {
                         string valore_finale = "";
                         if (listelem.valore.Equals(""))

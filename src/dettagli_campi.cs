@@ -47,8 +47,9 @@ namespace AlraLix
                 // empty list inserts nothing.
                 foreach (dettagli_campi currDet in dettagli)
                 {
-                    myCmd.CommandText = "insert into dettagli_carscar_campi(codiceordine,id_riga,codice,codice_campo,valore_campo) values (@codiceordine,@id_riga,@codice,@codice_campo,@valore_campo)";
+                    myCmd.CommandText = "insert into dettagli_carscar_campi(idcentro,codiceordine,id_riga,codice,codice_campo,valore_campo) values (@idcentro,@codiceordine,@id_riga,@codice,@codice_campo,@valore_campo)";
                     myCmd.Parameters.Clear();
+                    myCmd.Parameters.AddWithValue("@idcentro", currDet.id_centro);
                     myCmd.Parameters.AddWithValue("@codiceordine", currDet.idDocumento.ToString());
                     myCmd.Parameters.AddWithValue("@id_riga", currDet.IDRIGA.ToString());
                     myCmd.Parameters.AddWithValue("@codice", currDet.cod_articolo);
@@ -80,10 +81,11 @@ namespace AlraLix
                 MySql.Data.MySqlClient.MySqlCommand myCmd = new MySql.Data.MySqlClient.MySqlCommand();
                 myCmd.Connection = myConnection;
 
-                sql = "insert into dettagli_carscar_campi(codiceordine,id_riga,codice,codice_campo,valore_campo) values (@codiceordine,@id_riga,@codice,@codice_campo,@valore_campo)";
+                sql = "insert into dettagli_carscar_campi(idcentro,codiceordine,id_riga,codice,codice_campo,valore_campo) values (@idcentro,@codiceordine,@id_riga,@codice,@codice_campo,@valore_campo)";
                 myCmd.CommandText = sql;
                 // Writes this instance's own fields as a single detail row; use the list overload
                 // for several rows.
+                myCmd.Parameters.AddWithValue("@idcentro", this.id_centro);
                 myCmd.Parameters.AddWithValue("@codiceordine", this.idDocumento.ToString());
                 myCmd.Parameters.AddWithValue("@id_riga", this.IDRIGA.ToString());
                 myCmd.Parameters.AddWithValue("@codice", this.cod_articolo);
@@ -131,9 +133,8 @@ namespace AlraLix
 
                 // The statement is built as literal text rather than with parameters because the
                 // same string is replayed on the central server; EscapeString keeps quotes in the
-                // article code, field code and value from breaking it. idcentro is always written
-                // as 0 here.
-                sql = "insert into dettagli_carscar_campi(idcentro,codiceordine,id_riga,codice,codice_campo,valore_campo) values (0,'" + this.idDocumento.ToString() + "','" + this.IDRIGA.ToString() + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this.cod_articolo) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this.cod_campo) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this.valore_campo) + "')";
+                // article code, field code and value from breaking it.
+                sql = "insert into dettagli_carscar_campi(idcentro,codiceordine,id_riga,codice,codice_campo,valore_campo) values (" + this.id_centro.ToString() + ",'" + this.idDocumento.ToString() + "','" + this.IDRIGA.ToString() + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this.cod_articolo) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this.cod_campo) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(this.valore_campo) + "')";
                 myCmd.CommandText = sql;
                 eseguitoT = myCmd.ExecuteNonQuery();
                 myCmd.Dispose();

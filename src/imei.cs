@@ -100,12 +100,13 @@ namespace AlraLix
         }
 
         /// <summary>
-        /// Opens each listed shop except the one named, reads its loaded-serial rows, and always
-        /// returns an empty table.
+        /// Opens each listed shop except the one named and returns its loaded-serial rows: shop,
+        /// loading document and its centre.
         /// </summary>
         public DataTable cerca_imei_nonpresenteinmagazzino(string imei, string magazzino)
         {
             DataTable dt = new DataTable();
+            dt.Columns.Add("magazzino"); dt.Columns.Add("numerodocumento"); dt.Columns.Add("idcentro");
 
             foreach (DataRow dr in elenco_negozi_tutti.Rows)
             {
@@ -115,7 +116,6 @@ namespace AlraLix
                 {
                     daticentri objmag = new daticentri(elenco_negozi_tutti);
                     objmag.caricaMagazzinoPercodice(codicecentro);
-                    // A new connection is opened for every shop and is not closed here.
                     MySqlConnection conndb = new Connessione().connect_shop(objmag.ip, objmag.nomedb);
                     MySqlCommand command = conndb.CreateCommand();
                     string sql = "select * from imei_caricati where imei=@imei";
@@ -128,8 +128,10 @@ namespace AlraLix
                     {
                         numerodocumento = Convert.IsDBNull(rd["id_doc_carico"]) ? "" : Convert.ToString(rd["id_doc_carico"]);
                         idcentro = Convert.IsDBNull(rd["idcentro_carico"]) ? "" : Convert.ToString(rd["idcentro_carico"]);
+                        dt.Rows.Add(nomecentro, numerodocumento, idcentro);
                     }
                     rd.Close();
+                    conndb.Close();
                 }
             }
 

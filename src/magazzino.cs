@@ -612,7 +612,9 @@ namespace AlraLix
 			decimal valore_carichi=0;
 			decimal valore_scarichi=0;
 			decimal valore_impnegni=0;
-			decimal prezzo_ultimo=0;
+			MySqlCommand cmd_costo=new MySqlCommand("select ifnull(costoultimo,0) from articolo where codice=@codice",connessione_shop);
+			cmd_costo.Parameters.AddWithValue("@codice",codice_articolo);
+			decimal prezzo_ultimo=Convert.ToDecimal(cmd_costo.ExecuteScalar());
 
 			foreach(DataRow carica in dt_caricati.Rows)
 			{
@@ -1009,8 +1011,8 @@ namespace AlraLix
 
 		public void salva_confronto_giornalemagazzino(DataTable dtgiornale, DateTime dal, DateTime al, daticentri obj_magazzino)
 		{
-            string data1 = dal.AddDays(-1).ToString("yyyyMMdd235959");
-			string data2 = al.ToString("yyyyMMdd235959");
+            string data1 = dal.AddDays(-1).ToString("yyyyMMdd");
+			string data2 = al.ToString("yyyyMMdd");
 
 			MySqlConnection mysqlconn = new Connessione().connect_master(ip_server);
 			MySqlCommand mysqlcmd = mysqlconn.CreateCommand();

@@ -91,6 +91,7 @@ public class A_MagazzinoTests : IDisposable
         Assert.Equal(2, Convert.ToInt32(m.Rows[0]["disponibilita"]));
         Assert.Equal(12m, Convert.ToDecimal(m.Rows[0]["valcarico"]));
         Assert.Equal(20m, Convert.ToDecimal(m.Rows[0]["valscarico"]));
+        Assert.Equal(6m, Convert.ToDecimal(m.Rows[0]["valesistenza"]));
 
         // an inventory becomes the new starting point: only later movements are added to it
         BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento) values (7003,1,'INV','1','2026-01-12','2026-01-12 10:00:00');" +
@@ -103,6 +104,7 @@ public class A_MagazzinoTests : IDisposable
         Assert.Equal(1, Convert.ToInt32(m.Rows[0]["totcaricati"]));
         Assert.Equal(0, Convert.ToInt32(m.Rows[0]["totscaricati"]));
         Assert.Equal(11, Convert.ToInt32(m.Rows[0]["disponibilita"]));
+        Assert.Equal(33m, Convert.ToDecimal(m.Rows[0]["valesistenza"]));
     }
 
     [Fact]

@@ -86,7 +86,7 @@ public class B_AnagraficheTests : B_Base
         BaseDati.Esegui("npuntocassa", new Statement().crea_insert("costi", campi));
         BaseDati.Esegui("npuntocassa", new Statement().crea_update("costi", new List<Statement> { new Statement("True", "incasso", typeof(bool)) }) + " where id=64531");
         using (MySql.Data.MySqlClient.MySqlConnection conn = new VodaPcConnection.Connessione().connect_master(BaseDati.ip))
-            foreach (string sql in new Statement().crea_insert_datatable(conn, "select id,descrizione,importo,data_spesa,incasso from costi where id=64531", "costi"))
+            foreach (string sql in new Statement().crea_insert_datatable(conn, "select cast(id as unsigned) as id,descrizione,importo,data_spesa,incasso from costi where id=64531", "costi"))
                 BaseDati.Esegui("negozio2", sql);
         DataRow r = BaseDati.Leggi("negozio2", "select * from costi where id=64531").Rows[0];
         Assert.Equal("Cena dell'anno", r["descrizione"]);

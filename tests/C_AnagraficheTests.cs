@@ -95,9 +95,15 @@ public class C_AnagraficheTests
     public void Fornitore_creato_modificato_eliminato_anche_nei_negozi()
     {
         fornitore forn = Forn();
-        forn.id_fornitore = forn.ricavaCodiceFornitore() + ".0.1"; forn.ragione_sociale = "GROSSISTA SPA"; forn.pi = "66000000001";
+        forn.id_fornitore = forn.ricavaCodiceFornitore() + ".0.1"; forn.ragione_sociale = "GROSSISTA D'AMICO SPA"; forn.pi = "66000000001";
         Assert.Equal(1, forn.insertNuovoFornitore());
         Assert.Equal("FORNITORE", N1("select tipo from anagrafica where codice='" + forn.id_fornitore + "'"));
+        // the queued statement of each shop runs there as it is and writes the name with its apostrophe
+        DataTable coda = Leggi("npuntocassa", "select `sql` from `sql` where `sql` like 'insert into anagrafica%(''" + forn.id_fornitore + "'',%'");
+        Assert.Equal(2, coda.Rows.Count);
+        Esegui("negozio2", "delete from anagrafica where codice='" + forn.id_fornitore + "'");
+        Esegui("negozio2", coda.Rows[1]["sql"].ToString());
+        Assert.Equal("GROSSISTA D'AMICO SPA", N2("select ragionesociale from anagrafica where codice='" + forn.id_fornitore + "'"));
         fornitore letto = Forn();
         letto.getFornitoreBy_PICF("66000000001");
         letto.responsabile = "ROSSI";

@@ -153,15 +153,17 @@ public class P_ArticoliMagazzinoTests : IDisposable
         {
             MySqlTransaction tx = conn.BeginTransaction();
             new dettagli_campi().inserisciCampiDett(new System.Collections.Generic.List<dettagli_campi> {
-                new dettagli_campi { idDocumento = 86002, IDRIGA = 1, cod_articolo = "P86007", cod_campo = "PCOLORE", valore_campo = "NERO" },
-                new dettagli_campi { idDocumento = 86002, IDRIGA = 2, cod_articolo = "P86007", cod_campo = "PCOLORE", valore_campo = "BIANCO" } }, tx);
+                new dettagli_campi { idDocumento = 86002, IDRIGA = 1, cod_articolo = "P86007", cod_campo = "PCOLORE", valore_campo = "NERO", id_centro = 1 },
+                new dettagli_campi { idDocumento = 86002, IDRIGA = 2, cod_articolo = "P86007", cod_campo = "PCOLORE", valore_campo = "BIANCO", id_centro = 1 } }, tx);
+            new dettagli_campi { idDocumento = 86002, IDRIGA = 3, cod_articolo = "P86007", cod_campo = "PCOLORE", valore_campo = "ROSSO", id_centro = 1 }.inserisciCampiDett(tx);
             tx.Commit();
         }
 
-        DataTable dt = BaseDati.Leggi("negozio1", "select id_riga,valore_campo from dettagli_carscar_campi where codiceordine=86002 order by id_riga");
-        Assert.Equal(2, dt.Rows.Count);
+        DataTable dt = BaseDati.Leggi("negozio1", "select id_riga,valore_campo from dettagli_carscar_campi where codiceordine=86002 and idcentro=1 order by id_riga");
+        Assert.Equal(3, dt.Rows.Count);
         Assert.Equal("NERO", dt.Rows[0]["valore_campo"].ToString());
         Assert.Equal("BIANCO", dt.Rows[1]["valore_campo"].ToString());
+        Assert.Equal("ROSSO", dt.Rows[2]["valore_campo"].ToString());
     }
 
     [Fact]
