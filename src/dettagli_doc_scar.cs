@@ -54,7 +54,7 @@ namespace AlraLix
                 // Decimals are turned into text with the thread's current culture, so under a
                 // comma-separated culture 12,5 becomes "12.5" after the Replace. Group separators
                 // are not touched, and the value is quoted, so MySQL converts it from a string.
-                sql = "insert into dettagli_carscar(CodiceOrdine,Codice,descrizione,costo_ultimo,prezzo,scontop_ordine,scontov_ordine,iva,qta,id_riga) values ('" + this.idDocumento.ToString() + "','" + MySqlHelper.EscapeString(this.cod_articolo) + "','" + MySqlHelper.EscapeString(this.descrizione) + "','" + this.costo_ultimo.ToString().Replace(",",".") + "','" + this.prezzo_vendita.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.sconto_percentuale) + "','" + this.sconto_valore.ToString().Replace(",", ".") + "','" + this.iva.ToString() + "','" + this.QTA.ToString() + "','" + this.IDRIGA.ToString() + "')";
+                sql = "insert into dettagli_carscar(CodiceOrdine,Codice,desc_articolo,costo_ultimo,prezzo,scontop_ordine,scontov_ordine,iva,qta,id_riga) values ('" + this.idDocumento.ToString() + "','" + MySqlHelper.EscapeString(this.cod_articolo) + "','" + MySqlHelper.EscapeString(this.descrizione) + "','" + this.costo_ultimo.ToString().Replace(",",".") + "','" + this.prezzo_vendita.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.sconto_percentuale) + "','" + this.sconto_valore.ToString().Replace(",", ".") + "','" + this.iva.ToString() + "','" + this.QTA.ToString() + "','" + this.IDRIGA.ToString() + "')";
                 cmd.CommandText = sql;
                 nResult = cmd.ExecuteNonQuery();
                 cmd.Dispose();
@@ -111,7 +111,7 @@ namespace AlraLix
 
                 // This variant also writes idcentro and codice_iva, and it runs on the warehouse
                 // connection (transMag), not the main one.
-                sql = "insert into dettagli_carscar(idcentro,CodiceOrdine,descrizione,Codice,costo_ultimo,prezzo,scontop_ordine,scontov_ordine,codice_iva,iva,qta,id_riga) values ('" + this.idcentro.ToString() + "','" + this.idDocumento.ToString() + "','" + MySqlHelper.EscapeString(this.descrizione) + "','" + MySqlHelper.EscapeString(this.cod_articolo) + "','" + this.costo_ultimo.ToString().Replace(",",".") + "','" + this.prezzo_vendita.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.sconto_percentuale) + "','" + this.sconto_valore.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.codice_iva) + "','" + this.iva.ToString() + "','" + this.QTA + "','"  + this.IDRIGA.ToString() + "')";
+                sql = "insert into dettagli_carscar(idcentro,CodiceOrdine,desc_articolo,Codice,costo_ultimo,prezzo,scontop_ordine,scontov_ordine,codice_iva,iva,qta,id_riga) values ('" + this.idcentro.ToString() + "','" + this.idDocumento.ToString() + "','" + MySqlHelper.EscapeString(this.descrizione) + "','" + MySqlHelper.EscapeString(this.cod_articolo) + "','" + this.costo_ultimo.ToString().Replace(",",".") + "','" + this.prezzo_vendita.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.sconto_percentuale) + "','" + this.sconto_valore.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.codice_iva) + "','" + this.iva.ToString() + "','" + this.QTA + "','"  + this.IDRIGA.ToString() + "')";
                 cmd.CommandText = sql;
                 nResult = cmd.ExecuteNonQuery();
 
@@ -159,7 +159,7 @@ namespace AlraLix
                 // Unlike the single-store variant, this does not write idcentro. Here the
                 // percentage discount also has its commas turned into dots, because it is kept as
                 // text.
-                sql = "insert into dettagli_carscar(CodiceOrdine,Codice,descrizione,costo_ultimo,prezzo,scontop_ordine,scontov_ordine,iva,codice_iva,qta,id_riga) values ('" + this.idDocumento.ToString() + "','" + MySqlHelper.EscapeString(this.cod_articolo) + "','" + MySqlHelper.EscapeString(this.descrizione) + "','" + this.costo_ultimo.ToString().Replace(",", ".") + "','" + this.prezzo_vendita.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.sconto_percentuale.ToString().Replace(",", ".")) + "','" + this.sconto_valore.ToString().Replace(",", ".") + "','" + this.iva.ToString() + "','" + MySqlHelper.EscapeString(this.codice_iva) + "','" + this.QTA.ToString() + "','" + this.IDRIGA.ToString() + "')";
+                sql = "insert into dettagli_carscar(CodiceOrdine,Codice,desc_articolo,costo_ultimo,prezzo,scontop_ordine,scontov_ordine,iva,codice_iva,qta,id_riga) values ('" + this.idDocumento.ToString() + "','" + MySqlHelper.EscapeString(this.cod_articolo) + "','" + MySqlHelper.EscapeString(this.descrizione) + "','" + this.costo_ultimo.ToString().Replace(",", ".") + "','" + this.prezzo_vendita.ToString().Replace(",", ".") + "','" + MySqlHelper.EscapeString(this.sconto_percentuale.ToString().Replace(",", ".")) + "','" + this.sconto_valore.ToString().Replace(",", ".") + "','" + this.iva.ToString() + "','" + MySqlHelper.EscapeString(this.codice_iva) + "','" + this.QTA.ToString() + "','" + this.IDRIGA.ToString() + "')";
                 cmd.CommandText = sql;
                 nResult = cmd.ExecuteNonQuery();
 
@@ -234,7 +234,7 @@ namespace AlraLix
             List<dettagli_doc_scar> dettagli = new List<dettagli_doc_scar>();
             try
             {
-                sql = "Select dettagli_carscar.Codice,dettagli_carscar.descrizione,dettagli_carscar.costo_ultimo,dettagli_carscar.scontop_ordine,dettagli_carscar.scontov_ordine,dettagli_carscar.qta,dettagli_carscar.codice_iva,dettagli_carscar.iva,dettagli_carscar.prezzo from dettagli_carscar where codiceordine=" + this.idDocumento.ToString();
+                sql = "Select dettagli_carscar.Codice,dettagli_carscar.desc_articolo as descrizione,dettagli_carscar.costo_ultimo,dettagli_carscar.scontop_ordine,dettagli_carscar.scontov_ordine,dettagli_carscar.qta,dettagli_carscar.codice_iva,dettagli_carscar.iva,dettagli_carscar.prezzo from dettagli_carscar where codiceordine=" + this.idDocumento.ToString();
                 MySqlCommand cmd = new MySqlCommand(sql, conn);
                 // The reader is never closed explicitly. Closing the connection in the finally
                 // block releases it.

@@ -1736,7 +1736,7 @@ namespace AlraLix
                 }
                                 
                 prima_nota prima = new prima_nota(ip_server);
-                prima.elimina_documento_dadoc("", this.id, 0, this.data, this.obj_magazzino.ragionesociale, Mytran, Mytran_magazzino, this.idoperatore);
+                prima.elimina_documento_dadoc("", this.id, 0, Convert.ToDateTime(this.data).ToString("yyyyMMdd"), this.obj_magazzino.ragionesociale, Mytran, Mytran_magazzino, this.idoperatore);
 
                 scadenzario scad = new scadenzario(ip_server);
                 scad.elimina_scadenziario_documento_dadoc(null, this.id, 0, Mytran, Mytran_magazzino);
@@ -2321,7 +2321,7 @@ namespace AlraLix
                                     if (dtr.Length > 0)
                                     {
                                         dtrpag = dtr[0];
-                                        if (dtrpag["salda_documento"].ToString() == "1") prima.inserisci_documento("PA", this.data, this.tipo + " " + this.numero + " del " + this.data, "", this.data, "", dtrpag["conto"].ToString(), this.operatore, this.tipo_anagrafica, this.codice_anagrafica, this.piva, this.TotLordo, this.TotLordo - this.TotNetto, "", this.obj_magazzino.ragionesociale, this.codice_pagamento, id.ToString(), null, "","",data);
+                                        if (dtrpag["salda_documento"].ToString() == "1") prima.inserisci_documento("PA", this.data, this.tipo + " " + this.numero + " del " + this.data, "", this.data, "", dtrpag["id_conto_predefinito"].ToString(), this.operatore, this.tipo_anagrafica, this.codice_anagrafica, this.piva, this.TotLordo, this.TotLordo - this.TotNetto, "", this.obj_magazzino.ragionesociale, this.codice_pagamento, id.ToString(), null, "","",data);
                                     }
 
                                 }

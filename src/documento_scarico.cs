@@ -765,6 +765,7 @@ namespace AlraLix
             String qry = "";
             int rifa = 0;
             bool fEsito = false;
+            List<string> elenco_qry = new List<string>();
 
             try
             {
@@ -799,6 +800,7 @@ namespace AlraLix
                             MyCom.CommandText = qry;
                             rifa = MyCom.ExecuteNonQuery();
                         }
+                        if (!qry.Equals("")) elenco_qry.Add(qry);
                     }
 
                     // The current lines have the opposite sign to the loop above: the outgoing
@@ -824,6 +826,7 @@ namespace AlraLix
                             MyCom.CommandText = qry;
                             rifa = MyCom.ExecuteNonQuery();
                         }
+                        if (!qry.Equals("")) elenco_qry.Add(qry);
                     }
 
 
@@ -850,18 +853,18 @@ namespace AlraLix
                 conn.Close();
             }
 
-            // Statements are passed on only after the local commit succeeded. qry holds the last
-            // statement built. It stays empty when both lists are empty or no flag is set, and
-            // then nothing is sent.
+            // Statements are passed on only after the local commit succeeded, one for each line
+            // updated. None is built when both lists are empty or no flag is set, and then nothing
+            // is sent.
             if (fEsito)
             {
                 if (!bAggiornaTutti)
                 {
-                    if (!qry.Equals("")) new DB_Utility(ip_server, elenco_negozi).scriviInSql(qry, cod_magazzino);
+                    foreach (string q in elenco_qry) new DB_Utility(ip_server, elenco_negozi).scriviInSql(q, cod_magazzino);
                 }
                 else
                 {
-                    if (!qry.Equals("")) new DB_Utility(ip_server, elenco_negozi).scriviInSql(qry);
+                    foreach (string q in elenco_qry) new DB_Utility(ip_server, elenco_negozi).scriviInSql(q);
                 }
             }
         }
@@ -876,6 +879,7 @@ namespace AlraLix
             String qry = "";
             int rifa = 0;
             bool fEsito = false;
+            List<string> elenco_qry = new List<string>();
 
             try
             {
@@ -909,6 +913,7 @@ namespace AlraLix
                             MyCom.CommandText = qry;
                             rifa = MyCom.ExecuteNonQuery();
                         }
+                        if (!qry.Equals("")) elenco_qry.Add(qry);
                     }
 
                     MyTran.Commit();
@@ -932,17 +937,17 @@ namespace AlraLix
                 conn.Close();
             }
 
-            // As in operazioniMagazzino, forwarding follows the local commit and uses the last
+            // As in operazioniMagazzino, forwarding follows the local commit and sends every
             // statement built.
             if (fEsito)
             {
                 if (!bAggiornaTutti)
                 {
-                    if (!qry.Equals("")) new DB_Utility(ip_server, elenco_negozi).scriviInSql(qry, cod_magazzino);
+                    foreach (string q in elenco_qry) new DB_Utility(ip_server, elenco_negozi).scriviInSql(q, cod_magazzino);
                 }
                 else
                 {
-                    if (!qry.Equals("")) new DB_Utility(ip_server, elenco_negozi).scriviInSql(qry);
+                    foreach (string q in elenco_qry) new DB_Utility(ip_server, elenco_negozi).scriviInSql(q);
                 }
             }
         }
@@ -1001,9 +1006,9 @@ namespace AlraLix
                 MySqlDataAdapter da = new MySqlDataAdapter(cmd_text, conn);
                 da.SelectCommand.Parameters.AddWithValue("@tipo", this.tipo);
                 da.SelectCommand.Parameters.AddWithValue("@numero", this.numero);
-                // The year is taken as the first four characters of data. A string shorter than
-                // four characters throws, and that is caught and gives false.
-                da.SelectCommand.Parameters.AddWithValue("@anno", this.data.Substring(0, 4));
+                // data is dd/MM/yyyy, as caricaDocumento gives it. A date that does not parse
+                // throws, and that is caught and gives false.
+                da.SelectCommand.Parameters.AddWithValue("@anno", Convert.ToDateTime(this.data).Year);
                 da.SelectCommand.Parameters.AddWithValue("@piva", this.piva);
                 da.SelectCommand.Parameters.AddWithValue("@cf", this.cf);
                 dt.Locale = CultureInfo.InvariantCulture;

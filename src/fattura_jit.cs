@@ -127,8 +127,7 @@ namespace AlraLix
             dtritorno.Columns.Add("dal");
             dtritorno.Columns.Add("al");
 
-            // "---" and the empty string both mean no selection. The shop list chosen here is not
-            // used further in this method.
+            // "---" and the empty string both mean no selection.
             if (!negozio.Equals("---") && !negozio.Equals(""))
             {
                 elenco_negozi_by_nome = new DB_Utility(ip_server, elenco_negozi).dammi_dati_centroByNome(negozio);
@@ -204,6 +203,7 @@ namespace AlraLix
                 }
                 strWhere += "ragionesociale=@ragsoc";
             }
+            strWhere += (strWhere.Equals("") ? "where " : " and ") + "find_in_set(idcentro,@centri)";
             strWhere = "select * from fatture_jit " + strWhere;
 
             // Grouping by numerodoc keeps one row per document number, so invoices of different
@@ -219,6 +219,7 @@ namespace AlraLix
                 msda.SelectCommand.Parameters.AddWithValue("@numdoc", "%" + numdoc + "%");
                 msda.SelectCommand.Parameters.AddWithValue("@stato", stato);
                 msda.SelectCommand.Parameters.AddWithValue("@ragsoc", ragsoc);
+                msda.SelectCommand.Parameters.AddWithValue("@centri", string.Join(",", elenco_negozi_by_nome.Rows.Cast<DataRow>().Select(r => r["numcodice"].ToString())));
                 dt_negozi_ser.Locale = System.Globalization.CultureInfo.InvariantCulture;
                 msda.Fill(dt_negozi_ser);
                 msda.Dispose();
@@ -310,6 +311,7 @@ namespace AlraLix
                 i = cmd.ExecuteNonQuery();
                 if (i != 0)
                 {
+                    bInsertSyncODBC = true;
                 }
                 cmd.Dispose();
             }
@@ -321,9 +323,11 @@ namespace AlraLix
             {
                 conn.Close();
             }
-            // bInsertSyncODBC is never set in this method, so no copy is queued.
             if (bInsertSyncODBC)
             {
+                // The shop copy is run later as plain text, so the values are written into it.
+                if (numerodoc == "") query = "update fatture_jit set stato='" + MySqlHelper.EscapeString(stato) + "' where id='" + MySqlHelper.EscapeString(id) + "' and idcentro='" + MySqlHelper.EscapeString(idcentro) + "'";
+                else query = "update fatture_jit set stato='" + MySqlHelper.EscapeString(stato) + "' where numerodoc='" + MySqlHelper.EscapeString(numerodoc) + "'";
                 new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(query, idcentro);
             }
             return i;
@@ -393,6 +397,9 @@ namespace AlraLix
             string query = "";
             bool bInsertSyncODBC = false;
             int i = 0;
+            // Turns an Italian-format amount into a dot-decimal one, as inserisciFatturaJit does.
+            tot = tot.Replace(".", "");
+            tot = tot.Replace(",", ".");
             try
             {
                 conn = new VodaPcConnection.Connessione().connect_master(ip_server);

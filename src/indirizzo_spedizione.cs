@@ -49,6 +49,8 @@ namespace AlraLix
                 // win. When none match, the fields keep their previous values.
                 while (reader.Read())
                 {
+                    this.id = Convert.ToString(reader["id"]);
+                    this.cod = (reader["cod_anag"] == System.DBNull.Value) ? "" : Convert.ToString(reader["cod_anag"]);
                     this.note = (reader["note"] == System.DBNull.Value) ? "" : Convert.ToString(reader["note"]);
                     indirizzo = (reader["indirizzo"] == System.DBNull.Value) ? "" : Convert.ToString(reader["indirizzo"]);
                     cap = (reader["cap"] == System.DBNull.Value) ? "" : Convert.ToString(reader["cap"]);

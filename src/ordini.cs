@@ -1130,7 +1130,7 @@ namespace AlraLix
             {
                 //scrivo dettagli carscar locale
                 strSQL = "insert into dettagli_carscar(idCentro,CodiceOrdine,id_riga,codice,qta,prezzo,totale) values ('0','" + escapeSql(codice_ord) + "','" + escapeSql(idriga) + "','" + escapeSql(codart) + "','" + escapeSql(qta) + "','" + escapeSql(prezzo) + "','" + escapeSql(tot) + "')";
-                new DB_Utility(this.ip_server, this.elenco_negozi).scriviSqlInLocale(strSQL,idCentro);
+                new DB_Utility(this.ip_server, this.elenco_negozi).scriviInSql(strSQL,idCentro);
                 //scrivo dettagli carscar locale
             }
             return intIns;

@@ -164,7 +164,7 @@ namespace AlraLix
             try
             {
                 conn = new LanneVanConnection.Connessione().connect_master(ip_server);
-                sql = @"select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                sql = @"select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,IF (importo_dare >0 or importo_dare <0,importo_dare,0) AS importo_dare,IF (importo_avere >0 or importo_avere <0,importo_avere,0) AS importo_avere,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -182,7 +182,7 @@ namespace AlraLix
                 if (conto!="")
                 {
                     sql = @"select * from((" + sql + @" and tipo_movimento<>'PA') union (
-                    select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                    select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,importo_avere,importo_dare,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -216,10 +216,7 @@ namespace AlraLix
                 }
                 if(codice_anagrafica!="")
                 {
-                    // The a. prefix here does not resolve against the outer alias c once the UNION
-                    // wrapper is used, so combining an account with a counterpart code makes the
-                    // query fail; the error is only logged and an empty table is returned.
-                    sql = sql + " and a.codice_anagrafica=@codice_anagrafica";
+                    sql = sql + " and codice_anagrafica=@codice_anagrafica";
                 }
 
                 if(anno!="")
@@ -290,7 +287,7 @@ namespace AlraLix
             try
             {
                 conn = new LanneVanConnection.Connessione().connect_master(ip_server);
-                sql = @"select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                sql = @"select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,IF (importo_dare >0 or importo_dare <0,importo_dare,0) AS importo_dare,IF (importo_avere >0 or importo_avere <0,importo_avere,0) AS importo_avere,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -304,7 +301,7 @@ namespace AlraLix
                 if (conto != "")
                 {
                     sql = @"select * from((" + sql + @" and tipo_movimento<>'PA') union (
-                    select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                    select 0 as idscadenzario,data_pagamento as data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,importo_avere,importo_dare,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -338,7 +335,7 @@ namespace AlraLix
                 }
                 if (codice_anagrafica != "")
                 {
-                    sql = sql + " and a.codice_anagrafica=@codice_anagrafica";
+                    sql = sql + " and codice_anagrafica=@codice_anagrafica";
                 }
 
                 if (anno != "")
@@ -953,7 +950,7 @@ namespace AlraLix
                                                      // inside it and the recursion stops after one level.
                                                      // The call runs its own renumbering on its own
                                                      // connection.
-                                                     inserisci_documento("PA", data_movimento, descrizione_movimento.Replace("'", "''"), "", dt, "", pagamento["conto"].ToString(), operatore, tipo_cliente, codice_anagrafica, partita_iva, importo, iva, "", ragionesociale, id_pagamento, "", null, "", "", "", null);
+                                                     inserisci_documento("PA", data_movimento, descrizione_movimento.Replace("'", "''"), "", dt, "", pagamento["id_conto_predefinito"].ToString(), operatore, tipo_cliente, codice_anagrafica, partita_iva, importo, iva, "", ragionesociale, id_pagamento, "", null, "", "", "", null);
                                                      sql = "update primanota set data_pagamento=@data_pagamento where id='" + idinserito.ToString() + "'";
                                                      cmd.CommandText = sql;
                                                      // The command still holds the parameters of the
@@ -1126,10 +1123,7 @@ namespace AlraLix
                 cmd.Parameters.AddWithValue("@id_pagamento", id_pagamento);
                 cmd.Parameters.AddWithValue("@id_carscar", id_carscar);
                 cmd.Parameters.AddWithValue("@magazzino", magazzino);
-                // Unlike the other insert, datad is passed as text even when it is "null", so an
-                // empty document date reaches the database as the string "null" instead of SQL
-                // NULL.
-                cmd.Parameters.AddWithValue("@datadoc", datad);
+                cmd.Parameters.AddWithValue("@datadoc", datad == "null" ? (object)DBNull.Value : datad);
                 idinserito = Convert.ToInt32(cmd.ExecuteScalar());
 
                 if (scadenzario != null && id_carscar == "") //AGGIUNTO ID_CARSCAR
@@ -1357,7 +1351,7 @@ namespace AlraLix
                     ",ragionesociale=@ragionesociale,id_pagamento=@id_pagamento,id_carscar=@id_carscar; select last_insert_id()";
 
                     cmd.CommandText = sql;
-                    cmd.Parameters.AddWithValue("@datadoc", datad);
+                    cmd.Parameters.AddWithValue("@datadoc", datad == "null" ? (object)DBNull.Value : datad);
                     cmd.Parameters.AddWithValue("@magazzino", magazzino);
                     cmd.Parameters.AddWithValue("@anno", data_movimento.Substring(0, 4));
                     cmd.Parameters.AddWithValue("@tipo_movimento", tipo_movimento);

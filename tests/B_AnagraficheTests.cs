@@ -71,7 +71,7 @@ public class B_AnagraficheTests : B_Base
         indirizzo_spedizione letto = new indirizzo_spedizione(BaseDati.ip, fx.negozi, fx.negozi);
         letto.carica_indirizzo(id.ToString());
         Assert.Equal("Torino", letto.localita);
-        letto.id = id.ToString();
+        Assert.Equal("CLI900", letto.cod);
         letto.localita = "Milano";
         Assert.True(letto.modifica_indirizzo());
         Assert.Equal("Milano", BaseDati.Valore("negozio1", "select localita from indirizzi_spedizione where id=" + id));

@@ -21,7 +21,8 @@ public class B_ContabilitaTests : B_Base
         BaseDati.Esegui("npuntocassa", "insert into tabella_causali_conti(codice,descrizione,effetto_contabile,effetto_scadenzario) select 'FT','Fattura','+','+' from dual where not exists (select 1 from tabella_causali_conti where codice='FT')");
         BaseDati.Esegui("npuntocassa", "insert into tabella_causali_conti(codice,descrizione,effetto_contabile,effetto_scadenzario) select 'PA','Pagamento','-','-' from dual where not exists (select 1 from tabella_causali_conti where codice='PA')");
         BaseDati.Esegui("npuntocassa", "insert into tabella_pagamenti(codice,pagamento,salda_documento,tipo) select 'BB','BONIFICO','0','BANCA' from dual where not exists (select 1 from tabella_pagamenti where codice='BB')");
-        BaseDati.Esegui("npuntocassa", "insert into tabella_pagamenti(codice,pagamento,salda_documento,tipo) select 'CT','CONTANTI','1','CASSA' from dual where not exists (select 1 from tabella_pagamenti where codice='CT')");
+        BaseDati.Esegui("npuntocassa", "insert into tabella_conti(id,descrizione) select 93721,'CASSA CT' from dual where not exists (select 1 from tabella_conti where id=93721)");
+        BaseDati.Esegui("npuntocassa", "insert into tabella_pagamenti(codice,pagamento,salda_documento,tipo,id_conto_predefinito) select 'CT','CONTANTI','1','CASSA',93721 from dual where not exists (select 1 from tabella_pagamenti where codice='CT')");
     }
 
     [Fact]
@@ -57,9 +58,10 @@ public class B_ContabilitaTests : B_Base
         Assert.Equal(50, pn.importo_avere);
 
         int contanti = pn.inserisci_documento("FT", "20240402", "Vendita", "10", "", "", "", "1", "CLIENTE", "C702", "0702", 30, 0, "", "AZPN2", "CT", "", null, "NEGOZIO1", "+", "20240402");
-        DataTable righe = BaseDati.Leggi("npuntocassa", "select tipo_movimento,importo_dare,importo_avere,data_pagamento from primanota where ragionesociale='AZPN2' and codice_anagrafica='C702' order by id");
+        DataTable righe = BaseDati.Leggi("npuntocassa", "select tipo_movimento,importo_dare,importo_avere,data_pagamento,conto_pagamento from primanota where ragionesociale='AZPN2' and codice_anagrafica='C702' order by id");
         Assert.Equal(2, righe.Rows.Count);
         Assert.Equal("PA", righe.Rows[1]["tipo_movimento"]);
+        Assert.Equal(93721, Convert.ToInt32(righe.Rows[1]["conto_pagamento"]));
         Assert.Equal(30m, Convert.ToDecimal(righe.Rows[1]["importo_avere"]));
     }
 

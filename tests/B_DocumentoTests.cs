@@ -50,8 +50,11 @@ public class B_DocumentoTests : B_Base
     public void Documento_cancellato_archiviato_con_magazzino_ripristinato()
     {
         documento d = Carico("41", "20450320", "DOC2", 3, "");
+        BaseDati.Esegui("npuntocassa", "insert into primanota(id,anno,id_anno,id_carscar,data_movimento,ragionesociale) values (93001,2045,1," + d.id + ",'2045-01-01','NEGOZIO 1 SRL'),(93002,2045,2,0,'2045-01-01 00:00:01','NEGOZIO 1 SRL'),(93003,2045,3,0,'2045-01-02','NEGOZIO 1 SRL')");
         documento c = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { id = d.id, id_centro = 0, dtr_tipoMov = TipoCarico() };
         Assert.True(c.cancellaDocumento("mario", "3", "errato"));
+        Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from primanota_cancellazioni where id=93001"));
+        Assert.Equal("1,2", BaseDati.Valore("npuntocassa", "select group_concat(id_anno order by id) from primanota where id in (93002,93003)"));
         Assert.Equal(0L, BaseDati.Valore("negozio1", "select count(*) from carscar where id=" + d.id));
         Assert.Equal("41", BaseDati.Valore("npuntocassa", "select numerodoc from doc_cancellati where id=" + d.id));
         Assert.Equal(0, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='DOC2'")));

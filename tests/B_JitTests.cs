@@ -13,19 +13,24 @@ public class B_JitTests : B_Base
     public void Fattura_jit_registrata_cercata_e_cambiata_di_stato()
     {
         fattura_jit f = new fattura_jit(BaseDati.ip, fx.negozi);
-        string id = f.inserisciFatturaJit("1", "FJ100", "2040-07-31", "2040-07-01", "2040-07-31", "NEGOZIO1", "1.234,50", "fj100.pdf", "OPERATORE SPA");
+        string id = f.inserisciFatturaJit("1", "FJ100", "2040-07-31", "2040-07-01", "2040-07-31", "NEGOZIO1", "1.234,50", "fj100.pdf", "NEGOZIO 1 SRL");
         Assert.Equal("CHIUSO...?", BaseDati.Valore("npuntocassa", "select stato from fatture_jit where id=" + id));
         Assert.Equal("CHIUSO", BaseDati.Valore("negozio1", "select stato from fatture_jit where id=" + id));
-        Assert.True(f.controllaFatturaEsistente("FJ100", "2040", "OPERATORE SPA"));
-        Assert.True(f.controllaFatturaEsistentePeriodo("2040-07-01", "2040-07-31", "OPERATORE SPA"));
+        Assert.True(f.controllaFatturaEsistente("FJ100", "2040", "NEGOZIO 1 SRL"));
+        Assert.True(f.controllaFatturaEsistentePeriodo("2040-07-01", "2040-07-31", "NEGOZIO 1 SRL"));
 
-        DataRow r = f.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "OPERATORE SPA", "", "TUTTI").Rows[0];
+        DataRow r = f.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "NEGOZIO 1 SRL", "", "TUTTI").Rows[0];
         Assert.Equal("01/07/2040 - 31/07/2040", r["periodo"]);
+        Assert.Single(f.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "", "NEGOZIO1", "TUTTI").Rows);
+        Assert.Empty(f.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "", "NEGOZIO2", "TUTTI").Rows);
 
         Assert.Equal(1, f.modificaStatoFatturaJit(id, "1", "PAGATO", ""));
         Assert.Single(f.getFattureJit("", "FJ100", new DateTime(2040, 7, 1), true, new DateTime(2040, 8, 1), true, "", "", "PAGATO").Rows);
+        Assert.Equal("PAGATO", BaseDati.Valore("negozio1", "select stato from fatture_jit where id=" + id));
 
-        Assert.Equal(1, f.inserimentoDettagliFattureJit("1", "55", "1", "RIC10", "3", "30", "3"));
+        Assert.Equal(1, f.inserimentoDettagliFattureJit("1", id, "1", "RIC10", "3", "28,5", "3"));
+        Assert.Equal(28.5m, Convert.ToDecimal(BaseDati.Valore("npuntocassa", "select totale from dettagli_fatture_jit where codiceordine='" + id + "'")));
+        Assert.Equal(28.5m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select totale from dettagli_fatture_jit where codiceordine='" + id + "'")));
     }
 
     [Fact]
