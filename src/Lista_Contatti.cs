@@ -1307,7 +1307,7 @@ namespace AlraLix
                 if(filtrata.Rows.Count>0)
                 {
                     string sql1 = "select c.id_lista,c.lista,if (lavorato = 1,conta,0) as esito_ok,if (lavorato = 2,conta,0) as esito_ko  from(";
-                    sql1 += " SELECT *, COUNT(lavorato) as conta from ";
+                    sql1 += " SELECT a.id_lista,a.lista,b.lavorato, COUNT(lavorato) as conta from ";
                     sql1 +=" (SELECT * from crm_contatti_lavorazione as cl1 join (SELECT MAX(ID) as id_lav FROM crm_contatti_lavorazione GROUP BY idcentro_contatto, id_contatto) as cl2 on cl1.id = cl2.id_lav) as a";
                     sql1 += " join crm_stati_lavorazione as b on a.id_stato = b.id GROUP BY id_lista,lavorato) as c";
                     MySqlDataAdapter com = new MySqlDataAdapter(sql1, connection);
@@ -2663,7 +2663,7 @@ namespace AlraLix
                     {
                        sql = "select contatti_lista.*,ifnull(blacklist.contatto_blacklist,'') as contatto_blacklist,id as id_contatto,idcentro as idcentro_contatto from (";
                        sql += " select *,if(id_contatto=0,num_tel,cellulare) as telefono_corretto from ";
-                       sql += " (select c.*,c.cellulare as telefono_corretto,cao.id as id_ass,cao.id_lista as idLista_ass,cao.lista as lista_ass,cao.idoperatore as idoperatore_ass,cao.operatore as operatore_ass,cao.lavorazione_dal,cao.lavorazione_al from contatti as c left join (select * from contatti_assegnati_operatore where id_lista='" + id_lista + "'";
+                       sql += " (select c.*,cao.id as id_ass,cao.id_lista as idLista_ass,cao.lista as lista_ass,cao.idoperatore as idoperatore_ass,cao.operatore as operatore_ass,cao.lavorazione_dal,cao.lavorazione_al from contatti as c left join (select * from contatti_assegnati_operatore where id_lista='" + id_lista + "'";
                        sql += " ) as cao on c.id=cao.id_contatto and c.idcentro=cao.idcentro_contatto ) as contatti";
                        sql += " join";
                        sql += " (select * from liste_contatti_estrazioni where id_lista='" + id_lista + "') as contatti_lista";
@@ -3355,7 +3355,10 @@ namespace AlraLix
                 righe_mod = cmd.ExecuteNonQuery();
 
                 if (righe_mod > 0)
+                {
+                    returnValue = true;
                     new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(sql);
+                }
             }
             catch (Exception e)
             {
@@ -3388,7 +3391,10 @@ namespace AlraLix
                 righe_mod = cmd.ExecuteNonQuery();
 
                 if (righe_mod > 0)
+                {
+                    returnValue = true;
                     new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(sql);
+                }
             }
             catch (Exception e)
             {
@@ -3611,7 +3617,8 @@ namespace AlraLix
                 
                 MySqlCommand cmd = new MySqlCommand(sql, connection);
                 righe_mod = cmd.ExecuteNonQuery();
-
+                if (righe_mod > 0)
+                    returnValue = true;
             }
             catch (Exception e)
             {
@@ -3697,7 +3704,10 @@ namespace AlraLix
                 righe_mod = cmd.ExecuteNonQuery();
 
                 if (righe_mod > 0)
+                {
+                    returnValue = true;
                     new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(sql);
+                }
             }
             catch (Exception e)
             {
@@ -3824,7 +3834,7 @@ namespace AlraLix
             try
             {
                 connection = new VodaPcConnection.Connessione().connect_master(ip_server);
-                   sql = "select CALL.*,concat(c.nome,' ',c.cognome) as contatto FROM (select c.*,concat(o.nome,' ',o.cognome) as addetto,CASE ";
+                   sql = "select `CALL`.*,concat(c.nome,' ',c.cognome) as contatto FROM (select c.*,concat(o.nome,' ',o.cognome) as addetto,CASE ";
                    sql += "WHEN tipo2=1 THEN 'EFFETTUATA' WHEN tipo2=2 THEN 'NON RISPOSTA' END AS TIPO_CHIAMATA ";
                    sql += "from 3cx.chiamate as c join operatori as o on c.interno=o.interno where ";
 
@@ -3847,10 +3857,10 @@ namespace AlraLix
                    }
 
                    //tipo chiamate in uscita
-                   sql += " (tipo2=1 or tipo2=2)) AS CALL LEFT JOIN contatti as c on call.numero=c.cellulare";
+                   sql += " (tipo2=1 or tipo2=2)) AS `CALL` LEFT JOIN contatti as c on `CALL`.numero=c.cellulare";
 
                    //raggruppo per lo chiamate per id
-                   sql += " group by CALL.id  order by data_chiamata desc";
+                   sql += " group by `CALL`.id  order by data_chiamata desc";
 
                 MySqlDataAdapter Comunicazione = new MySqlDataAdapter(sql, connection);
                 filtrata.Locale = System.Globalization.CultureInfo.InvariantCulture;

@@ -221,6 +221,8 @@ namespace AlraLix
                     trans_new.Commit();
                     cmd2.Dispose();
                 }
+                else
+                    dbUtil.scriviSqlInLocale(query);
                 ok = true;
             }
             catch (Exception ex)
@@ -1503,7 +1505,7 @@ namespace AlraLix
             }
             if (ok)
             {
-                query = "insert into crm_stati_lavorazione(id,stato,lavorato) values('" + resp + "','" + escape_sql(stato) + "','" + lavorato.ToString() + "');";
+                query = "insert into crm_stati_lavorazione(id,stato,lavorato,appuntamento_preso) values('" + resp + "','" + escape_sql(stato) + "','" + lavorato.ToString() + "','" + appuntamento_preso.ToString() + "');";
                 new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(query);
             }
             return ok;
@@ -1678,8 +1680,8 @@ namespace AlraLix
                 cmd.Dispose();
                 if (inserito)
                 {
-                    query = "insert into contatti(idcentro,nome,cognome,cellulare,email,data_acquisizione,operatore,id) ";
-                    query += "values('0','" + escape_sql(nome) + "','" + escape_sql(cognome) + "','" + escape_sql(cellulare) + "','" + escape_sql(email) + "','" + escape_sql(data_acquisizione_contatto) + "','LANDING','" + resp + "');";
+                    query = "insert into contatti(note_contatto,idcentro,nome,cognome,cellulare,email,data_acquisizione,operatore,id) ";
+                    query += "values('" + escape_sql(tipologia) + "','0','" + escape_sql(nome) + "','" + escape_sql(cognome) + "','" + escape_sql(cellulare) + "','" + escape_sql(email) + "','" + escape_sql(data_acquisizione_contatto) + "','LANDING','" + resp + "');";
                     new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(query);
                 }
             }

@@ -1453,6 +1453,7 @@ namespace AlraLix
                     matricola = (Convert.IsDBNull(myReader["matricola"]) == true) ? "" : Convert.ToString(myReader["matricola"]?.ToString());
                     nome = (Convert.IsDBNull(myReader["nome"]) == true) ? "" : Convert.ToString(myReader["nome"]?.ToString());
                     cognome = (Convert.IsDBNull(myReader["cognome"]) == true) ? "" : Convert.ToString(myReader["cognome"]?.ToString());
+                    user = (Convert.IsDBNull(myReader["user"]) == true) ? "" : Convert.ToString(myReader["user"]?.ToString());
                     password = (Convert.IsDBNull(myReader["password"]) == true) ? "" : Convert.ToString(myReader["password"]?.ToString());
                     interno = (Convert.IsDBNull(myReader["interno"]) == true) ? "" : Convert.ToString(myReader["interno"]?.ToString());
                     id_device = (Convert.IsDBNull(myReader["id_device"]) == true) ? "" : Convert.ToString(myReader["id_device"]?.ToString());

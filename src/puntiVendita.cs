@@ -1086,7 +1086,7 @@ namespace AlraLix
             try
             {
 
-                string sql = "select sum(prezzo_ok*qta) as dk,sum(costo_ultimo*qta) as avere from contributo_premio as c join (select *,(d.prezzo-d.sconto) as prezzo_ok from carscar as c join  dettagli_carscar";
+                string sql = "select sum(prezzo_ok*qta) as dk,sum(costo_ultimo*qta) as avere from contributo_premio as c join (select d.qta,d.costo_ultimo,d.id_premio,d.id_sotto_premio,(d.prezzo-d.sconto) as prezzo_ok from carscar as c join  dettagli_carscar";
                 sql += " as d on (c.id,c.idcentro)=(d.codiceordine,d.idcentro)  where datadoc=@data and id_premio<>0 and annullato=\"NO\") as scont on (c.id_premio,c.id)=(scont.id_premio,scont.id_sotto_premio) where valore>=0 and dk=\"SI\"";
                 MySqlDataAdapter MyDA_san = new MySqlDataAdapter(sql, cnConn);
                 MyDA_san.SelectCommand.Parameters.AddWithValue("@data", data);
@@ -1183,7 +1183,7 @@ namespace AlraLix
             try
             {
                 //premi con sconto
-                string sql = "select sum(valore*(-1)) as tot from (select * from dettagli_carscar as dc join carscar as ca on codiceordine=id";
+                string sql = "select sum(valore*(-1)) as tot from (select dc.id_sotto_premio from dettagli_carscar as dc join carscar as ca on codiceordine=id";
                 // Only negative contributions are summed, with their sign flipped, so a
                 // contribution of -5 adds 5 to the total.
                 sql += "  where datadoc=@data and documento=\"CO\" and annullato=\"NO\")as pippo join contributo_premio as cp on pippo.id_sotto_premio=cp.id where valore<0";

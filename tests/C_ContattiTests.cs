@@ -38,6 +38,9 @@ public class C_ContattiTests
         Assert.True(d.cancella_contatto("MARIO"));
         Assert.Equal("BIANCHI", Sede("select cognome from contatti_cancellati where id=" + id));
         Assert.Equal(0L, Conta("npuntocassa", "contatti where id=" + id));
+        Assert.Equal(0L, Conta("negozio1", "contatti where id=" + id));
+        Assert.Equal(0L, Conta("negozio2", "contatti where id=" + id));
+        Assert.Equal(2L, Conta("npuntocassa", "`sql` where `sql` like 'delete from contatti where id=''" + id + "''%'"));
     }
 
     [Fact]
@@ -69,6 +72,7 @@ public class C_ContattiTests
         contatti c = Nuovo();
         int id = c.insert_contatto_da_landingpage("SARA", "VERDI", "3403000001", "sara@example.org", "2024-05-02 10:00:00", "PROMO FIBRA");
         Assert.Equal("LANDING", N1("select operatore from contatti where id=" + id));
+        Assert.Equal("PROMO FIBRA", N1("select note_contatto from contatti where id=" + id));
         Assert.True(c.modifica_contatto_da_landingpage(id.ToString(), "0", "SARA", "VERDI", "3403000002", "sara@example.org", "RICHIAMATA"));
         Assert.Equal("PROMO FIBRA RICHIAMATA", Sede("select note_contatto from contatti where id=" + id));
     }
@@ -152,6 +156,7 @@ public class C_ContattiTests
         DataTable stati = c.get_StatiLavorazioneContatto_crm("");
         DataRow r = stati.Select("stato='APPUNTAMENTO FISSATO'")[0];
         string id = r["id"].ToString();
+        Assert.Equal(1, N1("select appuntamento_preso from crm_stati_lavorazione where id=" + id));
         Assert.Single(c.get_StatiLavorazioneContatto_crm("", false, true, false, true).Select("id=" + id));
         Assert.Equal("APPUNTAMENTO", c.get_StatiLavorazioneContatto_crmConfig("").Select("id=" + id)[0]["tipo_stato"]);
         c.update_StatoContatto_crm(id, "APPUNTAMENTO PRESO", 1, 1);

@@ -87,12 +87,12 @@ public class C_ListeContattiTests
     public void Autorizzazioni_di_lista_per_negozi_e_operatori()
     {
         Lista_Contatti lc = Nuova();
-        lc.salva_liste_contatti_config_pdvOperatori("", "821", "LISTA 821", "1;2", "82", "NEGOZIO1;NEGOZIO2", "OPERATORE CRM", "R", "2024-01-01", "2030-12-31");
-        lc.salva_liste_contatti_config_pdvOperatori("", "821", "LISTA 821", "1", "82", "NEGOZIO1", "OPERATORE CRM", "R", "2024-01-01", "2030-12-31");
+        Assert.True(lc.salva_liste_contatti_config_pdvOperatori("", "821", "LISTA 821", "1;2", "82", "NEGOZIO1;NEGOZIO2", "OPERATORE CRM", "R", "2024-01-01", "2030-12-31"));
+        Assert.True(lc.salva_liste_contatti_config_pdvOperatori("", "821", "LISTA 821", "1", "82", "NEGOZIO1", "OPERATORE CRM", "R", "2024-01-01", "2030-12-31"));
         DataRow[] conf = lc.get_Liste_config_PdvOperatori().Select("idLista=821");
         Assert.Single(conf);
         Assert.Equal(1L, Conta("negozio2", "liste_contatti_config_pdvoperatori where idLista=821"));
-        lc.delete_lista_config_pdvOperatori(conf[0]["idauto"].ToString(), "R");
+        Assert.True(lc.delete_lista_config_pdvOperatori(conf[0]["idauto"].ToString(), "R"));
         Assert.Empty(lc.get_Liste_config_PdvOperatori().Select("idLista=821"));
     }
 
@@ -141,7 +141,7 @@ public class C_ListeContattiTests
     {
         Esegui("npuntocassa", "insert into liste_contatti(id,nome) values (840,'LISTA MESSAGGI')");
         Lista_Contatti lc = Nuova();
-        lc.salva_messaggio_lista("840", "BENVENUTO", "Ciao, passa in negozio", "");
+        Assert.True(lc.salva_messaggio_lista("840", "BENVENUTO", "Ciao, passa in negozio", ""));
         DataRow m = lc.getMessaggiListe().Select("id_lista=840")[0];
         Assert.Equal("BENVENUTO", m["titolo"]);
         lc.elimina_messaggio_lista(m["id_mess"].ToString());

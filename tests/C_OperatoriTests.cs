@@ -43,6 +43,8 @@ public class C_OperatoriTests
         Assert.True(letto.modificaOperatore());
         Assert.Equal("PIERO RINOMINATO", Sede("select operatore from carscar where idOperatore=" + id));
         Assert.Equal("RINOMINATO", N1("select cognome from operatori where idDip=" + id));
+        Assert.Equal("piero", Sede("select user from operatori where idDip=" + id));
+        Assert.Equal("piero", N1("select user from operatori where idDip=" + id));
 
         Assert.Equal(1, letto.cancellaDipendente(id));
         Assert.Equal(0L, Conta("negozio1", "operatori where idDip=" + id));

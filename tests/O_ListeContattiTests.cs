@@ -44,7 +44,7 @@ public class O_ListeContattiTests
         contatti.Rows.Add("85111", "1");
         lc.modifica_Lista_suLavorazioni("85111", contatti, "85112", "O NUOVA");
         Assert.Equal("O NUOVA", Sede("select lista from crm_contatti_lavorazione where id=" + id));
-        lc.delete_lavorazione(id);
+        Assert.True(lc.delete_lavorazione(id));
         Assert.Equal(0L, Conta("npuntocassa", "crm_contatti_lavorazione where id=" + id));
     }
 
