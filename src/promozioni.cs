@@ -807,9 +807,11 @@ namespace AlraLix
             }
             if (fatto)
             {
-                // The shop insert carries only a subset of the columns. The remaining fields are
-                // set by later updates.
-                query = "insert into premi(id,titolo,visibile,data_dal,data_al,id_promo_web,fidelity) values ('" + id_promo + "','" + sql_testo(titolo) + "','" + sql_testo(attivo) + "','" + sql_testo(data_dal) + "','" + sql_testo(data_al) + "'," + id_promo_web.ToString() + "," + fidelity_.ToString() + ")";
+                // The shop insert carries the same columns as the master insert, with its id.
+                if (nGiorni.Equals(""))
+                    query = "insert into premi(id,titolo,visibile,data_dal,data_al,id_promo_web,mod_vendita_wind3,disattiva_scontrino,iva_vendita,fidelity) values ('" + id_promo + "','" + sql_testo(titolo) + "','" + sql_testo(attivo) + "','" + sql_testo(data_dal) + "','" + sql_testo(data_al) + "'," + id_promo_web.ToString() + "," + mod2_windtre.ToString() + "," + disattiva_scontrino.ToString() + ",'" + sql_testo(aliquotaiva_scontrino) + "'," + fidelity_.ToString() + ")";
+                else
+                    query = "insert into premi(id,titolo,visibile,data_dal,data_al,ngiorni,data_inizio,id_promo_web,mod_vendita_wind3,disattiva_scontrino,iva_vendita,fidelity) values ('" + id_promo + "','" + sql_testo(titolo) + "','" + sql_testo(attivo) + "','" + sql_testo(data_dal) + "','" + sql_testo(data_al) + "','" + sql_testo(nGiorni) + "','" + sql_testo(data_inizio) + "'," + id_promo_web.ToString() + "," + mod2_windtre.ToString() + "," + disattiva_scontrino.ToString() + ",'" + sql_testo(aliquotaiva_scontrino) + "'," + fidelity_.ToString() + ")";
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(query);
                 // visibil_centri must be set before calling. Each row sets visualizzato for one
                 // shop only, keyed by codcentro.

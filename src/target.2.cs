@@ -101,7 +101,7 @@ namespace AlraLix
 
                     da2 = new MySqlDataAdapter(sql, connMaster);
                     da2.Fill(tab_soglietarget);
-                    string desc_target = MySqlHelper.EscapeString(titolo ?? "");
+                    string desc_target = titolo ?? "";
                     // The visibility flag is stored as "SI"/"NO".
                     string vis_target = "";
                     if (visibile)

@@ -98,7 +98,7 @@ namespace AlraLix
                     // This lists every non-cancelled 'CO' line for the target in each shop, with
                     // the destination store name, the contact and the status label. The left joins
                     // keep lines that lack any of them.
-                    string sql = "select c.*,t.stato as stato_pratica from (select c.*,cont.* from (select d.*,p.nomecentro as puntovendita_dest  from (select d.stato_pratiche,d.clientepda,c.idcontatto,c.idcentro_contatto,c.id,c.idcentro,c.numerodoc,c.magazzino as puntovendita,c.idcentro_altropdv,idOperatore,c.Operatore,qta,imei,sim,ntelefono,fatturads,datadoc,id_sotto_premio,canone,canone_padre from dettagli_carscar as d join carscar as c on d.codiceordine=c.id and d.idcentro=c.idcentro where documento='CO' and annullato='NO' and id_premio=@id_premio";
+                    string sql = "select c.*,t.stato as stato_pratica from (select c.*,cont.nome,cont.cognome,cont.telefono,cont.cellulare,cont.email,cont.cf,cont.pi from (select d.*,p.nomecentro as puntovendita_dest  from (select d.stato_pratiche,d.clientepda,c.idcontatto,c.idcentro_contatto,c.id,c.idcentro,c.numerodoc,c.magazzino as puntovendita,c.idcentro_altropdv,idOperatore,c.Operatore,qta,imei,sim,ntelefono,fatturads,datadoc,id_sotto_premio,canone,canone_padre from dettagli_carscar as d join carscar as c on d.codiceordine=c.id and d.idcentro=c.idcentro where documento='CO' and annullato='NO' and id_premio=@id_premio";
                     // With an empty id_sottopremio, every sub-item of the target is included.
                     if (!id_sottopremio.Equals(""))
                         sql = sql + " and id_sotto_premio=@id_sottopremio ";

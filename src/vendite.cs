@@ -299,7 +299,6 @@ namespace AlraLix
                     da.SelectCommand.Parameters.AddWithValue("@idoperatore", idoperatore);
 
                     da.Fill(dt);
-                    dttotale.Merge(dt);
 
                       sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
                   " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
@@ -317,7 +316,6 @@ namespace AlraLix
                     da1.SelectCommand.Parameters.AddWithValue("@idoperatore", idoperatore);
 
                     da1.Fill(dt);
-                    dttotale.Merge(dt);
 
                     sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
                    " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
@@ -334,7 +332,6 @@ namespace AlraLix
                     da1.SelectCommand.Parameters.AddWithValue("@idoperatore", idoperatore);
 
                     da1.Fill(dt);
-                    dttotale.Merge(dt);
                     sql1 = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5 " +
                   " from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                     if (!solotelefono)

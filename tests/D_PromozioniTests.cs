@@ -34,9 +34,11 @@ public class D_PromozioniTests
     {
         promozioni p = Nuova();
         p.titolo = "Promo D50"; p.attivo = "SI"; p.data_dal = "2026-06-01"; p.data_al = "2026-06-30"; p.aliquotaiva_scontrino = "22";
+        p.nGiorni = "5"; p.data_inizio = "2026-06-03"; p.mod2_windtre = 1; p.disattiva_scontrino = 1;
         p.visibil_centri = Visibilita("1", "1");
         string id = p.inserisciPromo();
-        Assert.Equal(22m, Convert.ToDecimal(BaseDati.Valore("npuntocassa", "select iva_vendita from premi where id=" + id)));
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal("22.0000|5|2026-06-03|1|1", Val(s, "select concat(iva_vendita,'|',ngiorni,'|',data_inizio,'|',mod_vendita_wind3,'|',disattiva_scontrino) from premi where id=" + id));
         Assert.Equal("Promo D50", Val("negozio2", "select titolo from premi where target=0 and id=" + id));
         Assert.Equal("1", Val("negozio1", "select visualizzato from premi where id=" + id));
         Assert.Equal("0", Val("negozio2", "select visualizzato from premi where id=" + id));
@@ -195,7 +197,7 @@ public class D_PromozioniTests
     public void Copia_di_un_premio_con_servizi_articoli_soglie_e_vincoli()
     {
         int id = D_Dati.Target("TGD57", "2026-06-01", "2026-06-30");
-        BaseDati.Esegui("npuntocassa", "update premi set tipo_soglia='B',giorni_lavorativi=22 where id=" + id);
+        BaseDati.Esegui("npuntocassa", "update premi set tipo_soglia='B',giorni_lavorativi=22,iva_vendita=10,disattiva_scontrino='1' where id=" + id);
         int pista = D_Dati.Pista(id, "PISTA D57", 0);
         int nuova_pista = D_Dati.Pista(id, "PISTA D57 COPIA", 0);
         int servizio = D_Dati.Servizio(id, pista, "SIM D57", "2");
@@ -227,9 +229,11 @@ public class D_PromozioniTests
             Assert.Equal("COPIA D57", p.Rows[0]["titolo"].ToString());
             Assert.Equal("TGD57C", p.Rows[0]["codice_target"].ToString());
             Assert.Equal(22.0, Convert.ToDouble(p.Rows[0]["giorni_lavorativi"]));
+            Assert.Equal("10.0000|1", Val("npuntocassa", "select concat(iva_vendita,'|',disattiva_scontrino) from premi where id=" + np));
             Assert.Equal("B", d.tipo_soglia_target);
             Assert.Equal("delete from premi where id=" + np, istruzioni[0]);
             Assert.Contains("COPIA D57", istruzioni[1]);
+            Assert.Contains("10.0000,'1')", istruzioni[1]);
             Assert.Equal(np + "|" + nuova_pista + "|SIM D57", Val("npuntocassa", "select concat(id_premio,'|',idgruppo,'|',titolo) from contributo_premio where id=" + nc));
             Assert.Equal(nc + "|TGD57C|8", Val("npuntocassa", "select concat(id_contributo,'|',codice,'|',cast(premio as signed)) from articoli_premi where id=" + na));
             Assert.Equal("571", Val("npuntocassa", "select idsalvadanaio from articoli_premi_salvadanai where id_artpremio=" + na + " and idcontributo=" + nc));

@@ -60,6 +60,7 @@ public class E_VenditePrecalcolateTests
         BaseDati.Esegui("negozio2", "insert into cassaeffettiva set id=3201,data='2024-03-05',importo=90,fondocassa=60");
         BaseDati.Esegui("negozio2", "insert into prelievi set data='2024-03-05 18:00:00',importo=30,idcassaeffettiva=0");
         BaseDati.Esegui("negozio2", "insert into rc set cbuono='B3201',invalidato_data='2024-03-05 12:00:00'");
+        BaseDati.Esegui("negozio2", "insert into rc set cbuono='B3202',invalidato_data='2024-03-06 17:30:00'");
         DataTable annullati = new DataTable(), dettagli = new DataTable(), cassa = new DataTable(), buoni = new DataTable(), prelievi = new DataTable();
 
         new vendite_(BaseDati.ip, fx.negozi).dammi_annullati_fondocassa_buoni("05/03/2024", "06/03/2024", "negozio2", "NEGOZIO2", annullati, dettagli, cassa, buoni, prelievi);
@@ -71,7 +72,7 @@ public class E_VenditePrecalcolateTests
         DataRow c = Assert.Single(cassa.Rows.Cast<DataRow>());
         Assert.Equal(30.0, Convert.ToDouble(c["prelievi"]));
         Assert.Equal("NEGOZIO2", c["magazzino"]);
-        Assert.Single(buoni.Rows.Cast<DataRow>());
+        Assert.Equal(2, buoni.Rows.Count);
         Assert.Equal(30.0, Convert.ToDouble(Assert.Single(prelievi.Rows.Cast<DataRow>())["importo"]));
     }
 

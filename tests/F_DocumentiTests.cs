@@ -163,6 +163,7 @@ public class F_DocumentiTests
         doc.modifica_documento_tester(false);
         Assert.Equal("disp=7 scar=3 arr=0 car=0", F_Dati.Stock(db, "F-TS1"));
         Assert.Equal(3, F_Dati.Conta(db, "select qta from dettagli_carscar where codiceordine=" + doc.id + " and idcentro=1"));
+        Assert.Equal(12.5m, Convert.ToDecimal(BaseDati.Valore(db, "select costo_ultimo from dettagli_carscar where codiceordine=" + doc.id + " and idcentro=1")));
 
         doc.elimina_documento_tester(false);
         Assert.Equal("disp=10 scar=0 arr=0 car=0", F_Dati.Stock(db, "F-TS1"));

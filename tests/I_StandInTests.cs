@@ -51,12 +51,12 @@ public class I_StandInTests
         BaseDati.Esegui("npuntocassa", "insert into contributo_premio(id,id_premio,idgruppo,titolo) values (99103,99101,99102,'SIM I1')");
         List<string> istruzioni = new List<string>();
 
-        int id = new target(BaseDati.ip, fx.negozi, fx.negozi).duplicatarget_raffeo("99101", "TARGET I1 COPIA", "2026-07-01", "2026-07-31", true, fx.negozio1, "I99101", ref istruzioni);
+        int id = new target(BaseDati.ip, fx.negozi, fx.negozi).duplicatarget_raffeo("99101", "TARGET I1 D'AUTUNNO COPIA", "2026-07-01", "2026-07-31", true, fx.negozio1, "I99101", ref istruzioni);
 
-        Assert.Equal("TARGET I1 COPIA|I99101", Val("npuntocassa", "select concat(titolo,'|',codice_target) from premi where id=" + id));
+        Assert.Equal("TARGET I1 D'AUTUNNO COPIA|I99101", Val("npuntocassa", "select concat(titolo,'|',codice_target) from premi where id=" + id));
         Assert.Equal("SIM I1", Val("npuntocassa", "select c.titolo from contributo_premio as c join gruppi_target as g on g.id=c.idgruppo where g.gruppo='MOBILE I1' and c.id_premio=" + id));
-        Assert.Equal("TARGET I1 COPIA", Val("negozio2", "select descrizione from articolo where codice='I99101'"));
-        Assert.Equal("TARGET I1 COPIA", Val("negozio1", "select titolo from premi where id=" + id));
+        Assert.Equal("TARGET I1 D'AUTUNNO COPIA", Val("negozio2", "select descrizione from articolo where codice='I99101'"));
+        Assert.Equal("TARGET I1 D'AUTUNNO COPIA", Val("negozio1", "select titolo from premi where id=" + id));
         Assert.Contains(blocchi(), b => b.StartsWith("-- TARGET_DUPLICATO;" + id + ";127.0.0.1;$TARGET_DUPLICATO;" + id + "$") && b.Contains("I99101"));
     }
 

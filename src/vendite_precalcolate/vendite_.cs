@@ -106,8 +106,9 @@ namespace AlraLix.vendite_precalcolate
                 da_fiscalecassa.Fill(dt_fiscalecassa);
 
 
-                // Vouchers invalidated within the range.
-                sql = "select * from " + db + ".rc where invalidato_data>=" + System.Convert.ToDateTime(da).ToString("yyyyMMdd") + " and invalidato_data<=" + System.Convert.ToDateTime(a).ToString("yyyyMMdd")+" ";
+                // Vouchers invalidated within the range; invalidato_data holds a time, so the
+                // upper bound is the end of the last day.
+                sql = "select * from " + db + ".rc where invalidato_data>=" + System.Convert.ToDateTime(da).ToString("yyyyMMdd") + " and invalidato_data<=" + System.Convert.ToDateTime(a).ToString("yyyyMMdd235959")+" ";
                 MySql.Data.MySqlClient.MySqlDataAdapter da_buoni = new MySql.Data.MySqlClient.MySqlDataAdapter(sql, conn);
                 da_buoni.Fill(dt_buoni);
 

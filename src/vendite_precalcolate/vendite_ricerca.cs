@@ -132,7 +132,7 @@ namespace AlraLix.vendite_precalcolate
                 if (like_codici)
                 {
                     if (i == 0)
-                        parziale += "and target=0 and (codice like '%" + MySqlHelper.EscapeString(codici_articolo[i]) + "%'";
+                        parziale += " and target=0 and (codice like '%" + MySqlHelper.EscapeString(codici_articolo[i]) + "%'";
                     else
                         parziale += " or codice like '%" + MySqlHelper.EscapeString(codici_articolo[i]) + "%'";
 
@@ -142,7 +142,7 @@ namespace AlraLix.vendite_precalcolate
                 else
                 {
                     if (i == 0)
-                        parziale += "and  target=0 and (codice='" + MySqlHelper.EscapeString(codici_articolo[i]) + "'";
+                        parziale += " and target=0 and (codice='" + MySqlHelper.EscapeString(codici_articolo[i]) + "'";
                     else
                         parziale += " or codice='" + MySqlHelper.EscapeString(codici_articolo[i]) + "'";
 

@@ -263,6 +263,7 @@ namespace AlraLix.zalrovia_pdv
                     lista_insert.Add(new Statement(doc.motivo_scarico ?? "", "note_stato", typeof(string)));
                     lista_insert.Add(new Statement(doc.note ?? "", "note", typeof(string)));
                     lista_insert.Add(new Statement(doc.qta.ToString() ?? "", "qta", typeof(int)));
+                    lista_insert.Add(new Statement(doc.costo_ultimo.ToString() ?? "", "costo_ultimo", typeof(decimal)));
                     lista_insert.Add(new Statement(operatore, "operatore", typeof(string)));
                     
                     string insert_dett = new Statement().crea_insert("dettagli_carscar", lista_insert);
