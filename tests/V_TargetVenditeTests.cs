@@ -81,12 +81,11 @@ public class V_TargetVenditeTests
         target_statistiche ts = new target_statistiche(BaseDati.ip, fx.negozi, fx.negozi);
 
         ts.avvia_elaborazione_automatica("", false, "95301");
-        int prima = ts.dammi_produzione_target("01/01/2025", "31/01/2025", new List<int> { 1, 2 }).Rows.Count;
         new target_statistiche(BaseDati.ip, fx.negozi, fx.negozi).avvia_elaborazione_automatica("", false, "95301");
 
+        // one row a shop, of the second run only: 2 and 1 activations at 10
         DataTable dt = ts.dammi_produzione_target("01/01/2025", "31/01/2025", new List<int> { 1, 2 });
-        Assert.True(prima > 0);
-        Assert.Equal(prima, dt.Rows.Count);
+        Assert.Equal("1:20|2:10", string.Join("|", dt.Rows.Cast<DataRow>().OrderBy(r => r["id_magazzino"].ToString()).Select(r => r["id_magazzino"] + ":" + r["totale"])));
         Assert.Equal("1", BaseDati.Valore("npuntocassa", "select count(*) from target_elaborazione where id_premio=95301").ToString());
     }
 
