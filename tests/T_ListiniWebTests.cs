@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
+using AlraLix;
+using MySql.Data.MySqlClient;
+using VodaPcConnection;
+using Xunit;
+
+/// <summary>Price lists: the automatic import from the operators' server (J31, stand-in LISTINI_ZALROVIA.asmx) and the manual list (J30).</summary>
+[Collection("db")]
+public class T_ListiniWebTests : B_Base
+{
+    public T_ListiniWebTests(BaseDati fx) : base(fx) { }
+
+    static void Scrivi(string schema, string sql, params object[] valori)
+    {
+        using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
+        {
+            MySqlCommand cmd = new MySqlCommand(sql, conn);
+            for (int i = 0; i < valori.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valori[i]);
+            cmd.ExecuteNonQuery();
+        }
+    }
+
+    static object Leggi(string schema, string sql, params object[] valori)
+    {
+        using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
+        {
+            MySqlCommand cmd = new MySqlCommand(sql, conn);
+            for (int i = 0; i < valori.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valori[i]);
+            return cmd.ExecuteScalar();
+        }
+    }
+
+    static void Articolo(string codice)
+    {
+        foreach (string s in BaseDati.schemi)
+            Scrivi(s, "insert into articolo(codice,descrizione,prezzo,costoultimo) values (@p0,'TELEFONO T',99,50);insert into magazzino(codice) values (@p0)", codice);
+    }
+
+    [Fact]
+    public void T_Import_automatico_porta_listini_e_offerta_in_centrale_e_nei_negozi_una_volta()
+    {
+        Articolo("T91001");
+        Scrivi("listini_zalrovia", "insert into listini(id,operatore,tipo,titolo,valido_dal) values (91001,'GALROTRO','T TELEFONI','T LISTINO TELEFONI',curdate()),(91002,'GALROTRO','T ACCESSORI','T LISTINO ACCESSORI',curdate())");
+        Scrivi("listini_zalrovia", "insert into dettagli_listini(id_listino,Codice,ean,Descrizione,costo,Prezzo,street_price,famiglia,Categoria,marca) values " +
+            "(91001,'T91001','','TELEFONO T',60,129.90,149,'T TELEFONIA','T SMARTPHONE','T MARCA'),(91002,'T91002','8091002','COVER T',2,9.90,12,'T ACCESSORI','T COVER','T MARCA')");
+        Scrivi("listini_zalrovia", "insert into offerte(id,operatore,id_promo,titolo_promo,titolo,dal_promo,al_promo,data_aggiornamento,visibile) values (91003,'GALROTRO',91004,'T PROMO','T OFFERTA',curdate(),'2046-12-31',@p0,1)", DateTime.Now.AddHours(-1));
+        Scrivi("listini_zalrovia", "insert into articoli_offerte(id,id_offerta,codice,upfront,prezzo) values (91005,91003,'T91001','49','199')");
+        Scrivi("listini_zalrovia", "insert into salvadanai_articoli(id_artpremio,idsalvadanaio,valore,codice) values (91005,1,12.50,'T91001')");
+        Scrivi("npuntocassa", "insert into tabella_config_importlistini(id,operatore) values (91001,'GALROTRO')");
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.True(l.aggiorna_config_import_automatico_prodotti("91001", true, false, "", ""));
+        Assert.True(l.aggiorna_config_import_automatico_offerte("91001", true, DateTime.Now.AddDays(-30).ToString("yyyy-MM-dd HH:mm:ss"), "1", "2", "499", "500"));
+
+        l.avvia_import_automatico_listini();
+
+        string conta = "select concat((select count(*) from listino where nome like 'T LISTINO %'),'/',(select count(*) from dett_listino where codice_kit like 'T9100%')," +
+            "'/',(select count(*) from premi where id_promo_web=91004),'/',(select count(*) from prezzicambiati where codice='T91001'))";
+        Assert.Equal("2/2/1/1", Leggi("npuntocassa", conta));
+        Assert.Equal("91002", Leggi("npuntocassa", "select last_id_operatore from tabella_config_importlistini where id=91001").ToString());
+        string contributo = Leggi("npuntocassa", "select id from contributo_premio where id_sottopromo_web='91003'").ToString();
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal(129.90m, Convert.ToDecimal(Leggi(s, "select prezzo from articolo where codice='T91001'")));
+            Assert.Equal("COVER T", Leggi(s, "select descrizione from articolo where codice='T91002'"));
+            Assert.Equal(1L, Leggi(s, "select count(*) from magazzino where codice='T91002'"));
+            Assert.Equal("49", Leggi(s, "select upfront from articoli_premi where codice='T91001' and id_contributo=@p0", contributo));
+            Assert.Equal(12.50m, Convert.ToDecimal(Leggi(s, "select valore from articoli_premi_salvadanai where idsalvadanaio=1 and idcontributo=@p0", contributo)));
+        }
+        Assert.Equal("COMPLETATO", Leggi("npuntocassa", "select last_msg_offerte from tabella_config_importlistini where id=91001"));
+
+        Scrivi("npuntocassa", "update tabella_config_importlistini set last_msg_offerte='' where id=91001");
+        l.avvia_import_automatico_listini();
+
+        Assert.Equal("2/2/1/1", Leggi("npuntocassa", conta));
+        Assert.Equal(1L, Leggi("negozio2", "select count(*) from articoli_premi where id_contributo=@p0", contributo));
+        Assert.Equal("COMPLETATO", Leggi("npuntocassa", "select last_msg_offerte from tabella_config_importlistini where id=91001"));
+    }
+}
