@@ -913,6 +913,7 @@ namespace AlraLix
 
                             sql = new Statement().crea_insert("articolo", lista_statement_dettaglio);
                             sql = "delete from articolo where codice='" + dettaglio.codice.Replace("'", "''").Replace("\\", "\\\\") + "';" + sql;
+                            codice_sql = dettaglio.codice.Replace("'", "''").Replace("\\", "\\\\");
                             // Inserisco articolo
                             comm.CommandText = sql;
                             comm.ExecuteNonQuery();
@@ -1049,10 +1050,8 @@ namespace AlraLix
                                     //AGGIORNO PREZZI UNIFICATO
                                     if (aggiorna_prezzo)
                                     {
-                                        string prezzo_dett = dettaglio.prezzo.ToString().Replace(".", "");
-                                        prezzo_dett = prezzo_dett.Replace(",", ".");
-                                        string prezzo_art2 = prezzo_art.ToString().Replace(".", "");
-                                        prezzo_art2 = prezzo_art2.Replace(",", ".");
+                                        string prezzo_dett = dettaglio.prezzo.ToString();
+                                        string prezzo_art2 = prezzo_art.ToString();
                                         lista_stat_p = new List<Statement>();
                                         lista_stat_p.Add(new Statement(codice ?? "", "codice", typeof(string)));
                                         lista_stat_p.Add(new Statement(prezzo_dett, "prezzonuovo", typeof(decimal)));
@@ -1070,10 +1069,8 @@ namespace AlraLix
                                     //AGGIORNO COSTOULTIMO UNIFICATO
                                     if (aggiorna_costoultimo)
                                     {
-                                        string costo_dett = dettaglio.costo.ToString().Replace(".", "");
-                                        costo_dett = costo_dett.Replace(",", ".");
-                                        string costo_art2 = costoultimo_art.ToString().Replace(".", "");
-                                        costo_art2 = costo_art2.Replace(",", ".");
+                                        string costo_dett = dettaglio.costo.ToString();
+                                        string costo_art2 = costoultimo_art.ToString();
                                         lista_stat_c = new List<Statement>();
                                         lista_stat_c.Add(new Statement(codice ?? "", "codice", typeof(string)));
                                         lista_stat_c.Add(new Statement(costo_dett, "costonuovo", typeof(decimal)));
@@ -1920,7 +1917,7 @@ namespace AlraLix
         {
             MySqlConnection conn = null;
             string sql = "";
-            long curr = 0;
+            long curr = 0, cancellati = 0;
             string messaggio = "";
             MySqlTransaction trans=null;
             try
@@ -1929,7 +1926,7 @@ namespace AlraLix
                 trans = conn.BeginTransaction();
                 sql = "delete from listino where id='" + strId + "'";
                 MySqlCommand comm = new MySqlCommand(sql, conn);
-                curr = comm.ExecuteNonQuery();
+                cancellati = comm.ExecuteNonQuery();
                 messaggio = sql;
 
                 sql = "delete from dett_listino where idList='" + strId + "'";
@@ -1949,7 +1946,7 @@ namespace AlraLix
             {
                 conn.Close();
             }
-            if (curr > 0)
+            if (cancellati + curr > 0)
             {
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(messaggio);
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql);

@@ -56,7 +56,7 @@ public class T_ListiniWebTests : B_Base
 
         l.avvia_import_automatico_listini();
 
-        string conta = "select concat((select count(*) from listino where nome like 'T LISTINO %'),'/',(select count(*) from dett_listino where codice_kit like 'T9100%')," +
+        string conta = "select concat((select count(*) from listino where nome in ('T LISTINO TELEFONI','T LISTINO ACCESSORI')),'/',(select count(*) from dett_listino where codice_kit like 'T9100%')," +
             "'/',(select count(*) from premi where id_promo_web=91004),'/',(select count(*) from prezzicambiati where codice='T91001'))";
         Assert.Equal("2/2/1/1", Leggi("npuntocassa", conta));
         Assert.Equal("91002", Leggi("npuntocassa", "select last_id_operatore from tabella_config_importlistini where id=91001").ToString());
@@ -77,5 +77,37 @@ public class T_ListiniWebTests : B_Base
         Assert.Equal("2/2/1/1", Leggi("npuntocassa", conta));
         Assert.Equal(1L, Leggi("negozio2", "select count(*) from articoli_premi where id_contributo=@p0", contributo));
         Assert.Equal("COMPLETATO", Leggi("npuntocassa", "select last_msg_offerte from tabella_config_importlistini where id=91001"));
+    }
+
+    [Fact]
+    public void T_Listino_inserito_registra_prezzi_e_costi_cambiati_e_gli_ean_del_nuovo_articolo()
+    {
+        Articolo("T91101");
+        List<articolo_listino> righe = new List<articolo_listino> {
+            new articolo_listino { codice = "T91101", descrizione = "TELEFONO T", prezzo = 129.90m, costo = 60.50m, street_price = 149, iva_vendita = "22", iva_acquisto = "22" },
+            new articolo_listino { codice = "T91102", ean = "8091102", descrizione = "COVER T", prezzo = 9.90m, costo = 2, iva_vendita = "22", iva_acquisto = "22", codici_articoli = "8091103;8091104" } };
+        int avanzamento = 0;
+        bool completata = false;
+
+        new listini(BaseDati.ip, fx.negozi, fx.negozi).inserisci_listino("T LISTINO MANUALE", "T MANUALE", DateTime.Today.ToString("dd/MM/yyyy"), true, false, true, true, false, "", new DataTable(), new List<string>(), righe, false, false, new Label(), ref avanzamento, ref completata);
+
+        Assert.True(completata);
+        Assert.Equal("129.90/99.00", Leggi("npuntocassa", "select concat(prezzonuovo,'/',prezzoprec) from prezzicambiati where codice='T91101'"));
+        Assert.Equal("60.50/50.00", Leggi("npuntocassa", "select concat(costonuovo,'/',costoprec) from costicambiati where codice='T91101'"));
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal("T91102,T91102", Leggi(s, "select group_concat(codice order by ean) from ean_articoli where ean in ('8091103','8091104')"));
+    }
+
+    [Fact]
+    public void T_Listino_senza_righe_cancellato_anche_nei_negozi()
+    {
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        string id = l.inserisciListino("T LISTINO VUOTO", "20360101", "", "SI", true, "T VUOTO", false, false, "", "");
+        Assert.Equal(1L, Leggi("negozio1", "select count(*) from listino where id=@p0", id));
+
+        Assert.Equal(0, l.cancellaListino(id));
+
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal(0L, Leggi(s, "select count(*) from listino where id=@p0", id));
     }
 }
