@@ -221,7 +221,7 @@ namespace AlraLix
             {
                 MySqlConnection conn = new Connessione().connect_master(ip_server);
                 DataTable dt_cofigurazione_import = new DataTable();
-                string sql = "select * from tabella_config_importlistini where operatore=1 or prodotti>0 or import_doc=1";
+                string sql = "select * from tabella_config_importlistini where offerte=1 or prodotti>0 or import_doc=1";
                 MySqlDataAdapter adapt = new MySqlDataAdapter(sql, conn);
                 adapt.Fill(dt_cofigurazione_import);
 

@@ -80,6 +80,20 @@ public class T_ListiniWebTests : B_Base
     }
 
     [Fact]
+    public void T_Import_automatico_delle_sole_offerte()
+    {
+        Scrivi("listini_zalrovia", "insert into offerte(id,operatore,id_promo,titolo_promo,titolo,dal_promo,al_promo,sempre_attiva,data_aggiornamento) values (91201,'TIM',91202,'T PROMO TIM','T OFFERTA TIM',curdate(),curdate(),1,@p0)", DateTime.Now.AddHours(-1));
+        Scrivi("listini_zalrovia", "insert into articoli_offerte(id,id_offerta,codice,upfront,prezzo) values (91203,91201,'T91201','0','15')");
+        Scrivi("npuntocassa", "insert into tabella_config_importlistini(id,operatore) values (91201,'TIM')");
+        listini l = new listini(BaseDati.ip, fx.negozi, fx.negozi);
+        Assert.True(l.aggiorna_config_import_automatico_offerte("91201", true, DateTime.Now.AddDays(-30).ToString("yyyy-MM-dd HH:mm:ss"), "1", "2", "499", "500"));
+
+        l.avvia_import_automatico_listini();
+
+        Assert.Equal("15", Leggi("negozio1", "select prezzo from articoli_premi where codice='T91201'"));
+    }
+
+    [Fact]
     public void T_Listino_inserito_registra_prezzi_e_costi_cambiati_e_gli_ean_del_nuovo_articolo()
     {
         Articolo("T91101");
