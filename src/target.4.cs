@@ -23,6 +23,7 @@ namespace AlraLix
 
                 MySqlCommand cmd = new MySqlCommand(sql, conn);
                 String id = cmd.ExecuteScalar().ToString();
+                righe = int.Parse(id);
                 cmd.Dispose();
                 
                 //Aggiungo il target anche in locale
@@ -232,10 +233,11 @@ namespace AlraLix
                 MySqlCommand cmd = new MySqlCommand(sql, conn);
                 cmd.CommandText = sql;
                 String id = cmd.ExecuteScalar().ToString();
+                pista = int.Parse(id);
                 //Aggiungo la pista anche in locale
 
-                sql = "delete from gruppi_target where id='" + id + "'; insert into gruppi_target(id,id_target,gruppo,tipo,avanzamento_visibile,avanzamenti_tutti_visibile,raggruppamento,id_salvadanaio,titolo_salvadanaio,visibile_target,visibile_prevendita,id_pistacollegata,operatore_pistacollegata,soglie_invertite,gate,id_gate) values ";
-                sql += "('" + id + "','" + idtarget + "','" + titolo_pista.ToString().Replace("'", "''") + "','" + tipo_pista + "','" + visibile_avanzamento.ToString() + "','" + visibile_avanzamento_tutti.ToString() + "','" + raggruppamento + "','" + id_salvadanaio + "','" + titolo_salvadanaio + "','" + visibile_target.ToString() + "','" + visibile_prevendita.ToString() + "','" + idpista_collegata + "','" + operatore_su_collegata + "'," + soglie_invertite.ToString() + ",'" + gate.ToString() + "','" + id_gate + "')";
+                sql = "delete from gruppi_target where id='" + id + "'; insert into gruppi_target(id,tipologia,id_target,gruppo,tipo,avanzamento_visibile,avanzamenti_tutti_visibile,raggruppamento,id_salvadanaio,titolo_salvadanaio,visibile_target,visibile_prevendita,id_pistacollegata,operatore_pistacollegata,soglie_invertite,gate,id_gate) values ";
+                sql += "('" + id + "'," + tipologia.ToString() + ",'" + idtarget + "','" + titolo_pista.ToString().Replace("'", "''") + "','" + tipo_pista + "','" + visibile_avanzamento.ToString() + "','" + visibile_avanzamento_tutti.ToString() + "','" + raggruppamento + "','" + id_salvadanaio + "','" + titolo_salvadanaio + "','" + visibile_target.ToString() + "','" + visibile_prevendita.ToString() + "','" + idpista_collegata + "','" + operatore_su_collegata + "'," + soglie_invertite.ToString() + ",'" + gate.ToString() + "','" + id_gate + "')";
 
                 cmd.Dispose();
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql);
