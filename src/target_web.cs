@@ -2352,7 +2352,7 @@ namespace AlraLix
             target.Tables.Add(articolipremi);
 
             //PRENDO I SALVADANAI
-            string id_inseritiartso = "(";
+            string id_inseritiartso = "(0,";
             foreach (DataRow riga in articolipremi.Rows)
             {
                 id_inseritiartso = id_inseritiartso + riga["id"]?.ToString() + ",";
