@@ -17,3 +17,6 @@ ALTER TABLE gruppi_target ADD COLUMN IF NOT EXISTS id_gatetarget_web int DEFAULT
 ALTER TABLE soglie_target_new ADD COLUMN IF NOT EXISTS id_soglia_web int DEFAULT 0;
 -- target_web.salva_extragara: the web id of a downloaded extra-contest rule.
 ALTER TABLE target_extragara ADD COLUMN IF NOT EXISTS id_extragara_web int DEFAULT 0;
+-- target_web.download_automatico filters the targets on download_automatico='1': as tinyint(1) the
+-- column is read back as "True".
+ALTER TABLE premi MODIFY COLUMN download_automatico int DEFAULT 0;

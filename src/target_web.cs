@@ -90,7 +90,7 @@ namespace AlraLix
         private void prepara_tabella_associazioneid()
         {
             MySqlConnection connessione = new Connessione().connect_master(ip_server);
-            string query = "select cast(" + id_targetweb + " as unsigned) as WEB,id as INTERNO,'P' as TIPO from premi where id_premio_web=" + id_premioweb;
+            string query = "select cast(id_premio_web as unsigned) as WEB,id as INTERNO,'P' as TIPO from premi where id_premio_web=" + id_premioweb;
                 DataTable associazione = new DataTable();
                 MySqlDataAdapter adapter = new MySqlDataAdapter(query, connessione);
                 adapter.Fill(associazione);
