@@ -16,11 +16,11 @@ namespace Servizi
 {
     public partial class LISTINI_ZALROVIA : WebService
     {
-        const string password_target = "WS_PASSWORD_PLACEHOLDER";
+        const string pwd_target = "WS_PASSWORD_PLACEHOLDER";
 
-        static void controlla_password(string pwd)
+        static void controlla_pwd_target(string pwd)
         {
-            if (pwd != password_target)
+            if (pwd != pwd_target)
                 throw new UnauthorizedAccessException("password errata");
         }
 
@@ -42,7 +42,7 @@ namespace Servizi
         [WebMethod]
         public string ricevi_target(string pwd, byte[] target, string id_operatore, string id_tipologia, bool soglie_fisse)
         {
-            controlla_password(pwd);
+            controlla_pwd_target(pwd);
             DataSet ds = CompressData.CompressData.DecompressData(target);
             if (ds.Tables["PREMI"] == null)
                 return "";
@@ -73,7 +73,7 @@ namespace Servizi
         [WebMethod]
         public DataTable dammi_target_attivi(int id_tipologia, bool solo_attivi, string pwd)
         {
-            controlla_password(pwd);
+            controlla_pwd_target(pwd);
             DataTable dt = new DataTable("TARGET_ATTIVI");
             foreach (string c in new[] { "id", "id_premio", "id_premio_old", "versione_web", "id_tipologia", "titolo" })
                 dt.Columns.Add(c);
@@ -96,7 +96,7 @@ namespace Servizi
         [WebMethod]
         public byte[] dammi_target(string pwd, string id_target)
         {
-            controlla_password(pwd);
+            controlla_pwd_target(pwd);
             DataSet ds = new DataSet();
             if (!File.Exists(file_target(id_target)))
                 return CompressData.CompressData.CompressDataset(ds);
@@ -139,7 +139,7 @@ namespace Servizi
         [WebMethod]
         public DataTable dammi_soglie_target(string pwd, string id_target)
         {
-            controlla_password(pwd);
+            controlla_pwd_target(pwd);
             DataTable dt = new DataTable();
             if (File.Exists(file_target(id_target)))
             {
