@@ -15,7 +15,7 @@ public class P_ArticoliMagazzinoTests : IDisposable
     public P_ArticoliMagazzinoTests(BaseDati fx) { this.fx = fx; System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("it-IT"); }
     public void Dispose() { System.Globalization.CultureInfo.CurrentCulture = cultura; }
 
-    static void Scrivi(string schema, string sql, params object[] valori)
+    internal static void Scrivi(string schema, string sql, params object[] valori)
     {
         using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
         {
@@ -25,7 +25,7 @@ public class P_ArticoliMagazzinoTests : IDisposable
         }
     }
 
-    static object Leggi(string schema, string sql, params object[] valori)
+    internal static object Leggi(string schema, string sql, params object[] valori)
     {
         using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
         {

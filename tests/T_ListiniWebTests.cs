@@ -3,35 +3,14 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using AlraLix;
-using MySql.Data.MySqlClient;
-using VodaPcConnection;
 using Xunit;
+using static P_ArticoliMagazzinoTests;
 
 /// <summary>Price lists: the automatic import from the operators' server (J31, stand-in LISTINI_ZALROVIA.asmx) and the manual list (J30).</summary>
 [Collection("db")]
 public class T_ListiniWebTests : B_Base
 {
     public T_ListiniWebTests(BaseDati fx) : base(fx) { }
-
-    static void Scrivi(string schema, string sql, params object[] valori)
-    {
-        using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
-        {
-            MySqlCommand cmd = new MySqlCommand(sql, conn);
-            for (int i = 0; i < valori.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valori[i]);
-            cmd.ExecuteNonQuery();
-        }
-    }
-
-    static object Leggi(string schema, string sql, params object[] valori)
-    {
-        using (MySqlConnection conn = new Connessione().connect_shop(BaseDati.ip, schema))
-        {
-            MySqlCommand cmd = new MySqlCommand(sql, conn);
-            for (int i = 0; i < valori.Length; i++) cmd.Parameters.AddWithValue("@p" + i, valori[i]);
-            return cmd.ExecuteScalar();
-        }
-    }
 
     static void Articolo(string codice)
     {
