@@ -369,10 +369,6 @@ namespace AlraLix
                                 // one and carries the @id_premio parameter set above.
                                 conn = new Connessione().connect_master(ip_server);
                                 string canc = "delete from target_elaborazione where id_premio = @id_premio and azienda='IN ELABORAZIONE'";
-                                // The production rows of the replaced runs go with their header.
-                                canc += ";delete from target_elaborazione_produzione where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)";
-                                canc += ";delete from target_elaborazione_produzione_reale where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)";
-                                canc += ";delete from target_elaborazione_produzionedipendente where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)";
                                 cmd.CommandText = canc;
                                 cmd.ExecuteNonQuery();
                             }
@@ -392,13 +388,14 @@ namespace AlraLix
                                 salva_elaborazione_target(azienda, elenco_negozi_selezionati, true);
                                 if (conn.State == ConnectionState.Closed) conn = new Connessione().connect_master(ip_server);
                                 string canc = "delete from target_elaborazione where id_premio = @id_premio and azienda='IN ELABORAZIONE'";
-                                // The production rows of the replaced runs go with their header.
-                                canc += ";delete from target_elaborazione_produzione where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)";
-                                canc += ";delete from target_elaborazione_produzione_reale where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)";
-                                canc += ";delete from target_elaborazione_produzionedipendente where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)";
                                 cmd.CommandText = canc;
                                 cmd.ExecuteNonQuery();
                             }
+                            // The production rows of the replaced runs go with their header.
+                            cmd.CommandText = "delete from target_elaborazione_produzione where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)" +
+                                ";delete from target_elaborazione_produzione_reale where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)" +
+                                ";delete from target_elaborazione_produzionedipendente where id_target=@id_premio and id_elaborazione not in (select id from target_elaborazione)";
+                            cmd.ExecuteNonQuery();
                             try
                             {
                                 // A bonus failure is only logged, so the employee calculation and
