@@ -26,16 +26,21 @@ namespace Servizi
 
         static string file_target(string id) { return Path.Combine(Ospite.cartella, "target_" + id + ".xml"); }
 
+        /// <summary>A kept data set (empty when there is no such file).</summary>
+        static DataSet leggi_target(string file)
+        {
+            DataSet ds = new DataSet();
+            if (File.Exists(file))
+                ds.ReadXml(file, XmlReadMode.ReadSchema);
+            return ds;
+        }
+
         /// <summary>The kept data sets, each with its WEB row.</summary>
         static List<DataSet> target_ricevuti()
         {
             List<DataSet> elenco = new List<DataSet>();
             foreach (string f in Directory.GetFiles(Ospite.cartella, "target_*.xml"))
-            {
-                DataSet ds = new DataSet();
-                ds.ReadXml(f, XmlReadMode.ReadSchema);
-                elenco.Add(ds);
-            }
+                elenco.Add(leggi_target(f));
             return elenco;
         }
 
@@ -97,10 +102,9 @@ namespace Servizi
         public byte[] dammi_target(string pwd, string id_target)
         {
             controlla_pwd_target(pwd);
-            DataSet ds = new DataSet();
-            if (!File.Exists(file_target(id_target)))
+            DataSet ds = leggi_target(file_target(id_target));
+            if (ds.Tables["WEB"] == null)
                 return CompressData.CompressData.CompressDataset(ds);
-            ds.ReadXml(file_target(id_target), XmlReadMode.ReadSchema);
             DataRow web = ds.Tables["WEB"].Rows[0];
             ds.Tables.Remove("WEB");
             foreach (string[] nomi in new[] { new[] { "CONTRIBUTO_PREMIO", "CONTRIBUTO_PREMI" }, new[] { "SOGLIE_TARGET_WEB", "SOGLIE_TARGET_NEW" },
@@ -141,13 +145,9 @@ namespace Servizi
         {
             controlla_pwd_target(pwd);
             DataTable dt = new DataTable();
-            if (File.Exists(file_target(id_target)))
-            {
-                DataSet ds = new DataSet();
-                ds.ReadXml(file_target(id_target), XmlReadMode.ReadSchema);
-                if (ds.Tables["SOGLIE_TARGET_WEB"] != null)
-                    dt = ds.Tables["SOGLIE_TARGET_WEB"].Copy();
-            }
+            DataSet ds = leggi_target(file_target(id_target));
+            if (ds.Tables["SOGLIE_TARGET_WEB"] != null)
+                dt = ds.Tables["SOGLIE_TARGET_WEB"].Copy();
             dt.TableName = "SOGLIE_TARGET";
             return dt;
         }
