@@ -203,7 +203,8 @@ CREATE TABLE IF NOT EXISTS anagrafica (
 CREATE TABLE IF NOT EXISTS ean_articoli (
   id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
   codice varchar(50) DEFAULT '',
-  ean varchar(50) DEFAULT ''
+  ean varchar(50) DEFAULT '',
+  UNIQUE KEY (codice,ean)
 ) DEFAULT CHARSET=latin1;
 
 -- Classification: groups, subgroups, brands, sets.

@@ -3773,6 +3773,7 @@ namespace AlraLix
 
                 if (righe_mod > 0)
                 {
+                    returnValue = true;
                     new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(sql);
                 }
             }

@@ -45,9 +45,7 @@ namespace AlraLix
                     else
                     {
                         
-                        listelem.valore = listelem.valore.Replace("'", "''");
-                        listelem.valore = listelem.valore.Replace("\\", "\\\\");
-                        comando_di_risposta = comando_di_risposta + "'" + listelem.valore + "',";
+                        comando_di_risposta = comando_di_risposta + "'" + listelem.valore.Replace("'", "''").Replace("\\", "\\\\") + "',";
                     }
                 }
                 else
@@ -113,9 +111,7 @@ namespace AlraLix
                     }
                     else
                     {
-                        listelem.valore = listelem.valore.Replace("'", "''");
-                        listelem.valore = listelem.valore.Replace("\\", "\\\\");
-                        valuess = valuess + "'" + listelem.valore + "',";
+                        valuess = valuess + "'" + listelem.valore.Replace("'", "''").Replace("\\", "\\\\") + "',";
                     }
                 }
                 else
@@ -235,9 +231,7 @@ namespace AlraLix
 
                     if (listelem.tipo == typeof(string))
                     {
-                        listelem.valore = listelem.valore.Replace("'", "''");
-                        listelem.valore = listelem.valore.Replace("\\", "\\\\");
-                        valuess = valuess + "'" + listelem.valore + "',";
+                        valuess = valuess + "'" + listelem.valore.Replace("'", "''").Replace("\\", "\\\\") + "',";
 
                     }
                     else if (listelem.tipo == typeof(decimal) || listelem.tipo == typeof(float) || listelem.tipo == typeof(double))

@@ -65,7 +65,7 @@ namespace AlraLix
             string sql_dettaglio_scarico = "select d.codiceordine as id,d.idcentro,d.id_riga,  d.codice,d.prezzo,replace(replace(REPLACE(d.ntelefono,'\\\\',''),'-',''),' ','') as ntelefono,d.desc_articolo as descrizione from (select d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where documento='CO' and annullato='NO' and idcentro_altropdv=0 and datadoc=" + Convert.ToDateTime(data).ToString("yyyyMMdd") + ") as d";
 
             if (!gruppi_jit.Equals(""))
-                sql_dettaglio_scarico += " join jit_gruppo as g on d.codice=g.codice where g.gruppo='" + escape_sql(gruppi_jit) + "'";
+                sql_dettaglio_scarico += " join jit_gruppi as g on d.codice=g.codice where g.gruppo='" + escape_sql(gruppi_jit) + "'";
             else
                 sql_dettaglio_scarico += " join articolo as a on d.codice=a.codice where a.jit='SI';";
 

@@ -402,7 +402,7 @@ namespace AlraLix
             try
             {
                 conn = new LanneVanConnection.Connessione().connect_master(ip_server);
-                sql = @"select scadenzario.id as idscadenzario,data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                sql = @"select scadenzario.id as idscadenzario,data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,IF (importo_dare >0,residuo,0) as importo_avere,IF (importo_avere >0,residuo,0) as importo_dare,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -416,7 +416,7 @@ namespace AlraLix
                 if (conto != "")
                 {
                     sql = @"select * from((" + sql + @" and tipo_movimento<>'PA') union (
-                    select scadenzario.id as idscadenzario,data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                    select scadenzario.id as idscadenzario,data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,importo_avere,importo_dare,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -450,7 +450,7 @@ namespace AlraLix
                 }
                 if (codice_anagrafica != "")
                 {
-                    sql = sql + " and a.codice_anagrafica=@codice_anagrafica";
+                    sql = sql + (conto != "" ? " and codice_anagrafica=@codice_anagrafica" : " and a.codice_anagrafica=@codice_anagrafica");
                 }
 
                 if (!tipodoc.Equals(""))
@@ -515,7 +515,7 @@ namespace AlraLix
             try
             {
                 conn = new LanneVanConnection.Connessione().connect_master(ip_server);
-                sql = @"select scadenzario.id as idscadenzario,data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                sql = @"select scadenzario.id as idscadenzario,data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,IF (importo_dare >0,residuo,0) as importo_dare,IF (importo_avere >0,residuo,0) as importo_avere,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -527,7 +527,7 @@ namespace AlraLix
                 if (conto != "")
                 {
                     sql = @"select * from((" + sql + @" and tipo_movimento<>'PA') union (
-                    select scadenzario.id as idscadenzario,data_rata,anno,a.id,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
+                    select scadenzario.id as idscadenzario,data_rata,anno,a.id,a.codice_anagrafica,descrizione_movimento,id_scadenzario,id_carscar,a.magazzino,id_anno,numerodoc,datadoc,tipo_movimento,data_movimento,
                     data_pagamento,concat(descrizione_movimento,' ',replace(note,'\r\n','')) as descrizione_movimento1,
                     replace(note,'\r\n','') as note,conto_pagamento,importo_avere,importo_dare,
                     IFNULL(b.ragionesociale,e.descrizione) as conto,e.descrizione,concat(d.Cognome,' ',d.nome) as nome_operatore,c.descrizione as desc_movimento from primanota as a 
@@ -561,7 +561,7 @@ namespace AlraLix
                 }
                 if (codice_anagrafica != "")
                 {
-                    sql = sql + " and a.codice_anagrafica=@codice_anagrafica";
+                    sql = sql + (conto != "" ? " and codice_anagrafica=@codice_anagrafica" : " and a.codice_anagrafica=@codice_anagrafica");
                 }
 
                 if (anno != "")

@@ -1304,7 +1304,6 @@ namespace AlraLix
                 MySqlDataAdapter adapter_p = new MySqlDataAdapter(query_tab1, connessione);
                 DataTable tabella_contributi = new DataTable();
                 adapter_p.Fill(tabella_contributi);
-                titolo = titolo.Replace("'", "''");
                 string vis = "";
                 if (visibile) vis = "SI"; else vis = "NO";
                 duplicazione_premi obj_duplicazione = new duplicazione_premi();

@@ -144,7 +144,7 @@ public class C_ListeContattiTests
         Assert.True(lc.salva_messaggio_lista("840", "BENVENUTO", "Ciao, passa in negozio", ""));
         DataRow m = lc.getMessaggiListe().Select("id_lista=840")[0];
         Assert.Equal("BENVENUTO", m["titolo"]);
-        lc.elimina_messaggio_lista(m["id_mess"].ToString());
+        Assert.True(lc.elimina_messaggio_lista(m["id_mess"].ToString()));
         Assert.Empty(lc.getMessaggiListe().Select("id_lista=840"));
     }
 

@@ -67,11 +67,11 @@ public class I_StandInTests
         BaseDati.Esegui("npuntocassa", "insert into contributo_premio(id,id_premio,titolo) values (99202,99201,'SOTTO I2')");
         BaseDati.Esegui("npuntocassa", "insert into articoli_premi(id,id_contributo,id_premio,codice) values (99203,99202,99201,'I99203')");
 
-        int id = new promozioni(BaseDati.ip, fx.negozi, fx.negozi).duplicapromo_raffeo_new("99201", "PROMO I2 COPIA", "2026-07-01", "2026-07-31", false, fx.negozio1, null);
+        int id = new promozioni(BaseDati.ip, fx.negozi, fx.negozi).duplicapromo_raffeo_new("99201", "PROMO I2 D'INVERNO COPIA", "2026-07-01", "2026-07-31", false, fx.negozio1, null);
 
         foreach (string s in BaseDati.schemi)
         {
-            Assert.Equal("PROMO I2 COPIA|NO", Val(s, "select concat(titolo,'|',visibile) from premi where id=" + id));
+            Assert.Equal("PROMO I2 D'INVERNO COPIA|NO", Val(s, "select concat(titolo,'|',visibile) from premi where id=" + id));
             Assert.Equal("SOTTO I2|I99203", Val(s, "select concat(c.titolo,'|',a.codice) from contributo_premio as c join articoli_premi as a on a.id_contributo=c.id where c.id_premio=" + id));
         }
         Assert.Contains(blocchi(), b => b.StartsWith("-- PROMO_DUPLICATA;" + id + ";127.0.0.1;$PROMO_DUPLICATA;" + id + "$"));

@@ -92,6 +92,12 @@ public class S_DocumentiContabilitaTests : IDisposable
         pn.update_documento(altra, "S9F", "20470105", "Fattura aperta", "2", "", "", "93701", "1", "CLIENTE", "S93702", "93702", 50, 11, "", "S93AZ", "BB", "", null, "NEGOZIO1", "", "+");
         Assert.Equal(3L, BaseDati.Valore("npuntocassa", "select count(*) from primanota where ragionesociale='S93AZ' and datadoc is null"));
         Assert.Equal("1,2,3", BaseDati.Valore("npuntocassa", "select group_concat(id_anno order by id_anno) from primanota where ragionesociale='S93AZ'"));
+
+        BaseDati.Esegui("npuntocassa", "update primanota set id_carscar=93702 where codice_anagrafica='S93702'");
+        BaseDati.Esegui("npuntocassa", "insert into scadenzario(codice_anagrafica,iddoc,isprimanota,importo_rata,residuo) select codice_anagrafica,93702,id,61,61 from primanota where codice_anagrafica='S93702'");
+        Assert.Equal("S93702", pn.dammi_primanota_doc("S93AZ", "aperta", "", "", "93701", "S93702", "", "2047", "").Rows.Cast<DataRow>().Single()["codice_anagrafica"]);
+        Assert.Equal("S93702", pn.dammi_primanota_docPrimanota("S93AZ", "aperta", "", "", "93701", "S93702", "", "2047", "").Rows.Cast<DataRow>().Single()["codice_anagrafica"]);
+        Assert.Single(pn.dammi_primanota_doc("S93AZ", "", "", "", "", "S93702", "", "2047", "").Rows);
     }
 
     [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using AlraLix;
 using Xunit;
@@ -89,6 +91,9 @@ public class T_ListiniWebTests : B_Base
         Assert.Equal("60.50/50.00", Leggi("npuntocassa", "select concat(costonuovo,'/',costoprec) from costicambiati where codice='T91101'"));
         foreach (string s in BaseDati.schemi)
             Assert.Equal("T91102,T91102", Leggi(s, "select group_concat(codice order by ean) from ean_articoli where ean in ('8091103','8091104')"));
+        foreach (string riga in Directory.GetFiles("/tmp/alralix-servizi", "blocco_*.sql").Select(File.ReadAllLines).First(b => b.Any(r => r.Contains("'T91102','8091103'"))).Where(r => r.Contains("ean_articoli")))
+            Scrivi("negozio1", riga);
+        Assert.Equal(2L, Leggi("negozio1", "select count(*) from ean_articoli where codice='T91102'"));
     }
 
     [Fact]

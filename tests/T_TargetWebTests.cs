@@ -76,13 +76,14 @@ public class T_TargetWebTests
     {
         Variante();
         int id = Target("TG91510", false);
+        BaseDati.Esegui("npuntocassa", "update premi set titolo='TARGET TG91510 d''estate' where id=" + id);
         string atteso = Contenuto(id);
         Assert.Equal(2, atteso.Split('|')[2].Split(';').Length);
 
         string web = new target_web(BaseDati.ip, fx.negozi, fx.negozi).invia_target_web(id.ToString(), "3", "91501", true);
         Assert.NotEqual("", web);
         DataRow elencato = new AlraLix.ws_target.IO_ZALROVIA().dammi_target_attivi(91501, true, pwd).Select("id='" + web + "'").Single();
-        Assert.Equal(id + "|1|TARGET TG91510", elencato["id_premio"] + "|" + elencato["versione_web"] + "|" + elencato["titolo"]);
+        Assert.Equal(id + "|1|TARGET TG91510 d'estate", elencato["id_premio"] + "|" + elencato["versione_web"] + "|" + elencato["titolo"]);
 
         BaseDati.Esegui("npuntocassa", "delete s.* from soglie_target_new as s join gruppi_target as g on s.idgruppo=g.id where g.id_target=" + id +
             "; delete from contributo_premio where id_premio=" + id + "; delete from gruppi_target where id_target=" + id + "; delete from premi where id=" + id);
@@ -91,10 +92,12 @@ public class T_TargetWebTests
         Assert.True(tw.scarica_target(conf.dammi_salvadanai_abilitati_targetweb(), conf.dammi_varianti_abilitati_targetweb(), web, id.ToString(), "91501", false));
 
         int copia = Convert.ToInt32(BaseDati.Valore("npuntocassa", "select id from premi where id_premio_web=" + id));
-        Assert.Equal("TARGET TG91510|TG91510|1", Val("npuntocassa", "select concat(titolo,'|',codice_target,'|',versione_web) from premi where id=" + copia));
+        Assert.Equal("TARGET TG91510 d'estate|TG91510|1", Val("npuntocassa", "select concat(titolo,'|',codice_target,'|',versione_web) from premi where id=" + copia));
         Assert.Equal(atteso, Contenuto(copia));
         Assert.True(tw.scarica_soglie_targetweb(web));
-        Assert.Contains(Directory.GetFiles(cartella, "blocco_*.sql").Select(File.ReadAllText), b => b.Contains("$TARGET_WEB;") && b.Contains("TARGET TG91510"));
+        string[] blocco = Directory.GetFiles(cartella, "blocco_*.sql").Select(File.ReadAllLines).First(b => b[0].Contains("$TARGET_WEB;") && b.Any(r => r.Contains("TARGET TG91510")));
+        BaseDati.Esegui("negozio1", blocco.Single(r => r.Contains("INSERT INTO premi")));
+        Assert.Equal("TARGET TG91510 d'estate", Val("negozio1", "select titolo from premi where id=" + copia));
     }
 
     [Fact]
