@@ -1410,7 +1410,6 @@ namespace AlraLix
                 MySqlDataAdapter adapter_p = new MySqlDataAdapter(query_tab1, connessione);
                 DataTable tabella_contributi = new DataTable();
                 adapter_p.Fill(tabella_contributi);
-                titolo = titolo.Replace("'", "''");
                 if (obj_magazzino != null)
                 {
                     MySqlConnection connessione_loc = new VodaPcConnection.Connessione().connect_shop(obj_magazzino.ip, obj_magazzino.nomedb);

@@ -255,19 +255,26 @@ public class D_PromozioniTests
         D_Dati.Ovunque("insert into contributi_premio_collegati(id_padre,id_figlio,titolo,obbligatorio) values (" + sotto + "," + figlio + ",'STEP',1)");
 
         List<string> istruzioni = new List<string>();
-        int nuova = Nuova().duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", null, 0, null, ref istruzioni);
+        promozioni p = Nuova();
+        p.id = promo.ToString(); p.titolo = "PROMO D58 d'oro"; p.attivo = "SI"; p.data_dal = "2026-06-01"; p.data_al = "2026-06-30";
+        p.aliquotaiva_scontrino = "22"; p.visibil_centri = Visibilita("1", "1");
+        int nuova = p.duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", null, 0, null, ref istruzioni);
         Assert.Equal(promo + "|SOTTO D58 COPIA", Val("npuntocassa", "select concat(id_premio,'|',titolo) from contributo_premio where id=" + nuova));
         Assert.Equal("ARTD58|12", Val("npuntocassa", "select concat(codice,'|',cast(premio as signed)) from articoli_premi where id_contributo=" + nuova));
         Assert.Equal("581", Val("npuntocassa", "select idsalvadanaio from articoli_premi_salvadanai where idcontributo=" + nuova));
         Assert.Equal(figlio.ToString(), Val("npuntocassa", "select id_figlio from contributi_premio_collegati where id_padre=" + nuova));
         Assert.Equal("0", Val("negozio1", "select count(*) from contributo_premio where id=" + nuova));
 
-        Assert.Equal(0, Nuova().duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", fx.negozio1, 0, null, ref istruzioni));
+        Assert.Equal(0, p.duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", fx.negozio1, 0, null, ref istruzioni));
         Assert.Equal("SOTTO D58 COPIA", Val("negozio1", "select titolo from contributo_premio where id=" + nuova));
         Assert.Equal("ARTD58", Val("negozio1", "select codice from articoli_premi where id_contributo=" + nuova));
         Assert.Equal("1", Val("negozio1", "select count(*) from contributi_premio_collegati where id_padre=" + nuova));
         Assert.Equal("0", Val("negozio2", "select count(*) from contributo_premio where id=" + nuova));
         Assert.Equal(4, istruzioni.Count);
         Assert.Equal("1", Val("npuntocassa", "select count(*) from `sql` where ip='127.0.0.1' and `sql` like '%SOTTO D58 COPIA%'"));
+
+        p.modificaPromo();
+        foreach (string s in BaseDati.schemi)
+            Assert.Equal("PROMO D58 d'oro", Val(s, "select titolo from premi where id=" + promo));
     }
 }
