@@ -263,8 +263,8 @@ namespace AlraLix
                 // The first value opens the insert statement and every later value, in this call
                 // or a following one, appends a tuple. The caller must pass an empty string to
                 // start a new statement.
-                if (insert_esistenti.Equals("")) insert_esistenti = "insert into articoli_premi_salvadanai (codice,idsalvadanaio,idcontributo,id_artpremio,valore) values ('" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + MySqlHelper.EscapeString(id) + "','" + MySqlHelper.EscapeString(val.valore.ToString()) + "')";
-                else insert_esistenti += ",('" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + MySqlHelper.EscapeString(id) + "','" + MySqlHelper.EscapeString(val.valore.ToString()) + "')";
+                if (insert_esistenti.Equals("")) insert_esistenti = "insert into articoli_premi_salvadanai (codice,idsalvadanaio,idcontributo,id_artpremio,valore) values ('" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + MySqlHelper.EscapeString(id) + "','" + MySqlHelper.EscapeString(val.valore.ToString().Replace(",", ".")) + "')";
+                else insert_esistenti += ",('" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + MySqlHelper.EscapeString(id) + "','" + MySqlHelper.EscapeString(val.valore.ToString().Replace(",", ".")) + "')";
             }
             prima_query += seconda_query;
             return prima_query;
@@ -333,11 +333,11 @@ namespace AlraLix
                         count++;
                         try
                         {
-                            // Builds one multi-row insert per product. Codes have single quotes
-                            // doubled, and values have a decimal comma turned into a dot.
-                            if (count == 1) Query = "insert into articoli_premi_salvadanai(id_artpremio,codice,idsalvadanaio,idcontributo,valore) values (" + id_articoli_premi_ins.ToString() + ",'" + val.codice.Replace("'", "''") + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
+                            // Builds one multi-row insert per product. Codes are escaped,
+                            // and values have a decimal comma turned into a dot.
+                            if (count == 1) Query = "insert into articoli_premi_salvadanai(id_artpremio,codice,idsalvadanaio,idcontributo,valore) values (" + id_articoli_premi_ins.ToString() + ",'" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
 
-                            else Query += ", (" + id_articoli_premi_ins.ToString() + ",'" + val.codice.Replace("'", "''") + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
+                            else Query += ", (" + id_articoli_premi_ins.ToString() + ",'" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
                         }
                         catch (Exception ex)
                         {
@@ -444,9 +444,9 @@ namespace AlraLix
                         count++;
                         try
                         {
-                            if (count == 1) Query = "insert into articoli_premi_salvadanai(id_artpremio,codice,idsalvadanaio,idcontributo,valore) values (" + id_articoli_premi_ins.ToString() + ",'" + val.codice.Replace("'", "''") + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
+                            if (count == 1) Query = "insert into articoli_premi_salvadanai(id_artpremio,codice,idsalvadanaio,idcontributo,valore) values (" + id_articoli_premi_ins.ToString() + ",'" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
 
-                            else Query += ", (" + id_articoli_premi_ins.ToString() + ",'" + val.codice.Replace("'", "''") + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
+                            else Query += ", (" + id_articoli_premi_ins.ToString() + ",'" + MySqlHelper.EscapeString(val.codice) + "','" + val.id_salvadanaio.ToString() + "','" + val.id_contributo.ToString() + "','" + val.valore.ToString().Replace(",", ".") + "')";
                            
                         }
                         catch (Exception ex)
