@@ -128,7 +128,7 @@ namespace AlraLix
         {
             try
             {
-                // With zero rows an exception is thrown, no preview opens and StampaCompleta is
+                // With zero rows a message is shown, no preview opens and StampaCompleta is
                 // not raised.
                 if (Griglia.Rows.Count > 0)
                 {
@@ -183,7 +183,7 @@ namespace AlraLix
                         StampaCompleta(this, e);
                 }
                 else
-                    throw new Exception("Nessun elemento in griglia.");
+                    MessageBox.Show("Nessun elemento in griglia.");
             }
             catch (Exception msg)
             {
