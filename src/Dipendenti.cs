@@ -436,9 +436,9 @@ namespace AlraLix
             }
             finally
             {
-                // conn stays null if connect_shop throws, and then Close raises a
-                // NullReferenceException that the catch does not cover.
-                conn.Close();
+                // conn stays null if connect_shop throws, so Close is called only when a
+                // connection was obtained.
+                if (conn != null) conn.Close();
             }
 
 
@@ -528,7 +528,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                if (conn != null) conn.Close();
             }
             return orelavorate;
 
@@ -770,7 +770,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                if (conn != null) conn.Close();
             }
 
             return dtOrari;
