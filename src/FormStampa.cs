@@ -28,8 +28,8 @@ namespace AlraLix
         private string _intestazione = null;
         private string _denominazioneAzienda = null;
         /// <summary>
-        /// The control keeps the designer's false until this setter runs, so this true default does
-        /// not reach it by itself.
+        /// The constructor passes this true default to the control, which would otherwise keep the
+        /// designer's false.
         /// </summary>
         private bool _attivaNumPagina = true;
 
@@ -40,6 +40,7 @@ namespace AlraLix
             // the button text to null, so it is set here.
             ctrlStampa1.StampaCompleta += new EventHandler(this.CtrlStampa1_StampaCompleta);
             ctrlStampa1.BtnStampaText = "STAMPA";
+            ctrlStampa1.AttivaNumPagina = _attivaNumPagina;
         }
 
         private void FormStampa_Load(object sender, EventArgs e)
