@@ -768,7 +768,7 @@ namespace AlraLix
                     sql += " '" + id_lista + "'); ";
                 }
                 MySqlCommand cmd = new MySqlCommand(sql, connection);
-                righe_mod = cmd.ExecuteNonQuery();
+                righe_mod = sql.Equals("") ? 0 : cmd.ExecuteNonQuery();
 
                 if (righe_mod > 0)
                     returnValue = true;
@@ -1469,12 +1469,12 @@ namespace AlraLix
                 }
 
 
-                if (Privacy == true || Anagrafica==true)
+                if ((Privacy == true || Anagrafica==true) && Tutti_contatti != true)
                 {
                     sql += " group by id_contatto,idcentro_contatto";
                 }
 
-                if (Tutti_contatti == true)
+                else if (Tutti_contatti == true)
                 {
                     sql += " group by numtel";
                 }
@@ -2355,6 +2355,10 @@ namespace AlraLix
 
 
             }
+            finally
+            {
+                CNSDB.Close();
+            }
             return tbReturn;
 
         }
@@ -2377,7 +2381,7 @@ namespace AlraLix
                     sql += ") as cao left join contatti as c on cao.id_contatto=c.id and cao.idcentro_contatto=c.idcentro";
                 if (controlla_periodo_lavorazione)
                 {
-                    sql += " AND ((ISNULL(lavorazione_dal) AND ISNULL(lavorazione_al)) OR (lavorazione_dal <='" + data_odierna + "' and lavorazione_al >='" + data_odierna + "')";
+                    sql += " WHERE ((ISNULL(lavorazione_dal) AND ISNULL(lavorazione_al)) OR (lavorazione_dal <='" + data_odierna + "' and lavorazione_al >='" + data_odierna + "')";
                     sql += " OR (lavorazione_dal <= '" + data_odierna + "' AND ISNULL(lavorazione_al)) OR (ISNULL(lavorazione_dal) and lavorazione_al >='"+data_odierna+"'))";
                 }
 
@@ -2568,7 +2572,7 @@ namespace AlraLix
                     sql += " and (idoperatori_abilitati <> '' and not ISNULL(idoperatori_abilitati))";
                 sql += " ) as l on l.idLista = lce.id_lista) as c1 ";
                 sql += " join contatti as c on c.id = c1.id_contatto and c.idcentro = c1.idcentro_contatto) AS C LEFT JOIN ( SELECT * from contatti_assegnati_operatore) AS L on c.id_lista = l.id_lista  and c.id = l.id_contatto and c.idcentro = l.idcentro_contatto";
-                sql += " ) as liberi where ISNULL(id_assegnazione) and id_lista=5";
+                sql += " ) as liberi where ISNULL(id_assegnazione)";
                 sql += " ) AS C";
                 sql += " LEFT JOIN ";
                 sql += " (SELECT ccl.*,csl.stato,csl.lavorato FROM (select * from crm_contatti_lavorazione as c1 join (SELECT  MAX(id) as maxid,sum(durata_sec) as tempo_totale,COUNT(*) as qtaLavorazioni  FROM crm_contatti_lavorazione GROUP BY id_contatto,idcentro_contatto,id_lista) as c2 on c1.id=c2.maxid) as ccl JOIN crm_stati_lavorazione as csl on ccl.id_stato=csl.id) AS L on c.id_lista = l.id_lista  and c.id = l.id_contatto and c.idcentro = l.idcentro_contatto";
@@ -2615,7 +2619,7 @@ namespace AlraLix
             try
             {
                 connection = new VodaPcConnection.Connessione().connect_master(ip_server);
-                sql = "select c.nome,c.cognome,c.cellulare,c.note_contatto,l.* from contatti as c join (select * from crm_contatti_lavorazione as c1 join (SELECT  MAX(id) as maxid FROM crm_contatti_lavorazione GROUP BY id_contatto,idcentro_contatto)as c2 on c1.id=c2.maxid where not ISNULL(da_richiamare) and da_richiamare>=NOW()) as l on c.id=l.id_contatto and c.idcentro=l.idcentro_contatto ORDER BY da_richiamare";
+                sql = "select c.nome,c.cognome,c.cellulare,c.note_contatto,l.* from contatti as c join (select * from crm_contatti_lavorazione as c1 join (SELECT  MAX(id) as maxid FROM crm_contatti_lavorazione GROUP BY id_contatto,idcentro_contatto)as c2 on c1.id=c2.maxid where not ISNULL(da_richiamare) and da_richiamare>=NOW()) as l on c.id=l.id_contatto and c.idcentro=l.idcentro_contatto ORDER BY da_richiamare; select * from (";
                 sql += " select * from (select c.*,l.id as id_assegnazione  from (select c.*, c1.id_lista, c1.lista from (select * from liste_contatti_estrazioni as lce join";
                 sql += " (select * from liste_contatti_config_pdvoperatori where tipo_autorizzazione='" + tipo_autorizzazione + "' and  cast(IFNULL(aut_valida_dal,20000101) as date)<=cast(now() as date) and cast(IFNULL(aut_valida_al,20990101) as date)>=cast(now() as date) and (idoperatori_abilitati = '" + id_operatore + "' or idoperatori_abilitati like '%|" + id_operatore + "' or idoperatori_abilitati like '" + id_operatore + "|%' or idoperatori_abilitati like '%|" + id_operatore + "|%')) as l";
                 sql += " on l.idLista = lce.id_lista) as c1 ";
@@ -3432,7 +3436,7 @@ namespace AlraLix
                     cmd.ExecuteNonQuery();
 
                     //aggiungo record su lavorazioni in mysql centrale
-                    sql_wp = "insert into crm_contatti_lavorazione(id_lista,lista,id_contatto,idcentro_contatto,operatore,idoperatore,note) values (" + id_lista.ToString() + ",''," + id_contatto + "," + idcentro_contatto + ",'" + operatore.Replace("'","''") + "','" + id_operatore + "','LANDING PAGE " + titolo_wp + "');select last_insert_id();";
+                    sql_wp = "insert into crm_contatti_lavorazione(id_lista,lista,id_contatto,idcentro_contatto,operatore,idoperatore,note) values (" + id_lista.ToString() + ",''," + id_contatto + "," + idcentro_contatto + ",'" + operatore.Replace("'","''") + "','" + id_operatore + "','LANDING PAGE " + titolo_wp.Replace("'", "''") + "');select last_insert_id();";
                     cmd.CommandText = sql_wp;
                     last_inserted_id = Convert.ToInt32(cmd.ExecuteScalar());
 
@@ -4130,7 +4134,7 @@ namespace AlraLix
                 
                     string sqlLista = "insert into liste_contatti (nome,data_creazione,id_operatore,operatore,totale_estrazioni,contatti_importati";
                     sqlLista += ",lista_vuota,inserimento_libero, visibile,interno,id_device ) ";
-                    sqlLista+="select '"+sql+"',now(),'"+id_operatore+"','"+operatore+"',";
+                    sqlLista+="select '"+sql+"',now(),'"+id_operatore+"','"+(operatore ?? "").Replace("'", "''")+"',";
                     if(duplicaSenzaContatti)
                         sqlLista+="'0','0',";
                     else

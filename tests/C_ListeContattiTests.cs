@@ -77,6 +77,7 @@ public class C_ListeContattiTests
         DataTable ass = new DataTable();
         foreach (string c in new[] { "id_contatto", "idcentro_contatto", "id_operatore", "operatore", "lav_dal", "lav_al" }) ass.Columns.Add(c);
         ass.Rows.Add("8201", "1", "82", "OPERATORE CRM", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"));
+        ass.Rows.Add("8202", "1", "82", "OPERATORE CRM", DateTime.Today.AddDays(-9).ToString("yyyy-MM-dd"), DateTime.Today.AddDays(-2).ToString("yyyy-MM-dd"));
         Assert.True(lc.salva_associazione_contatti_operatore(ass, "820", "LISTA 820"));
         DataTable dt = lc.getContatti_assegnatiOperatore("82", true);
         Assert.Single(dt.Rows);
