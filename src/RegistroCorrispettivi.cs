@@ -161,6 +161,7 @@ namespace AlraLix
             }
             finally
             {
+                cono.Close();
             }
             return dt;
         }
@@ -267,6 +268,7 @@ namespace AlraLix
             }
             finally
             {
+                cono.Close();
             }
             return dt;
         }
@@ -371,6 +373,7 @@ namespace AlraLix
                 dAdapter.SelectCommand.Parameters.AddWithValue("@a", a);
                 DataTable data_table = new DataTable();
                 dAdapter.Fill(data_table);
+                cono.Close();
                 return data_table;
             }
             catch (Exception ex)
@@ -393,6 +396,7 @@ namespace AlraLix
                 MySqlDataAdapter dAdapter = new MySqlDataAdapter(sql, cono);
                 DataTable data_table = new DataTable();
                 dAdapter.Fill(data_table);
+                cono.Close();
                 return data_table;
             }
             catch (Exception ex)
@@ -410,6 +414,7 @@ namespace AlraLix
                 MySqlDataAdapter dAdapter = new MySqlDataAdapter(sql, cono);
                 DataTable data_table = new DataTable();
                 dAdapter.Fill(data_table);
+                cono.Close();
                 return data_table;
             }
             catch (Exception ex)
@@ -430,6 +435,7 @@ namespace AlraLix
                 MySqlDataAdapter dAdapter = new MySqlDataAdapter(sql, cono);
                 DataTable data_table = new DataTable();
                 dAdapter.Fill(data_table);
+                cono.Close();
                 return data_table;
             }
             catch (Exception ex)
@@ -451,6 +457,7 @@ namespace AlraLix
                 MySqlDataAdapter dAdapter = new MySqlDataAdapter(sql, cono);
                 DataTable data_table = new DataTable();
                 dAdapter.Fill(data_table);
+                cono.Close();
                 return data_table;
             }
             catch (Exception ex)
