@@ -273,7 +273,7 @@ namespace AlraLix
             }
             catch (Exception ex)
             {
-               
+                throw;
             }
         }
 
