@@ -36,12 +36,12 @@ namespace AlraLix
             // database.
             String q = "select *  from target_elaborazione_produzione where id_elaborazione=@id_elaborazione";
             var ca = new MySqlDataAdapter(q, connessione);
-            ca.SelectCommand.Parameters.AddWithValue("@id_elaborazione", id);
+            ca.SelectCommand.Parameters.AddWithValue("@id_elaborazione", id_elaborazione);
             ca.Fill(dt_p);
             dt_p.Columns.Remove("id");
             q = "select *  from target_elaborazione_produzione_reale where id_elaborazione=@id_elaborazione";
             ca = new MySqlDataAdapter(q, connessione);
-            ca.SelectCommand.Parameters.AddWithValue("@id_elaborazione", id);
+            ca.SelectCommand.Parameters.AddWithValue("@id_elaborazione", id_elaborazione);
             ca.Fill(dt_pr);
             dt_pr.Columns.Remove("id");
 
@@ -318,7 +318,8 @@ namespace AlraLix
                                     // The projected share uses the projected weight over the
                                     // projected activations.
                                     produzionex = (valenza / attivazioni_negozio) * totale_pista;
-                                    produzione_proiezionex = (scarto / attivazioni_negoziop) * totale_pista_proiezione;
+                                    if (attivazioni_negoziop > 0)
+                                        produzione_proiezionex = (scarto / attivazioni_negoziop) * totale_pista_proiezione;
                                 }
 
                                 DataRow lnr = dt_p.NewRow();
