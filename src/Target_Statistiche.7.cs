@@ -134,9 +134,9 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if ((totale_punti > valore_soglia1) && ((valore_soglia2 == 0M) || (totale_punti < valore_soglia2)))
+            else if ((totale_punti >= valore_soglia1) && ((valore_soglia2 == 0M) || (totale_punti < valore_soglia2)))
             {
-                // Tier 1: above threshold 1 and either below threshold 2 or no threshold 2 is set.
+                // Tier 1: at or above threshold 1 and either below threshold 2 or no threshold 2 is set.
                 // For example, with thresholds 100/200 and 150 points the result is tier 1.
                 soglia = 1;
                 compenso = c1;
@@ -165,7 +165,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if ((totale_punti > valore_soglia2) && ((valore_soglia3 == 0M) || (totale_punti < valore_soglia3)))
+            else if ((totale_punti >= valore_soglia2) && ((valore_soglia3 == 0M) || (totale_punti < valore_soglia3)))
             {
                 // Each later branch follows the same pattern one tier higher. The branches are
                 // checked in order, so the first one that matches decides the tier.
@@ -191,7 +191,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if ((totale_punti > valore_soglia3) && ((valore_soglia4 == 0M) || (totale_punti < valore_soglia4)))
+            else if ((totale_punti >= valore_soglia3) && ((valore_soglia4 == 0M) || (totale_punti < valore_soglia4)))
             {
                 soglia = 3;
                 compenso = c3;
@@ -212,7 +212,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if ((totale_punti > valore_soglia4) && ((valore_soglia5 == 0M) || (totale_punti < valore_soglia5)))
+            else if ((totale_punti >= valore_soglia4) && ((valore_soglia5 == 0M) || (totale_punti < valore_soglia5)))
             {
                 soglia = 4;
                 compenso = c4;
@@ -230,7 +230,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if (totale_punti > valore_soglia5)
+            else if (totale_punti >= valore_soglia5)
             {
                 soglia = 5;
                 compenso = c5;
@@ -266,7 +266,7 @@ namespace AlraLix
             {
                 id_elaborazione = righe_bonus[0]["id_elaborazione"]?.ToString() ?? "";
                 decimal percentuale = Convert.ToDecimal(righe_bonus[0]["totale_calcolato"]);
-                premio = Convert.ToDecimal(compenso);
+                premio = compenso.Equals("") ? 0M : Convert.ToDecimal(compenso);
                 // For example, a compenso of 500 with a stored value of 40 gives 500 × 40 / 100 =
                 // 200.
                 premio = (premio * percentuale) / 100M;
@@ -425,7 +425,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if (((decimal)totale_attivazioni > valore_soglia1) && ((valore_soglia2 == 0M) || ((decimal)totale_attivazioni < valore_soglia2)))
+            else if (((decimal)totale_attivazioni >= valore_soglia1) && ((valore_soglia2 == 0M) || ((decimal)totale_attivazioni < valore_soglia2)))
             {
                 soglia = 1;
                 compenso = c1;
@@ -452,7 +452,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if (((decimal)totale_attivazioni > valore_soglia2) && ((valore_soglia3 == 0M) || ((decimal)totale_attivazioni < valore_soglia3)))
+            else if (((decimal)totale_attivazioni >= valore_soglia2) && ((valore_soglia3 == 0M) || ((decimal)totale_attivazioni < valore_soglia3)))
             {
                 soglia = 2;
                 compenso = c2;
@@ -476,7 +476,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if (((decimal)totale_attivazioni > valore_soglia3) && ((valore_soglia4 == 0M) || ((decimal)totale_attivazioni < valore_soglia4)))
+            else if (((decimal)totale_attivazioni >= valore_soglia3) && ((valore_soglia4 == 0M) || ((decimal)totale_attivazioni < valore_soglia4)))
             {
                 soglia = 3;
                 compenso = c3;
@@ -497,7 +497,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if (((decimal)totale_attivazioni > valore_soglia4) && ((valore_soglia5 == 0M) || ((decimal)totale_attivazioni < valore_soglia5)))
+            else if (((decimal)totale_attivazioni >= valore_soglia4) && ((valore_soglia5 == 0M) || ((decimal)totale_attivazioni < valore_soglia5)))
             {
                 soglia = 4;
                 compenso = c4;
@@ -515,7 +515,7 @@ namespace AlraLix
                     stato_soglia5 = "|Red";
                 }
             }
-            else if ((decimal)totale_attivazioni > valore_soglia5)
+            else if ((decimal)totale_attivazioni >= valore_soglia5)
             {
                 soglia = 5;
                 compenso = c5;
@@ -610,6 +610,8 @@ namespace AlraLix
             this.elenco_negozi = dt_pdv;
             this.obj_tar = new target(this.ip_server, this.elenco_negozi_tutti, this.elenco_negozi_tutti);
             MySqlConnection connection = new Connessione().connect_master(this.ip_server);
+            try
+            {
             string cmdText = "select vendita_altripdv from configurazioni";
             MySqlCommand command = connection.CreateCommand();
             command.CommandText = cmdText;
@@ -668,9 +670,9 @@ namespace AlraLix
                         riga_negozio["mantenere"] = "1";
                     }
                 }
-                // If no shop is visible, the list becomes an empty table with no columns, because
+                // If no shop is visible, the list becomes an empty table with the same columns, because
                 // CopyToDataTable cannot be called on an empty selection.
-                negozi = (negozi.Select("mantenere='1'").Length != 0) ? negozi.Select("mantenere='1'").CopyToDataTable<DataRow>() : new DataTable();
+                negozi = (negozi.Select("mantenere='1'").Length != 0) ? negozi.Select("mantenere='1'").CopyToDataTable<DataRow>() : negozi.Clone();
                 this.elenco_negozi = negozi;
                 // Threshold type "A" is processed one company at a time. Any other type processes
                 // all kept shops together in one pass.
@@ -733,6 +735,11 @@ namespace AlraLix
                 // This runs once per prize, after the company loop or after the single combined
                 // pass.
                 this.carica_attivazioni_constati();
+            }
+            }
+            finally
+            {
+                connection.Close();
             }
         }
     }
