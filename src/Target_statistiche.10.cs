@@ -158,9 +158,9 @@ namespace AlraLix
                                         // Outside a group, the row's own value is compared
                                         // directly. An empty string here comes from a type other
                                         // than attivazioni or valenza.
-                                        valore_expr_finale = Convert.ToDouble(valore_expr_string);
+                                        Double.TryParse(valore_expr_string, out valore_expr_finale);
                                     }
-                                    formula_logica = formula_logica + "(" + valore_expr_finale.ToString() + operazione1 + valore1;
+                                    formula_logica = formula_logica + "(" + valore_expr_finale.ToString(CultureInfo.InvariantCulture) + operazione1 + valore1;
                                     formula_espressa = formula_espressa + "(" + tipoform + "(" + valore_expr_finale.ToString() + ")" + operazione1 + valore1;
                                     // The second bound is added only when logical_op, operazione2
                                     // and valore2 are all set. "E" joins with &&, "O" with ||.
@@ -168,9 +168,9 @@ namespace AlraLix
                                     if (!logical_op.Equals(""))
                                     {
                                         if (logical_op.Equals("E") && !operazione2.Equals("") && !valore2.Equals(""))
-                                            formula_logica = formula_logica + " && " + valore_expr_finale.ToString() + operazione2 + valore2;
+                                            formula_logica = formula_logica + " && " + valore_expr_finale.ToString(CultureInfo.InvariantCulture) + operazione2 + valore2;
                                         else if (logical_op.Equals("O") && !operazione2.Equals("") && !valore2.Equals(""))
-                                            formula_logica = formula_logica + " || " + valore_expr_finale.ToString() + operazione2 + valore2;
+                                            formula_logica = formula_logica + " || " + valore_expr_finale.ToString(CultureInfo.InvariantCulture) + operazione2 + valore2;
                                     }
                                     formula_logica += ")";
                                     formula_espressa += ")";
