@@ -890,13 +890,12 @@ namespace AlraLix
             MySql.Data.MySqlClient.MySqlConnection conn_sql = conn.connect_shop(ip_server, nomedb);
             System.Data.DataTable d = new System.Data.DataTable();
 
-            // The duplicate check uses the raw numerodoc, but the stored number is rewritten
-            // further down. A number containing ", / or ' is therefore compared against a value
-            // that differs from the one stored.
+            // The stored number is rewritten further down. The duplicate check applies the same
+            // rewriting, so a number containing ", / or ' is compared against the stored value.
             string sSQL = "select * from carscar where numerodoc=@numerodoc and pi='" + pi_w3 + "' and year(datadoc)=" +
                 Convert.ToDateTime(datadoc).Year.ToString();
             MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(sSQL, conn_sql);
-            da.SelectCommand.Parameters.AddWithValue("@numerodoc", numerodoc);
+            da.SelectCommand.Parameters.AddWithValue("@numerodoc", numerodoc.Replace("\"", " - ").Replace("/", "-").Replace("'", "''"));
             d = new System.Data.DataTable();
             da.Fill(d);
 
@@ -1085,7 +1084,7 @@ namespace AlraLix
                             ta = tol + iva;
                         }
                         else
-                            ta = tol;
+                            ta = tol + iva;
                     }
                     doc.dettagli = l_dettagli;
 
