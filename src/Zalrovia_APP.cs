@@ -58,6 +58,8 @@ namespace AlraLix
                 DataTable ss = new DataTable();
                 elenco_negozi=operatore.carica_tabella_daticentri_abilitati(operatore.id, false, ref ss);
             }
+            else
+                return operatore;
             elenco_negozi.TableName = "ELENCO NEGOZI";
             operatore.negozi_abilitati_new = new List<negozi>();
             foreach (DataRow dr in elenco_negozi.Rows)
@@ -121,7 +123,7 @@ namespace AlraLix
             DataTable elenconegozi = new DataTable();
             DataTable tabella = new DataTable();
             elenconegozi = elenco_pdv(idoperatore);
-            trasferimento richtrasf = new trasferimento(ip_server, elenco_negozi, null,null);
+            trasferimento richtrasf = new trasferimento(ip_server, elenconegozi, null,null);
             // Only requests in state APERTO are returned.
             richtrasf.stato = "APERTO";
             tabella = richtrasf.getRichiesteTrasferimenti("","");
@@ -133,7 +135,7 @@ namespace AlraLix
             DataTable tabella = new DataTable();
             DataTable elenconegozi = new DataTable();
             elenconegozi = elenco_pdv(idoperatore);
-            trasferimento dettagliorichiesta = new trasferimento(ip_server, elenco_negozi,null,null);
+            trasferimento dettagliorichiesta = new trasferimento(ip_server, elenconegozi,null,null);
             // Origin and destination are looked up by code among the operator's shops. The query
             // runs on the origin server and also needs the destination database name.
             daticentri orig = new daticentri(elenconegozi);
