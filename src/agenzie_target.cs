@@ -82,9 +82,9 @@ namespace AlraLix
         public DataTable get_target_attivi()
         {
             DataTable elenco_target = base.get_target_attivi();
-            // CopyToDataTable throws InvalidOperationException when no row matches, so a period
-            // with no shop-visible active target raises instead of returning an empty table.
-            DataTable t_filtrata = elenco_target.Select("visibile_pdv=1").CopyToDataTable();
+            // When no row matches, an empty table with the same columns is returned.
+            DataRow[] righe_visibili = elenco_target.Select("visibile_pdv=1");
+            DataTable t_filtrata = righe_visibili.Length > 0 ? righe_visibili.CopyToDataTable() : elenco_target.Clone();
 
             return t_filtrata;
         }
@@ -96,9 +96,9 @@ namespace AlraLix
         public DataTable get_target()
         {
             DataTable elenco_target = dammi_target();
-            // Same rule as above: no shop-visible target at all makes this throw rather than
-            // return an empty table.
-            DataTable t_filtrata = elenco_target.Select("visibile_pdv=1").CopyToDataTable();
+            // Same rule as above: no shop-visible target at all gives an empty table.
+            DataRow[] righe_visibili = elenco_target.Select("visibile_pdv=1");
+            DataTable t_filtrata = righe_visibili.Length > 0 ? righe_visibili.CopyToDataTable() : elenco_target.Clone();
             return t_filtrata;
         }
 
@@ -116,18 +116,19 @@ namespace AlraLix
         public DataTable dammi_piste(string id_target)
         {
             DataTable piste = getGruppi(id_target,false);
-            // An empty filter keeps every row, so this only copies the table; like the other
-            // filters it throws when the track list is empty.
-            piste = piste.Select("").CopyToDataTable();
+            // An empty filter keeps every row, so this only copies the table; an empty track
+            // list is returned as it is.
+            piste = piste.Rows.Count > 0 ? piste.Select("").CopyToDataTable() : piste;
             return piste;
         }
 
         public DataTable dammi_servizi(string id_target, string id_pista)
         {
             DataTable servizi = getVoci(id_target, id_pista);
-            // Only services flagged visible_servizio=1 are kept; a track with none of them makes
-            // CopyToDataTable throw.
-            servizi = servizi.Select("visibile_servizio=1").CopyToDataTable();
+            // Only services flagged visible_servizio=1 are kept; a track with none of them gives
+            // an empty table.
+            DataRow[] righe_servizi = servizi.Select("visibile_servizio=1");
+            servizi = righe_servizi.Length > 0 ? righe_servizi.CopyToDataTable() : servizi.Clone();
             return servizi;
         }
 
@@ -186,6 +187,7 @@ namespace AlraLix
             da.Fill(dettagli_punti);
 
             dettagli_punti.TableName = "DETTAGLI PUNTI";
+            conn_shop.Close();
 
             // Callers find the two tables by these names: "PUNTI PER PISTA" for totals and
             // "DETTAGLI PUNTI" for the lines.
@@ -226,6 +228,7 @@ namespace AlraLix
             da.SelectCommand.Parameters.AddWithValue("@idgruppo", id_pista);
             DataTable dettagli_punti = new DataTable();
             da.Fill(dettagli_punti);
+            conn_shop.Close();
 
             return dettagli_punti;
 
