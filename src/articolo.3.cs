@@ -114,9 +114,9 @@ namespace AlraLix
             }
             finally
             {
-                // If an exception is thrown before conn is assigned, conn is still null here, and
-                // this call throws a NullReferenceException that replaces the original exception.
-                conn.Close();
+                // If an exception is thrown before conn is assigned, conn is still null here, so
+                // the call is skipped and the original exception propagates.
+                conn?.Close();
             }
         }
 
@@ -219,7 +219,7 @@ namespace AlraLix
                 }
                 finally
                 {
-                    conn.Close();
+                    conn?.Close();
                 }
             }
 
@@ -486,7 +486,7 @@ namespace AlraLix
                 {
                     // Only conn is closed here. connessione_magazzino stays open in the class
                     // field after the method returns.
-                    conn.Close();
+                    conn?.Close();
                 }
             }
         }

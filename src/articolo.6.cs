@@ -624,7 +624,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             if (scrivi_sql)
             {
@@ -665,7 +665,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             if (scrivi_sql)
             {

@@ -272,7 +272,7 @@ namespace AlraLix
             finally
             {
                 //si chiudono le connessioni e si salvano le modifice
-                conn.Close();
+                conn?.Close();
 
             }
 
