@@ -82,9 +82,9 @@ namespace AlraLix
 
             if (codice_esistente.Equals(""))
             {
-                // The insert is built as literal SQL with doubled quotes, so the same text can be
-                // replayed in each shop's local database.
-                strSql = "insert into ean_articoli(codice,ean) values('" + codice.Replace("'", "''") + "','" + ean.Replace("'", "''") + "')";
+                // The insert is built as literal SQL with doubled backslashes and quotes, so the
+                // same text can be replayed in each shop's local database.
+                strSql = "insert into ean_articoli(codice,ean) values('" + codice.Replace("\\", "\\\\").Replace("'", "''") + "','" + ean.Replace("\\", "\\\\").Replace("'", "''") + "')";
                 cmd.CommandText = strSql;
                 cmd.ExecuteNonQuery();
 
@@ -115,8 +115,8 @@ namespace AlraLix
 
         /// <summary>
         /// Fills the sales totals, profit, savings credits and last-sale details for one item
-        /// through the shared command_magazzino. Any exception is swallowed, both for the whole
-        /// query and for each row, so the fields can end up only partly updated.
+        /// through the shared command_magazzino. Any exception, for the whole query or for a
+        /// row, is passed on to the caller, so the fields can end up only partly updated.
         /// </summary>
         public void get_dati_vendita_articolo(string codart, string da, string a)
         {
@@ -165,6 +165,7 @@ namespace AlraLix
                 this.utile_da_ultimo_inventario = 0;
                 this.salvadanai_tutti = 0;
                 this.utile_tutti = 0;
+                this.totale_qta_vendute = 0;
 
                 while (rd.Read())
                 {
@@ -197,8 +198,7 @@ namespace AlraLix
                         totale_prezzo += prezzo_totale_vendita;
                         totale_prezzo_noiva += prezzo_netto_vendita;
                         totale_costo += costo_totale;
-                        // totale_qta_vendute is never reset at the start, unlike the other totals,
-                        // so it keeps adding across calls.
+                        // totale_qta_vendute is reset at the start, like the other totals.
                         totale_qta_vendute += quantity;
 
                         double utile_totale_vendite = prezzo_netto_vendita - costo_totale;
@@ -238,13 +238,13 @@ namespace AlraLix
                         salvadanai_tutti += importo_salv;
                         utile_tutti += utile_totale_vendite;
                     }
-                    catch (Exception ex) { };
+                    catch (Exception ex) { rd.Close(); throw; };
                 }
 
                 rd.Close();
                 command_magazzino.Parameters.Clear();
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { throw; }
 
         }
 
@@ -286,24 +286,24 @@ namespace AlraLix
                         sconto = Convert.IsDBNull(rd["sconto_riga"]) ? 0 : Convert.ToDouble(rd["sconto_riga"]);
                         double costo_acquisizione = Convert.IsDBNull(rd["costo_ultimo"]) ? 0 : Convert.ToDouble(rd["costo_ultimo"]);
                         double costo_rivalutazione = Convert.IsDBNull(rd["importo_rivalutazione"]) ? 0 : Convert.ToDouble(rd["importo_rivalutazione"]);
-                        // This subtracts the revaluation, while get_dati_vendita_articolo adds it.
+                        // This adds the revaluation, as get_dati_vendita_articolo does.
                         // Profit here uses gross prices minus the whole line discount, with no VAT
                         // split. For example, price 10, discount 2, cost 5 and quantity 3 give
-                        // (10-2-5)*3 = 9.
-                        costo_acquisizione -= costo_rivalutazione;
+                        // (10-5)*3-2 = 13.
+                        costo_acquisizione += costo_rivalutazione;
                         double importo_salv = Convert.IsDBNull(rd["tot_salv_riga"]) ? 0 : Convert.ToDouble(rd["tot_salv_riga"]);
 
                         salvadanai_tutti += importo_salv;
-                        double utile_totale_vendite = (price - sconto - costo_acquisizione) * quantity;
+                        double utile_totale_vendite = (price - costo_acquisizione) * quantity - sconto;
                         utile_tutti += utile_totale_vendite;
                     }
-                    catch (Exception ex) { };
+                    catch (Exception ex) { rd.Close(); throw; };
                 }
 
                 rd.Close();
                 command_magazzino.Parameters.Clear();
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { throw; }
 
         }
 
@@ -389,7 +389,7 @@ namespace AlraLix
         /// </summary>
         public void getData_ultimo_inventario(string strCod)
         {
-            string strSql1 = " SELECT max(data_movimento) as data from carscar  as c join dettagli_carscar as d on c.id=d.codiceordine where c.documento='INV' and d.codice=@codice and data_movimento>(select ifnull(max(data_movimento),20000101) from carscar as c ";
+            string strSql1 = " SELECT max(data_movimento) as data from carscar  as c join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) where c.documento='INV' and d.codice=@codice and data_movimento>(select ifnull(max(data_movimento),20000101) from carscar as c ";
             strSql1 += " join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) where c.documento='AZZ' and d.codice=@codice)";
 
             command_magazzino.CommandText = strSql1;

@@ -640,7 +640,7 @@ namespace AlraLix
             if (movimentati_dal.Equals(""))
                 sql += ") as a join (select distinct codice from dettagli_carscar) as d on a.codice=d.codice";
             else
-                 sql += ") as a join (select distinct codice from carscar as c join dettagli_carscar as d on c.id=d.codiceordine where c.datadoc>='"
+                 sql += ") as a join (select distinct codice from carscar as c join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) where c.datadoc>='"
                      + Convert.ToDateTime(movimentati_dal).ToString("yyyyMMdd") + "' and c.datadoc<='" +
                      Convert.ToDateTime(movimentati_al).ToString("yyyyMMdd") + "') as d on a.codice=d.codice";
 
