@@ -40,6 +40,7 @@ namespace AlraLix
                 DataTable tabella_id = elenco_negozi;
                 for (int i = 0; i < tabella_id.Rows.Count; i++)
                 {
+                    connessione.Close();
                     connessione = new Connessione().connect_shop(
                         tabella_id.Rows[i]["iplocal"].ToString(),
                         tabella_id.Rows[i]["nomedb"].ToString()
@@ -87,6 +88,7 @@ namespace AlraLix
                 DataTable tabella_id = elenco_negozi;
                 for (int i = 0; i < tabella_id.Rows.Count; i++)
                 {
+                    connessione.Close();
                     connessione = new Connessione().connect_shop(
                         tabella_id.Rows[i]["iplocal"].ToString(),
                         tabella_id.Rows[i]["nomedb"].ToString()
