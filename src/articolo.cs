@@ -142,7 +142,7 @@ namespace AlraLix
         }
         public articolo(String ip, MySqlConnection connessione)
         {
-            this.ip_server = ip_server;
+            this.ip_server = ip;
             this.connessione_magazzino = connessione;
             this.command_magazzino = this.connessione_magazzino.CreateCommand();
 
