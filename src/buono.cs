@@ -94,7 +94,7 @@ namespace AlraLix
                             // pdv_abilitati is stored as ids each followed by ";" (see the build
                             // in crea_configurazione_buono). The ";" in the pattern anchors the
                             // end of the id.
-                            sql+=" pdv_abilitati like '%"+id_centri_selezionati[z].ToString() +";%' ";
+                            sql+=" (pdv_abilitati like '"+id_centri_selezionati[z].ToString() +";%' or pdv_abilitati like '%;"+id_centri_selezionati[z].ToString() +";%') ";
                             if(z<id_centri_selezionati.Count-1){sql+= " or "; }
                         }
                         sql+=" ) ";
@@ -303,20 +303,20 @@ namespace AlraLix
                 Connessione cc_master = new Connessione();
                 conn = cc_master.connect_master(ip_server);
 
-                sql = "select id as id_promo,titolo as titolo_promo from premi where target=0 and visibile='SI'";
+                sql = "select id as id_promo,titolo as titolo_promo from premi where target=0 and visibile='SI' and ( ";
 
                 // When no from-date is given, today is used.
                 if (!data_dal.HasValue) { data_dal = DateTime.Now.Date; }
-                // AND binds tighter than OR, so rows qualify through target=0 and visibile='SI' or
-                // through any of the date branches on their own.
-                sql += " or (data_dal<='" + data_dal.Value.ToString("yyyyMMdd") + "' and data_al>='" + data_dal.Value.ToString("yyyyMMdd") + "') ";
+                // The date branches are grouped, so rows need target=0 and visibile='SI' and at
+                // least one of the date branches.
+                sql += " (data_dal<='" + data_dal.Value.ToString("yyyyMMdd") + "' and data_al>='" + data_dal.Value.ToString("yyyyMMdd") + "') ";
                 if (data_al.HasValue)
                 {
                     // This branch matches promotions that are running on the to-date.
                     sql += " or (data_dal<='" + data_al.Value.ToString("yyyyMMdd") + "' and data_al>='" + data_al.Value.ToString("yyyyMMdd") + "') ";
                 }
                 // This branch matches promotions starting on or after the from-date.
-                sql += " or (data_dal>='" + data_dal.Value.ToString("yyyyMMdd") + "') ";
+                sql += " or (data_dal>='" + data_dal.Value.ToString("yyyyMMdd") + "') ) ";
 
                 sql += " order by data_dal DESC;";
 
@@ -417,7 +417,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                if (conn != null) { conn.Close(); }
             }
 
             return bernoccolo;

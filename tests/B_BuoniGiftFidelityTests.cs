@@ -33,10 +33,11 @@ public class B_BuoniGiftFidelityTests : B_Base
     [Fact]
     public void Buono_sceglie_promozioni_e_sottopromozioni()
     {
-        BaseDati.Esegui("npuntocassa", "insert into premi(id,titolo,target,visibile,data_dal,data_al) values (64881,'PROMO BUONI',0,'SI','20200101','20200201')");
+        BaseDati.Esegui("npuntocassa", "insert into premi(id,titolo,target,visibile,data_dal,data_al) values (64881,'PROMO BUONI',0,'SI','20200101','20991231'),(64883,'PROMO NASCOSTA',0,'NO','20200101','20991231')");
         BaseDati.Esegui("npuntocassa", "insert into contributo_premio(id,id_premio,titolo,visibile) values (64882,64881,'SOTTO BUONI',1)");
         buono b = new buono(BaseDati.ip, fx.negozi, fx.negozi);
         Assert.Single(b.dammi_promozioni(null, null).Select("id_promo=64881"));
+        Assert.Empty(b.dammi_promozioni(null, null).Select("id_promo=64883"));
         DataRow[] sotto = b.dammi_sottopromozioni().Select("id_sottopromo=64882");
         Assert.Equal("PROMO BUONI", sotto[0]["titolo_promo"]);
     }
