@@ -644,8 +644,8 @@ namespace AlraLix
         /// </summary>
         public string ricavaCodiceCliente()
         {
-            // This is what gets returned if the query or the probing fails, because errors are
-            // swallowed.
+            // This is the starting value before the count query is read. Errors from the query
+            // or the probing are passed to the caller.
             string strIDCENTRO = "1";
 
 
@@ -682,9 +682,8 @@ namespace AlraLix
                     while (cli.esiste)
                     {
 
-                        // Convert.ToInt16 limits the number to 32767. Beyond that it throws, the
-                        // catch below swallows it, and the last value tried is returned.
-                        int n = Convert.ToInt16(strIDCENTRO);
+                        // Convert.ToInt32 reads the number of the code just found in use.
+                        int n = Convert.ToInt32(strIDCENTRO);
                         strIDCENTRO = Convert.ToString(n + 1);
                         strcod = strIDCENTRO + ".0.2";
                         cli.getClienteByCodice(strcod);
@@ -699,6 +698,9 @@ namespace AlraLix
             }
             catch (Exception ex)
             {
+                //messaggio di errore
+                Console.Error.WriteLine(ex.Message);
+                throw ex;
             }
             finally
             {
