@@ -47,7 +47,10 @@ namespace AlraLix
             }
             finally
             {
-                myConn.Close();
+                if (myConn != null)
+                {
+                    myConn.Close();
+                }
             }
             return dt;
         }
@@ -77,7 +80,10 @@ namespace AlraLix
             }
             finally
             {
-                myConn.Close();
+                if (myConn != null)
+                {
+                    myConn.Close();
+                }
             }
             return dt;
         }
