@@ -1314,14 +1314,17 @@ namespace AlraLix
                 // The rows are read back inside the same transaction, so the insert statements
                 // built for the shops reflect exactly what was just written centrally for this
                 // set.
-                String query2 = "select id_insieme,codart from insiemi_articoli where id_insieme=@id_insieme";
+                String query2 = "select id,id_insieme,codart from insiemi_articoli where id_insieme=@id_insieme";
                 MySqlDataAdapter da = new MySqlDataAdapter(query2, conn);
                 da.SelectCommand.Parameters.AddWithValue("@id_insieme", id_ins);
                 da.Fill(dt);
-                // Only id_insieme and codart are selected, so the shop rows get their own ids, not
-                // the central ones.
+                // The central id is selected too, so the shop rows keep the central ids. Any shop
+                // row already holding one of those ids is deleted first, as in the single-article path.
                 List<string> lista_s = new Statement().crea_insert_datatable(dt, "insiemi_articoli");
-                ArrayList al_statement = new System.Collections.ArrayList(lista_s);
+                ArrayList al_statement = new System.Collections.ArrayList();
+                foreach (DataRow r in dt.Rows)
+                    al_statement.Add("delete from insiemi_articoli where id='" + valore_sql(Convert.ToString(r["id"])) + "'");
+                al_statement.AddRange(lista_s);
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(al_statement);
                
                     
