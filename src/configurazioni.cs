@@ -2161,10 +2161,13 @@ namespace AlraLix
                 // Only nome through id_icona are copied. check_pulsante is not in the column list,
                 // so it takes the column's default on the copied rows.
                 String sql = "delete from config_grafica where idcentro='"+sql_esc(id_negozio_destinazione)+"';insert into config_grafica(nome,txt,valore,img,visibile,tipo,index_padre,id_icona,idcentro)";
-                sql = sql + " select nome,txt,valore,img,visibile,tipo,index_padre,id_icona,'"+sql_esc(id_negozio_destinazione)+"' from config_grafica where idcentro='"+sql_esc(id_negozio_partenza)+"'";
+                sql = sql + " select nome,txt,valore,img,visibile,tipo,index_padre,id_icona,'"+sql_esc(id_negozio_destinazione)+"' from config_grafica where idcentro='"+sql_esc(id_negozio_partenza)+"' order by id";
 
                 comando.CommandText = sql;
                 comando.ExecuteNonQuery();
+                // The copies are inserted in source id order, so the n-th source row matches the
+                // n-th copy. Children are re-pointed to the copied parents.
+                ricollega_padri_copiati(myConnection, id_negozio_partenza, id_negozio_destinazione);
                 // The new layout is pushed to the destination store only after the master holds
                 // it, because invia_configurazionegrafica_pdv reads it back from the master.
                 invia_configurazionegrafica_pdv(id_negozio_destinazione);
@@ -2176,6 +2179,20 @@ namespace AlraLix
             }
             
 
+        }
+        private static void ricollega_padri_copiati(MySqlConnection conn, String partenza, String destinazione)
+        {
+            DataTable dt_orig = new DataTable();
+            DataTable dt_copia = new DataTable();
+            new MySqlDataAdapter("select id from config_grafica where idcentro='" + sql_esc(partenza) + "' order by id", conn).Fill(dt_orig);
+            new MySqlDataAdapter("select id from config_grafica where idcentro='" + sql_esc(destinazione) + "' order by id", conn).Fill(dt_copia);
+            String sql = "";
+            for (int i = 0; i < dt_orig.Rows.Count && i < dt_copia.Rows.Count; i++)
+                sql += "update config_grafica set index_padre='" + dt_copia.Rows[i]["id"] + "' where idcentro='" + sql_esc(destinazione) + "' and index_padre='" + dt_orig.Rows[i]["id"] + "';";
+            if (sql == "") return;
+            MySqlCommand cmd = new MySqlCommand(sql, conn);
+            cmd.ExecuteNonQuery();
+            cmd.Dispose();
         }
         /// <summary>
         /// "-1" in either argument means no filter on that column. If the chosen store has no rows,
@@ -2382,14 +2399,14 @@ namespace AlraLix
                 String img = "" + dr["img"];
                 String visibile = "" + dr["visibile"];
                 String tipo = "" + dr["tipo"];
-                String index_padre = "" + dr["index_padre"];
+                String index_padre = Convert.IsDBNull(dr["index_padre"]) ? "NULL" : "" + dr["index_padre"];
                 String id_icona = "" + dr["id_icona"];
                 String id_centro = "" + dr["idcentro"];
-                String check_pulsante = "" + dr["check_pulsante"];
+                String check_pulsante = Convert.IsDBNull(dr["check_pulsante"]) ? "NULL" : "" + dr["check_pulsante"];
 
                 query_final = query_final + "delete from config_grafica where id='" + id + "';";
                 // id, index_padre and check_pulsante are inserted unquoted, as numbers. A NULL on
-                // the master becomes an empty string, which leaves nothing between the commas.
+                // the master is sent as NULL.
                 query_final = query_final+ "insert into config_grafica(id,nome,txt,valore,img,visibile,tipo,index_padre,id_icona,idcentro,check_pulsante) values(" + id + ",'"+sql_esc(nome)+"','" + sql_esc(txt) + "','"+sql_esc(valore)+"','"+sql_esc(img)+"','"+sql_esc(visibile)+"','"+sql_esc(tipo)+"',"+index_padre+",'"+sql_esc(id_icona)+"','"+sql_esc(id_centro)+"',"+check_pulsante+");";
             }
             // An empty idcentro is the generic layout and is sent to every store. Any other value
@@ -2646,8 +2663,7 @@ namespace AlraLix
         }
 
         /// <summary>
-        /// Deletes all the given ids in one statement. An empty list leaves the WHERE clause empty,
-        /// so the delete has no filter.
+        /// Deletes all the given ids in one statement. An empty list deletes nothing.
         /// </summary>
         public void elimina_configurazione_landingpage(List<string> elenco_id)
         {
@@ -2659,7 +2675,7 @@ namespace AlraLix
             {
                 myConnection = new VodaPcConnection.Connessione().connect_master(ip_server);
 
-                String la_where = "";
+                String la_where = "where 1=0";
 
                 for (int x = 0; x < elenco_id.Count; x++)
                 {
