@@ -87,9 +87,7 @@ namespace AlraLix
             }
             finally
             {
-                // conn stays null if connect_master throws, and Close here would then raise a
-                // NullReferenceException in place of the original exception.
-                conn.Close();
+                if (conn != null) conn.Close();
             }
             return dati;
         }
@@ -122,7 +120,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                if (conn != null) conn.Close();
             }
             return dati;
         }
@@ -168,7 +166,7 @@ namespace AlraLix
             }
             finally
             {
-                conn_master.Close();
+                if (conn_master != null) conn_master.Close();
             }
             // The same delete is replayed locally only after it ran on the master, so local
             // databases never lose rows the master kept.
@@ -220,7 +218,7 @@ namespace AlraLix
             }
             finally
             {
-                conn_master.Close();
+                if (conn_master != null) conn_master.Close();
             }
             if (aggiornamento)
             {
@@ -276,7 +274,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                if (conn != null) conn.Close();
             }
             if (aggiornamento)
             {
