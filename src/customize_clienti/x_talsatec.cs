@@ -257,11 +257,32 @@ namespace AlraLix.customize_clienti {
                 giornosto = Convert.ToDateTime(giornosettimana);
                 string numdocinizio = giornosto.ToString("yyyyMMdd");
                 DataTable dt = new DataTable();
-                // Each stored daily win (tipo D with compenso>0) counts once. Ranking is by number
-                // of wins, then by points, and only the first row is considered.
-                string stringaselqta = "select dipendente,count(*) as volte,sum(punti) as punti from x_talsatec_compensigara where giorno>=" + numdocinizio + " and giorno<=" + numdoc + " and tipo='D' and compenso>0 group by dipendente order by volte desc,punti desc";
-                MySqlDataAdapter dan = new MySqlDataAdapter(stringaselqta, connessione);
+                // Each daily win (tipo D with compenso>0) of this target counts once: earlier days
+                // come from the stored rows, Saturday from the rows computed in this run. Ranking
+                // is by number of wins, then by points, and only the first row is considered.
+                MySqlDataAdapter dan = new MySqlDataAdapter(connessione.CreateCommand());
+                string elenco_target = parametri_in(dan.SelectCommand, id_target);
+                string stringaselqta = "select dipendente,count(*) as volte,sum(punti) as punti from x_talsatec_compensigara where id_target IN (" + elenco_target + ") and giorno>=" + numdocinizio + " and giorno<" + numdoc + " and tipo='D' and compenso>0 group by dipendente order by volte desc,punti desc";
+                dan.SelectCommand.CommandText = stringaselqta;
                 dan.Fill(dt);
+                foreach (DataRow rowgiorno in dt_risultati_gara.Select("TIPO='D'")) {
+                    if (!(Convert.ToDecimal(rowgiorno["COMPENSO"]) > 0))
+                        continue;
+                    DataRow[] esistenti = dt.Select("dipendente='" + (rowgiorno["DIPENDENTE"]?.ToString() ?? "").Replace("'", "''") + "'");
+                    if (esistenti.Length > 0) {
+                        esistenti[0]["volte"] = Convert.ToInt64(esistenti[0]["volte"]) + 1;
+                        esistenti[0]["punti"] = Convert.ToDecimal(esistenti[0]["punti"]) + Convert.ToDecimal(rowgiorno["PUNTI"]);
+                    } else {
+                        DataRow nuova = dt.NewRow();
+                        nuova["dipendente"] = rowgiorno["DIPENDENTE"];
+                        nuova["volte"] = 1;
+                        nuova["punti"] = Convert.ToDecimal(rowgiorno["PUNTI"]);
+                        dt.Rows.Add(nuova);
+                    }
+                }
+                DataView vista = new DataView(dt);
+                vista.Sort = "volte desc, punti desc";
+                dt = vista.ToTable();
                 if (dt.Rows.Count > 0) {
                     DataRow rowvincitore = dt.Rows[0];
                     int volte = Convert.ToInt32(rowvincitore["volte"]);
