@@ -167,8 +167,8 @@ namespace AlraLix
         /// <summary>
         /// Reads the single daticentri row of the shop database at ip and nomedb and copies the
         /// first row into the fields. The parameters shadow the fields, so this. is needed to write
-        /// them. If the table is empty, nothing changes. The connection is not closed in this
-        /// method.
+        /// them. If the table is empty, nothing changes. The connection is closed after the
+        /// read.
         /// </summary>
         public void caricamagazzino_pdv(string ip, string nomedb)
         {
@@ -177,7 +177,14 @@ namespace AlraLix
             string sql = "select * from daticentri";
             DataTable dt = new DataTable();
             MySqlDataAdapter daw = new MySqlDataAdapter(sql, connection);
-            daw.Fill(dt);
+            try
+            {
+                daw.Fill(dt);
+            }
+            finally
+            {
+                connection.Close();
+            }
             if (dt.Rows.Count > 0)
             {
                 // The values come from the database row, not from the parameters. The fields can
