@@ -398,6 +398,8 @@ namespace AlraLix
                     //3)se e' un doc di caricamento acquisto modifico il costo con il prezzo attuale e ne ricalco la fidejuss
                     //4)se e' un documento di trasferimentoopero lo stesso a casacata su tutti i documenti precedenti
                     connection = new Connessione().connect_shop(mag.ip, mag.nomedb);
+                    try
+                    {
                     MySqlCommand command = new MySqlCommand();
                     command.Connection = connection;
                     string[] elenco_imei = imei_caricati.Split(new char[] { ';' });
@@ -518,18 +520,25 @@ namespace AlraLix
                                         connection.Close();
                                         //se e' un trasferimento devo andare a casacata
                                         string imei1 = imm + ";";
+                                        bool gia_aggiornato = false;
                                         foreach (string elenco in elenco_pdv_aggiornati)
                                         {
                                             if (elenco.Equals(magar))
-                                                return;
+                                                gia_aggiornato = true;
                                         }
-                                        aggiorna_costoimei(magar, imei1, ref elenco_Script, ref elenco_pdv_aggiornati);
+                                        if (!gia_aggiornato)
+                                            aggiorna_costoimei(magar, imei1, ref elenco_Script, ref elenco_pdv_aggiornati);
 
                                     }
                                 }
                             }
                         }
 
+                    }
+                    }
+                    finally
+                    {
+                        connection.Close();
                     }
                 }
             }
