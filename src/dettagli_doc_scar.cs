@@ -205,21 +205,22 @@ namespace AlraLix
             }
             catch (Exception ex)
             {
-                // Errors are swallowed, so an empty table can mean either a failure or no lines.
-                // If the connection fails, conn stays null and the finally block throws
-                // NullReferenceException.
+                // Errors are printed and passed on to the caller, so an empty table means no lines.
+                // If the connection fails, conn stays null and is not closed.
                 Console.Error.WriteLine(ex.Message);
+                throw;
             }
             finally
             {
-                conn.Close();
+                if (conn != null)
+                    conn.Close();
             }
             return dt;
         }
 
         /// <summary>
-        /// This reads from the store database at its local address (iplocal). Errors give back a
-        /// partial or empty list, and a failure to connect throws before the try block starts.
+        /// This reads from the store database at its local address (iplocal). Errors are passed on
+        /// to the caller, and a failure to connect throws before the try block starts.
         /// </summary>
         public List<dettagli_doc_scar> getListDettDoc()//nel databse secondario con mysqlDataReader
         {
@@ -270,6 +271,7 @@ namespace AlraLix
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.Message);
+                throw;
             }
             finally
             {
