@@ -876,7 +876,8 @@ namespace AlraLix
                     {
                         this.dettagli = dd.getListDettDoc();
                     }
-                    this.dettagli_originali = this.dettagli;
+                    if (this.causale == "AS") this.dettagli_originali = dd.getListDettDocAssistenza();
+                    else this.dettagli_originali = dd.getListDettDoc();
                     scadenzario scad = new scadenzario(ip_server);
                     this.scadenziario = scad.getScadenziarioDoc(id, 0);
                     this.codice_causale_ritenuta_acconto = Convert.IsDBNull(reader["codice_causale_ritenuta_acconto"]) ? "" : Convert.ToString(reader["codice_causale_ritenuta_acconto"] ?? "");
@@ -1162,6 +1163,7 @@ namespace AlraLix
                 else data_iniziotrasporto = "'" + data_iniziotrasporto + "'";
 
                 if (SplitPay_data.Equals("") || SplitPay_data.Contains("null")) SplitPay_data = "null";                
+                else if (!SplitPay_data.StartsWith("'")) SplitPay_data = "'" + SplitPay_data + "'";
                 if (!tipo.Equals("CO"))
                 {
                     id_centro = 0;
@@ -1529,10 +1531,11 @@ namespace AlraLix
                 string stmpato = "NO";
                 if (isStampato == 1) stmpato = "SI";
                 if (SplitPay_data.Equals("")) SplitPay_data = "null";            
+                else if (!SplitPay_data.Equals("null") && !SplitPay_data.StartsWith("'")) SplitPay_data = "'" + SplitPay_data + "'";
                 strsql = "update carscar set causale_doc='"+causale_doc+"',codice_sdi='" + codice_sdi + "',pec='" + pec + "',codice_riconciliazione='" + codice_riconciliazione + "',codice_tipologia_anagrafica='" + codice_tipologia_anagrafica + "',cf='"+cf+"', docstampato='"+stmpato+"',c_ragionesociale='" + ragione_sociale + "',c_cognome='" + cognome + "',c_nome='" + nome + "',c_nazione='" +nazione + "', indirizzo='" + indirizzo + "',cap='" + cap + "',localita='" + localita + "',prov='" + prov + "',indirizzo_spedizione='" + this.indirizzo_spedizione + "',cap_spedizione='" + cap_spedizione + "',localita_spedizione='" + localita_spedizione + "',prov_spedizione='" + prov_spedizione + "'," ;
                 strsql+=" suffisso_numero_doc='"+suffisso_numero_doc+"', Documento='" + tipo + "',numerodoc='" + numero + "',concluso='"+concluso+"',datadoc='" + data + "',pi='" + this.piva + "',Magazzino='" + this.magazzino.Replace("'", "''") + "',note='" + note.Replace("'", "''") + "',Totlordo='" + TotLordo.ToString().Replace(",", ".") + "',"  ;
                 strsql+=" Totnetto ='" + TotNetto.ToString().Replace(",", ".") + "',totiva='" + iva.ToString().Replace(",", ".") + "',scontop='" + sconto_percentuale + "',scontov='" + sconto_valore.ToString().Replace(",", ".") + "',codice_pagamento='" + this.codice_pagamento + "',Pagamento='" + this.pagamento1 + "',codice_pagamento1_fe='"+ this.codice_pagamento1_fe + "',spese_trasporto='" + spese_trasporto.ToString().Replace(",", ".") + "',"  ;
-                strsql+=" causale_trasporto ='" + causale_trasporto.Replace("'", "''") + "',vettore='" + vettore.Replace("'", "''") + "',aspetto_beni='" + aspetto_beni.Replace("'", "''") + "',data_iniziotrasporto=" + data_iniziotrasporto + ",colli='" + colli.Replace("'", "") + "',peso='" + peso.Replace("'", "") + "',id_cliente='" + this.id_anag + "',porto='" + porto.Replace("'", "''") + "',c_codice_cliente='"+codice_cliente.Replace("'","''")+"'," ;
+                strsql+=" causale_trasporto ='" + causale_trasporto.Replace("'", "''") + "',vettore='" + vettore.Replace("'", "''") + "',aspetto_beni='" + aspetto_beni.Replace("'", "''") + "',data_iniziotrasporto=" + data_iniziotrasporto + ",colli='" + colli.Replace("'", "") + "',peso='" + peso.Replace("'", "") + "',id_cliente='" + this.id_anag + "',porto='" + porto.Replace("'", "''") + "',c_codice_cliente='"+codice_anagrafica.Replace("'","''")+"'," ;
                 strsql+=" idoperatore='" + idoperatore+ "', operatore ='" + operatore +  "',perc_ritenuta='" + this.perc_ritenuta.ToString().Replace(",", ".") + "',perc_imponibile_ritenuta='" + this.perc_imponibile_ritenuta.ToString().Replace(",", ".") + "',ritenuta='" + this.ritenuta.ToString().Replace(",", ".") + "',imponibile_ritenuta='" + this.imponibile_ritenuta.ToString().Replace(",", ".") + "',tot_pagare='" + this.TotNetto_pagare.ToString().Replace(",", ".") + "',codice_causale_ritenuta_acconto='" + this.codice_causale_ritenuta_acconto.ToString().Replace(",", ".") + "'," ;
                 strsql += " split_payment ='" + SplitPayment.ToString() + "',splitpayment_doc='" + SplitPay_doc + "',splitpayment_num='" + SplitPay_num.Replace("'","''") + "',splitpayment_data=" + SplitPay_data + ",splitpayment_cig='" + SplitPay_cig + "',splitpayment_cup='" + SplitPay_cup + "',splitpayment_comm_conv='" + SplitPay_comm_conv+ "',bollo_assolto='" + this.bollo_assolto.ToString().Replace(",", ".") + "'";
                 strsql+=" where id=" + this.id.ToString()+" and idcentro="+this.id_centro.ToString();
@@ -1661,7 +1664,7 @@ namespace AlraLix
 
                 if (this.obj_magazzino != null)
                 {
-                    Conn_magazzino = new Connessione().connect_shop(ip_server, this.obj_magazzino.nomedb);
+                    Conn_magazzino = new Connessione().connect_shop(this.obj_magazzino.ip, this.obj_magazzino.nomedb);
                     Mytran_magazzino = Conn_magazzino.BeginTransaction();                    
                 }
                
@@ -1706,12 +1709,15 @@ namespace AlraLix
                     else dbu.scriviInSql(strsql, Mytran, this.obj_magazzino.ip_remoto);
                     this.ripristinaMagazzino(dettagli_originali, Mytran_magazzino, Mytran, ref al);
                 }
-                strsql = "update salvadanai_vendite set id_notacredito=null where id_notacredito=" + this.id.ToString();
-                Comando_Secondaria = new MySqlCommand(strsql, Conn_magazzino);
-                i = Comando_Secondaria.ExecuteNonQuery();                    
-                if (al != null) al.Add(new script_sql(strsql, this.obj_magazzino.ip_remoto));
-                else dbu.scriviInSql(strsql, Mytran, this.obj_magazzino.ip_remoto);
-                if(this.causale.Equals("AS"))
+                if (this.obj_magazzino != null)
+                {
+                    strsql = "update salvadanai_vendite set id_notacredito=null where id_notacredito=" + this.id.ToString();
+                    Comando_Secondaria = new MySqlCommand(strsql, Conn_magazzino);
+                    i = Comando_Secondaria.ExecuteNonQuery();                    
+                    if (al != null) al.Add(new script_sql(strsql, this.obj_magazzino.ip_remoto));
+                    else dbu.scriviInSql(strsql, Mytran, this.obj_magazzino.ip_remoto);
+                }
+                if(this.causale.Equals("AS") && this.obj_magazzino != null)
                 {
                     strsql = "update mag_assistenza set id_carscar_docinvio='',id_riga_docinvio=0 where id_carscar_docinvio="+this.id.ToString();
                     Comando_Secondaria = new MySqlCommand(strsql, Conn_magazzino);
@@ -1736,7 +1742,7 @@ namespace AlraLix
                 }
                                 
                 prima_nota prima = new prima_nota(ip_server);
-                prima.elimina_documento_dadoc("", this.id, 0, Convert.ToDateTime(this.data).ToString("yyyyMMdd"), this.obj_magazzino.ragionesociale, Mytran, Mytran_magazzino, this.idoperatore);
+                prima.elimina_documento_dadoc("", this.id, 0, Convert.ToDateTime(this.data).ToString("yyyyMMdd"), this.obj_magazzino?.ragionesociale ?? "", Mytran, Mytran_magazzino, this.idoperatore);
 
                 scadenzario scad = new scadenzario(ip_server);
                 scad.elimina_scadenziario_documento_dadoc(null, this.id, 0, Mytran, Mytran_magazzino);
@@ -1762,9 +1768,9 @@ namespace AlraLix
             {
                 Console.Error.WriteLine(ex.Message);
                 Mytran.Rollback();
-                Mytran_magazzino.Rollback();
+                if (Mytran_magazzino != null) Mytran_magazzino.Rollback();
                 Conn.Close();
-                Conn_magazzino.Close();
+                if (Conn_magazzino != null) Conn_magazzino.Close();
                 throw ex;
             }
             finally
@@ -1799,7 +1805,7 @@ namespace AlraLix
 
                 if (this.obj_magazzino != null)
                 {
-                    Conn_magazzino = new Connessione().connect_shop(ip_server, this.obj_magazzino.nomedb);
+                    Conn_magazzino = new Connessione().connect_shop(this.obj_magazzino.ip, this.obj_magazzino.nomedb);
                     Mytran_magazzino = Conn_magazzino.BeginTransaction();
                 }
 
@@ -1860,9 +1866,9 @@ namespace AlraLix
             {
                 Console.Error.WriteLine(ex.Message);
                 Mytran.Rollback();
-                Mytran_magazzino.Rollback();
+                if (Mytran_magazzino != null) Mytran_magazzino.Rollback();
                 Conn.Close();
-                Conn_magazzino.Close();
+                if (Conn_magazzino != null) Conn_magazzino.Close();
                 throw ex;
             }                      
         }

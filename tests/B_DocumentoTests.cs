@@ -76,6 +76,21 @@ public class B_DocumentoTests : B_Base
     }
 
     [Fact]
+    public void Documento_modificato_nelle_sue_righe_ripristina_le_quantita_originali_e_tiene_il_cliente()
+    {
+        documento d = Carico("52", "20460403", "DOC4", 2, "");
+        foreach (string s in new[] { "npuntocassa", "negozio1" })
+            BaseDati.Esegui(s, "update carscar set c_codice_cliente='CL52' where id=" + d.id);
+        documento m = new documento(BaseDati.ip, fx.negozi, fx.negozi, fx.negozio1) { id = d.id, id_centro = 0 };
+        m.caricaDocumento();
+        m.dtr_tipoMov = TipoCarico();
+        m.dettagli[0].QTA = 5;
+        m.modificaDocumento(new System.Collections.ArrayList(), false);
+        Assert.Equal(5, Convert.ToInt32(BaseDati.Valore("negozio1", "select disponibilita from magazzino where codice='DOC4'")));
+        Assert.Equal("CL52", BaseDati.Valore("npuntocassa", "select c_codice_cliente from carscar where id=" + d.id));
+    }
+
+    [Fact]
     public void Inventario_confrontato_con_il_suo_azzeramento()
     {
         BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,numerodoc,datadoc) values (64101,0,'INV','1','2047-06-30'),(64102,0,'INV','2','2048-06-30')");
