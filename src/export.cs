@@ -20,6 +20,8 @@ public class export
     {
         try
         {
+            objBook = null;
+            objApp = null;
             // The caller's culture is saved here and restored only after every cell is written. If
             // an exception is thrown first, the catch returns without restoring it, and the thread
             // stays on it-IT.
@@ -77,13 +79,29 @@ public class export
 
             return true;
         }
-        catch (Exception e) { return false; }
+        catch (Exception e) { ChiudiExcel(); return false; }
+    }
+
+    private void ChiudiExcel()
+    {
+        try
+        {
+            if (objBook != null) objBook.Close(false, Type.Missing, Type.Missing);
+        }
+        catch (Exception) { }
+        try
+        {
+            if (objApp != null) objApp.Quit();
+        }
+        catch (Exception) { }
     }
 
     public Boolean esportaColonneNascoste(iGrid fGrid, string pathdest)
     {
         try
         {
+            objBook = null;
+            objApp = null;
             System.Globalization.CultureInfo customCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("it-IT");
             System.Reflection.Missing value = System.Reflection.Missing.Value;
@@ -153,7 +171,7 @@ public class export
 
             return true;
         }
-        catch (Exception e) { return false; }
+        catch (Exception e) { ChiudiExcel(); return false; }
     }
 
     
