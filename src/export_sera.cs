@@ -255,7 +255,7 @@ namespace AlraLix
                     if (i > 1 && i != (dt_struttura_tabella.Columns.Count - 1))
                     {
                         string valore = dr[i]?.ToString() ?? "";
-                        double valore_double = Convert.ToDouble(valore);
+                        double valore_double = valore.Equals("") ? 0 : Convert.ToDouble(valore);
                         totale += valore_double;
                     }
                 }
@@ -307,7 +307,7 @@ namespace AlraLix
                 for (int k = 1; k <= ds.Tables.Count; k++)
                 {
                     Interop.Excel.Worksheet currentWorksheet = null;
-                    if (k > 1 && k != ds.Tables.Count)
+                    if (k > excelApp.Worksheets.Count)
                     {
                         currentWorksheet = (Interop.Excel.Worksheet)excelApp.Worksheets.Add(Type.Missing, excelApp.Worksheets[excelApp.Worksheets.Count], 1, Interop.Excel.XlSheetType.xlWorksheet);
                     }
@@ -391,7 +391,12 @@ namespace AlraLix
             }
             catch (Exception ex)
             {
+                try { if (ExcelWorkbook != null) ExcelWorkbook.Close(false, Type.Missing, Type.Missing); } catch { }
                 excelApp.Quit();
+                releaseObject(ExcelWorkSheet);
+                releaseObject(ExcelWorkbook);
+                releaseObject(excelApp);
+                GC.Collect();
                 Console.WriteLine(ex.Data.ToString());
 
                 String nomeFile = "log_esportazione_dipendenti_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm") + ".txt";
