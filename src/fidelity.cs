@@ -28,13 +28,15 @@ namespace AlraLix
         public string dammi_fidelitycard()
         {
             string card = "";
-            MySqlConnection Conn;
+            MySqlConnection Conn = null;
             try
             {
                 Connessione c = new Connessione();
                 Conn = c.connect_master(ip_server);
-                string sqlString_conteggio = "select fidelity from fidelity_digitali where disponibile=1 limit 1";
+                MySqlTransaction tx = Conn.BeginTransaction();
+                string sqlString_conteggio = "select fidelity from fidelity_digitali where disponibile=1 limit 1 for update";
                 MySqlCommand Comando = Conn.CreateCommand();
+                Comando.Transaction = tx;
                 Comando.CommandText = sqlString_conteggio;
                 MySqlDataReader reader_punti = Comando.ExecuteReader();
                 while (reader_punti.Read())
@@ -45,10 +47,12 @@ namespace AlraLix
                 Comando.CommandText = "UPDATE fidelity_digitali set disponibile=0 where fidelity=@card";
                 Comando.Parameters.AddWithValue("@card", card);
                 Comando.ExecuteNonQuery();
+                tx.Commit();
                 Conn.Close();
             }
             catch (Exception ex)
             {
+                if (Conn != null) Conn.Close();
                 return "KO";
             }
             return card;
