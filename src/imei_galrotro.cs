@@ -118,19 +118,20 @@ namespace AlraLix
 
                     }
                 }
-                // The first count is inserts and the second updates; on failure the list may be
-                // empty or hold only counts, and callers must check its length.
+                // The first count is inserts and the second updates; on failure the list is
+                // empty, and callers must check its length.
                 res.Add(conta_imei);
                 res.Add(conta_aggiornati);
                 MySqlCommand command = conndb_shop.CreateCommand();
                 command.CommandText = sql;
                 // The whole import runs as one batch at the end, so an error in any statement
                 // leaves earlier ones applied and later ones unrun.
-                command.ExecuteNonQuery();
+                if (!sql.Equals("")) command.ExecuteNonQuery();
                 conndb_shop.Close();
             }
             catch (Exception ex) {
                 Console.Error.WriteLine(ex.Message);
+                res.Clear();
             }
             return res;
         }
