@@ -558,13 +558,13 @@ namespace AlraLix
                 qta = dr["qta ord"]?.ToString() ?? "";
                 string tota = dr["Costo totale"]?.ToString()??"";
                 // Prices have the euro sign and spaces removed, and '.' becomes ',' to match the
-                // comma decimal separator used elsewhere. Thousands separators written as '.'
-                // would also turn into commas.
-                tota = tota.Replace("€", "").Replace(" ", "").Replace(".", ",");                    
+                // comma decimal separator used elsewhere. When both '.' and ',' appear, the
+                // thousands separator is dropped first.
+                tota = normalizza_importo(tota);                    
                 tot = tota;
 
                 string indiv = dr["Prezzo sing."]?.ToString() ?? "";
-                indiv = indiv.Replace("€", "").Replace(" ", "").Replace(".", ",");
+                indiv = normalizza_importo(indiv);
                 cunit = indiv;
      
                 // Sconto is filled only when the page has a "Sconto" column. Otherwise it stays
@@ -573,7 +573,7 @@ namespace AlraLix
                 {
                     
                     string scont = dr["Sconto"]?.ToString() ?? "";
-                    scont = scont.Replace("€", "").Replace(" ", "").Replace(".", ",");
+                    scont = normalizza_importo(scont);
                     Sconto = scont;
                 }
                 
@@ -611,6 +611,19 @@ namespace AlraLix
             ldt.Add(ndt2);
             ldt.Add(ndt);
             return ldt;
+        }
+
+        private static string normalizza_importo(string s)
+        {
+            s = s.Replace("€", "").Replace(" ", "");
+            int lastDot = s.LastIndexOf('.');
+            int lastComma = s.LastIndexOf(',');
+            if (lastDot != -1 && lastComma != -1)
+            {
+                if (lastDot > lastComma) s = s.Replace(",", "");
+                else s = s.Replace(".", "");
+            }
+            return s.Replace(".", ",");
         }
 
         public DataTable elabora_html_wind3_orma(string codice_html, ref string data_richiesta, ref string numero_ordine, ref string totale_richiesta)
