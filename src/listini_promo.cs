@@ -246,6 +246,7 @@ namespace AlraLix
                             mySqlCommand1.Parameters.Clear();
                             mySqlCommand1.Parameters.AddWithValue("@step", step);
                             mySqlCommand1.ExecuteNonQuery();
+                            if (!forza_flag.Equals("1")) foreach (DataRow rigaCancellata in dataRow) dt_vecchia.Rows.Remove(rigaCancellata);
                         }
                     }
                     string principale = row["principale"]?.ToString() ?? "";
@@ -423,6 +424,7 @@ namespace AlraLix
                 db.scriviSqlInLocale(new System.Collections.ArrayList(listaSql));
                 listaSql = new List<string>();
             }
+            mySqlConnection1.Close();
 
         }
     }
