@@ -258,6 +258,8 @@ namespace AlraLix
 				 }
 				catch(Exception er)
 				{
+					connessione_centrale.Close();
+					connessione_shop.Close();
 					throw er;
 				}
 
@@ -265,6 +267,7 @@ namespace AlraLix
 			
 			
 			connessione_centrale.Close();
+			connessione_shop.Close();
 			DataTable elenco_finale =estrai_inventario_al_datmptable(operatore);
 			return elenco_finale;
 		}
@@ -416,7 +419,7 @@ namespace AlraLix
 				if(sottoscorta)
 					sql += " and scorta_min>0 ";
 				if(!codice.Equals(""))
-					sql+=" and (a.codice like '%"+codice.Replace("'","''")+"%' or a.codicebarre like '%"+codice.Replace("'","''")+"%')";
+					sql+=" and (a.codice like @codice or a.codicebarre like @codice)";
 				if(!marca.Equals(""))
 					sql+=" and a.marca=@marca";
 				if(!gruppo.Equals(""))
@@ -438,6 +441,8 @@ namespace AlraLix
 				MySqlDataAdapter da=new MySqlDataAdapter(sql,connessione);
 				if(!descrizione.Equals(""))
 					da.SelectCommand.Parameters.AddWithValue("@descrizione","%"+descrizione+"%");
+				if(!codice.Equals(""))
+					da.SelectCommand.Parameters.AddWithValue("@codice","%"+codice+"%");
 				if(!marca.Equals(""))
 					da.SelectCommand.Parameters.AddWithValue("@marca",marca);
 				if(!gruppo.Equals(""))
@@ -997,7 +1002,9 @@ namespace AlraLix
 						}
 
 					}
+					connessione_shop.Close();
 				}
+				mysqlconn.Close();
 
 			}
 			
@@ -1085,6 +1092,7 @@ namespace AlraLix
 			sqlQuery2 = "delete from gm_finale where codice in (select codice from articolo where check_dispo = 0 or target = 1 or jit = 'SI' or artservizio = 1)";
 			mysqlcmd.CommandText = sqlQuery2;
 			mysqlcmd.ExecuteNonQuery();
+			mysqlconn.Close();
 			
 		}
 
@@ -1158,7 +1166,10 @@ namespace AlraLix
 					}
 				}
 
-				art = art.Select("mantenere='1'").CopyToDataTable();
+				if (art.Select("mantenere='1'").Length != 0)
+					art = art.Select("mantenere='1'").CopyToDataTable();
+				else
+					art.Rows.Clear();
 
 				//prendo le righe dei documenti di azzeramento del periodo
 				DataTable dtazzeramenti = new DataTable();
@@ -1251,7 +1262,10 @@ namespace AlraLix
 				}
 
 				
-				art = art.Select("numriga='0'").CopyToDataTable();
+				if (art.Select("numriga='0'").Length != 0)
+					art = art.Select("numriga='0'").CopyToDataTable();
+				else
+					art.Rows.Clear();
 
 				//metto in ordine
 				art.DefaultView.Sort = "datamovimento_estesa ASC";
@@ -1267,6 +1281,9 @@ namespace AlraLix
 			catch (Exception ex)
 			{
 				string a11 = "";
+				if (connessione_shop != null)
+					connessione_shop.Close();
+				throw;
 			}
 			return art;
 
@@ -1362,7 +1379,10 @@ namespace AlraLix
 					art.Rows.Add(dr1);
 				}
 
-				art = art.Select("numriga='0'").CopyToDataTable();
+				if (art.Select("numriga<>'-1'").Length != 0)
+					art = art.Select("numriga<>'-1'").CopyToDataTable();
+				else
+					art.Rows.Clear();
 
 				//metto in ordine
 				art.DefaultView.Sort = "datamovimento_estesa ASC";
