@@ -255,7 +255,7 @@ namespace AlraLix
                 else if (dispo.Equals("NON DISPONIBILI"))
                     strQuery += " and m.disponibilita<1";
                 strQuery += ") as am JOIN ";
-                strQuery += "(select Codice,max(datadoc) as dataMax from carscar as c JOIN dettagli_carscar as d on c.id=d.codiceordine where c.annullato='NO' ";
+                strQuery += "(select Codice,max(datadoc) as dataMax from carscar as c JOIN dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where c.annullato='NO' ";
                 if (!codice.Equals(""))
                     strQuery += " and d.codice='" + escape_sql(codice) + "'";
                 strQuery += " and Documento in (select codice from tipo_movimenti where SCARICO='+' and schermata='P') GROUP BY codice) as dc ";
@@ -355,7 +355,7 @@ namespace AlraLix
                     dtP.Rows.Add(riga);
 
                     System.Data.DataTable dtImp = new System.Data.DataTable();
-                    strQuery = "select carscar.datadoc,dettagli_carscar.prezzo from dettagli_carscar inner join carscar on  carscar.id=dettagli_carscar.codiceordine where dettagli_carscar.codice='" + escape_sql(dt_sel.Rows[i]["codice"].ToString()) + "'";
+                    strQuery = "select carscar.datadoc,dettagli_carscar.prezzo from dettagli_carscar inner join carscar on  carscar.id=dettagli_carscar.codiceordine and carscar.idcentro=dettagli_carscar.idcentro where dettagli_carscar.codice='" + escape_sql(dt_sel.Rows[i]["codice"].ToString()) + "'";
                     if (!strPI.Equals(""))
                     {
                         strQuery = strQuery + " and pi='" + escape_sql(strPI) + "'";
