@@ -39,7 +39,7 @@ namespace AlraLix {
 			}catch (Exception e1) {
 				Console.Error.WriteLine(e1.Message);
 			}finally{
-				myConn.Close();
+				if (myConn != null) { myConn.Close(); }
 			}
 			return dt;
 		}
@@ -67,7 +67,7 @@ namespace AlraLix {
 			}catch (Exception e1) {
 				Console.Error.WriteLine(e1.Message);
 			}finally{
-				myConn.Close();
+				if (myConn != null) { myConn.Close(); }
 			}
 			return dt;
 		}
@@ -205,7 +205,7 @@ namespace AlraLix {
 						// read.
 						Console.Error.WriteLine(e1.Message);
 					}finally{
-						if (myConn.State == System.Data.ConnectionState.Open) { myConn.Close(); } 
+						if (myConn != null && myConn.State == System.Data.ConnectionState.Open) { myConn.Close(); } 
 					}
 				}
 			}catch (Exception e1) {
