@@ -290,7 +290,7 @@ namespace AlraLix
 
                     DataRow Dr_riga = dt_elenco.NewRow();
                     Dr_riga["id"] = Convert.IsDBNull(Rs["id"]) ? "" : Convert.ToString(Rs["id"]);
-                    Dr_riga["data_oper"] = Convert.IsDBNull(Rs["data_oper"]) ? "" : Convert.ToDateTime(Rs["data_oper"]).ToString("dd/MM/yyyy");
+                    Dr_riga["data_oper"] = Convert.IsDBNull(Rs["data_oper"]) ? (object)DBNull.Value : Convert.ToDateTime(Rs["data_oper"]).ToString("dd/MM/yyyy");
                     Dr_riga["qta_oper"] = Convert.IsDBNull(Rs["qta_oper"]) ? "" : Convert.ToString(Rs["qta_oper"]);
                     Dr_riga["qta_oper_eseguite"] = Convert.IsDBNull(Rs["qta_oper_eseguite"]) ? "" : Convert.ToString(Rs["qta_oper_eseguite"]);
                     string tipo = Convert.IsDBNull(Rs["tipo_oper"]) ? "" : Convert.ToString(Rs["tipo_oper"]);
@@ -596,7 +596,8 @@ namespace AlraLix
             finally
             {
 
-                cnConn.Close();
+                if (cnConn != null)
+                    cnConn.Close();
 
             }
 
@@ -685,8 +686,7 @@ namespace AlraLix
 
         /// <summary>
         /// Fills the fiscal totals for one store and one day through the ref parameters. Any
-        /// exception is swallowed, so on failure each ref value keeps whatever it held before the
-        /// step that failed.
+        /// exception is passed to the caller, so partial totals are never returned as valid.
         /// </summary>
         public void dammi_scarico_fiscale(ref double valfiscale, ref double valfiscale_annullato, ref double valfiscale_cassaeffettiva, DateTime data, string centro, ref string da, ref string a, bool is_rt)
         {
@@ -761,10 +761,10 @@ namespace AlraLix
 
 
             }
-            catch (Exception) { }
             finally
             {
-                cnConnCentro.Close();
+                if (cnConnCentro != null)
+                    cnConnCentro.Close();
             }
 
 
@@ -1034,8 +1034,10 @@ namespace AlraLix
             }
             finally
             {
-                Rs.Read();
-                cnConnCentro.Close();
+                if (Rs != null)
+                    Rs.Close();
+                if (cnConnCentro != null)
+                    cnConnCentro.Close();
             }
             return tot_altro_pagamento_giorno;
         }
@@ -1862,7 +1864,8 @@ namespace AlraLix
             }
             finally
             {
-                cnConn.Close();
+                if (cnConn != null)
+                    cnConn.Close();
             }
             return tot;
         }
@@ -1926,7 +1929,8 @@ namespace AlraLix
             }
             finally
             {
-                cnConn.Close();
+                if (cnConn != null)
+                    cnConn.Close();
             }
 
 
@@ -1980,7 +1984,8 @@ namespace AlraLix
             }
             finally
             {
-                cnConn.Close();
+                if (cnConn != null)
+                    cnConn.Close();
             }
 
 
@@ -2016,7 +2021,8 @@ namespace AlraLix
             }
             finally
             {
-                cnConn.Close();
+                if (cnConn != null)
+                    cnConn.Close();
             }
 
 
@@ -2295,7 +2301,8 @@ namespace AlraLix
             }
             finally
             {
-                cnConn.Close();
+                if (cnConn != null)
+                    cnConn.Close();
             }
 
 
