@@ -1745,7 +1745,7 @@ namespace AlraLix
                 prima.elimina_documento_dadoc("", this.id, 0, Convert.ToDateTime(this.data).ToString("yyyyMMdd"), this.obj_magazzino?.ragionesociale ?? "", Mytran, Mytran_magazzino, this.idoperatore);
 
                 scadenzario scad = new scadenzario(ip_server);
-                scad.elimina_scadenziario_documento_dadoc(null, this.id, 0, Mytran, Mytran_magazzino);
+                scad.elimina_scadenziario_documento_dadoc(null, this.id, this.id_centro, Mytran, Mytran_magazzino);
 
                 Mytran.Commit();
                 Comando.Dispose();

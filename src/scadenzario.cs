@@ -352,6 +352,10 @@ namespace AlraLix
                 }
 
             }
+            if (transazione_principale == null)
+            {
+                cn.Close();
+            }
 
         }
 
@@ -367,7 +371,7 @@ namespace AlraLix
 
             MySqlCommand cmd = cn.CreateCommand();
 
-            string sql = "delete from scadenzario where idDoc=" + iddoc.ToString() + " and id not in(select id_scadenzario from primanota)";
+            string sql = "delete from scadenzario where idDoc=" + iddoc.ToString() + " and idCentro=" + idcentro.ToString() + " and id not in(select id_scadenzario from primanota)";
             cmd.CommandText = sql;
             cmd.ExecuteNonQuery();
         }
@@ -386,6 +390,7 @@ namespace AlraLix
             string sql = "delete from scadenzario where isPrimanota=" + idprimanota.ToString() + " and id not in(select id_scadenzario from primanota)";
             cmd.CommandText = sql;
             cmd.ExecuteNonQuery();
+            cn.Close();
         
         }
    
