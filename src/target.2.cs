@@ -361,7 +361,7 @@ namespace AlraLix
                         // contributions has no pair, so a link to it is not changed here.
                         update = "update gruppi_target as g join "
                                + "(select c.idgruppo,c2.idgruppo as idgrupponew from "
-                               + "(select * from (select c.idgruppo,a.* from contributo_premio as c join (select * from associazione_target_duplicati as a where id_premio_old=" + id + ") as a on c.id=a.id_contributo_old GROUP BY idgruppo) "
+                               + "(select * from (select c.idgruppo,a.* from contributo_premio as c join (select * from associazione_target_duplicati as a where id_premio_old=" + id + " and id_premio=" + insid + ") as a on c.id=a.id_contributo_old GROUP BY idgruppo) "
                                + " as c1) as c join contributo_premio as c2 on c.id_contributo = c2.id) as c on g.id_pistacollegata = c.idgruppo "
                                + "set g.id_pistacollegata = c.idgrupponew "
                                + "where g.id_target = " + insid;
@@ -378,7 +378,7 @@ namespace AlraLix
                         update = "update gruppi_target as g join "
                             + "(select c.id_gruppo_padre, g.id_gruppo_padre as id_gruppo_padre_new from"
                             + "(select g.id_gruppo_padre, c.* from(select c.idgruppo, c2.idgruppo as idgrupponew from"
-                            + "(select * from(select c.idgruppo, a.* from contributo_premio as c join (select *from associazione_target_duplicati as a where id_premio_old = " + id + ")"
+                            + "(select * from(select c.idgruppo, a.* from contributo_premio as c join (select *from associazione_target_duplicati as a where id_premio_old = " + id + " and id_premio = " + insid + ")"
                             + " as a on c.id = a.id_contributo_old GROUP BY idgruppo) as c1) as c join contributo_premio as c2 on c.id_contributo = c2.id) as c join gruppi_target as g on c.idgruppo = g.id) as c join gruppi_target as g on c.idgrupponew = g.id) "
                             + " as c on g.id_pistacollegata = c.id_gruppo_padre "
                             + "set g.id_pistacollegata = c.id_gruppo_padre_new "
@@ -391,7 +391,7 @@ namespace AlraLix
                         // before the parent-based id_gate pass that follows.
                         update = "update gruppi_target as g join "
                                + "(select c.idgruppo,c2.idgruppo as idgrupponew from "
-                               + "(select * from (select c.idgruppo,a.* from contributo_premio as c join (select * from associazione_target_duplicati as a where id_premio_old=" + id + ") as a on c.id=a.id_contributo_old GROUP BY idgruppo) "
+                               + "(select * from (select c.idgruppo,a.* from contributo_premio as c join (select * from associazione_target_duplicati as a where id_premio_old=" + id + " and id_premio=" + insid + ") as a on c.id=a.id_contributo_old GROUP BY idgruppo) "
                                + " as c1) as c join contributo_premio as c2 on c.id_contributo = c2.id) as c on g.id_gate = c.idgruppo "
                                + "set g.id_gate = c.idgrupponew "
                                + "where g.id_target = " + insid;
@@ -405,7 +405,7 @@ namespace AlraLix
                         update = "update gruppi_target as g join "
                             + "(select c.id_gruppo_padre, g.id_gruppo_padre as id_gruppo_padre_new from"
                             + "(select g.id_gruppo_padre, c.* from(select c.idgruppo, c2.idgruppo as idgrupponew from"
-                            + "(select * from(select c.idgruppo, a.* from contributo_premio as c join (select * from associazione_target_duplicati as a where id_premio_old = " + id + ")"
+                            + "(select * from(select c.idgruppo, a.* from contributo_premio as c join (select * from associazione_target_duplicati as a where id_premio_old = " + id + " and id_premio = " + insid + ")"
                             + " as a on c.id = a.id_contributo_old GROUP BY idgruppo) as c1) as c join contributo_premio as c2 on c.id_contributo = c2.id) as c join gruppi_target as g on c.idgruppo = g.id) as c join gruppi_target as g on c.idgrupponew = g.id) "
                             + " as c on g.id_gate = c.id_gruppo_padre "
                             + "set g.id_gate = c.id_gruppo_padre_new "
@@ -447,8 +447,9 @@ namespace AlraLix
                         }
 
                         // Read only after all contributions have been copied, so it includes this
-                        // run's pairs.
+                        // run's pairs; only they are kept, not those of earlier copies.
                         DataTable tab_associazione_duplicati = getAssociazioneTargetDuplicati("");
+                        tab_associazione_duplicati = new DataView(tab_associazione_duplicati, "id_premio=" + insid, "", DataViewRowState.CurrentRows).ToTable();
 
                         DataTable tab_extragara = new DataTable();
                         sql = "select * from target_extragara where id_target='" + id + "'";
@@ -505,9 +506,9 @@ namespace AlraLix
                             else
                             {
                                 sql = "insert into target_extragara (id_target,titolo,effetto_valore,valore,effetto_salvadanaio,id_salvadanaio,valore_salvadanaio_effetto,operatore1,valore1,operatore2,valore2,logical_op,formula_salvadanaio_effetto,id_pista_compensobase";
-                                sql += ",valore_compensobase_effetto,formula_compensobase_effetto,effetto_compensobase,azienda,effetto_premio,id_pista_premio,valore_premio_effetto,formula_totalepista_effetto,effetto_attivazioni,id_pista_attivazioni,valore_attivazioni_effetto,formula_attivazioni_effetto)";
+                                sql += ",valore_compensobase_effetto,formula_compensobase_effetto,effetto_compensobase,azienda,effetto_premio,id_pista_premio,valore_premio_effetto,formula_premio_effetto,effetto_totalepista,id_pista_totalepista,valore_totalepista_effetto,formula_totalepista_effetto,effetto_attivazioni,id_pista_attivazioni,valore_attivazioni_effetto,formula_attivazioni_effetto)";
                                 sql += " select " + insid + ",titolo,effetto_valore,valore,effetto_salvadanaio,id_salvadanaio,valore_salvadanaio_effetto,operatore1,valore1,operatore2,valore2,logical_op,formula_salvadanaio_effetto,id_pista_compensobase";
-                                sql += ",valore_compensobase_effetto,formula_compensobase_effetto,effetto_compensobase,azienda,effetto_premio,id_pista_premio,valore_premio_effetto,formula_totalepista_effetto,effetto_attivazioni,id_pista_attivazioni,valore_attivazioni_effetto,formula_attivazioni_effetto from target_extragara where id=" + id_extragara_vecchio;
+                                sql += ",valore_compensobase_effetto,formula_compensobase_effetto,effetto_compensobase,azienda,effetto_premio,id_pista_premio,valore_premio_effetto,formula_premio_effetto,effetto_totalepista,id_pista_totalepista,valore_totalepista_effetto,formula_totalepista_effetto,effetto_attivazioni,id_pista_attivazioni,valore_attivazioni_effetto,formula_attivazioni_effetto from target_extragara where id=" + id_extragara_vecchio;
                                 sql += ";select last_insert_id()";
                             }
                             cmd2.CommandText = sql;
