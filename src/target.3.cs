@@ -28,15 +28,13 @@ namespace AlraLix
             //Aggiorno le voci di contributo del target agganciato
             foreach (DataRow d_row in dt_voci.Rows)
             {
-                // A DBNull value becomes an empty string through ToString, so it passes the "0"
-                // check and reaches the Select filter below as "id_contributo_old=", which makes
-                // Select throw.
+                // A DBNull value becomes an empty string through ToString and is skipped like "0".
                 string id_servizio=d_row["id_Servizio_collegato"] != null ? d_row["id_Servizio_collegato"].ToString() : "";
-                if (!id_servizio.Equals("0"))
+                if (!id_servizio.Equals("0") && !id_servizio.Equals(""))
                 {
                     string id_voce=d_row["id"] != null ? d_row["id"].ToString() : "";
                     //Cerco l'id_servizio nella lista dei contributi duplicati
-                    DataRow[] drs_associati=dt_associati.Select("id_contributo_old=" + id_servizio);
+                    DataRow[] drs_associati=dt_associati.Select("id_contributo_old=" + id_servizio + " and id_premio_old=" + idtarget_vecchio + " and id_premio=" + idtargetnuovi);
                     if (drs_associati.Length > 0)
                     {
                         string id_contributo=drs_associati[0]["id_contributo"] != null ? drs_associati[0]["id_contributo"].ToString() : "";
@@ -824,6 +822,10 @@ namespace AlraLix
                 }
                 catch
                 {}
+                finally
+                {
+                    if (local_conn != null) local_conn.Close();
+                }
         }
 
              List<DataTable> v=new List<DataTable>();
@@ -867,7 +869,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                if (conn != null) conn.Close();
             }
 
             return dt;
