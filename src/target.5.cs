@@ -172,8 +172,8 @@ namespace AlraLix
             for (int xy = 0; xy < elenco_negozi_tutti.Rows.Count; xy++)
             {
                 string ip = elenco_negozi_tutti.Rows[xy]["iplocal"].ToString(), dbase = elenco_negozi_tutti.Rows[xy]["nomedb"].ToString();
-                // Each shop gets its own connection. The connections and readers opened here are
-                // not closed within this loop.
+                // Each shop gets its own connection. The connection and reader opened here are
+                // closed at the end of each iteration.
                 conn1 = new Connessione().connect_shop(ip, dbase);
                 MySqlCommand cmd1 = new MySqlCommand(sqlCarscar, conn1);
                 cmd1.Parameters.AddWithValue("@id_voce", id_voce);
@@ -188,6 +188,8 @@ namespace AlraLix
                     // it acts like a break.
                     xy = elenco_negozi_tutti.Rows.Count;
                 }
+                rsserv1.Close();
+                conn1.Close();
             }
             return esiste;
 
@@ -310,6 +312,8 @@ namespace AlraLix
 
             MySqlDataReader dr = cmd.ExecuteReader();
             if (dr.HasRows) esiste = true;
+            dr.Close();
+            conn.Close();
             return esiste;
         }
 
@@ -608,7 +612,7 @@ namespace AlraLix
                     }
                     else
                     {
-                        sql += " order by azienda,min asc";
+                        sql += " order by s1.azienda,s2.min asc";
                     }
                     dt = new DataTable();
                     da = new MySqlDataAdapter(sql, conn);
