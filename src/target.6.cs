@@ -99,7 +99,7 @@ namespace AlraLix
                                     " from (select @nomepdv as PDV,g.*,c.titolo as nome_servizio from (select c.*,g.id_gruppo_padre," + id_negozio_vap + " as idcentro_partenza,g.gruppo,(canone_attivazione*totale) as totale_canone from " +
                                     " (select peso_percentuale,punti,punti_dipendente,valenza as valenza_servizio,valenza_compenso,idcentro,scarico.totale,scarico.id_premio,scarico.id_sotto_premio,c.valore,c.idgruppo,canone_attivazione,canone,idoperatore from (";
                                     sql1 = sql1 + " select " + codice_negozio + " as idcentro,sum(qta) as totale,id_sotto_premio,id_premio,avg(canone_attivazione) as canone_attivazione,idoperatore from " +
-                                    " ( select d.*,d2.canone_attivazione,idoperatore from (select c.idoperatore,d.* from dettagli_carscar    as d join carscar as c on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) " +
+                                    " ( select d.*,d2.canone_attivazione from (select c.idoperatore,d.* from dettagli_carscar    as d join carscar as c on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) " +
                                     " where  idcentro_altropdv=" + codice_negozio + " and  documento='CO' and annullato='NO' and datadoc>='" + da + "' and datadoc<='" + a + "' and id_premio=@id_pista and (d.stato_pratiche=0 or (d.stato_pratiche>0 and d.stato_target_pratica=1))" +
                                     " ) as d join (select codiceordine,d.idcentro,id_sottopromozione,sum(canone) as canone_attivazione,num_battuta from dettagli_carscar " +
                                     "   as d join carscar as c on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) " +
@@ -274,7 +274,7 @@ namespace AlraLix
                                     // match that store's own rows in the merge below, and its
                                     // per-store override applies to them.
                                     sql1 = sql1 + " select " + codice_negozio + " as idcentro,sum(qta) as totale,id_sotto_premio,id_premio,avg(canone_attivazione) as canone_attivazione,idoperatore,datadoc,valenza_sudata from " +
-                                    " (  select a.*,t.valenza as valenza_sudata from ( select d.*,d2.canone_attivazione,idoperatore from (select c.datadoc,c.idoperatore,d.* from dettagli_carscar    as d join carscar as c on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) " +
+                                    " (  select a.*,t.valenza as valenza_sudata from ( select d.*,d2.canone_attivazione from (select c.datadoc,c.idoperatore,d.* from dettagli_carscar    as d join carscar as c on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) " +
                                     " where  idcentro_altropdv=" + codice_negozio + " and  documento='CO' and annullato='NO' and datadoc>='" + da + "' and datadoc<='" + a + "' and id_premio=@id_pista and (d.stato_pratiche=0 or (d.stato_pratiche>0 and d.stato_target_pratica=1))" +
                                     " ) as d join (select codiceordine,d.idcentro,id_sottopromozione,sum(canone) as canone_attivazione,num_battuta from dettagli_carscar " +
                                     "   as d join carscar as c on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) " +
