@@ -282,6 +282,7 @@ namespace AlraLix
                 dr.Read();
                 titolo = System.Convert.IsDBNull(dr["titolo"]) ? "" : System.Convert.ToString(dr["titolo"]?.ToString() ?? "");
                 dr.Close();
+                cn.Close();
             }
             catch (Exception ex)
             {
@@ -346,6 +347,7 @@ namespace AlraLix
                 MySqlDataAdapter dast = new MySqlDataAdapter(cmd, cn);
                 dast.SelectCommand.Parameters.AddWithValue("@idPromo", idPromo);
                 dast.Fill(dt);
+                cn.Close();
             }
 
             catch (Exception ex)
@@ -373,6 +375,7 @@ namespace AlraLix
                 dr.Read();
                 idTarget = System.Convert.IsDBNull(dr["id"]) ? "" : System.Convert.ToString(dr["id"]?.ToString() ?? "");
                 dr.Close();
+                cn.Close();
             }
             catch (Exception ex)
             {
