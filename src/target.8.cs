@@ -483,7 +483,7 @@ namespace AlraLix
 
                         ds.Tables.Add(dt_avanzamenti);
                         //calcolo avanzamento negozio.. filtro per nomenegozio
-                        if (!nomenegozio_orig.StartsWith("$"))
+                        if (!nomenegozio_orig.StartsWith("$") && !nomenegozio_orig.Equals(""))
                         {
                             row_total["qta"] = qta_negozio.ToString("N0");
                             row_total["valenza"] = tot_valenza_negozio.ToString("N2");
