@@ -329,7 +329,7 @@ namespace AlraLix
                 daticentri datipdv = new daticentri(this.elenco_negozi_tutti);
                 datipdv.caricaMagazzinoPercodice(numcentro);
                 DataTable TT_Stati = new DataTable();
-                conn_Shop = new VellevikPcConnection.Connessione().connect_shop(this.ip_server, datipdv.nomedb);
+                conn_Shop = new VellevikPcConnection.Connessione().connect_shop(datipdv.ip, datipdv.nomedb);
                 // Dates are compared as eight-digit numbers in yyyyMMdd form, so only targets
                 // whose period includes today, marked as targets and visible, are returned. The
                 // newest id comes first.
