@@ -128,7 +128,7 @@ namespace AlraLix
                                     System.Data.DataTable tot_salvadanai= salva.getElencoValoreSalvadanai(dal,al, dtcentrisel2,id_salvadanaio,"","","",vendita_altri_pdv,elenco_negozi_tutti);
                                     if (tot_salvadanai.Rows.Count>0) {
                                         fatturato_pdv=Convert.ToDouble(tot_salvadanai.Rows[0]["totval"]);
-                                        fatturato_medio=fatturato_pdv/valenza_ps;
+                                        if (valenza_ps != 0) fatturato_medio=fatturato_pdv/valenza_ps;
                                     }
                                 }
                             }
@@ -208,8 +208,10 @@ namespace AlraLix
                         totalebase_gruppo += totalebase;
                         // These are fee averages per piece across the track's rows, used by
                         // gateway formulas.
-                        canone_medio_attivazioni = totale_canone_attivazioni / totale_pezzi;
-                        canone_medio = totale_canone / totale_pezzi;
+                        if (totale_pezzi > 0) {
+                            canone_medio_attivazioni = totale_canone_attivazioni / totale_pezzi;
+                            canone_medio = totale_canone / totale_pezzi;
+                        }
                         // Threshold column numbering restarts at 1 for each track.
                         numsogliacopy = 1;
 
@@ -248,17 +250,16 @@ namespace AlraLix
                         bool soglia_superata = false;
                         bool soglia_iniziata = false;
                         if (delta_attivazioni > 0) {
-                            // At this point attivati_soglia is always 0, so this test depends only
-                            // on the threshold bounds and decides whether the carried-over surplus
-                            // covers the whole threshold or only part of it.
-                            if (attivati_soglia + (min_soglia - max_soglia + 1) > 0) {
+                            // This test decides whether the carried-over surplus covers the whole
+                            // threshold or only part of it.
+                            if (delta_attivazioni >= max_soglia - min_soglia + 1) {
                                 soglia_superata = true;
                                 soglia_iniziata = true;
-                                // The expression reduces to min_soglia - max_soglia + 1, which is
-                                // the part of the carried delta assigned to this threshold. The
-                                // rest stays in delta_attivazioni for the next threshold.
-                                attivati_soglia = delta_attivazioni - (delta_attivazioni - (min_soglia - max_soglia + 1));
-                                delta_attivazioni -= min_soglia - max_soglia + 1;
+                                // The threshold width max_soglia - min_soglia + 1 is the part of
+                                // the carried delta assigned to this threshold. The rest stays in
+                                // delta_attivazioni for the next threshold.
+                                attivati_soglia = max_soglia - min_soglia + 1;
+                                delta_attivazioni -= max_soglia - min_soglia + 1;
                             }
                             else {
                                 // The carried surplus fits inside this threshold, so all of it is
@@ -307,12 +308,12 @@ namespace AlraLix
                                     delta_attivazioni = valenza - quota;
                                 }
                                 else {
-                                    if (cumulato + valenza > max_soglia) {
-                                        // The part beyond max, less one, is kept in
-                                        // delta_attivazioni for the next threshold. In this branch
-                                        // nothing is added to attivati_soglia.
-                                        delta_attivazioni = cumulato + valenza - max_soglia - 1;
-                                        cumulato = valenza - delta_attivazioni;
+                                    if (cumulato > max_soglia) {
+                                        // The part beyond max is kept in delta_attivazioni for the
+                                        // next threshold, and the rest of the row is counted here.
+                                        delta_attivazioni = cumulato - max_soglia;
+                                        attivati_soglia += valenza - delta_attivazioni;
+                                        cumulato = max_soglia;
                                     }
                                     else attivati_soglia += valenza;
                                 }
