@@ -289,6 +289,7 @@ namespace AlraLix
                     // Share of this shop in the group total. Example: shops with totals 300 and
                     // 100 give 0.75 and 0.25, so a track worth 1000 splits into 750 and 250.
                     double perc_negozio = tot / tot_gruppo;
+                    double perc_negozio_p = tot_gruppo_p == 0 ? 0 : tot_p / tot_gruppo_p;
                     string centro=dr["idcentro"]?.ToString() ?? "";
 
                     // se esiste la query sulle piste per quantità calcolo la % sulla totalità e suddivido il premio
@@ -313,7 +314,7 @@ namespace AlraLix
                         {
                             string nome_pista = r["pista"]?.ToString() ?? "";
                             double val_p =Math.Round(totpista * perc_negozio, 2);
-                            double val_p_p = Math.Round(totpista_previsione * perc_negozio, 2);
+                            double val_p_p = Math.Round(totpista_previsione * perc_negozio_p, 2);
                             sql = "insert into target_elaborazione_produzione(id_target,id_magazzino,totale,id_elaborazione,is_gruppo,nome_pista,"+
                                 "totale_proiezione) values(@id_target,@id_magazzino,@totale,@id_elaborazione,1,@nome_pista,@totale_proiezione)";
 
@@ -337,11 +338,12 @@ namespace AlraLix
                                 // Each employee's share is taken against this shop's own total,
                                 // not the group's. Example: an employee with 60 out of a shop
                                 // total of 300 gets 0.2 of the shop's amount.
-                                double perc_produttivita= totale_produzione / tot;
+                                double perc_produttivita= tot == 0 ? 0 : totale_produzione / tot;
+                                double perc_produttivita_p = tot_p == 0 ? 0 : totale_produzione_p / tot_p;
                                 // Rounding to cents happens at each level, so the employee amounts
                                 // can differ by a cent from the shop amount.
                                 double val_dp = Math.Round(val_p * perc_produttivita, 2);
-                                double val_dp_p = Math.Round(val_p_p * perc_produttivita, 2);
+                                double val_dp_p = Math.Round(val_p_p * perc_produttivita_p, 2);
 
                                 string idoperatore= riga_produzione["idoperatore"]?.ToString() ?? "";
                                 string operatore= riga_produzione["operatore"]?.ToString() ?? "";
