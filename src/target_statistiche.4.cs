@@ -107,7 +107,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if(totalegenerale > soglia1 && (soglia2==0 || totalegenerale < soglia2))
+            else if(totalegenerale >= soglia1 && (soglia2==0 || totalegenerale < soglia2))
             {
                 soglia = 1;
                 valori = c1;
@@ -134,7 +134,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if (totalegenerale > soglia2 && (soglia3==0 || totalegenerale < soglia3))
+            else if (totalegenerale >= soglia2 && (soglia3==0 || totalegenerale < soglia3))
             {
                 soglia = 2;
                 valori = c2;
@@ -155,7 +155,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if (totalegenerale > soglia3 && (soglia4==0 || totalegenerale < soglia4))
+            else if (totalegenerale >= soglia3 && (soglia4==0 || totalegenerale < soglia4))
             {
                 soglia = 3;
                 valori = c3;
@@ -174,7 +174,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if (totalegenerale > soglia4 && (soglia5==0 || totalegenerale < soglia5))
+            else if (totalegenerale >= soglia4 && (soglia5==0 || totalegenerale < soglia5))
             {
                 soglia = 4;
                 valori = c4;
@@ -191,7 +191,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 } 
             }
-            else if (totalegenerale > soglia5)
+            else if (totalegenerale >= soglia5)
             {
                 soglia = 5;
                 valori = c5;
@@ -401,7 +401,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if(totalegenerale > soglia1 && (soglia2==0 || totalegenerale < soglia2))
+            else if(totalegenerale >= soglia1 && (soglia2==0 || totalegenerale < soglia2))
             {
                 soglia = 1;
                 valori = c1;
@@ -424,7 +424,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if (totalegenerale > soglia2 && (soglia3==0 || totalegenerale < soglia3))
+            else if (totalegenerale >= soglia2 && (soglia3==0 || totalegenerale < soglia3))
             {
                 soglia = 2;
                 valori = c2;
@@ -445,7 +445,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if (totalegenerale > soglia3 && (soglia4==0 || totalegenerale < soglia4))
+            else if (totalegenerale >= soglia3 && (soglia4==0 || totalegenerale < soglia4))
             {
                 soglia = 3;
                 valori = c3;
@@ -464,7 +464,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 }
             }
-            else if (totalegenerale > soglia4 && (soglia5==0 || totalegenerale < soglia5))
+            else if (totalegenerale >= soglia4 && (soglia5==0 || totalegenerale < soglia5))
             {
                 soglia = 4;
                 valori = c4;
@@ -481,7 +481,7 @@ namespace AlraLix
                     jb5 = "|Red";
                 } 
             }
-            else if (totalegenerale > soglia5)
+            else if (totalegenerale >= soglia5)
             {
                 soglia = 5;
                 valori = c5;
