@@ -480,6 +480,7 @@ namespace AlraLix
             riga_bonus_calcolato["negozio"] = "";
             riga_bonus_calcolato["soglia"] = gruppo_raggiunto;
             riga_bonus_calcolato["totale_calcolato"] = prod_target;
+            riga_bonus_calcolato["id_elaborazione"] = id_elaborazione;
             dt_bonus_calcolati.Rows.Add(riga_bonus_calcolato);
 
             // The summary colour follows the overall condition only, not whether a bonus amount
