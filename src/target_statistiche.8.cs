@@ -525,11 +525,23 @@ namespace AlraLix
 
                         dt2 = carica_datatable_totalipiste(ultimo_id,false);
                         dt2.TableName = azienda_elaborazione;
-                        ds_totalipiste.Tables.Add(dt2);
+                        if (ds_totalipiste.Tables.Contains(azienda_elaborazione))
+                        {
+                            foreach (DataRow itemr2 in dt2.Rows)
+                                ds_totalipiste.Tables[azienda_elaborazione].ImportRow(itemr2);
+                        }
+                        else
+                            ds_totalipiste.Tables.Add(dt2);
 
                         dt2 = carica_datatable_totalipiste(ultimo_id, true);
                         dt2.TableName = azienda_elaborazione;
-                        ds_totalipiste_finetarget.Tables.Add(dt2);
+                        if (ds_totalipiste_finetarget.Tables.Contains(azienda_elaborazione))
+                        {
+                            foreach (DataRow itemr2 in dt2.Rows)
+                                ds_totalipiste_finetarget.Tables[azienda_elaborazione].ImportRow(itemr2);
+                        }
+                        else
+                            ds_totalipiste_finetarget.Tables.Add(dt2);
 
                         // Company-only runs read thresholds from every run of the target, not from
                         // this run alone.
