@@ -165,7 +165,7 @@ namespace AlraLix
                             // Unlike the other calls, this one passes false as the last argument.
                             double indice_proiezione = calcola_proiezione(id_target, azienda, 0, false);
                             string nome = (azienda ?? "");
-                            DataTable dt_tot_negozio = totali_piste.Select("azienda='" + azienda + "'").Length != 0 ? totali_piste.Select("azienda='" + azienda + "'").CopyToDataTable() : new DataTable();
+                            DataTable dt_tot_negozio = totali_piste.Select("azienda='" + azienda.Replace("'", "''") + "'").Length != 0 ? totali_piste.Select("azienda='" + azienda.Replace("'", "''") + "'").CopyToDataTable() : new DataTable();
 
                             // soglie_invertite=true makes calcolo_target consider only threshold
                             // rows flagged "1". The per-shop calls consider only rows flagged "0".
@@ -444,7 +444,7 @@ namespace AlraLix
                                 dt1.Rows.Add(dr1);
                                 // When the closed track is a gate, its reached band is stored so
                                 // that gated tracks can compare their bands against it.
-                                if (gate)
+                                if (elenco_soglie.Select("id=" + pista).Any(r => (r["gate"]?.ToString() ?? "").Equals("1")))
                                 {
                                     DataRow nuovadt_soglie_gate = dt_soglie_gate.NewRow();
                                     nuovadt_soglie_gate["idgate"] = pista;
@@ -727,7 +727,7 @@ namespace AlraLix
                                         else if (pista_percentuale)
                                         {
 
-                                            costo_iniziale_totale = costo_iniziale_totale + (attivazioni_ * premio_pista_ / 100);
+                                            costo_iniziale_totale = costo_iniziale_totale + premio_pista_ * valore_salvadanaio / 100;
                                         }
                                         else if (pista_percentuale_formula)
                                         {
@@ -842,12 +842,21 @@ namespace AlraLix
                             }
 
                            
-                            // The last row has no following track change to trigger the write, so
-                            // the open track is written here.
-                            if (dr == elenco_soglie.Rows[elenco_soglie.Rows.Count - 1] && (dr["raggruppamento"]?.ToString() ?? "").Equals("1"))
+                            // The last usable row has no following track change to trigger the
+                            // write, so the open track is written here.
+                            if (ultima_riga_elaborabile(elenco_soglie, dr, soglie_invertite) && (dr["raggruppamento"]?.ToString() ?? "").Equals("1"))
                             {
                                 DataTable el = obj_tar.dammi_elaborazione_pista_perdata_attivazione(pista, elenco_negozi, dal_target_selezionato, al_target_selezionato, num_negozio);
                                 if (el.Rows.Count > 0) el = el.Select("", "data_movimento ASC").CopyToDataTable();
+                                if (indice_proiezione_finetarget != 0)
+                                {
+                                    foreach (DataRow drm in el.Rows)
+                                    {
+                                        double quantità_m = Convert.ToDouble(drm["qta"]);
+                                        quantità_m = quantità_m * indice_proiezione_finetarget;
+                                        drm["qta"] = quantità_m;
+                                    }
+                                }
                                 dt1.Rows.Add(dr1);
 
                                 int indiceRigaPremiosecondario = dt1.Rows.Count - 1;
@@ -855,7 +864,7 @@ namespace AlraLix
 
                                 pista = "";
                             }
-                            else if (dr == elenco_soglie.Rows[elenco_soglie.Rows.Count - 1] && (dr["raggruppamento"]?.ToString() ?? "").Equals("0"))
+                            else if (ultima_riga_elaborabile(elenco_soglie, dr, soglie_invertite) && (dr["raggruppamento"]?.ToString() ?? "").Equals("0"))
                             {
 
                                 
@@ -886,6 +895,17 @@ namespace AlraLix
 
             } catch (Exception ex) { Console.WriteLine("CALCOLO TARGET " + ex.Message); }
             return dt1;
+        }
+        private bool ultima_riga_elaborabile(DataTable elenco_soglie, DataRow dr, bool soglie_invertite)
+        {
+            string flag = soglie_invertite ? "1" : "0";
+            for (int i = elenco_soglie.Rows.IndexOf(dr) + 1; i < elenco_soglie.Rows.Count; i++)
+            {
+                DataRow dr_succ = elenco_soglie.Rows[i];
+                if ((dr_succ["soglie_invertite"]?.ToString() ?? "").Equals(flag) && (dr_succ["elaborato"]?.ToString() ?? "").Equals("0"))
+                    return false;
+            }
+            return true;
         }
         /// <summary>
         /// Adds activations or weighted valenza for a detail selection to the ref totals. It reads
