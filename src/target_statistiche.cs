@@ -110,9 +110,9 @@ namespace AlraLix
         /// </summary>
         private void carica_soglie_negozi(string azienda)
         {
-            try {
-                foreach (DataRow dr in elenco_soglie_negozi.Rows)
-                {
+            foreach (DataRow dr in elenco_soglie_negozi.Rows)
+            {
+                try {
                     // Only the text "1" switches the daily average to value-weighted totals;
                     // anything else, including a missing value, uses plain activation counts.
                     bool valenza = (dr["soglie_suvalenza"]?.ToString() ?? "").Equals("1") ? true : false;
@@ -205,12 +205,12 @@ namespace AlraLix
                         dr["media_giorno"] = media_giorno;
                     }
                 }
-            }
-            catch(Exception exsoglie)
-            {
-                // Any failure only writes to the console, and rows filled before the failure keep
-                // their new values.
-                Console.WriteLine("1 " + exsoglie.Message);
+                catch(Exception exsoglie)
+                {
+                    // Any failure only writes to the console, and rows filled before the failure keep
+                    // their new values.
+                    Console.WriteLine("1 " + exsoglie.Message);
+                }
             }
             // Keeps only the rows that were actually computed. If none were computed, the full
             // unfiltered table is left in place, because CopyToDataTable throws on an empty set.
@@ -231,6 +231,8 @@ namespace AlraLix
             obj_tar = new target(ip_server, elenco_negozi_tutti, elenco_negozi_tutti);
             MySqlConnection conn;
             conn = new Connessione().connect_master(ip_server);
+            try
+            {
             string sql = "select vendita_altripdv from configurazioni";
             MySqlCommand cmd = conn.CreateCommand();
             cmd.CommandText = sql;
@@ -333,8 +335,8 @@ namespace AlraLix
                             if (visibile)
                                 dr_n["mantenere"] = "1";
                         }
-                        // When no shop is visible, an empty table without columns is used.
-                        elenco_negozi = elenco_negozi.Select("mantenere='1'").Length>0 ? elenco_negozi.Select("mantenere='1'").CopyToDataTable() : new DataTable();
+                        // When no shop is visible, an empty table with the same columns is used.
+                        elenco_negozi = elenco_negozi.Select("mantenere='1'").Length>0 ? elenco_negozi.Select("mantenere='1'").CopyToDataTable() : elenco_negozi.Clone();
                         this.elenco_negozi = elenco_negozi;
                         if (!solo_dipendenti)
                         {
@@ -365,9 +367,9 @@ namespace AlraLix
                                     salva_elaborazione_target(azienda_selezionata, "", progressivo_azienda == dt_aziende_target.Rows.Count);
                                 }
                                 Console.WriteLine("VADO A CANCELLARE IN ELABORAZIONE " + id_target_selezionato + " " + conn.State.ToString());
-                                // A new connection is opened, but cmd still refers to the earlier
-                                // one and carries the @id_premio parameter set above.
-                                conn = new Connessione().connect_master(ip_server);
+                                // A new connection is opened only when the earlier one is closed,
+                                // and cmd carries the @id_premio parameter set above.
+                                if (conn.State == ConnectionState.Closed) { conn = new Connessione().connect_master(ip_server); cmd.Connection = conn; }
                                 string canc = "delete from target_elaborazione where id_premio = @id_premio and azienda='IN ELABORAZIONE'";
                                 cmd.CommandText = canc;
                                 cmd.ExecuteNonQuery();
@@ -458,6 +460,11 @@ namespace AlraLix
                     // A failure aborts only the current target; the loop moves on to the next one.
                     Console.WriteLine("ECCEZIONE TARGET ID " + id_target_corrente + " " + ex.Message);
                 }
+            }
+            }
+            finally
+            {
+                conn.Close();
             }
         }
         /// <summary>
