@@ -377,8 +377,8 @@ namespace AlraLix
                                 string id_tipologia = riga["id_tipologia"].ToString();
                                 string titolo = riga["titolo"].ToString();
                                 Console.WriteLine("AGGIORNAMENTO IN CORSO (" + titolo + ")");
-                                scarica_target(salvadanai_provvigioni, varianti_abilitate, id_premio_new, id_premio_promo_new, id_tipologia,true);
-                                aggiornato = true;
+                                if (scarica_target(salvadanai_provvigioni, varianti_abilitate, id_premio_new, id_premio_promo_new, id_tipologia,true))
+                                    aggiornato = true;
                                 Console.WriteLine("AGGIORNAMENTO TERMINATO (" + titolo + ")");
                             }
                         }
@@ -422,7 +422,8 @@ namespace AlraLix
                 MySqlDataReader dr = cmd.ExecuteReader();
                 while (dr.Read())
                 {
-                    step_web = Convert.ToInt32(dr["step"]);
+                    if (dr["step"] != DBNull.Value)
+                        step_web = Convert.ToInt32(dr["step"]);
                 }
                 dr.Close();
 
