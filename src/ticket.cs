@@ -39,10 +39,10 @@ namespace AlraLix
             try
             {
                 conn = new Connessione().connect_shop(ip_server, nomedb);
-                // Dates are written with milliseconds ("yyyy-MM-dd HH:mm:ss fff") so they compare
+                // Dates are written with milliseconds ("yyyy-MM-dd HH:mm:ss.fff") so they compare
                 // consistently with server timestamps.
                 query = "insert into ticket set id=" + this.id.ToString() + ", oggetto=@oggetto, testo = @testo" +
-                 ", contatto = @contatto, data_ultimoaggiornamento = '" + this.data_ultimoaggiornamento.ToString("yyyy-MM-dd HH:mm:ss fff") + "', da_leggere = " + this.da_leggere.ToString() +
+                 ", contatto = @contatto, data_ultimoaggiornamento = '" + this.data_ultimoaggiornamento.ToString("yyyy-MM-dd HH:mm:ss.fff") + "', da_leggere = " + this.da_leggere.ToString() +
                  ", id_operatore = " + this.id_operatore.ToString() + ", id_stato = "+this.id_stato.ToString()+ ", operatore= @operatore";
                 MySqlCommand cmd = new MySqlCommand(query, conn);
                 cmd.Parameters.AddWithValue("@oggetto", this.oggetto);
@@ -76,7 +76,7 @@ namespace AlraLix
             try
             {
                 conn = new Connessione().connect_shop(ip_server, nomedb);
-                query = "update ticket set da_leggere=0, data_ultimoaggiornamento = '" + this.data_ultimoaggiornamento.ToString("yyyy-MM-dd HH:mm:ss fff") + "', id_operatore = " +this.id_operatore.ToString()+ ", operatore= @operatore where id="+id.ToString();
+                query = "update ticket set da_leggere=0, data_ultimoaggiornamento = '" + this.data_ultimoaggiornamento.ToString("yyyy-MM-dd HH:mm:ss.fff") + "', id_operatore = " +this.id_operatore.ToString()+ ", operatore= @operatore where id="+id.ToString();
                 MySqlCommand cmd = new MySqlCommand(query, conn);
                 cmd.Parameters.AddWithValue("@operatore", this.operatore);
                 cmd.ExecuteNonQuery();
@@ -190,7 +190,7 @@ namespace AlraLix
                         priorit = 1;                        
 
                     }
-                    query = query + "update ticket set da_leggere=1, id_server_ticket=@id" + n + ",data_ultimoaggiornamento = '" + data_inserimento.ToString("yyyy-MM-dd HH:mm:ss fff") + "', testo_ultimoaggiornamento = @risposta" + n +
+                    query = query + "update ticket set da_leggere=1, id_server_ticket=@id" + n + ",data_ultimoaggiornamento = '" + data_inserimento.ToString("yyyy-MM-dd HH:mm:ss.fff") + "', testo_ultimoaggiornamento = @risposta" + n +
                      ", id_stato = @id_stato" + n + ", priorita = " + priorit + " where id=@id_ticket" + n + ";";
                     cmd.Parameters.AddWithValue("@id" + n, id);
                     cmd.Parameters.AddWithValue("@risposta" + n, risposta);
