@@ -148,7 +148,6 @@ namespace AlraLix
             obj_magazzino_dest = new daticentri(elenco_negozi);
             obj_magazzino_mitt = new daticentri(elenco_negozi);
 
-            MySqlConnection indirizzoconnection = new Connessione().connect_master(ip_server);
             List<dettagli_trasferimento> dettaglitr = new List<dettagli_trasferimento>();
 
             // Positive-cost items go from the other shop (idcentro_altropdv) to this one.
@@ -196,6 +195,7 @@ namespace AlraLix
                     string[] art = k.Split(';');
                     det.codice = art[0];
                     det.descrizione = art[1];
+                    det.iva_vendita = art[3];
 
                     det.qta = 1;
                     double costo = Convert.ToDouble(art[2]);
@@ -270,6 +270,7 @@ namespace AlraLix
             }
 
             dr.Close();
+            indirizzoconnection.Close();
 
             // The line is always added, even when no reservation row was found. The empty-code
             // check below then returns false before anything is written.
@@ -416,6 +417,8 @@ namespace AlraLix
                 myTrans_mag.Commit();
                 myTrans_mag_dest.Commit();
                 //inviamo una mail al pdv in sede
+                try
+                {
 
                 if (!obj_magazzino_mitt.email.Equals(""))
                 {
@@ -436,6 +439,11 @@ namespace AlraLix
                     
                     em.sendMail("zalrovia@vendor.example", "ZALROVIA", obj_magazzino_dest.email, "TRASFERIMENTO MERCE IN ENTRATA", testo, null, "");
                 }
+                }
+                catch (Exception ex_mail)
+                {
+                    Console.Error.WriteLine(ex_mail.Message);
+                }
                 // Kept so inserisci_imei_mittente can tag serials with the outgoing document's id
                 // and centre. That method therefore works only after a transfer has been generated
                 // on this instance.
@@ -451,6 +459,12 @@ namespace AlraLix
                 myTrans_mag_dest.Rollback();
                 myTrans_mag.Rollback();
                 throw ex;
+            }
+            finally
+            {
+                myconnection.Close();
+                myconnection_mag.Close();
+                myconnection_mag_dest.Close();
             }
   
         } 
@@ -943,8 +957,8 @@ public DataTable dammi_imei_trasferimento(string idordine, string idcentro)
         }
 
         /// <summary>
-        /// Rows are expected grouped by negozio_vendita. A new shop connection is opened, and the
-        /// update run, only when the shop name differs from the previous row's.
+        /// Rows are expected grouped by negozio_vendita. A new shop connection is opened only
+        /// when the shop name differs from the previous row's; the update runs for every row.
         /// </summary>
         public void chiudi_venditedatrasferimenti_con_notecredito(DataTable elenco_vendite, string id_notacredito, string idcentro_notacredito)
         {
@@ -966,6 +980,8 @@ public DataTable dammi_imei_trasferimento(string idordine, string idcentro)
                     dt_mag.caricaMagazzinoBynome(negozio);
 
                     myconnection_mag = new Connessione().connect_shop(dt_mag.ip,dt_mag.nomedb);
+                    negozio_prec = negozio;
+                }
                     
                     MySqlCommand command = myconnection_mag.CreateCommand();
 
@@ -977,8 +993,9 @@ public DataTable dammi_imei_trasferimento(string idordine, string idcentro)
                   
                     DB_Utility db = new DB_Utility(ip_server, elenco_negozi);
                     db.scriviInSql(sql, dt_mag);
-                }
             }
+            if (myconnection_mag != null)
+                myconnection_mag.Close();
 
         }
         /// <summary>
