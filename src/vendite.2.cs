@@ -57,6 +57,7 @@ namespace AlraLix
                     {
                         query_articoli_su_classificazione = "insert into tmp_table(operatore,d1,v2,v1) select " + operatore_sql + ",1,'A',codice from articolo where marca='" + marca.Replace("'","''") + "'";
                     }
+                    if (query_articoli_su_classificazione.Equals("")) continue;
                     objCommand_tmp.CommandText = query_articoli_su_classificazione;
                     objCommand_tmp.ExecuteNonQuery(); 
                 }
@@ -199,7 +200,8 @@ namespace AlraLix
                          query = "select d.*,c.*,cast(data_nascita as char) as data_dinascita,if(check1>0,'SI','NO') as ck1,if(check2>0,'SI','NO') as ck2,if(check3>0,'SI','NO') as ck3,if(check4>0,'SI','NO') as ck4,if(check5>0,'SI','NO') as ck5,cast(if(data_ricontatto is null,'',DATE_FORMAT(data_ricontatto,\"%d/%m/%Y\")) as char(10)) as daricontattare   from (select d.* from (select c.idcentro_contatto,c.idcontatto,c.idoperatore,d.* from carscar as c join dettagli_carscar as d on c.id=d.codiceordine and c.idcentro=d.idcentro where ";
                          if(!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
-                        if (dal != "" && al != "") query += " and c.datadoc>='" + dal + "' and c.datadoc<='" + al + "'";
+                        if (dal != "") query += " and c.datadoc>='" + dal + "'";
+                        if (al != "") query += "  and c.datadoc<='" + al + "'";
                       query+=  " and annullato='NO') as d join (select v1 from npuntocassa.tmp_table where operatore=" + operatore_sql + " and v2='S') as t  on d.id_sotto_premio=t.v1";
                        query += " )as d LEFT JOIN npuntocassa.contatti as c on d.idcontatto=c.id   and d.idcentro_contatto=c.idcentro where 1=1 ";
 
@@ -218,6 +220,7 @@ namespace AlraLix
                             query += " and data_ricontatto<=" + System.Convert.ToDateTime(data_ricontatto).ToString("yyyyMMdd");
 
                         adp = new MySqlDataAdapter(query, mySqlConnection);
+                        dati_export_tmp.Clear();
                          adp.Fill(dati_export_tmp);
                         dati_export.Merge(dati_export_tmp);
 
@@ -225,7 +228,8 @@ namespace AlraLix
                         if (!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
                        
-                            if (dal != "" && al != "") query += " and c.datadoc>='" + dal + "' and c.datadoc<='" + al + "'";
+                            if (dal != "") query += " and c.datadoc>='" + dal + "'";
+                            if (al != "") query += "  and c.datadoc<='" + al + "'";
                         
                         query+= " and annullato='NO') as d join (select v1 from npuntocassa.tmp_table where operatore=" + operatore_sql + " and v2='T') as t  on d.id_premio=t.v1";
                         query += " )as d LEFT JOIN npuntocassa.contatti as c on d.idcontatto=c.id   and d.idcentro_contatto=c.idcentro where 1=1 ";
@@ -245,6 +249,7 @@ namespace AlraLix
                             query += " and data_ricontatto<=" + System.Convert.ToDateTime(data_ricontatto).ToString("yyyyMMdd");
 
                         adp = new MySqlDataAdapter(query, mySqlConnection);
+                        dati_export_tmp.Clear();
                         adp.Fill(dati_export_tmp);
                         dati_export.Merge(dati_export_tmp);
 
@@ -252,7 +257,8 @@ namespace AlraLix
                         if (!solotelefono) query += " idcontatto>0 and ";
                         query += " c.documento='CO'";
                        
-                            if (dal != "" && al != "") query += " and c.datadoc>='" + dal + "' and c.datadoc<='" + al + "'";
+                            if (dal != "") query += " and c.datadoc>='" + dal + "'";
+                            if (al != "") query += "  and c.datadoc<='" + al + "'";
                       query+=  " and annullato='NO') as d join ";
 
                         query += "(select id from contributo_premio c join ( select v1 from npuntocassa.tmp_table where operatore=" + operatore_sql + " and v2='P') as t on c.idgruppo=t.v1 union ";
@@ -277,9 +283,11 @@ namespace AlraLix
 
 
                         adp = new MySqlDataAdapter(query, mySqlConnection);
+                        dati_export_tmp.Clear();
                          adp.Fill(dati_export_tmp);
                         dati_export.Merge(dati_export_tmp);
                     }
+                    mySqlConnection.Close();
                 }
             }
             return dati_export;
@@ -342,7 +350,7 @@ namespace AlraLix
             for (int g = 0; g < numero; g++)
             {
                 string id_gruppo = categorie.Rows[g]["id"]?.ToString() ?? "";
-                string query_migliori = "select  @row := @row + 1 as posizione,c.* from (select  v1 as codice,v2 as descrizione,v3 as famiglia,v4 as categoria,sum(d1) as tot,v5 as id_grupposottogruppo from tmp_table where v5='" + id_gruppo + "' group by codice order by tot desc limit " + quanti.ToString() + ") as c,";
+                string query_migliori = "select  @row := @row + 1 as posizione,c.* from (select  v1 as codice,v2 as descrizione,v3 as famiglia,v4 as categoria,sum(d1) as tot,v5 as id_grupposottogruppo from tmp_table where operatore='" + MySqlHelper.EscapeString(idoperatore ?? "") + "' and v5='" + id_gruppo + "' group by codice order by tot desc limit " + quanti.ToString() + ") as c,";
                 query_migliori += " (SELECT @row := 0) r        ";
                 MySqlDataAdapter adp_query_migliori = new MySqlDataAdapter(query_migliori, conn_master);
                 DataTable tmp_res = new DataTable();
