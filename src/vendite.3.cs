@@ -187,6 +187,7 @@ namespace AlraLix
                 }
 
             }
+            conn.Close();
         }
         public void inserisci_servizio_collegato(MySqlConnection connessione_mag, DataTable elenco_contributi_premio, string codiceordine, string idcentro, string id_servizio_collegato, 
             string operatore, string imei, string sim, string ntelefono, string fatturads, string codicetarget, string id_premio)
@@ -382,6 +383,7 @@ namespace AlraLix
                         dt_salv.Rows.Add(nr_s);
                     }
                     dr.Close();
+                    conn.Close();
                 }
             }
             catch (Exception ex)
@@ -483,7 +485,7 @@ namespace AlraLix
                 connessione.Close();
                 throw ex;
             }
-            finally { }
+            finally { connessione.Close(); }
             return dt;
         }
     }
