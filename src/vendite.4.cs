@@ -127,8 +127,8 @@ namespace AlraLix
             // yyyyMMdd, e.g. "05/03/2021" gives "20210305" when the current culture reads day
             // first.
             data = Convert.ToDateTime(data).ToString("yyyyMMdd");
-            // get_vendite_giorno opens and returns its own connection; only the connection opened
-            // here is closed below.
+            // get_vendite_giorno opens and closes its own connection; the connections opened
+            // here are closed below.
             DataTable vendite_giorno = v.get_vendite_giorno(data, centro, "asc");
 
             DataTable dett_ven = v.get_tutti_dett_Vendite_giorno(myconn, data, data,false);
@@ -266,6 +266,7 @@ namespace AlraLix
             if (!isadmin)
                 da.SelectCommand.Parameters.AddWithValue("@idoperatore", id_operatore_app);
             da.Fill(lista_oper);
+            myconn.Close();
             myds.Tables.Add(lista_oper);
             return myds;
 
@@ -291,13 +292,14 @@ namespace AlraLix
                 string ordine = ordinamento != null && ordinamento.Trim().ToLower().Equals("desc") ? "desc" : "asc";
                 // Returns the day's sales (CO) and returns of goods (RC), each with its contact,
                 // if any, from npuntocassa.contatti; data must be yyyyMMdd. On error the
-                // connection is closed before rethrowing; on success it is left open.
+                // connection is closed before rethrowing; on success it is closed after the fill.
                 string query = "SELECT c.*,cont.* from (select documento,note_spedizione as note_annullort,idcentro_contatto,note,idcontatto,idcentro_altropdv,idcarscar_doc,idcentrocarscar_doc,id,idCentro,numerodoc,ora,idoperatore,operatore,Pagamento,TotalePag,Pagamento2,TotalePag2,altro_pagamento,Totlordo,annullato,reso,manuale,note_annullato,fiscale_annullato,id_oper_annullato,oper_annullato,num_scontrino_annullato,fattura,codice_lotteria from carscar where (documento='CO' or documento='RC')  and datadoc=@data  order by id " + ordine + ") as c left join npuntocassa.contatti as cont on c.idcontatto=cont.id and c.idcentro_contatto=cont.idcentro";
                 MySqlDataAdapter da = new MySqlDataAdapter(query, myconn);
                 da.SelectCommand.Parameters.AddWithValue("@data", data);
                 matabella.Locale = CultureInfo.InvariantCulture;
                 da.Fill(matabella);
                 da.Dispose();
+                myconn.Close();
             }
             catch (Exception ex)
             {
@@ -385,6 +387,7 @@ namespace AlraLix
                 da.SelectCommand.Parameters.AddWithValue("@misuratore", misuratore);
                 matabella.Locale = CultureInfo.InvariantCulture;
                 da.Fill(matabella);
+                myconn.Close();
                 //facciamo un replace dei metodi di pagamente che hanno all'intero degli spazi
                 DataRow[] spazio;
                 // Card brands are folded into one "CARTA CREDITO" label and "altro pagamento" rows
@@ -498,6 +501,7 @@ namespace AlraLix
                 matabella.Locale = CultureInfo.InvariantCulture;
                 da.Fill(matabella);
                 da.Dispose();
+                myconn.Close();
             }
             catch (Exception ex)
             {
@@ -563,6 +567,7 @@ namespace AlraLix
                 matabella.Locale = CultureInfo.InvariantCulture;
                 da.Fill(matabella);
                 da.Dispose();
+                myconn.Close();
             }
             catch (Exception ex)
             {
@@ -623,6 +628,7 @@ namespace AlraLix
                 da.SelectCommand.Parameters.AddWithValue("@data", data);
                 matabella.Locale = CultureInfo.InvariantCulture;
                 da.Fill(matabella);
+                myconn.Close();
               
                 da.Dispose();
             }
@@ -655,6 +661,7 @@ namespace AlraLix
                 reader.Read();
                 idfc = Convert.IsDBNull(reader["idfc"]) ? "" : Convert.ToString(reader["idfc"]);
                 reader.Close();
+                myconn.Close();
 
             }
             catch (Exception ex)
