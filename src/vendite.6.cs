@@ -32,11 +32,12 @@ namespace AlraLix
                 dt.Columns.Add("prezzo");
                 dt.Columns.Add("sconto");
                 dt.Columns.Add("promo");
-                // One connection is opened per shop and reassigned on each pass. The finally block
-                // closes only the last one assigned.
+                // One connection is opened per shop and reassigned on each pass. The previous one is
+                // closed before reassigning, and the finally block closes the last one assigned.
                 var dt_elencoCentro = elenco_negozi;
                 for (int i = 0; i < dt_elencoCentro.Rows.Count; i++)
                 {
+                    Conn?.Close();
                     Conn = new Connessione().connect_shop(dt_elencoCentro.Rows[i]["iplocal"].ToString(),
                         dt_elencoCentro.Rows[i]["nomedb"].ToString());
                     // Sold serials only: CO receipts that are not voided, whose line is not marked
@@ -582,14 +583,14 @@ namespace AlraLix
                     "select numerodoc,codice,descrizione,datadoc,ora,qta,prezzo,dt.sconto,dt.operatore from carscar join (select articolo.Descrizione,articolo.iva as ivaArt,dettagli_carscar.* from articolo right join dettagli_carscar on articolo.Codice=dettagli_carscar.Codice  where 1=1 ";
                 // The exclusion list is wrapped in a derived table, aliased pippo, so MySQL can
                 // use it inside NOT IN on the same tables. The promo join here matches on
-                // idcontributo alone, without the article code.
+                // both idcontributo and the article code.
                 query +=
                     " and (dettagli_carscar.CodiceOrdine,dettagli_carscar.id_riga) not in ( select * from ( select CodiceOrdine,id_riga from (select dc.*,a.salvadanaio,a.artservizio,a.scontrino  from dettagli_carscar as dc join articolo as a on dc.codice=a.codice where (a.scontrino='SI' and dc.scontrino='NO') or (artservizio=1 and a.salvadanaio in (select id from tabella_salvadanai where galrotro=1 and valore='-'))) as dett where (codiceordine,idcentro) in (select id,idcentro from carscar where documento='CO' and  datadoc=@data" +
                     " and annullato='NO')";
                 query += " UNION";
                 query +=
-                    " select CodiceOrdine,id_riga from ( select d.CodiceOrdine,d.id_riga,d.sconto,d.qta,d.prezzo,d.id_sotto_premio from articolo as a join dettagli_carscar as d on a.codice=d.codice where a.scontrino='NO' and d.scontrino='NO' and (d.CodiceOrdine,d.idCentro) in (select id,idCentro from carscar  where documento='CO' and annullato='NO' and datadoc=@data" +
-                    ")) as vend join articoli_premi_salvadanai as a on (vend.id_sotto_premio)=(a.idcontributo) where a.valore>0 and a.idsalvadanaio in (select id from tabella_salvadanai ";
+                    " select CodiceOrdine,id_riga from ( select d.CodiceOrdine,d.id_riga,d.sconto,d.qta,d.prezzo,d.id_sotto_premio,d.codice from articolo as a join dettagli_carscar as d on a.codice=d.codice where a.scontrino='NO' and d.scontrino='NO' and (d.CodiceOrdine,d.idCentro) in (select id,idCentro from carscar  where documento='CO' and annullato='NO' and datadoc=@data" +
+                    ")) as vend join articoli_premi_salvadanai as a on (vend.id_sotto_premio,vend.codice)=(a.idcontributo,a.codice) where a.valore>0 and a.idsalvadanaio in (select id from tabella_salvadanai ";
                 query += " where galrotro=1 and valore='-')) as pippo  )) as dt ";
                 query +=
                     " where carscar.id=dt.codiceOrdine and carscar.idCentro=dt.idCentro and documento='CO' and annullato='NO' and datadoc=@data";
