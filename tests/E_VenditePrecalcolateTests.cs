@@ -49,6 +49,8 @@ public class E_VenditePrecalcolateTests
         Assert.Equal(50.0, g.totale_corrispettivi);
         Assert.Equal(130.0, g.fondocassa_confermato);
         Assert.Equal(100.0, g.fondocassa_finale);
+        Assert.Equal(50.0, Assert.Single(new vendite_calcolo(BaseDati.ip, fx.negozi).calcola_vendite_giorno("01/03/2024", "01/03/2024",
+            new List<string> { "NEGOZIO1" }, null, new DataTable(), null, new vendite_calcolo_colonne())).totincassi);
     }
 
     [Fact]

@@ -120,7 +120,8 @@ namespace AlraLix.vendite_precalcolate
 
         /// <summary>
         /// da and a are parsed with Convert.ToDateTime and walked day by day, both ends included.
-        /// When elenco_vendite, elenco_annulli or elenco_articoli is null, it is loaded here.
+        /// When elenco_vendite or elenco_articoli is null, it is loaded here. Cancellations,
+        /// closures and withdrawals are always loaded here per store.
         /// obj_colonne gathers the distinct VAT codes and product groups seen across every store
         /// and day, so a later report can build one set of columns. A store-day that throws
         /// anywhere is caught and left out of the returned list, with no other trace.
@@ -140,7 +141,6 @@ namespace AlraLix.vendite_precalcolate
             DataTable elenco_prelievi = new DataTable();
             // Cancellations, cash closures and withdrawals are loaded per store database. They are
             // merged into shared tables that are filtered by magazzino further down.
-            if (elenco_annulli == null)
             {
                 foreach (string pdv in elenco_pdv)
                 {
@@ -168,13 +168,15 @@ namespace AlraLix.vendite_precalcolate
             }
             // Fills the article and piggy-bank tables from the master database. Both tables are
             // used below for service and operator-account decisions.
-            if (elenco_articoli == null || elenco_salvadanai == null)
             {
-                elenco_articoli = new DataTable();
+                bool carica_articoli = elenco_articoli == null;
+                if (carica_articoli)
+                    elenco_articoli = new DataTable();
                 MySqlConnection connessione = new Connessione().connect_master(ipserver);
                 String query = "select * from articolo";
                 MySqlDataAdapter ada = new MySqlDataAdapter(query, connessione);
-                ada.Fill(elenco_articoli);
+                if (carica_articoli)
+                    ada.Fill(elenco_articoli);
                 query = "select * from tabella_salvadanai";
                 ada = new MySqlDataAdapter(query, connessione);
                 ada.Fill(elenco_salvadanai);
@@ -624,12 +626,11 @@ namespace AlraLix.vendite_precalcolate
                                             obj_colonne.gruppi_merceologicci.Add(idgruppo + ";" + famiglia);
                                     }
                                 }
-                                if (!report_service && !skip)
+                                if (!report_service && !skip && rr_categoria != null)
                                 {
                                     // rr_categoria is null when the code was empty or when no
-                                    // branch above looked it up. Such a line reaches here only
-                                    // without report_service and skip, and the null makes this
-                                    // check throw, so the whole store-day is dropped.
+                                    // branch above looked it up. Such a line is left out of the
+                                    // VAT tables.
                                     if (rr_categoria.Length > 0)
                                     {
                                         Double totale = Convert.ToDouble(rr_categoria[0]["totale"]);
