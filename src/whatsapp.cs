@@ -80,7 +80,7 @@ namespace AlraLix
             {
                 objConnection = new Connessione().connect_master(ip_server);
                 sql = "insert into messaggi_whatsapp_config(titolo,messaggio,id_lista,lista,tipo,attivo_dal,attivo_al,attivo,idcentro,punto_vendita) values";
-                sql += "('" + titolo.Replace("'", "''") + "','" + messaggio.Replace("'", "''") + "','" + escape_sql(idlista) + "','" + lista.Replace("'", "''") + "','" + escape_sql(tipo) + "','" + escape_sql(attivo_dal) + "','" + escape_sql(attivo_al) + "','" + escape_sql(sempre_attivo) + "','"+escape_sql(idcentro) +"','"+ escape_sql(negozio) +"'); select last_insert_id()";
+                sql += "('" + escape_sql(titolo) + "','" + escape_sql(messaggio) + "','" + escape_sql(idlista) + "','" + escape_sql(lista) + "','" + escape_sql(tipo) + "','" + escape_sql(attivo_dal) + "','" + escape_sql(attivo_al) + "','" + escape_sql(sempre_attivo) + "','"+escape_sql(idcentro) +"','"+ escape_sql(negozio) +"'); select last_insert_id()";
                 MySqlCommand cmd = new MySqlCommand(sql, objConnection);
                 insert = Convert.ToInt32(cmd.ExecuteScalar());
                 cmd.Dispose();
@@ -99,7 +99,7 @@ namespace AlraLix
             if(insert_locale)
             {
                 sql = "insert into messaggi_whatsapp_config(id,titolo,messaggio,id_lista,lista,tipo,attivo_dal,attivo_al,attivo,idcentro,punto_vendita) values";
-                sql += "('" + insert.ToString() + "','" + titolo.Replace("'", "''") + "','" + messaggio.Replace("'", "''") + "','" + escape_sql(idlista) + "','" + lista.Replace("'", "''") + "','" + escape_sql(tipo) + "','" + escape_sql(attivo_dal) + "','" + escape_sql(attivo_al) + "','" + escape_sql(sempre_attivo) + "','" + escape_sql(idcentro) + "','" + escape_sql(negozio) + "');";
+                sql += "('" + insert.ToString() + "','" + escape_sql(titolo) + "','" + escape_sql(messaggio) + "','" + escape_sql(idlista) + "','" + escape_sql(lista) + "','" + escape_sql(tipo) + "','" + escape_sql(attivo_dal) + "','" + escape_sql(attivo_al) + "','" + escape_sql(sempre_attivo) + "','" + escape_sql(idcentro) + "','" + escape_sql(negozio) + "');";
 
                 DB_Utility db_u = new DB_Utility(ip_server, elenco_negozi_tutti);
                 db_u.scriviSqlInLocale(sql);
@@ -117,8 +117,8 @@ namespace AlraLix
             try
             {
                 objConnection = new Connessione().connect_master(ip_server);
-                sql = "update messaggi_whatsapp_config set titolo='" + titolo.Replace("'", "''") + "',messaggio='" + messaggio.Replace("'", "''") + "',id_lista='" + escape_sql(idlista) + "',lista='" + lista.Replace("'", "''") + "',tipo='" + tipo.Replace("'", "''") + "'," +
-                    "attivo_dal='" + attivo_dal.Replace("'", "''") + "',attivo_al='" + attivo_al.Replace("'", "''") + "',attivo='" + escape_sql(sempre_attivo) + "',idcentro='" + escape_sql(idcentro) + "',punto_vendita ='" + negozio.Replace("'", "''") + "'";
+                sql = "update messaggi_whatsapp_config set titolo='" + escape_sql(titolo) + "',messaggio='" + escape_sql(messaggio) + "',id_lista='" + escape_sql(idlista) + "',lista='" + escape_sql(lista) + "',tipo='" + escape_sql(tipo) + "'," +
+                    "attivo_dal='" + escape_sql(attivo_dal) + "',attivo_al='" + escape_sql(attivo_al) + "',attivo='" + escape_sql(sempre_attivo) + "',idcentro='" + escape_sql(idcentro) + "',punto_vendita ='" + escape_sql(negozio) + "'";
                 sql += " where id='" + escape_sql(idmess) + "'";
                 MySqlCommand cmd = new MySqlCommand(sql, objConnection);
                 update = cmd.ExecuteNonQuery();
@@ -396,6 +396,7 @@ namespace AlraLix
             catch (Exception exwsql)
             {
                 Console.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " Eccezione: " + exwsql.ToString());
+                throw;
             }
             finally
             {
