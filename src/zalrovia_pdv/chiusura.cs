@@ -974,6 +974,7 @@ namespace AlraLix.zalrovia_pdv
             query = "select * from rc where dataBuono>=" + dal + " and dataBuono<=" + al;
             msda = new MySql.Data.MySqlClient.MySqlDataAdapter(query, connectionSQL);
             msda.Fill(dt_buoni);
+            connectionSQL.Close();
 
 
             dettagli_scontrinati = new DataTable();            
