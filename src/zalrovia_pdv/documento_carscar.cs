@@ -240,15 +240,19 @@ namespace AlraLix.zalrovia_pdv
                         if (!installazione_locale)
                             sql.Add(sql_tmp);
                     }
-                    // Only part of the columns is rewritten here; price, total and VAT given at
-                    // insert are not carried over.
+                    // The line is rewritten with the same columns used at insert.
                     List<Statement> parametri2 = new List<Statement>();
                     parametri2.Add(new Statement(id.ToString() ?? "", "codiceordine", typeof(Int32)));
                     parametri2.Add(new Statement(idcentro.ToString() ?? "", "idcentro", typeof(Int32)));
                     parametri2.Add(new Statement(line.id_riga.ToString() ?? "", "id_riga", typeof(Int32)));
                     parametri2.Add(new Statement(line.codice ?? "", "codice", typeof(String)));
                     parametri2.Add(new Statement(line.descrizione ?? "", "desc_articolo", typeof(String)));
+                    parametri2.Add(new Statement(line.note ?? "", "note", typeof(String)));
                     parametri2.Add(new Statement(line.qta.ToString() ?? "", "qta", typeof(Int32)));
+                    parametri2.Add(new Statement(line.prezzo.ToString() ?? "", "prezzo", typeof(decimal)));
+                    parametri2.Add(new Statement(line.totRiga.ToString() ?? "", "totale", typeof(decimal)));
+                    parametri2.Add(new Statement(line.iva.ToString() ?? "", "iva", typeof(String)));
+                    parametri2.Add(new Statement(line.codice_iva ?? "", "codice_iva", typeof(String)));
                     parametri2.Add(new Statement(operatore , "operatore", typeof(String)));
 
 
