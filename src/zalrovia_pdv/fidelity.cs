@@ -259,9 +259,8 @@ namespace AlraLix.zalrovia_pdv
                 System.Console.Error.WriteLine(e.Message);
             }
             finally {
-                // If connect_shop throws, conn is still null here and Close raises a
-                // NullReferenceException that replaces the first error.
-                conn.Close();
+                // If connect_shop throws, conn is still null here and there is nothing to close.
+                conn?.Close();
             }
             return tmp;
         }
@@ -289,7 +288,7 @@ namespace AlraLix.zalrovia_pdv
 
             }
             finally {
-                conn.Close();
+                conn?.Close();
             }
             return tmp;
         }
@@ -327,7 +326,7 @@ namespace AlraLix.zalrovia_pdv
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             return tmp;
         }
@@ -356,7 +355,7 @@ namespace AlraLix.zalrovia_pdv
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             return tmp;
         }
