@@ -83,10 +83,10 @@ namespace AlraLix.zalrovia_pdv
                 VodaPcConnection.Connessione obj_con = new VodaPcConnection.Connessione();
                 cn = obj_con.connect_shop(iplocal, nomedb);
                 MySqlCommand cm = cn.CreateCommand();
-                string query = "update prenotazione_imei set operatore_sblocca='" + operatore.Replace("'", "''") + "',prenotazione_sbloccata=1,data_sblocco=now(),idoperatore_sblocca=" + numero_sql(id_operatore) + " where id='" + id_prenotazione.Replace("'", "''") + "'";
+                string query = "update prenotazione_imei set operatore_sblocca='" + operatore.Replace("\\", "\\\\").Replace("'", "''") + "',prenotazione_sbloccata=1,data_sblocco=now(),idoperatore_sblocca=" + numero_sql(id_operatore) + " where id='" + id_prenotazione.Replace("\\", "\\\\").Replace("'", "''") + "'";
                 cm.CommandText = query;
                 cm.ExecuteNonQuery();
-                string query_imei = "update imei_caricati set stato=1,id_prenotazione=null where imei='" + imei.Replace("'", "''") + "'";
+                string query_imei = "update imei_caricati set stato=1,id_prenotazione=null where imei='" + imei.Replace("\\", "\\\\").Replace("'", "''") + "'";
                 cm.CommandText = query_imei;
                 cm.ExecuteNonQuery();
                 cm.Dispose();
@@ -219,10 +219,10 @@ namespace AlraLix.zalrovia_pdv
                     id_prenotazioneloc = Convert.IsDBNull(dr["min"]) == true ? -1 : Convert.ToInt32(dr["min"]);
                 }
                 dr.Close();
-                string query_insertpren = "insert into prenotazione_imei(id,data_prenotazione,imei_prenotato,idcentro_prenota,idoperatore_prenota,codice,operatore) values(" + id_prenotazioneloc.ToString() + ",now(),'" + imei.Replace("'", "''") + "'," + numero_sql(idcentro) + "," + numero_sql(id_operatore) + ",'" + codice.Replace("'", "''") + "','" + operatore.Replace("'", "''") + "')";
+                string query_insertpren = "insert into prenotazione_imei(id,data_prenotazione,imei_prenotato,idcentro_prenota,idoperatore_prenota,codice,operatore) values(" + id_prenotazioneloc.ToString() + ",now(),'" + imei.Replace("\\", "\\\\").Replace("'", "''") + "'," + numero_sql(idcentro) + "," + numero_sql(id_operatore) + ",'" + codice.Replace("\\", "\\\\").Replace("'", "''") + "','" + operatore.Replace("\\", "\\\\").Replace("'", "''") + "')";
                 cm.CommandText = query_insertpren;
                 cm.ExecuteNonQuery();
-                string query_update = "update imei_caricati set stato=-1,prenotato=1,data_prenotazione=now(),id_prenotazione=" + id_prenotazioneloc.ToString() + " where imei='" + imei.Replace("'", "''") + "'";
+                string query_update = "update imei_caricati set stato=-1,prenotato=1,data_prenotazione=now(),id_prenotazione=" + id_prenotazioneloc.ToString() + " where imei='" + imei.Replace("\\", "\\\\").Replace("'", "''") + "'";
                 cm.CommandText = query_update;
                 cm.ExecuteNonQuery();
                 bool_blocca = true;
@@ -291,10 +291,10 @@ namespace AlraLix.zalrovia_pdv
                     id_prenotazioneloc = Convert.IsDBNull(dr["min"]) == true ? -1 : Convert.ToInt32(dr["min"]);
                 }
                 dr.Close();
-                string query_insertpren = "insert into prenotazione_imei(id,data_prenotazione,imei_prenotato,idcentro_prenota,idoperatore_prenota,codice,operatore) values(" + id_prenotazioneloc.ToString() + ",now(),'" + imei.Replace("'", "''") + "'," + numero_sql(idcentro) + "," + numero_sql(id_operatore) + ",'" + codice.Replace("'","''") + "','" + operatore.Replace("'","''") + "')";
+                string query_insertpren = "insert into prenotazione_imei(id,data_prenotazione,imei_prenotato,idcentro_prenota,idoperatore_prenota,codice,operatore) values(" + id_prenotazioneloc.ToString() + ",now(),'" + imei.Replace("\\", "\\\\").Replace("'", "''") + "'," + numero_sql(idcentro) + "," + numero_sql(id_operatore) + ",'" + codice.Replace("\\", "\\\\").Replace("'","''") + "','" + operatore.Replace("\\", "\\\\").Replace("'","''") + "')";
                 cm.CommandText = query_insertpren;
                 cm.ExecuteNonQuery();
-                string query_update = "update imei_caricati set stato=-1,prenotato=1,data_prenotazione=now(),id_prenotazione=" + id_prenotazioneloc.ToString() + " where imei='" + imei.Replace("'", "''") + "'";
+                string query_update = "update imei_caricati set stato=-1,prenotato=1,data_prenotazione=now(),id_prenotazione=" + id_prenotazioneloc.ToString() + " where imei='" + imei.Replace("\\", "\\\\").Replace("'", "''") + "'";
                 cm.CommandText = query_update;
                 cm.ExecuteNonQuery();
                 bool_blocca = true;
