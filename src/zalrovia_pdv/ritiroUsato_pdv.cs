@@ -278,9 +278,14 @@ namespace AlraLix.zalrovia_pdv
                 }
                 else
                 {
-                    query = query.Replace("carscar", "npuntocassa.carscar");
-                    command.CommandText = query;
-                    command.ExecuteNonQuery();
+                    foreach (string stmt in statement_sql)
+                    {
+                        if (!stmt.Contains("dettagli_carscar"))
+                            continue;
+                        query = stmt.Replace("dettagli_carscar", "npuntocassa.dettagli_carscar");
+                        command.CommandText = query;
+                        command.ExecuteNonQuery();
+                    }
                 }
 
                 tran.Commit();
