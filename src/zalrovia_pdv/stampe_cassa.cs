@@ -77,6 +77,7 @@ namespace AlraLix.zalrovia_pdv
             }
             catch(Exception)
             {
+                bool_reso = false;
             }
             return bool_reso;
         }
