@@ -1,4 +1,4 @@
--- Columns of the result tables (their _proiezione / _reale copies are made from them here) that target_statistiche.salva_elaborazione_target saves (target_statistiche.9.cs crea_datatable_) and the batch run needs.
+-- Columns of the result tables (their _proiezione / _reale copies are made from them here) that target_statistiche.salva_elaborazione_target saves (target_statistiche.calcolo_soglie.cs crea_datatable_) and the batch run needs.
 ALTER TABLE target_elaborazione_dtcalcolo
   ADD COLUMN IF NOT EXISTS idtarget varchar(50) DEFAULT '',
   ADD COLUMN IF NOT EXISTS totaleattivati varchar(50) DEFAULT '',
