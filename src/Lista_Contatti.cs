@@ -450,10 +450,10 @@ namespace AlraLix
                 cmd.ExecuteNonQuery();
 
             }
-            catch (Exception cmd)
+            catch (Exception e)
             {
-                Console.Error.WriteLine(cmd.Message);
-                throw cmd;
+                Console.Error.WriteLine(e.Message);
+                throw e;
             }
             finally
             {
@@ -4123,18 +4123,18 @@ namespace AlraLix
             try
             {
                 connection = new VodaPcConnection.Connessione().connect_master(ip_server);
-                string sql = "";
+                string nome_lista = "";
                 string idListaOld = "";
                 int idListaNewDa = 0;
                 int idListaNewA=0;
                 for (int i = 0; i < elenco_id.Count; i++)
                 {
                     idListaOld = elenco_id[i];
-                    sql = (elenco_nomiListeNuove[i] ?? "").Replace("'", "''");
+                    nome_lista = (elenco_nomiListeNuove[i] ?? "").Replace("'", "''");
                 
                     string sqlLista = "insert into liste_contatti (nome,data_creazione,id_operatore,operatore,totale_estrazioni,contatti_importati";
                     sqlLista += ",lista_vuota,inserimento_libero, visibile,interno,id_device ) ";
-                    sqlLista+="select '"+sql+"',now(),'"+id_operatore+"','"+(operatore ?? "").Replace("'", "''")+"',";
+                    sqlLista+="select '"+nome_lista+"',now(),'"+id_operatore+"','"+(operatore ?? "").Replace("'", "''")+"',";
                     if(duplicaSenzaContatti)
                         sqlLista+="'0','0',";
                     else
@@ -4148,7 +4148,7 @@ namespace AlraLix
 
                     // duplico le configurazione della lista
                     string sql1 = "insert into liste_contatti_config_pdvoperatori(idLista,lista,idcentri_abilitati,idoperatori_abilitati,centri_abilitati,operatori_abilitati,tipo_autorizzazione,aut_valida_dal,aut_valida_al)";
-                    sql1 = sql1+"select '" + idListaNew.ToString() + "','"+sql+"',idcentri_abilitati,idoperatori_abilitati,centri_abilitati,operatori_abilitati,tipo_autorizzazione";
+                    sql1 = sql1+"select '" + idListaNew.ToString() + "','"+nome_lista+"',idcentri_abilitati,idoperatori_abilitati,centri_abilitati,operatori_abilitati,tipo_autorizzazione";
                     if (dal.Equals(""))
                         sql1+=",null";
                     else

@@ -22,7 +22,7 @@ namespace AlraLix
                sql = "insert into log_sms (data_ora,msg)values('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm") + "','" + MySqlHelper.EscapeString(msg) + "');";
 
                  MySqlCommand cmd = new MySqlCommand(sql, cn);
-               int id = Convert.ToInt32(cmd.ExecuteNonQuery());
+               int id = cmd.ExecuteNonQuery();
                cn.Close();
 
            }
@@ -43,21 +43,21 @@ namespace AlraLix
                 string sql2 = "insert into invio_sms(data_invio,titolo,testo,esito) values (now(),'" + MySqlHelper.EscapeString(titolo) + "','" + MySqlHelper.EscapeString(testo) + "','" + Quota(esito) + "')";
                 sql2 = sql2 + "; select last_insert_id()";
                 MySqlCommand cmd2 = new MySqlCommand(sql2, cn);
-                int risultatoresult2 = Convert.ToInt32(cmd2.ExecuteScalar());
-                if (risultatoresult2 > 0)
+                int id_sms = Convert.ToInt32(cmd2.ExecuteScalar());
+                if (id_sms > 0)
                 {
-                    string sql3 = "insert into dettagli_invio_sms(id_sms,numero,id_centro) values ('" + risultatoresult2.ToString() + "','" + Quota(numtel) + "','"+Quota(idcentro)+"')";
+                    string sql3 = "insert into dettagli_invio_sms(id_sms,numero,id_centro) values ('" + id_sms.ToString() + "','" + Quota(numtel) + "','"+Quota(idcentro)+"')";
                     sql3 = sql3 + "; select last_insert_id()";
                     MySqlCommand cmd3 = new MySqlCommand(sql3, cn);
-                    int risultatoresult3 = Convert.ToInt32(cmd3.ExecuteScalar());
-                    if (risultatoresult3 > 0)
+                    int id_dettaglio = Convert.ToInt32(cmd3.ExecuteScalar());
+                    if (id_dettaglio > 0)
                     {
                         // The replicated rows carry the same ids as the local message and detail
                         // rows so that both sides stay aligned.
-                        String sql_vendita = "insert into invio_sms(id,data_invio,titolo,testo,esito) values ('" + risultatoresult2.ToString() + "',now(),'" + MySqlHelper.EscapeString(titolo) + "','" + MySqlHelper.EscapeString(testo) + "','" + Quota(esito) + "');";
-                        sql_vendita += "insert into dettagli_invio_sms(id_sms,id,numero,id_centro) values ('" + risultatoresult2.ToString() + "','" + risultatoresult3.ToString() + "','" + Quota(numtel) + "','" + Quota(idcentro) + "')";
-                        MySqlCommand cmd_vendita = new MySqlCommand(sql_vendita, cn);
-                        new db_utility_pdv().insert_sql(sql_vendita, cmd_vendita);
+                        String sql_replica = "insert into invio_sms(id,data_invio,titolo,testo,esito) values ('" + id_sms.ToString() + "',now(),'" + MySqlHelper.EscapeString(titolo) + "','" + MySqlHelper.EscapeString(testo) + "','" + Quota(esito) + "');";
+                        sql_replica += "insert into dettagli_invio_sms(id_sms,id,numero,id_centro) values ('" + id_sms.ToString() + "','" + id_dettaglio.ToString() + "','" + Quota(numtel) + "','" + Quota(idcentro) + "')";
+                        MySqlCommand cmd_replica = new MySqlCommand(sql_replica, cn);
+                        new db_utility_pdv().insert_sql(sql_replica, cmd_replica);
                     }
                 }
 

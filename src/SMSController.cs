@@ -254,7 +254,7 @@ namespace AlraLix
                     {
                         sql = "insert into dettagli_invio_sms (id_sms,numero,id_centro)values(" + id + ",'" + MySqlHelper.EscapeString(d.Numero) + "'," + (d.Idcentro.HasValue?d.Idcentro.ToString():"NULL")+");";
                         cmd = new MySqlCommand(sql, cnm);
-                        int id_dettaglio = Convert.ToInt32(cmd.ExecuteNonQuery());
+                        int id_dettaglio = cmd.ExecuteNonQuery();
                         // Detail rows are replicated only when the local insert affected at least
                         // one row.
                         if (id_dettaglio > 0)
