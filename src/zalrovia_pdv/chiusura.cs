@@ -328,9 +328,10 @@ namespace AlraLix.zalrovia_pdv
                                 if (trovato_1)
                                 {
                                     // The whole amount collected on this sale is treated as
-                                    // advance received, and it is later subtracted from sales on
-                                    // line 809.
-                                    totaleacconti_ricevuti += Convert.ToDouble(tot_pag1) + Convert.ToDouble(tot_pag2);
+                                    // advance received, and it is later subtracted from sales in
+                                    // the final totalevendite___ assignment at the end of
+                                    // calcola_totali.
+                                    totaleacconti_ricevuti += tot_pag1 + tot_pag2;
                                 }
                             }
                         }
@@ -427,7 +428,7 @@ namespace AlraLix.zalrovia_pdv
                                 break;
                         }
                         pos_veloce += posveloce;
-                        totaleincassato += Convert.ToDouble(tot_pag1) + Convert.ToDouble(tot_pag2);
+                        totaleincassato += tot_pag1 + tot_pag2;
                         string altro_pag = r["altro_pagamento"]?.ToString() ?? "";
                         // The amount is taken from whichever slot holds ALTRO PAGAMENTO. If
                         // neither does, the row is added with a null amount.
@@ -436,9 +437,9 @@ namespace AlraLix.zalrovia_pdv
                             DataRow row_altropag = dt_altriPagamenti.NewRow();
                             row_altropag["descrizione"] = altro_pag;
                             if (pag1.Equals("ALTRO PAGAMENTO"))
-                                row_altropag["importo"] = Convert.ToDouble(tot_pag1);
+                                row_altropag["importo"] = tot_pag1;
                             else if (pag2.Equals("ALTRO PAGAMENTO"))
-                                row_altropag["importo"] = Convert.ToDouble(tot_pag2);
+                                row_altropag["importo"] = tot_pag2;
                             dt_altriPagamenti.Rows.Add(row_altropag);
                         }
                             
@@ -493,8 +494,8 @@ namespace AlraLix.zalrovia_pdv
 
                 
                 // Sales cancelled because no receipt was issued contribute none of their detail
-                // lines. They are not counted as cancelled either, because of the else-if on line
-                // 410.
+                // lines. They are not counted as cancelled either, because of the
+                // `else if(!flux_ins_manuale)` branch above.
                 if (!flux_ins_manuale)
                 {
                     string filtro_dettagli = "codiceordine=" + id + " and idcentro=" + idcentro;
@@ -502,7 +503,7 @@ namespace AlraLix.zalrovia_pdv
                     foreach (DataRow r_dett in rows)
                     {
                         string codeart = r_dett["codice"]?.ToString() ?? "";
-                        string warning = r_dett["scontrino"]?.ToString() ?? "";
+                        string scontrinato = r_dett["scontrino"]?.ToString() ?? "";
                         string scontrino_articolo = r_dett["scontrino_articolo"]?.ToString() ?? "";
                         string target = r_dett["target"]?.ToString() ?? "";
                         string servizio = r_dett["artservizio"]?.ToString() ?? "";
@@ -528,7 +529,7 @@ namespace AlraLix.zalrovia_pdv
                             // fiscal cancelled amount has already been accumulated.
                             // totaleannullato_fiscale is a running total, so whether this holds
                             // depends on the order of the rows.
-                            if ((target.Equals("0") || target.Equals("")) && (servizio.Equals("0") || servizio.Equals("")) && ((warning.Equals("SI") && annullato.Equals("NO")) || (is_rt && annullato.Equals("SI") && totaleannullato_fiscale > 0)))
+                            if ((target.Equals("0") || target.Equals("")) && (servizio.Equals("0") || servizio.Equals("")) && ((scontrinato.Equals("SI") && annullato.Equals("NO")) || (is_rt && annullato.Equals("SI") && totaleannullato_fiscale > 0)))
                             {
                                 string iva = r_dett["codice_iva"]?.ToString() ?? "";
                                 totalevendite___ += totaleriga;
@@ -538,7 +539,7 @@ namespace AlraLix.zalrovia_pdv
                                     iva += " con Fatt.";
                                 }
                                 
-                                if (isfattura.Equals("0") && warning.Equals("SI"))
+                                if (isfattura.Equals("0") && scontrinato.Equals("SI"))
                                 {
                                     DataRow[] rows_scontrinati = dt_scontrinati.Select("iva='" + iva + "'");
                                     if (rows_scontrinati.Length > 0)
@@ -576,7 +577,7 @@ namespace AlraLix.zalrovia_pdv
                                     dettagli_fatturati.Rows.Add(r_dett.ItemArray);
                                 }
                             }
-                            else if(annullato.Equals("NO") && warning.Equals("NO") && scontrino_articolo.Equals("NO") 
+                            else if(annullato.Equals("NO") && scontrinato.Equals("NO") && scontrino_articolo.Equals("NO") 
                                 && (target.Equals("0") && servizio.Equals("0"))) //non scontrinati
                             {
                                 string iva = r_dett["codice_iva"]?.ToString() ?? "";
@@ -619,7 +620,7 @@ namespace AlraLix.zalrovia_pdv
                                
                             }
                             //conto operatore 
-                            else if (annullato.Equals("NO") && warning.Equals("NO") && scontrino_articolo.Equals("SI")
+                            else if (annullato.Equals("NO") && scontrinato.Equals("NO") && scontrino_articolo.Equals("SI")
                                 && (target.Equals("0") && servizio.Equals("0")) && !codeart.Equals(codart_acconto)) //conto operatore
                             {
                                 totalecontoperatore += totaleriga;
@@ -638,7 +639,7 @@ namespace AlraLix.zalrovia_pdv
                         }
                         else if (documento.Equals("RC"))
                         {
-                            if(warning.Equals("SI")) totaleresi_fiscali += subtotale; else  totaleresi_nonfiscali += subtotale;
+                            if(scontrinato.Equals("SI")) totaleresi_fiscali += subtotale; else  totaleresi_nonfiscali += subtotale;
                         }
                     
 
@@ -662,8 +663,8 @@ namespace AlraLix.zalrovia_pdv
 
                 }
                 // This closes each invoice's block in the listing with the sum of its detail line
-                // totals. The condition must stay the same as the header condition on line 423 and
-                // the item condition on line 583, or blocks will not line up. It runs even for
+                // totals. The condition must stay the same as the invoice header condition and
+                // the invoice item condition above, or blocks will not line up. It runs even for
                 // cancellations recorded as a receipt not issued, and in that case the total is 0.
                 if ((!idfc.Equals("") || isfattura.Equals("1")) && annullato.Equals("NO"))
                 {
@@ -883,7 +884,7 @@ namespace AlraLix.zalrovia_pdv
             // Sales are takings minus fiscal and non-fiscal returns minus advance payments
             // received. For example, takings 500.00, fiscal returns 30.00, non-fiscal returns
             // 10.00 and advances 60.00 give 400.00. Note that the return subtotals are added as
-            // negative amounts on line 469.
+            // negative amounts, through `subtotale` in the detail loop above.
             totalevendite___ = totaleincassato - totaleresi_fiscali - totaleresi_nonfiscali - totaleacconti_ricevuti;
         }
 

@@ -420,10 +420,10 @@ namespace AlraLix.zalrovia_pdv
                 sql = "select * from (Select codice_iva,qtaarr,idcentro,id_riga,d.codice,a.CodiceBarre as ean,desc_articolo as descrizione,descrizione_scontrino as etichetta_scontrino,costo_ultimo,scontop_ordine,scontov_ordine,sconto,qta,d.iva,d.prezzo,d.imei,d.sim,d.fatturaDS,d.clientepda,d.ntelefono,id_premio,id_sotto_premio,d.scontrino,d.note,a.imei as articolo_conimei,a.sim as articolo_consim,d.note_stato from dettagli_carscar as d left join articolo as a on d.codice=a.codice where codiceordine=@idDocumento and idcentro=@idcentro and desc_articolo<>''";
                 sql = sql + " union Select d.codice_iva,d.qtaarr,idcentro,id_riga,d.codice,a.CodiceBarre as ean,a.descrizione,a.etichetta_scontrino,d.costo_ultimo,scontop_ordine,scontov_ordine,sconto,qta,d.iva,d.prezzo,d.imei,d.sim,d.fatturaDS,d.clientepda,d.ntelefono,d.id_premio,d.id_sotto_premio,d.scontrino,d.note,a.imei as articolo_conimei,a.sim as articolo_consim,d.note_stato from dettagli_carscar as d join articolo as a on d.codice=a.codice where codiceordine=@idDocumento and idcentro=@idcentro and (d.desc_articolo='' or d.desc_articolo is null)) as tutto order by id_riga asc ";
 
-                MySqlCommand mCoratCmd = new MySqlCommand(sql, conn);
-                mCoratCmd.Parameters.AddWithValue("@idDocumento", idDocumento ?? "");
-                mCoratCmd.Parameters.AddWithValue("@idcentro", idcentro ?? "");
-                MySqlDataReader dr = mCoratCmd.ExecuteReader();
+                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@idDocumento", idDocumento ?? "");
+                cmd.Parameters.AddWithValue("@idcentro", idcentro ?? "");
+                MySqlDataReader dr = cmd.ExecuteReader();
                 while (dr.Read())
                 {
                     dettaglio_carscar d_tmp = new dettaglio_carscar();

@@ -563,9 +563,9 @@ namespace AlraLix.zalrovia_pdv
                     elenco_dettagli.Add(dett);
                 }
             }
-            catch (Exception axcv)
+            catch (Exception ex)
             {
-                Console.Error.WriteLine(axcv.Message);
+                Console.Error.WriteLine(ex.Message);
             }
             finally
             {

@@ -167,8 +167,8 @@ namespace AlraLix.zalrovia_pdv
             {
                 //riempio la datatable degli imei caricati. Se devo aggiornare verifico poi quali sono stati scaricati
                 string sql_select = "select * from imei_caricati";
-                MySql.Data.MySqlClient.MySqlDataAdapter da_muovo = new MySql.Data.MySqlClient.MySqlDataAdapter(sql_select, conn);
-                da_muovo.Fill(imei_caricati_prima);
+                MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(sql_select, conn);
+                da.Fill(imei_caricati_prima);
                 imei_caricati_prima.Columns.Add("CONTROLLATO");
                 //se aggiornamento
                 if (documento.id > 0)
@@ -176,8 +176,8 @@ namespace AlraLix.zalrovia_pdv
                     modifica = true;
                     //carico dettagli prima
                     sql_select = "select * from dettagli_carscar where codiceordine=" + documento.id + " and idcentro=" + documento.idcentro;
-                    da_muovo = new MySql.Data.MySqlClient.MySqlDataAdapter(sql_select, conn);
-                    da_muovo.Fill(dettagli_caricati_prima);
+                    da = new MySql.Data.MySqlClient.MySqlDataAdapter(sql_select, conn);
+                    da.Fill(dettagli_caricati_prima);
                     dettagli_caricati_prima.Columns.Add("CONTROLLATO");
                     foreach (DataRow rws in dettagli_caricati_prima.Rows)
                         rws["CONTROLLATO"] = "0";
@@ -451,22 +451,22 @@ namespace AlraLix.zalrovia_pdv
                     //qta da caricati = qta
                     sql_select = "select qta,qtaarr from dettagli_carscar where codiceordine=" + idordine + " and idcentro=" + idcentroordine;
                     DataTable da_caricare_ordine = new DataTable();
-                    da_muovo = new MySql.Data.MySqlClient.MySqlDataAdapter(sql_select, conn);
-                    da_muovo.Fill(da_caricare_ordine);
+                    da = new MySql.Data.MySqlClient.MySqlDataAdapter(sql_select, conn);
+                    da.Fill(da_caricare_ordine);
                     int caricati = 0;
-                    bool rows = false;
+                    bool righe_incomplete = false;
                     foreach (DataRow rws in da_caricare_ordine.Rows)
                     {
                         int qta = System.Convert.ToInt32(rws["qta"]);
                         int qta_arr = System.Convert.ToInt32(rws["qtaarr"]);
                         caricati += qta_arr;
                         if (qta > qta_arr)
-                            rows = true;
+                            righe_incomplete = true;
                     }
                     string concluso = "SI";
-                    if (rows && caricati == 0)
+                    if (righe_incomplete && caricati == 0)
                         concluso = "NO";
-                    else if (rows && caricati > 0)
+                    else if (righe_incomplete && caricati > 0)
                         concluso = "PARZIALE";
                     sql = "update carscar set concluso='" + concluso + "' where id=" + idordine + " and idcentro=" + idcentroordine;
                     command.CommandText = sql;

@@ -188,8 +188,8 @@ namespace AlraLix.zalrovia_pdv
             {
                 AlraLix.ws_servercliente.Service1 obj_ws = new AlraLix.ws_servercliente.Service1();
                     obj_ws.Url = url_wscliente;
-                    int bool_trasf = obj_ws.trasferimento_vendita_altropdv(id, idcentro, lista_articoli.ToArray(), idcentro_altropdv,idoperatore,operatore,iva_traltropdv,doc_venditaaltropdv);
-                    if(bool_trasf>0)
+                    int esito_trasferimento = obj_ws.trasferimento_vendita_altropdv(id, idcentro, lista_articoli.ToArray(), idcentro_altropdv,idoperatore,operatore,iva_traltropdv,doc_venditaaltropdv);
+                    if(esito_trasferimento>0)
                     {
                         query = "update carscar set tr_altropdv=1 where id=" + numero_sql(id) + " and idcentro=" + numero_sql(idcentro);
                         cm.CommandText = query;

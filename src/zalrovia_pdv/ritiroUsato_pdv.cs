@@ -174,10 +174,10 @@ namespace AlraLix.zalrovia_pdv
                         command.ExecuteNonQuery();
                         statement_sql.Add(query);
 
-                        decimal qt = (det.costo - det.scontov_ordine);
-                        if (qt > 0)
+                        decimal costo_netto = (det.costo - det.scontov_ordine);
+                        if (costo_netto > 0)
                         {
-                            query = "update articolo set costoultimo=" + qt.ToString().Replace(",", ".") + " where codice='" + det.codice_.Replace("'", "''") + "'";
+                            query = "update articolo set costoultimo=" + costo_netto.ToString().Replace(",", ".") + " where codice='" + det.codice_.Replace("'", "''") + "'";
                             command.CommandText = query;
                             command.ExecuteNonQuery();
                             statement_sql.Add(query);
@@ -198,13 +198,13 @@ namespace AlraLix.zalrovia_pdv
                         string id_primoacquisto = "";
                         string idcentro_primoacquisto = "";
                         string costo_primoacquisto = "";
-                        string id_documento_ = "";
+                        string data_primoacquisto = "";
                         string mag_primoacquisto = "";
                         if (imei_app.Contains(";"))
                         {
                             string[] imei_app_1 = imei_app.Split(';');
                             imei_app = imei_app_1[0];
-                            id_documento_ = imei_app_1[1];
+                            data_primoacquisto = imei_app_1[1];
 
                             id_primoacquisto = imei_app_1[2];
                             idcentro_primoacquisto = imei_app_1[3];
@@ -213,7 +213,7 @@ namespace AlraLix.zalrovia_pdv
                         }
                         else
                         {
-                            id_documento_ = "";
+                            data_primoacquisto = "";
                             id_primoacquisto = documento.id.ToString();
                             idcentro_primoacquisto = documento.idcentro.ToString();
                             costo_primoacquisto = (det.costo - det.scontov_ordine).ToString();
@@ -237,7 +237,7 @@ namespace AlraLix.zalrovia_pdv
 
                             imei_carscar = imei_carscar + imei_app.Trim() + ";";
 
-                            gestione_imei_ritiroUsato(stato_imei, imei_app, det.codice_, command, ref  statement_sql, documento.id.ToString(), documento.idcentro.ToString(), id_primoacquisto, idcentro_primoacquisto, costo_primoacquisto, id_documento_, mag_primoacquisto);
+                            gestione_imei_ritiroUsato(stato_imei, imei_app, det.codice_, command, ref  statement_sql, documento.id.ToString(), documento.idcentro.ToString(), id_primoacquisto, idcentro_primoacquisto, costo_primoacquisto, data_primoacquisto, mag_primoacquisto);
                         }
                     }
                     #endregion
