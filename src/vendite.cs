@@ -250,10 +250,10 @@ namespace AlraLix
             foreach (DataRow term in dtcentrisel.Rows)
             {
                 DataTable dt = new DataTable();
-                string codice_credem = term["numcodice"]?.ToString() ?? "";
+                string codice_negozio = term["numcodice"]?.ToString() ?? "";
 
                 daticentri dati_centro = new daticentri(elenco_negozi);
-                dati_centro.caricaMagazzinoPercodice(codice_credem);
+                dati_centro.caricaMagazzinoPercodice(codice_negozio);
                 MySqlConnection conn3 = new Connessione().connect_shop(dati_centro.ip, dati_centro.nomedb);
                
                 DataTable dt2 = lib.dammi_dati_tmptable(idoperatore,conn);

@@ -138,7 +138,7 @@ namespace AlraLix
                 //intestazione della vendita
                 string id_carscar = row["id"].ToString();
                 string ididcentro = row["idCentro"].ToString();
-                string nover = row["numerodoc"].ToString();
+                string numerodoc = row["numerodoc"].ToString();
                 string ora_ven = row["ora"].ToString();
                 string altro_pagamento = row["altro_pagamento"].ToString();
                 double pagamento = Convert.ToDouble(row["TotalePag"].ToString());
@@ -160,7 +160,7 @@ namespace AlraLix
                 string annullato = row["annullato"].ToString();
                 string reso = row["reso"].ToString();
                 string manuale = row["manuale"].ToString();
-                double fisc_name = Convert.ToDouble(row["fiscale_annullato"].ToString());
+                double fiscale_annullato = Convert.ToDouble(row["fiscale_annullato"].ToString());
                 string num_scontrino_annullato = row["num_scontrino_annullato"].ToString();
                 string note_annullort = row["note_annullort"].ToString();
                 string documento = row["documento"].ToString();
@@ -170,11 +170,11 @@ namespace AlraLix
                 if (documento.Equals("CO"))
                 {
                     if (fatt_emesso.Equals("0"))
-                        myrow[0] = "Vendita n° " + nover;
-                    else myrow[0] = "Vendita (con fattura) n° " + nover;
+                        myrow[0] = "Vendita n° " + numerodoc;
+                    else myrow[0] = "Vendita (con fattura) n° " + numerodoc;
                     // A nonzero fiscal cancellation number means the receipt was voided on the
                     // register, so the header gets a second line with the voiding note.
-                    if (fisc_name > 0)
+                    if (fiscale_annullato > 0)
                     {
                         myrow[0] += Environment.NewLine + "Annullata con " + note_annullort;
                     }

@@ -43,22 +43,22 @@ namespace AlraLix
                     // Sold serials only: CO receipts that are not voided, whose line is not marked
                     // returned and that have a non-empty imei. The outer left join keeps lines
                     // without a promo and fills titolo with NULL for them.
-                    var query_buoni = "select d.*,c.titolo from (select * from (";
-                    query_buoni += "select * from dettagli_carscar where (codiceordine,id_riga,idcentro) ";
+                    var query_imei = "select d.*,c.titolo from (select * from (";
+                    query_imei += "select * from dettagli_carscar where (codiceordine,id_riga,idcentro) ";
                     // contogestore picks which side of the carrier-account split is kept. When
                     // true, only lines recorded in salvadanai_vendite against a piggy bank with
                     // the carrier flag are kept. When false, only the other lines are kept. The
                     // leading space of the next fragment keeps "not" and "in" apart.
                     if (!contogestore)
-                        query_buoni += "not";
-                    query_buoni += " in (select codiceordine,id_riga,idcentro from salvadanai_vendite where id_salvadanaio in";
-                    query_buoni += "(select id from tabella_salvadanai where  galrotro=1";
-                    query_buoni += ")) and imei<>'' and codice=@codArt)";
-                    query_buoni +=
+                        query_imei += "not";
+                    query_imei += " in (select codiceordine,id_riga,idcentro from salvadanai_vendite where id_salvadanaio in";
+                    query_imei += "(select id from tabella_salvadanai where  galrotro=1";
+                    query_imei += ")) and imei<>'' and codice=@codArt)";
+                    query_imei +=
                         " as dett join carscar as c on (dett.codiceordine=c.id) and (dett.idcentro=c.idcentro) where documento='CO' and annullato='NO' and dett.reso='NO'";
-                    query_buoni +=
+                    query_imei +=
                         " ) as d left join contributo_premio as c on d.id_sotto_premio=c.id";
-                    var myCommand = new MySqlCommand(query_buoni, Conn);
+                    var myCommand = new MySqlCommand(query_imei, Conn);
                     myCommand.Parameters.AddWithValue("@codArt", codArt);
                     MySqlDataReader reader = myCommand.ExecuteReader();
                     while (reader.Read())
@@ -97,13 +97,13 @@ namespace AlraLix
                     // excluding CO, TRA and ASS, joined to imei_caricati rows with stato=0.
                     // contogestore does not filter this part. titolo is the constant '' here, so
                     // promo is always empty on these rows.
-                    query_buoni =
+                    query_imei =
                         "select c.*,i.imei from (select c.id,c.idCentro,c.documento,c.numerodoc,c.datadoc,d.prezzo,d.sconto,'' as titolo from carscar as c join dettagli_carscar as d on (c.id=d.codiceordine) and (c.idcentro=d.idcentro) ";
-                    query_buoni +=
+                    query_imei +=
                         " where c.documento in (select codice from npuntocassa.tipo_movimenti where scarico='+') and d.codice=@codArt and c.documento<>'CO' and c.causale<>'TRA' and c.causale<>'ASS') as c join ";
-                    query_buoni +=
+                    query_imei +=
                         " imei_caricati as i on (c.id=i.id_doc) and (c.idcentro=i.idcentro) where i.stato=0 and i.codice=@codArt";
-                    myCommand = new MySqlCommand(query_buoni, Conn);
+                    myCommand = new MySqlCommand(query_imei, Conn);
                     myCommand.Parameters.AddWithValue("@codArt", codArt);
                     reader = myCommand.ExecuteReader();
                     while (reader.Read())

@@ -135,7 +135,7 @@ namespace AlraLix.vendite_precalcolate
                 elenco_vendite = new vendite_(ipserver, elenco_negozi).dammi_corrispettivi(da, a, elenco_pdv);
 
             DataTable dt_annulli_fondocassa = null;
-            DataTable dt_annulli_fondocassa_virtua = null;
+            DataTable dt_dettagli_annullati = null;
             DataTable elenco_chiusure = new DataTable();
             DataTable elenco_salvadanai = new DataTable();
             DataTable elenco_prelievi = new DataTable();
@@ -149,20 +149,20 @@ namespace AlraLix.vendite_precalcolate
                     {
                         string db_name = rr_negozio[0]["nomedb"]?.ToString() ?? "";
                         DataTable dt_annulli_fondocassa1 = new DataTable();
-                        DataTable dt_annulli_fondocassa_virtua1 = new DataTable();
+                        DataTable dt_dettagli_annullati1 = new DataTable();
                         DataTable dt_salvadanai = new DataTable();
-                        new vendite_(ipserver, elenco_negozi).dammi_annullati_fondocassa_buoni(da, a, db_name, pdv, dt_annulli_fondocassa1, dt_annulli_fondocassa_virtua1, elenco_chiusure, dt_salvadanai, elenco_prelievi);
+                        new vendite_(ipserver, elenco_negozi).dammi_annullati_fondocassa_buoni(da, a, db_name, pdv, dt_annulli_fondocassa1, dt_dettagli_annullati1, elenco_chiusure, dt_salvadanai, elenco_prelievi);
                         // The first store's tables supply the schema through Clone. Rows from
                         // every store are then imported into that same pair of tables.
                         if (dt_annulli_fondocassa == null)
                         {
                             dt_annulli_fondocassa = dt_annulli_fondocassa1.Clone();
-                            dt_annulli_fondocassa_virtua = dt_annulli_fondocassa_virtua1.Clone();
+                            dt_dettagli_annullati = dt_dettagli_annullati1.Clone();
                         }
                         foreach (DataRow rr in dt_annulli_fondocassa1.Rows)
                             dt_annulli_fondocassa.ImportRow(rr);
-                        foreach (DataRow rr in dt_annulli_fondocassa_virtua1.Rows)
-                            dt_annulli_fondocassa_virtua.ImportRow(rr);
+                        foreach (DataRow rr in dt_dettagli_annullati1.Rows)
+                            dt_dettagli_annullati.ImportRow(rr);
                     }
                 }
             }
@@ -211,11 +211,11 @@ namespace AlraLix.vendite_precalcolate
                         DataRow[] rr_vendite = elenco_vendite.Select("datavendita='" + giorno.ToString("yyyyMMdd") + "' and magazzino='" + pdv.Replace("'", "''") + "'");
                         // Cancellations dated on the sale day, which are counted into numannulli.
                         DataRow[] rr_annulli_fondocassa = dt_annulli_fondocassa.Select("datavendita='" + giorno.ToString("yyyyMMdd") + "' and magazzino='" + pdv.Replace("'", "''") + "'");
-                        DataRow[] rr_annulli_fondocassa_virtua = dt_annulli_fondocassa_virtua.Select("datavendita='" + giorno.ToString("yyyyMMdd") + "' and magazzino='" + pdv.Replace("'", "''") + "'");
+                        DataRow[] rr_dettagli_annullati = dt_dettagli_annullati.Select("datavendita='" + giorno.ToString("yyyyMMdd") + "' and magazzino='" + pdv.Replace("'", "''") + "'");
                         // Cancellations made today on a sale from an earlier day. They reduce
                         // today's tax, but the original day's takings stay as they were.
                         DataRow[] rr_annulli_data = dt_annulli_fondocassa.Select("dataannullo='" + giorno.ToString("yyyyMMdd") + "' and datavendita<>'" + giorno.ToString("yyyyMMdd") + "' and magazzino='" + pdv.Replace("'", "''") + "'");
-                        DataRow[] rr_annulli_virtua = dt_annulli_fondocassa_virtua.Select("dataannullo='" + giorno.ToString("yyyyMMdd") + "' and datavendita<>'" + giorno.ToString("yyyyMMdd") + "'and magazzino='" + pdv.Replace("'", "''") + "'");
+                        DataRow[] rr_dettagli_annullati_giorni_prec = dt_dettagli_annullati.Select("dataannullo='" + giorno.ToString("yyyyMMdd") + "' and datavendita<>'" + giorno.ToString("yyyyMMdd") + "'and magazzino='" + pdv.Replace("'", "''") + "'");
                         DataRow[] rr_elenco_chiusure = elenco_chiusure.Select("datachiusura='" + giorno.ToString("yyyyMMdd") + "' and magazzino='" + pdv.Replace("'", "''") + "'");
                         foreach (var rr in rr_annulli_fondocassa)
                         {
@@ -240,17 +240,17 @@ namespace AlraLix.vendite_precalcolate
                         // the VAT table. Worked example: price 50, qty 2, discount 0, rate 22
                         // gives a total of 100, a taxable base of 100/1.22 = 81.97 and tax of
                         // 18.03.
-                        foreach (var rr in rr_annulli_fondocassa_virtua)
+                        foreach (var rr in rr_dettagli_annullati)
                         {
-                            double importo_gift = Convert.ToDouble(rr["fiscale_annullato"]);
+                            double fiscale_annullato = Convert.ToDouble(rr["fiscale_annullato"]);
                             string scontrino = rr["scontrino"]?.ToString() ?? "";
-                            if (importo_gift > 0 && scontrino.Equals("SI"))
+                            if (fiscale_annullato > 0 && scontrino.Equals("SI"))
                             {
                                 String codice_iva = rr["codice_iva"]?.ToString() ?? "";
                                 Double iva_art = Convert.ToDouble(rr["iva"]);
                                 Double prezzo_art = Convert.ToDouble(rr["prezzo"]);
                                 Double sconto_art = Convert.ToDouble(rr["sconto"]);
-                                string datavendita = rr["dataannullo"]?.ToString() ?? "";
+                                string dataannullo = rr["dataannullo"]?.ToString() ?? "";
                                 int q_art = Convert.ToInt32(rr["qta"]);
                                 Double totale = prezzo_art * q_art - sconto_art;
                                 Double imponibile = totale / (1 + (iva_art * 0.01));
@@ -276,7 +276,7 @@ namespace AlraLix.vendite_precalcolate
                                     // reads these fields to pick between the same-day branch and
                                     // the later-day branch.
                                     rr_iva[0]["datavendita"] = giorno.ToString("yyyyMMdd") ?? "";
-                                    rr_iva[0]["dataannullo"] = datavendita;
+                                    rr_iva[0]["dataannullo"] = dataannullo;
                                 }
                                 else
                                 {
@@ -288,7 +288,7 @@ namespace AlraLix.vendite_precalcolate
                                     rr_new["imponibile"] = imponibile.ToString("N2");
                                     rr_new["imposta"] = imposta.ToString("N2");
                                     rr_new["datavendita"] = giorno.ToString("yyyyMMdd") ?? "";
-                                    rr_new["dataannullo"] = datavendita ?? "";
+                                    rr_new["dataannullo"] = dataannullo ?? "";
                                     dt_pdv_calcolo.dt_iva_annulli_fiscali.Rows.Add(rr_new);
                                 }
                             }
@@ -296,11 +296,11 @@ namespace AlraLix.vendite_precalcolate
                         // Later-day cancellations are merged only into rows whose datavendita is
                         // not today. That keeps them apart from the same-day rows built in the
                         // previous loop.
-                        foreach (var rr in rr_annulli_virtua)
+                        foreach (var rr in rr_dettagli_annullati_giorni_prec)
                         {
-                            double importo_gift = Convert.ToDouble(rr["fiscale_annullato"]);
+                            double fiscale_annullato = Convert.ToDouble(rr["fiscale_annullato"]);
                             string scontrino = rr["scontrino"]?.ToString() ?? "";
-                            if (importo_gift > 0 && scontrino.Equals("SI"))
+                            if (fiscale_annullato > 0 && scontrino.Equals("SI"))
                             {
                                 String codice_iva = rr["codice_iva"]?.ToString() ?? "";
                                 Double iva_art = Convert.ToDouble(rr["iva"]);
@@ -350,16 +350,16 @@ namespace AlraLix.vendite_precalcolate
                         {
                             cont++;
                             codice_operazione = rr["documento"]?.ToString() ?? "";
-                            String id_riga_search = rr["id"]?.ToString() ?? "";
+                            String id_documento = rr["id"]?.ToString() ?? "";
                             String id_auto = rr["id_auto"]?.ToString() ?? "";
                             String idcentro = rr["idcentro"]?.ToString() ?? "";
                             bool is_fattura = (rr["fattura"]?.ToString() ?? "").Equals("1");
                             // The id of the previous line is compared with this one. Payments and
                             // counters are added once per run of equal ids, so rows of the same
                             // receipt must be adjacent, or the receipt is counted again.
-                            if (!id_riga_search.Equals(id_scontrino))
+                            if (!id_documento.Equals(id_scontrino))
                             {
-                                id_scontrino = id_riga_search;
+                                id_scontrino = id_documento;
                                 String pay1 = (rr["pag1"]?.ToString() ?? "").ToUpper();
                                 String pay2 = (rr["pag2"]?.ToString() ?? "").ToUpper();
                                 // CO rows are sales. Only these add to the takings and the
