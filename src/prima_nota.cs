@@ -701,8 +701,8 @@ namespace AlraLix
                 int progressivo = 1;
                 foreach (DataRow row in dt.Rows)
                 {
-                    string haendler_id = Convert.ToString(row["id"]);
-                    sql = "update primanota set id_anno=" + progressivo.ToString() +" where id="+haendler_id;
+                    string id_primanota = Convert.ToString(row["id"]);
+                    sql = "update primanota set id_anno=" + progressivo.ToString() +" where id="+id_primanota;
 
                     MySqlCommand cmd = conn.CreateCommand();
                     cmd.CommandText = sql;
@@ -757,8 +757,8 @@ namespace AlraLix
                 int progressivo = 1;
                 foreach (DataRow row in dt.Rows)
                 {
-                    string haendler_id = Convert.ToString(row["id"]);
-                    sql = "update primanota set id_anno=" + progressivo.ToString() + " where id=" + haendler_id;
+                    string id_primanota = Convert.ToString(row["id"]);
+                    sql = "update primanota set id_anno=" + progressivo.ToString() + " where id=" + id_primanota;
 
                    
                     t.CommandText = sql;
@@ -1196,15 +1196,15 @@ namespace AlraLix
                             from primanota
                             where anno=" + anno.ToString() + " and tipo_movimento=@tipomov and codice_anagrafica=@codicefornitore and numerodoc=@numerodoc";
                 
-                MySqlCommand modellatoreTABLE = new MySqlCommand(sql, conn);
-                modellatoreTABLE.Parameters.AddWithValue("@tipomov", tipomov);
-                modellatoreTABLE.Parameters.AddWithValue("@codicefornitore", codicefornitore);
-                modellatoreTABLE.Parameters.AddWithValue("@numerodoc", numerodoc);
+                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@tipomov", tipomov);
+                cmd.Parameters.AddWithValue("@codicefornitore", codicefornitore);
+                cmd.Parameters.AddWithValue("@numerodoc", numerodoc);
 
                 // ExecuteScalar returns null when no row matches, and Convert.ToInt32(null) gives
                 // 0. An id of 0 would also read as "missing".
-                int t = Convert.ToInt32(modellatoreTABLE.ExecuteScalar());
-                modellatoreTABLE = null;
+                int t = Convert.ToInt32(cmd.ExecuteScalar());
+                cmd = null;
 
                 conn.Close();
 

@@ -665,7 +665,6 @@ namespace AlraLix
                 // its child groups, those whose id_gruppo_padre is this group.
                 if (dt.Rows.Count == 0)
                 {
-                    //prima vediamo se abbiam ospiti:
                     sql = "select c.*,IFNULL(g.gruppo,c.gruppo) as gruppo_padre from " +
                     " (select c.*,g.id_gruppo_padre from " +
                     " (select * from contributo_premio where id_premio=@id_pista" +

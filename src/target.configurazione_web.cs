@@ -8,7 +8,7 @@ namespace AlraLix
 {
     public partial class target
     {
-        #region dammi_lista_targethannratto_pergraficoTargetSoglia
+        #region getAvanzamentoTarget_pergrafico
         /// <summary>
         /// Builds one progress row per target group that is visible for this store and has a
         /// threshold above zero. Sales are counted between the two dates, and both dates are
@@ -44,17 +44,17 @@ namespace AlraLix
             string sql = "select * from (select * from npuntocassa.gruppi_target where id_target=@id_target and (avanzamento_visibile=1 or avanzamenti_tutti_visibile=1)) " +
                          " as g join npuntocassa.soglie_target_negozio as s on g.id=s.idgruppo where idnegozio=@idnegozio  and soglia>0 " +
                          " GROUP BY g.id";
-            MySqlCommand cmd_gruppimargine = cn.CreateCommand();
-            cmd_gruppimargine.CommandText = sql;
-            MySqlDataAdapter da_gruppimargine = new MySqlDataAdapter(sql, cn);
-            da_gruppimargine.SelectCommand.Parameters.AddWithValue("@id_target", id_target);
-            da_gruppimargine.SelectCommand.Parameters.AddWithValue("@idnegozio", obj_mag.codice);
-            DataTable grupimargine = new DataTable();
-            da_gruppimargine.Fill(grupimargine);
+            MySqlCommand cmd_gruppi = cn.CreateCommand();
+            cmd_gruppi.CommandText = sql;
+            MySqlDataAdapter da_gruppi = new MySqlDataAdapter(sql, cn);
+            da_gruppi.SelectCommand.Parameters.AddWithValue("@id_target", id_target);
+            da_gruppi.SelectCommand.Parameters.AddWithValue("@idnegozio", obj_mag.codice);
+            DataTable gruppi_target = new DataTable();
+            da_gruppi.Fill(gruppi_target);
 
             #region
 
-            foreach (DataRow row in grupimargine.Rows)
+            foreach (DataRow row in gruppi_target.Rows)
             {
                 string visibile = row["avanzamento_visibile"] == null ? "" : row["avanzamento_visibile"].ToString();
                 string tipoSoglia = row["soglieSuvalenza"] == null ? "" : row["soglieSuvalenza"].ToString();

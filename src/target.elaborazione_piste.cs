@@ -139,11 +139,11 @@ namespace AlraLix
                         {
                             DataRow r = dr_find[0];
                             int actual = Convert.ToInt32(r["totale"]);
-                            string fatton = r["totali_aggiunti"].ToString();
+                            string totali_aggiunti = r["totali_aggiunti"].ToString();
                             actual += totale;
                             r["totale"] = actual;
-                            if (!fatton.Equals(""))
-                                r["totali_aggiunti"] = Convert.ToInt32(fatton) + totale;
+                            if (!totali_aggiunti.Equals(""))
+                                r["totali_aggiunti"] = Convert.ToInt32(totali_aggiunti) + totale;
                             else
                                 r["totali_aggiunti"] = totale;
                         }
@@ -323,11 +323,11 @@ namespace AlraLix
                             int actual = Convert.ToInt32(r["totale"]);
                             // totali_aggiunti is null on rows loaded from the store itself, so it
                             // reads as an empty string until a credited quantity is first added.
-                            string fatton = r["totali_aggiunti"].ToString();
+                            string totali_aggiunti = r["totali_aggiunti"].ToString();
                             actual += totale;
                             r["totale"] = actual;
-                            if (!fatton.Equals(""))
-                                r["totali_aggiunti"] = Convert.ToInt32(fatton) + totale;
+                            if (!totali_aggiunti.Equals(""))
+                                r["totali_aggiunti"] = Convert.ToInt32(totali_aggiunti) + totale;
                             else
                                 r["totali_aggiunti"] = totale;
                         }

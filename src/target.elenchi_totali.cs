@@ -754,12 +754,12 @@ namespace AlraLix
                                 dgr.Rows[i]["centro" + j.ToString()] = totale_acquisto;
                                 // Int32.Parse fails on a fractional quantity; the catch then
                                 // stores 0 for this shop and skips the totals.
-                                int tot_1 = (int)Int32.Parse(totale_acquisto);
+                                int tot_1 = Int32.Parse(totale_acquisto);
 
                                 string tot = dgr.Rows[i]["tot"].ToString();
                                 if (tot.Equals("")) tot = "0";
 
-                                int tot_2 = (int)Int32.Parse(tot);
+                                int tot_2 = Int32.Parse(tot);
                                 int tot3 = tot_1 + tot_2;
                                 dgr.Rows[i]["tot"] = tot3;
 

@@ -211,24 +211,24 @@ namespace AlraLix
             espressione = espressione.Replace("CNP", "CP");
             espressione = espressione.Replace("CNB", "BP");
             bool risultato = false;
-             Parser spino = new Parser();
-             ((List<NamedConstant>)spino.Grammar.NamedConstants).RemoveRange(0, ((List<NamedConstant>)spino.Grammar.NamedConstants).Count);
-             spino.Grammar.AddNamedConstant("CN", CN);
-             spino.Grammar.AddNamedConstant("CB", CB);
-             spino.Grammar.AddNamedConstant("CP", CNP);
-             spino.Grammar.AddNamedConstant("PS", PS);
+             Parser parser = new Parser();
+             ((List<NamedConstant>)parser.Grammar.NamedConstants).RemoveRange(0, ((List<NamedConstant>)parser.Grammar.NamedConstants).Count);
+             parser.Grammar.AddNamedConstant("CN", CN);
+             parser.Grammar.AddNamedConstant("CB", CB);
+             parser.Grammar.AddNamedConstant("CP", CNP);
+             parser.Grammar.AddNamedConstant("PS", PS);
 
                 try
                 {
 
-                    ParsingResult spirell = spino.Parse(espressione);
-                    double last_ff = spino.Evaluate(espressione);
+                    ParsingResult parserResult = parser.Parse(espressione);
+                    double val = parser.Evaluate(espressione);
 
-                    if (double.IsInfinity(last_ff) || double.IsNaN(last_ff) || double.IsNegativeInfinity(last_ff) || double.IsPositiveInfinity(last_ff))
+                    if (double.IsInfinity(val) || double.IsNaN(val) || double.IsNegativeInfinity(val) || double.IsPositiveInfinity(val))
                         risultato = false;
                     else
                     {
-                        valore_espressione = last_ff;
+                        valore_espressione = val;
                         risultato = true;
                     }
                 }
@@ -290,7 +290,7 @@ namespace AlraLix
             int conta = 0;
             try
             {
-                bool nondt1asso = false;
+                bool sotto_soglia_minima = false;
                 double soglia_minima = 0;
                 double default_min_punto = 0;
                 double peso_percentuale_punto = 0;
@@ -589,8 +589,8 @@ namespace AlraLix
                                     // A total below the first minimum earns nothing, so it is not
                                     // spread across bands.
                                     if (valenza < soglia_minima)
-                                        nondt1asso = true;
-                                    else nondt1asso = false;
+                                        sotto_soglia_minima = true;
+                                    else sotto_soglia_minima = false;
 
                                 }
 
@@ -607,7 +607,7 @@ namespace AlraLix
                                 double premio_pista_ = 0;
                                 if (!pista_percentuale_formula) premio_pista_ = Convert.ToDouble(valore_premio_totale);
 
-                                if (nondt1asso == true)
+                                if (sotto_soglia_minima == true)
                                 {
                                     delta_soglia_precedente = 0;
                                 }

@@ -95,14 +95,14 @@ namespace AlraLix
                 /******QUI CALCOLO TUTTE LE PISTE****************************/
                 /*******FACCIO SIA GRUPPO CHE ARTICOLO*******/
 
-                string gruppo_boh = r["is_gruppo"].ToString() == null ? "" : r["is_gruppo"].ToString();
+                string is_gruppo = r["is_gruppo"].ToString() == null ? "" : r["is_gruppo"].ToString();
                 string id_padre = r["id_padre"].ToString() == null ? "" : r["id_padre"].ToString();
                 // A row with neither is_gruppo nor id_padre is marked as a group ("1"). Every
                 // other row is marked "0", whatever its is_gruppo value was.
-                if (gruppo_boh.Equals("") && id_padre.Equals(""))
-                    gruppo_boh = "1";
+                if (is_gruppo.Equals("") && id_padre.Equals(""))
+                    is_gruppo = "1";
                 else
-                    gruppo_boh = "0";
+                    is_gruppo = "0";
 
                 string id_gruppo = r["idgruppo"].ToString() == null ? "" : r["idgruppo"].ToString();
                 string id_pista = r["idpista"].ToString() == null ? "" : r["idpista"].ToString();
@@ -163,7 +163,7 @@ namespace AlraLix
 
                         DataRow nr = dt_p.NewRow();
                         nr["id_target"] = id;
-                        nr["is_gruppo"] = gruppo_boh;
+                        nr["is_gruppo"] = is_gruppo;
                         nr["id_pista"] = id_gruppo;
                         nr["id_magazzino"] = id_magazzino;
 
@@ -176,7 +176,7 @@ namespace AlraLix
                         // This keeps the store's own total before the loop below reuses
                         // totale_pista for each row of the group. calcola_produzione_reale must
                         // get this value, not the last row's.
-                        Double tot_ftw = totale_pista;
+                        Double totale_negozio = totale_pista;
                         dt_p.Rows.Add(nr);
 
                         //11-4-2021 INTRODUCO LA PRODUZIONE CALCOLATA DALLA ELABORAZIONE_PROIEZIONE
@@ -222,7 +222,7 @@ namespace AlraLix
                             nr["totale_reale"] = "0,00";
                             nr["totale_realeproiezione"] = "0,00";
                         }
-                        calcola_produzione_reale(id_elaborazione, id, id_gruppo, id_magazzino, tot_ftw, att_negozio_t, ta_tot_attivazioni_altripdv, dt_pr);
+                        calcola_produzione_reale(id_elaborazione, id, id_gruppo, id_magazzino, totale_negozio, att_negozio_t, ta_tot_attivazioni_altripdv, dt_pr);
                     }
                     else
                     {
@@ -252,7 +252,7 @@ namespace AlraLix
                             DataRow[] rows_att = ta_totalepiste.Select("idpista='" + id_gruppo + "'");
                             // A parent group has no totals of its own. Its children's totals are
                             // added up per store, so each store gets one row for the parent.
-                            if (rows_att.Length == 0 && gruppo_boh.Equals("1"))//mancano le attivazioni per i gruppi che sono padri e quindi non hanno attivazioni
+                            if (rows_att.Length == 0 && is_gruppo.Equals("1"))//mancano le attivazioni per i gruppi che sono padri e quindi non hanno attivazioni
                             {
                                 //prendo le attivazioni dell'articolo di default
                                 rows_att = ta_totalepiste.Select("id_gruppo_padre='" + id_gruppo + "'");
@@ -324,7 +324,7 @@ namespace AlraLix
 
                                 DataRow lnr = dt_p.NewRow();
                                 lnr["id_target"] = id;
-                                lnr["is_gruppo"] = gruppo_boh;
+                                lnr["is_gruppo"] = is_gruppo;
                                 lnr["id_pista"] = id_gruppo;
                                 lnr["id_magazzino"] = id_centrox;
                                 lnr["totale"] = produzionex.ToString("N2");
@@ -384,7 +384,7 @@ namespace AlraLix
                                         DataRow nr = dt_p.NewRow();
                                         nr["id_target"] = id;
                                         nr["id_pista"] = lid;
-                                        nr["is_gruppo"] = gruppo_boh;
+                                        nr["is_gruppo"] = is_gruppo;
                                         nr["id_magazzino"] = id_mag;
                                         nr["totale"] = total_x.ToString("N2");
                                         nr["totale_reale"] = total_x.ToString("N2");

@@ -242,7 +242,7 @@ namespace AlraLix
                             }
                             else if (campo_logical_op.Equals(""))
                             {
-                                controllo_extragara = controllo_extragara = calcola_operazione_logica(valore_formula_logica.ToString() ?? "", campo_operatore1, campo_valore1);
+                                controllo_extragara = calcola_operazione_logica(valore_formula_logica.ToString() ?? "", campo_operatore1, campo_valore1);
                             }
 
 
@@ -513,7 +513,7 @@ namespace AlraLix
 
                     // The threshold cell holds the prize formula, with "$" removed before
                     // evaluation.
-                    string fam_elencaquadri = (dt_calcolo.Rows[row_index]["SOGLIA" + num_soglia]?.ToString()??"").Replace("$", "");
+                    string formula_soglia = (dt_calcolo.Rows[row_index]["SOGLIA" + num_soglia]?.ToString()??"").Replace("$", "");
 
                     foreach (string pista_n in this.premi_secondari)
                     {
@@ -528,7 +528,7 @@ namespace AlraLix
                                 // The formula receives the secondary-prize total as its last
                                 // argument. The result is a per-activation amount, multiplied by
                                 // the activations that reached this threshold.
-                                Double calcolo_ric_perseveranza = calcola_formula_target(fam_elencaquadri, 0.0, 0.0, 0.0, Convert.ToDouble(totpremiosecondario));
+                                Double calcolo_ric_perseveranza = calcola_formula_target(formula_soglia, 0.0, 0.0, 0.0, Convert.ToDouble(totpremiosecondario));
                                 Double att_raggsogliapers = Convert.ToDouble(dt_calcolo.Rows[row_index]["ATTSOGLIA" + num_soglia]);
                                 Double prsecondario = calcolo_ric_perseveranza * att_raggsogliapers;
                                 
@@ -551,7 +551,7 @@ namespace AlraLix
                                 dt_calcolo.Rows[row_index]["TOTALEPISTA"] = premio_ric_pers.ToString("C2");
                                 dt_calcolo.Rows[row_index]["totalepista_number"] = premio_ric_pers;
                                 
-                                dt_calcolo.Rows[row_index]["SOGLIA" + num_soglia] = " (" + calcolo_ric_perseveranza.ToString("C2") + ")|LightSalmon||PREMIO= " + fam_elencaquadri + " (PS=" + totpremiosecondario + ")";
+                                dt_calcolo.Rows[row_index]["SOGLIA" + num_soglia] = " (" + calcolo_ric_perseveranza.ToString("C2") + ")|LightSalmon||PREMIO= " + formula_soglia + " (PS=" + totpremiosecondario + ")";
 
                                 Double.TryParse(dt_calcolo.Rows[row_index]["attivazioni_percompenso"]?.ToString() ?? "", NumberStyles.Currency, CultureInfo.CurrentCulture.NumberFormat, out double attivazioni);
                                 // The average prize is the track total divided by the activations

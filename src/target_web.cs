@@ -547,35 +547,35 @@ namespace AlraLix
             soglie_fisse = Convert.ToBoolean(premio["soglie_fisse"]);
             string visibilepdv = "1";
 
-            List<Statement> tevent_obj = new List<Statement>();
-            tevent_obj.Add(new Statement(titolo, "titolo", typeof(string)));
-            tevent_obj.Add(new Statement(contributo, "contributo", typeof(string)));
-            tevent_obj.Add(new Statement(visibile_target, "visibile", typeof(string)));
-            tevent_obj.Add(new Statement(datadal, "data_dal", typeof(DateTime)));
-            tevent_obj.Add(new Statement(dataal, "data_al", typeof(DateTime)));
-            tevent_obj.Add(new Statement(promomese, "promo_mese", typeof(string)));
-            tevent_obj.Add(new Statement(target, "target", typeof(string)));
-            tevent_obj.Add(new Statement(codice_target, "codice_target", typeof(string)));
-            tevent_obj.Add(new Statement(data_inizio, "data_inizio", typeof(DateTime)));
-            tevent_obj.Add(new Statement(visualizzato, "visualizzato", typeof(string)));
-            tevent_obj.Add(new Statement(tipo_soglia, "tipo_soglia", typeof(string)));
-            tevent_obj.Add(new Statement(visibilepdv, "visibile_pdv", typeof(string)));
-            tevent_obj.Add(new Statement(id_targetweb, "id_target_web", typeof(string)));
-            tevent_obj.Add(new Statement(id_premioweb, "id_premio_web", typeof(string)));
-            tevent_obj.Add(new Statement(id_operatore, "id_operatore", typeof(string)));
-            tevent_obj.Add(new Statement(versione, "versione_web", typeof(string)));
-            tevent_obj.Add(new Statement(soglie_fisse.ToString() ?? "", "soglie_fisse",typeof(bool)));
+            List<Statement> lista_campi_e_valori = new List<Statement>();
+            lista_campi_e_valori.Add(new Statement(titolo, "titolo", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(contributo, "contributo", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(visibile_target, "visibile", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(datadal, "data_dal", typeof(DateTime)));
+            lista_campi_e_valori.Add(new Statement(dataal, "data_al", typeof(DateTime)));
+            lista_campi_e_valori.Add(new Statement(promomese, "promo_mese", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(target, "target", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(codice_target, "codice_target", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(data_inizio, "data_inizio", typeof(DateTime)));
+            lista_campi_e_valori.Add(new Statement(visualizzato, "visualizzato", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(tipo_soglia, "tipo_soglia", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(visibilepdv, "visibile_pdv", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(id_targetweb, "id_target_web", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(id_premioweb, "id_premio_web", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(id_operatore, "id_operatore", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(versione, "versione_web", typeof(string)));
+            lista_campi_e_valori.Add(new Statement(soglie_fisse.ToString() ?? "", "soglie_fisse",typeof(bool)));
 
             MySqlCommand command = connessione.CreateCommand();
 
             if (!premio_esistente)
             {
-                tevent_obj.Add(new Statement(download_automatico.ToString() ?? "", "download_automatico", typeof(bool)));
-                string query = new Statement().crea_insert("premi", tevent_obj);
+                lista_campi_e_valori.Add(new Statement(download_automatico.ToString() ?? "", "download_automatico", typeof(bool)));
+                string query = new Statement().crea_insert("premi", lista_campi_e_valori);
                 command.CommandText = query + ";select last_insert_id()";
                 string id_premio_m = command.ExecuteScalar().ToString();
-                tevent_obj.Add(new Statement(id_premio_m, "id", typeof(string)));
-                query = new Statement().crea_insert("premi", tevent_obj);
+                lista_campi_e_valori.Add(new Statement(id_premio_m, "id", typeof(string)));
+                query = new Statement().crea_insert("premi", lista_campi_e_valori);
                 query = "delete from premi where id=" + id_premio_m + ";" + query;
                 statement_daeseguire_new.Add(query);
                 id_premiointerno = id_premio_m;
@@ -596,7 +596,7 @@ namespace AlraLix
             }
             else
             {
-                string query = new Statement().crea_update("premi", tevent_obj);
+                string query = new Statement().crea_update("premi", lista_campi_e_valori);
                 query = query + " where id=" + id_premiointerno+"";
                 command.CommandText = query;
                 command.ExecuteNonQuery();
@@ -626,49 +626,49 @@ namespace AlraLix
                     }
                 }
 
-                List<Statement> tevent_obj = new List<Statement>();
-                tevent_obj.Add(new Statement(id_premiointerno, "id_premio", typeof(string)));
-                tevent_obj.Add(new Statement(riga["titolo"]?.ToString() ?? "", "titolo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["valore"]?.ToString() ?? "", "valore", typeof(decimal)));
-                tevent_obj.Add(new Statement(riga["soglia"]?.ToString() ?? "", "soglia", typeof(decimal)));
-                tevent_obj.Add(new Statement(riga["gruppo"]?.ToString() ?? "", "gruppo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["idgruppo"]?.ToString() ?? "", "idgruppo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["scontrino"]?.ToString() ?? "", "scontrino", typeof(string)));
-                tevent_obj.Add(new Statement(riga["vendita"]?.ToString() ?? "", "vendita", typeof(string)));
-                tevent_obj.Add(new Statement(riga["imei"]?.ToString() ?? "", "imei", typeof(string)));
-                tevent_obj.Add(new Statement(riga["numtel"]?.ToString() ?? "", "numtel", typeof(string)));
-                tevent_obj.Add(new Statement(riga["fatturads"]?.ToString() ?? "", "fatturads", typeof(string)));
-                tevent_obj.Add(new Statement(riga["prezzo"]?.ToString() ?? "", "prezzo", typeof(decimal)));
-                tevent_obj.Add(new Statement(riga["visibile"]?.ToString() ?? "", "visibile", typeof(string)));
-                tevent_obj.Add(new Statement(riga["valenza"]?.ToString() ?? "", "valenza", typeof(decimal)));
-                tevent_obj.Add(new Statement(riga["id_sottopromo_web"]?.ToString() ?? "", "id_sottopromo_web", typeof(string)));
-                tevent_obj.Add(new Statement(riga["data_promo_web"]?.ToString() ?? "", "data_promo_web", typeof(DateTime)));
-                tevent_obj.Add(new Statement(riga["canone"]?.ToString() ?? "", "canone", typeof(decimal)));
-                tevent_obj.Add(new Statement(riga["valenza_compenso"]?.ToString() ?? "", "valenza_compenso", typeof(string)));
-                tevent_obj.Add(new Statement(riga["emetti_ddt"]?.ToString() ?? "", "emetti_ddt", typeof(string)));
-                tevent_obj.Add(new Statement(riga["id_servizio_collegato"]?.ToString() ?? "", "id_servizio_collegato", typeof(string)));
-                tevent_obj.Add(new Statement(riga["pagamento_tre"]?.ToString() ?? "", "pagamento_tre", typeof(string)));
-                tevent_obj.Add(new Statement(riga["abilita_serv_collegato"]?.ToString() ?? "", "abilita_serv_collegato", typeof(string)));
-                tevent_obj.Add(new Statement(riga["abilita_art_collegato"]?.ToString() ?? "", "abilita_art_collegato", typeof(string)));
-                tevent_obj.Add(new Statement(riga["peso_percentuale"]?.ToString() ?? "", "peso_percentuale", typeof(decimal)));
-                tevent_obj.Add(new Statement(id_servizio_web, "id_contributopremio_web", typeof(string)));
+                List<Statement> lista_campi_e_valori = new List<Statement>();
+                lista_campi_e_valori.Add(new Statement(id_premiointerno, "id_premio", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["titolo"]?.ToString() ?? "", "titolo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["valore"]?.ToString() ?? "", "valore", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(riga["soglia"]?.ToString() ?? "", "soglia", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(riga["gruppo"]?.ToString() ?? "", "gruppo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["idgruppo"]?.ToString() ?? "", "idgruppo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["scontrino"]?.ToString() ?? "", "scontrino", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["vendita"]?.ToString() ?? "", "vendita", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["imei"]?.ToString() ?? "", "imei", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["numtel"]?.ToString() ?? "", "numtel", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["fatturads"]?.ToString() ?? "", "fatturads", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["prezzo"]?.ToString() ?? "", "prezzo", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(riga["visibile"]?.ToString() ?? "", "visibile", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["valenza"]?.ToString() ?? "", "valenza", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(riga["id_sottopromo_web"]?.ToString() ?? "", "id_sottopromo_web", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["data_promo_web"]?.ToString() ?? "", "data_promo_web", typeof(DateTime)));
+                lista_campi_e_valori.Add(new Statement(riga["canone"]?.ToString() ?? "", "canone", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(riga["valenza_compenso"]?.ToString() ?? "", "valenza_compenso", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["emetti_ddt"]?.ToString() ?? "", "emetti_ddt", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["id_servizio_collegato"]?.ToString() ?? "", "id_servizio_collegato", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["pagamento_tre"]?.ToString() ?? "", "pagamento_tre", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["abilita_serv_collegato"]?.ToString() ?? "", "abilita_serv_collegato", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["abilita_art_collegato"]?.ToString() ?? "", "abilita_art_collegato", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["peso_percentuale"]?.ToString() ?? "", "peso_percentuale", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(id_servizio_web, "id_contributopremio_web", typeof(string)));
                 bool insert = false;
                 if (id_servizioimteno.Equals(""))
                 {
-                    tevent_obj.Add(new Statement(riga["punti"]?.ToString() ?? "","punti",typeof(decimal)));
-                    tevent_obj.Add(new Statement(riga["punti_dipendente"]?.ToString() ?? "", "punti_dipendente", typeof(decimal)));
+                    lista_campi_e_valori.Add(new Statement(riga["punti"]?.ToString() ?? "","punti",typeof(decimal)));
+                    lista_campi_e_valori.Add(new Statement(riga["punti_dipendente"]?.ToString() ?? "", "punti_dipendente", typeof(decimal)));
                     insert = true;
-                    string query_tmp = new Statement().crea_insert("contributo_premio", tevent_obj);
+                    string query_tmp = new Statement().crea_insert("contributo_premio", lista_campi_e_valori);
                     query_tmp = query_tmp + ";select last_insert_id()";
                     command.CommandText = query_tmp;
                     id_servizioimteno = command.ExecuteScalar().ToString();
-                    tevent_obj.Add(new Statement(id_servizioimteno, "id", typeof(string)));
-                    query_tmp = new Statement().crea_insert("contributo_premio", tevent_obj);
+                    lista_campi_e_valori.Add(new Statement(id_servizioimteno, "id", typeof(string)));
+                    query_tmp = new Statement().crea_insert("contributo_premio", lista_campi_e_valori);
                     query_tmp = "delete from contributo_premio where id="+ id_servizioimteno + ";"+query_tmp;
                 }
                 else
                 {
-                    query = new Statement().crea_update("contributo_premio", tevent_obj);
+                    query = new Statement().crea_update("contributo_premio", lista_campi_e_valori);
                     query = query + " where id=" + id_servizioimteno + "";
                     command.CommandText = query;
                     command.ExecuteNonQuery();
@@ -721,12 +721,12 @@ namespace AlraLix
                     DataRow[] filtro_varianti_pdv = varianti_target.Select("variante='" + variantewww + "' and tipo='V'");
                     foreach (DataRow variante_web in filtro_varianti_pdv)
                     {
-                        List<Statement> tevent_obj = new List<Statement>();
-                        tevent_obj.Add(new Statement(id_contributo_interno, "idcontributo", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_valenza["valenza"]?.ToString() ?? "", "valenza", typeof(decimal)));
-                        tevent_obj.Add(new Statement(variante_web["pdv"]?.ToString() ?? "", "idcentro", typeof(decimal)));
+                        List<Statement> lista_campi_e_valori = new List<Statement>();
+                        lista_campi_e_valori.Add(new Statement(id_contributo_interno, "idcontributo", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_valenza["valenza"]?.ToString() ?? "", "valenza", typeof(decimal)));
+                        lista_campi_e_valori.Add(new Statement(variante_web["pdv"]?.ToString() ?? "", "idcentro", typeof(decimal)));
                         //AGGIORNO LA VALENZA SERVIZIO
-                        string query2 = new Statement().crea_insert("target_valenzaservizi", tevent_obj);
+                        string query2 = new Statement().crea_insert("target_valenzaservizi", lista_campi_e_valori);
                         command.CommandText = query2;
                         command.ExecuteNonQuery();
                     }
@@ -759,16 +759,16 @@ namespace AlraLix
                         bool processa = true;
                         vecchio_azienda = login["azienda"]?.ToString() ?? "";
                         id_pdv = login["pdv"]?.ToString() ?? "";
-                        List<Statement> tevent_obj = new List<Statement>();
+                        List<Statement> lista_campi_e_valori = new List<Statement>();
                         string nuovo_azienda = "";
                         if (vecchio_azienda.Equals(""))
-                            tevent_obj.Add(new Statement("$PDV$" + id_pdv, "azienda", typeof(string)));
+                            lista_campi_e_valori.Add(new Statement("$PDV$" + id_pdv, "azienda", typeof(string)));
                         else
                         {
                             DataRow[] filtro_azienda_check = general_check.Select("azienda='" + vecchio_azienda + "'");
                             if (filtro_azienda_check.Length == 0)
                             {
-                                tevent_obj.Add(new Statement(vecchio_azienda, "azienda", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(vecchio_azienda, "azienda", typeof(string)));
                                 DataRow n = general_check.NewRow();
                                 n["azienda"] = vecchio_azienda;
                                 general_check.Rows.Add(n);
@@ -776,47 +776,47 @@ namespace AlraLix
                             else
                                 processa = false;
                         }
-                        tevent_obj.Add(new Statement(riga_test["id"]?.ToString() ?? "", "id_extragara_web", typeof(string)));
-                        tevent_obj.Add(new Statement(id_premiointerno, "id_target", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["titolo"]?.ToString() ?? "", "titolo", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["effetto_valore"]?.ToString() ?? "", "effetto_valore", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore"]?.ToString() ?? "", "valore", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["effetto_salvadanaio"]?.ToString() ?? "", "effetto_salvadanaio", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["id_salvadanaio"]?.ToString() ?? "", "id_salvadanaio", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore_salvadanaio_effetto"]?.ToString() ?? "", "valore_salvadanaio_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["operatore1"]?.ToString() ?? "", "operatore1", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore1"]?.ToString() ?? "", "valore1", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["operatore2"]?.ToString() ?? "", "operatore2", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore2"]?.ToString() ?? "", "valore2", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["logical_op"]?.ToString() ?? "", "logical_op", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["formula_salvadanaio_effetto"]?.ToString() ?? "", "formula_salvadanaio_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["id_pista_compensobase"]?.ToString() ?? "", "id_pista_compensobase", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore_compensobase_effetto"]?.ToString() ?? "", "valore_compensobase_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["formula_compensobase_effetto"]?.ToString() ?? "", "formula_compensobase_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["effetto_compensobase"]?.ToString() ?? "", "effetto_compensobase", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["effetto_premio"]?.ToString() ?? "", "effetto_premio", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["id_pista_premio"]?.ToString() ?? "", "id_pista_premio", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore_premio_effetto"]?.ToString() ?? "", "valore_premio_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["formula_premio_effetto"]?.ToString() ?? "", "formula_premio_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["effetto_totalepista"]?.ToString() ?? "", "effetto_totalepista", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["id_pista_totalepista"]?.ToString() ?? "", "id_pista_totalepista", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore_totalepista_effetto"]?.ToString() ?? "", "valore_totalepista_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["formula_totalepista_effetto"]?.ToString() ?? "", "formula_totalepista_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["effetto_attivazioni"]?.ToString() ?? "", "effetto_attivazioni", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["id_pista_attivazioni"]?.ToString() ?? "", "id_pista_attivazioni", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["valore_attivazioni_effetto"]?.ToString() ?? "", "valore_attivazioni_effetto", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_test["formula_attivazioni_effetto"]?.ToString() ?? "", "formula_attivazioni_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["id"]?.ToString() ?? "", "id_extragara_web", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(id_premiointerno, "id_target", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["titolo"]?.ToString() ?? "", "titolo", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["effetto_valore"]?.ToString() ?? "", "effetto_valore", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore"]?.ToString() ?? "", "valore", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["effetto_salvadanaio"]?.ToString() ?? "", "effetto_salvadanaio", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["id_salvadanaio"]?.ToString() ?? "", "id_salvadanaio", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore_salvadanaio_effetto"]?.ToString() ?? "", "valore_salvadanaio_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["operatore1"]?.ToString() ?? "", "operatore1", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore1"]?.ToString() ?? "", "valore1", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["operatore2"]?.ToString() ?? "", "operatore2", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore2"]?.ToString() ?? "", "valore2", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["logical_op"]?.ToString() ?? "", "logical_op", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["formula_salvadanaio_effetto"]?.ToString() ?? "", "formula_salvadanaio_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["id_pista_compensobase"]?.ToString() ?? "", "id_pista_compensobase", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore_compensobase_effetto"]?.ToString() ?? "", "valore_compensobase_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["formula_compensobase_effetto"]?.ToString() ?? "", "formula_compensobase_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["effetto_compensobase"]?.ToString() ?? "", "effetto_compensobase", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["effetto_premio"]?.ToString() ?? "", "effetto_premio", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["id_pista_premio"]?.ToString() ?? "", "id_pista_premio", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore_premio_effetto"]?.ToString() ?? "", "valore_premio_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["formula_premio_effetto"]?.ToString() ?? "", "formula_premio_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["effetto_totalepista"]?.ToString() ?? "", "effetto_totalepista", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["id_pista_totalepista"]?.ToString() ?? "", "id_pista_totalepista", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore_totalepista_effetto"]?.ToString() ?? "", "valore_totalepista_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["formula_totalepista_effetto"]?.ToString() ?? "", "formula_totalepista_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["effetto_attivazioni"]?.ToString() ?? "", "effetto_attivazioni", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["id_pista_attivazioni"]?.ToString() ?? "", "id_pista_attivazioni", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["valore_attivazioni_effetto"]?.ToString() ?? "", "valore_attivazioni_effetto", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_test["formula_attivazioni_effetto"]?.ToString() ?? "", "formula_attivazioni_effetto", typeof(string)));
                         
                         #region AGGIORNAMENTO INSERT TABELLA TARGET_EXTRAGARA
 
                         if (processa)
                         {
-                            string query_extragara = new Statement().crea_insert("target_extragara", tevent_obj);
+                            string query_extragara = new Statement().crea_insert("target_extragara", lista_campi_e_valori);
                             query_extragara += ";select last_insert_id()";
                             command.CommandText = query_extragara;
                             id_extragara_gara = command.ExecuteScalar().ToString();
-                            tevent_obj.Add(new Statement(id_extragara_gara, "id", typeof(string)));
-                            query_extragara = new Statement().crea_insert("target_extragara", tevent_obj);
+                            lista_campi_e_valori.Add(new Statement(id_extragara_gara, "id", typeof(string)));
+                            query_extragara = new Statement().crea_insert("target_extragara", lista_campi_e_valori);
                             query_extragara = "delete from target_extragara where id=" + id_extragara_gara + ";" + query_extragara;
 
 
@@ -824,26 +824,26 @@ namespace AlraLix
                             DataRow[] filter_extragara_dettagli = extragara_dettagli.Select("id_extragara=" + id_extragara);
                             foreach (DataRow riga_dettagli in filter_extragara_dettagli)
                             {
-                                tevent_obj = new List<Statement>();
-                                tevent_obj.Add(new Statement(id_extragara_gara??"", "id_extragara", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["id_riga"]?.ToString() ?? "", "id_riga", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["tipo"]?.ToString() ?? "", "tipo", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["id_target"]?.ToString() ?? "", "id_target", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["id_pista"]?.ToString() ?? "", "id_pista", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["id_servizio"]?.ToString() ?? "", "id_servizio", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["operazione1"]?.ToString() ?? "", "operazione1", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["valore1"]?.ToString() ?? "", "valore1", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["operazione_concatenazione"]?.ToString() ?? "", "operazione_concatenazione", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["operazione2"]?.ToString() ?? "", "operazione2", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["valore2"]?.ToString() ?? "", "valore2", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["logical_op"]?.ToString() ?? "", "logical_op", typeof(string)));
-                                tevent_obj.Add(new Statement(riga_dettagli["alias"]?.ToString() ?? "", "alias", typeof(string)));
-                                query_extragara = new Statement().crea_insert("target_extragara_dettagli", tevent_obj);
+                                lista_campi_e_valori = new List<Statement>();
+                                lista_campi_e_valori.Add(new Statement(id_extragara_gara??"", "id_extragara", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["id_riga"]?.ToString() ?? "", "id_riga", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["tipo"]?.ToString() ?? "", "tipo", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["id_target"]?.ToString() ?? "", "id_target", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["id_pista"]?.ToString() ?? "", "id_pista", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["id_servizio"]?.ToString() ?? "", "id_servizio", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["operazione1"]?.ToString() ?? "", "operazione1", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["valore1"]?.ToString() ?? "", "valore1", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["operazione_concatenazione"]?.ToString() ?? "", "operazione_concatenazione", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["operazione2"]?.ToString() ?? "", "operazione2", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["valore2"]?.ToString() ?? "", "valore2", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["logical_op"]?.ToString() ?? "", "logical_op", typeof(string)));
+                                lista_campi_e_valori.Add(new Statement(riga_dettagli["alias"]?.ToString() ?? "", "alias", typeof(string)));
+                                query_extragara = new Statement().crea_insert("target_extragara_dettagli", lista_campi_e_valori);
                                 query_extragara += ";select last_insert_id()";
                                 command.CommandText = query_extragara;
                                 string id_dettagglio = command.ExecuteScalar().ToString();
-                                tevent_obj.Add(new Statement(id_dettagglio, "id", typeof(string)));
-                                query_extragara = new Statement().crea_insert("target_extragara_dettagli", tevent_obj);
+                                lista_campi_e_valori.Add(new Statement(id_dettagglio, "id", typeof(string)));
+                                query_extragara = new Statement().crea_insert("target_extragara_dettagli", lista_campi_e_valori);
                                 query_extragara = "delete from target_extragara_dettagli where id=" + id_dettagglio + ";" + query_extragara;
                             }
                         }
@@ -934,56 +934,56 @@ namespace AlraLix
                     }
                 }
 
-                List<Statement> tevent_obj = new List<Statement>();
-                tevent_obj.Add(new Statement(id_premiointerno, "id_premio", typeof(string)));
-                tevent_obj.Add(new Statement(riga["id_contributo"]?.ToString() ?? "", "id_contributo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["codice"]?.ToString() ?? "", "codice", typeof(string)));
-                tevent_obj.Add(new Statement(riga["principale"]?.ToString() ?? "", "principale", typeof(string)));
-                tevent_obj.Add(new Statement(riga["sconto"]?.ToString() ?? "", "sconto", typeof(string)));
-                tevent_obj.Add(new Statement(riga["upfront"]?.ToString() ?? "", "upfront", typeof(string)));
-                tevent_obj.Add(new Statement(riga["scontrino"]?.ToString() ?? "", "scontrino", typeof(string)));
-                tevent_obj.Add(new Statement(riga["vendita"]?.ToString() ?? "", "vendita", typeof(string)));
-                tevent_obj.Add(new Statement(riga["id"]?.ToString() ?? "", "id_articoli_premi_web", typeof(string)));
-                tevent_obj.Add(new Statement(riga["id_contributo_target"]?.ToString() ?? "", "id_contributo_target", typeof(string)));
-                tevent_obj.Add(new Statement(riga["id_premio_target"]?.ToString() ?? "", "id_premio_target", typeof(string)));
-                tevent_obj.Add(new Statement(riga["da_scaricare"]?.ToString() ?? "", "da_scaricare", typeof(string)));
-                tevent_obj.Add(new Statement(riga["prezzo"]?.ToString() ?? "", "prezzo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["visibile_servizio"]?.ToString() ?? "", "visibile_servizio", typeof(string)));
-                tevent_obj.Add(new Statement(riga["prezzo_dinamico"]?.ToString() ?? "", "prezzo_dinamico", typeof(string)));
-                tevent_obj.Add(new Statement(riga["is_opzione"]?.ToString() ?? "", "is_opzione", typeof(string)));
-                tevent_obj.Add(new Statement(riga["min_step"]?.ToString() ?? "", "min_step", typeof(string)));
-                tevent_obj.Add(new Statement(riga["max_step"]?.ToString() ?? "", "max_step", typeof(string)));
-                tevent_obj.Add(new Statement(riga["step"]?.ToString() ?? "", "step", typeof(string)));
-                tevent_obj.Add(new Statement(riga["titolo_step"]?.ToString() ?? "", "titolo_step", typeof(string)));
-                tevent_obj.Add(new Statement(riga["tipo"]?.ToString() ?? "", "tipo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["codice_articolo"]?.ToString() ?? "", "codice_articolo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["somma_canone"]?.ToString() ?? "", "somma_canone", typeof(string)));
-                tevent_obj.Add(new Statement(riga["raccogli_canone"]?.ToString() ?? "", "raccogli_canone", typeof(string)));
-                tevent_obj.Add(new Statement(riga["richiedi_sempre_dati"]?.ToString() ?? "", "richiedi_sempre_dati", typeof(string)));
-                tevent_obj.Add(new Statement(riga["dropshipping"]?.ToString() ?? "", "dropshipping", typeof(string)));
+                List<Statement> lista_campi_e_valori = new List<Statement>();
+                lista_campi_e_valori.Add(new Statement(id_premiointerno, "id_premio", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["id_contributo"]?.ToString() ?? "", "id_contributo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["codice"]?.ToString() ?? "", "codice", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["principale"]?.ToString() ?? "", "principale", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["sconto"]?.ToString() ?? "", "sconto", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["upfront"]?.ToString() ?? "", "upfront", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["scontrino"]?.ToString() ?? "", "scontrino", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["vendita"]?.ToString() ?? "", "vendita", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["id"]?.ToString() ?? "", "id_articoli_premi_web", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["id_contributo_target"]?.ToString() ?? "", "id_contributo_target", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["id_premio_target"]?.ToString() ?? "", "id_premio_target", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["da_scaricare"]?.ToString() ?? "", "da_scaricare", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["prezzo"]?.ToString() ?? "", "prezzo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["visibile_servizio"]?.ToString() ?? "", "visibile_servizio", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["prezzo_dinamico"]?.ToString() ?? "", "prezzo_dinamico", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["is_opzione"]?.ToString() ?? "", "is_opzione", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["min_step"]?.ToString() ?? "", "min_step", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["max_step"]?.ToString() ?? "", "max_step", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["step"]?.ToString() ?? "", "step", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["titolo_step"]?.ToString() ?? "", "titolo_step", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["tipo"]?.ToString() ?? "", "tipo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["codice_articolo"]?.ToString() ?? "", "codice_articolo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["somma_canone"]?.ToString() ?? "", "somma_canone", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["raccogli_canone"]?.ToString() ?? "", "raccogli_canone", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["richiedi_sempre_dati"]?.ToString() ?? "", "richiedi_sempre_dati", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["dropshipping"]?.ToString() ?? "", "dropshipping", typeof(string)));
                 if (id_articolopremio_interno.Equals(""))
                 {
-                    tevent_obj.Add(new Statement(riga["premio"]?.ToString() ?? "", "premio", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["sim"]?.ToString() ?? "", "sim", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["imei"]?.ToString() ?? "", "imei", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["tel"]?.ToString() ?? "", "tel", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["fatturads"]?.ToString() ?? "", "fatturads", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["fattura_ds"]?.ToString() ?? "", "fattura_ds", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["cliente_pda"]?.ToString() ?? "", "cliente_pda", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["documenti"]?.ToString() ?? "", "documenti", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["gestione_stato"]?.ToString() ?? "", "gestione_stato", typeof(string)));
-                    string query_tmp = new Statement().crea_insert("articoli_premi", tevent_obj);
+                    lista_campi_e_valori.Add(new Statement(riga["premio"]?.ToString() ?? "", "premio", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["sim"]?.ToString() ?? "", "sim", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["imei"]?.ToString() ?? "", "imei", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["tel"]?.ToString() ?? "", "tel", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["fatturads"]?.ToString() ?? "", "fatturads", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["fattura_ds"]?.ToString() ?? "", "fattura_ds", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["cliente_pda"]?.ToString() ?? "", "cliente_pda", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["documenti"]?.ToString() ?? "", "documenti", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["gestione_stato"]?.ToString() ?? "", "gestione_stato", typeof(string)));
+                    string query_tmp = new Statement().crea_insert("articoli_premi", lista_campi_e_valori);
                     query_tmp = query_tmp +";select last_insert_id()";
                     command.CommandText = query_tmp;
                     id_articolopremio_interno = command.ExecuteScalar().ToString();
 
-                    tevent_obj.Add(new Statement(id_articolopremio_interno, "id", typeof(string)));
-                    query_tmp = new Statement().crea_insert("articoli_premi", tevent_obj);
+                    lista_campi_e_valori.Add(new Statement(id_articolopremio_interno, "id", typeof(string)));
+                    query_tmp = new Statement().crea_insert("articoli_premi", lista_campi_e_valori);
                     query_tmp = "delete from articoli_premi where id='" + id_articolopremio_interno + "';" + query_tmp;
                 }
                 else
                 {
-                    query = new Statement().crea_update("articoli_premi", tevent_obj);
+                    query = new Statement().crea_update("articoli_premi", lista_campi_e_valori);
                     query = query + " where id=" + id_articolopremio_interno + "";
                     command.CommandText = query;
                     command.ExecuteNonQuery();
@@ -1130,9 +1130,9 @@ namespace AlraLix
                         if (!id_target_riferimento.Equals("")) targetriferimentonuovo = id_premio_new;
                         //gruppi
                         string[] idgruppi = id_pista.Split(';');
-                        foreach (string planidiesempio in idgruppi)
+                        foreach (string id_gruppo_vecchio in idgruppi)
                         {
-                            DataRow[] filtro_gruppo = elenco_gruppi.Select("idvecchio='" + planidiesempio.Trim() + "'");
+                            DataRow[] filtro_gruppo = elenco_gruppi.Select("idvecchio='" + id_gruppo_vecchio.Trim() + "'");
                             if (filtro_gruppo.Length > 0)
                             {
                                 if (id_pista.Contains(";"))
@@ -1144,9 +1144,9 @@ namespace AlraLix
 
                         //gruppi collegati
                         idgruppi = id_piste_collegate.Split(';');
-                        foreach (string planidiesempio in idgruppi)
+                        foreach (string id_gruppo_vecchio in idgruppi)
                         {
-                            DataRow[] filtro_gruppo = elenco_gruppi.Select("idvecchio='" + planidiesempio.Trim() + "'");
+                            DataRow[] filtro_gruppo = elenco_gruppi.Select("idvecchio='" + id_gruppo_vecchio.Trim() + "'");
                             if (filtro_gruppo.Length > 0)
                             {
                                 if (id_piste_collegate.Contains(";"))
@@ -1413,25 +1413,25 @@ namespace AlraLix
                                         string premiosecondario = riga["premio_secondario"]?.ToString() ?? "";
                                         string fte = riga["fte"]?.ToString() ?? "";
 
-                                        List<Statement> tevent_obj = new List<Statement>();
-                                        tevent_obj.Add(new Statement(servizio, "idgruppo", typeof(string)));
-                                        tevent_obj.Add(new Statement(min, "min", typeof(decimal)));
-                                        tevent_obj.Add(new Statement(max, "max", typeof(decimal)));
-                                        tevent_obj.Add(new Statement(premio, "premio", typeof(string)));
-                                        tevent_obj.Add(new Statement(premiosecondario, "premio_secondario", typeof(string)));
-                                        tevent_obj.Add(new Statement(azienda, "azienda", typeof(string)));
-                                        tevent_obj.Add(new Statement(soglia_raggruppamento_new, "id_soglia_raggruppamento", typeof(int)));
-                                        tevent_obj.Add(new Statement(fte, "fte", typeof(decimal)));
+                                        List<Statement> lista_campi_e_valori = new List<Statement>();
+                                        lista_campi_e_valori.Add(new Statement(servizio, "idgruppo", typeof(string)));
+                                        lista_campi_e_valori.Add(new Statement(min, "min", typeof(decimal)));
+                                        lista_campi_e_valori.Add(new Statement(max, "max", typeof(decimal)));
+                                        lista_campi_e_valori.Add(new Statement(premio, "premio", typeof(string)));
+                                        lista_campi_e_valori.Add(new Statement(premiosecondario, "premio_secondario", typeof(string)));
+                                        lista_campi_e_valori.Add(new Statement(azienda, "azienda", typeof(string)));
+                                        lista_campi_e_valori.Add(new Statement(soglia_raggruppamento_new, "id_soglia_raggruppamento", typeof(int)));
+                                        lista_campi_e_valori.Add(new Statement(fte, "fte", typeof(decimal)));
 
                                         
                                         Statement obj_statement = new Statement();
-                                        string query_insert_soglie = obj_statement.crea_insert("soglie_target_new", tevent_obj);
+                                        string query_insert_soglie = obj_statement.crea_insert("soglie_target_new", lista_campi_e_valori);
                                         query_insert_soglie = query_insert_soglie + ";select last_insert_id()";
                                         command.CommandText = query_insert_soglie;
                                         //qui prendo l'id appena inserito
                                         string id_soglia_new = command.ExecuteScalar().ToString();
-                                        tevent_obj.Add(new Statement(id_soglia_new, "id", typeof(string)));
-                                        query_insert_soglie = obj_statement.crea_insert("soglie_target_new", tevent_obj);
+                                        lista_campi_e_valori.Add(new Statement(id_soglia_new, "id", typeof(string)));
+                                        query_insert_soglie = obj_statement.crea_insert("soglie_target_new", lista_campi_e_valori);
                                         //qui inserisco le soglie nel vettore ma ancora non mi serve
                                         DataRow riga_vecchi = id_soglia_web.NewRow();
                                         riga_vecchi["idvecchio"] = idsogliawww;
@@ -1673,17 +1673,17 @@ namespace AlraLix
                     }
                 }
 
-                List<Statement> tevent_obj = new List<Statement>();
-                tevent_obj.Add(new Statement(id_premiointerno, "id_target", typeof(string)));
-                tevent_obj.Add(new Statement(riga["gruppo"]?.ToString() ?? "", "gruppo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["tipo"]?.ToString() ?? "", "tipo", typeof(string)));
-                tevent_obj.Add(new Statement(riga["soglie_invertite"]?.ToString() ?? "", "soglie_invertite", typeof(int)));
-                tevent_obj.Add(new Statement(riga["gruppo_padre"]?.ToString() ?? "", "gruppo_padre", typeof(string)));
-                tevent_obj.Add(new Statement(riga["id_gruppo_padre"]?.ToString() ?? "", "id_gruppo_padre", typeof(string)));
-                tevent_obj.Add(new Statement(riga["raggruppamento"]?.ToString() ?? "", "raggruppamento", typeof(string)));
-                tevent_obj.Add(new Statement(riga["gate"]?.ToString() ?? "", "gate", typeof(int)));
-                tevent_obj.Add(new Statement(riga["id_gate"]?.ToString() ?? "", "id_gatetarget_web", typeof(int)));
-                tevent_obj.Add(new Statement(riga["tipologia"]?.ToString() ?? "", "tipologia", typeof(int)));
+                List<Statement> lista_campi_e_valori = new List<Statement>();
+                lista_campi_e_valori.Add(new Statement(id_premiointerno, "id_target", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["gruppo"]?.ToString() ?? "", "gruppo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["tipo"]?.ToString() ?? "", "tipo", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["soglie_invertite"]?.ToString() ?? "", "soglie_invertite", typeof(int)));
+                lista_campi_e_valori.Add(new Statement(riga["gruppo_padre"]?.ToString() ?? "", "gruppo_padre", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["id_gruppo_padre"]?.ToString() ?? "", "id_gruppo_padre", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["raggruppamento"]?.ToString() ?? "", "raggruppamento", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["gate"]?.ToString() ?? "", "gate", typeof(int)));
+                lista_campi_e_valori.Add(new Statement(riga["id_gate"]?.ToString() ?? "", "id_gatetarget_web", typeof(int)));
+                lista_campi_e_valori.Add(new Statement(riga["tipologia"]?.ToString() ?? "", "tipologia", typeof(int)));
                 string id_salvadanaio = riga["id_salvadanaio"]?.ToString() ?? "";
                 if (!id_salvadanaio.Equals("") && !id_salvadanaio.Equals("0") && !id_salvadanaio.Equals("$F$"))
                 {
@@ -1691,30 +1691,30 @@ namespace AlraLix
                     if (filtro_associazione_salvadanaio.Length>0)
                         id_salvadanaio = filtro_associazione_salvadanaio[0]["interno"]?.ToString() ?? "";
                 }
-                tevent_obj.Add(new Statement(id_salvadanaio, "id_salvadanaio", typeof(string)));
-                tevent_obj.Add(new Statement(riga["titolo_salvadanaio"]?.ToString() ?? "", "titolo_salvadanaio", typeof(string)));
-                tevent_obj.Add(new Statement(riga["id_pistacollegata"]?.ToString() ?? "", "id_pistacollegata", typeof(string)));
-                tevent_obj.Add(new Statement(riga["operatore_pistacollegata"]?.ToString() ?? "", "operatore_pistacollegata", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(id_salvadanaio, "id_salvadanaio", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["titolo_salvadanaio"]?.ToString() ?? "", "titolo_salvadanaio", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["id_pistacollegata"]?.ToString() ?? "", "id_pistacollegata", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["operatore_pistacollegata"]?.ToString() ?? "", "operatore_pistacollegata", typeof(string)));
                 
-                tevent_obj.Add(new Statement(id_gruppo_web, "id_gruppitarget_web", typeof(string)));
-                tevent_obj.Add(new Statement(riga["visibile_target"]?.ToString() ?? "", "visibile_target", typeof(string)));
-                tevent_obj.Add(new Statement(riga["visibile_prevendita"]?.ToString() ?? "", "visibile_prevendita", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(id_gruppo_web, "id_gruppitarget_web", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["visibile_target"]?.ToString() ?? "", "visibile_target", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(riga["visibile_prevendita"]?.ToString() ?? "", "visibile_prevendita", typeof(string)));
                 if (id_gruppo_interno.Equals(""))
                 {
-                    tevent_obj.Add(new Statement(riga["avanzamento_visibile"]?.ToString() ?? "", "avanzamento_visibile", typeof(string)));
-                    tevent_obj.Add(new Statement(riga["avanzamenti_tutti_visibile"]?.ToString() ?? "", "avanzamenti_tutti_visibile", typeof(string)));
-                    string query_statement = new Statement().crea_insert("gruppi_target", tevent_obj);
+                    lista_campi_e_valori.Add(new Statement(riga["avanzamento_visibile"]?.ToString() ?? "", "avanzamento_visibile", typeof(string)));
+                    lista_campi_e_valori.Add(new Statement(riga["avanzamenti_tutti_visibile"]?.ToString() ?? "", "avanzamenti_tutti_visibile", typeof(string)));
+                    string query_statement = new Statement().crea_insert("gruppi_target", lista_campi_e_valori);
                     query_statement = query_statement + ";select last_insert_id()";
                     command.CommandText = query_statement;
                     id_gruppo_interno = command.ExecuteScalar().ToString();
-                    tevent_obj.Add(new Statement(id_gruppo_interno, "id", typeof(string)));
-                    query_statement = new Statement().crea_insert("gruppi_target", tevent_obj);
+                    lista_campi_e_valori.Add(new Statement(id_gruppo_interno, "id", typeof(string)));
+                    query_statement = new Statement().crea_insert("gruppi_target", lista_campi_e_valori);
                     query_statement = "delete from gruppi_target where id=" + id_gruppo_interno + ";" + query_statement;
                     insert = true;
                 }
                 else
                 {
-                    query = new Statement().crea_update("gruppi_target", tevent_obj);
+                    query = new Statement().crea_update("gruppi_target", lista_campi_e_valori);
                     query = query + " where id=" + id_gruppo_interno + "";
                     command.CommandText = query;
                     command.ExecuteNonQuery();
@@ -1767,13 +1767,13 @@ namespace AlraLix
                                         foreach (DataRow riga_variante in filtro_variantewww)
                                         {
                                             bool processa = true;
-                                            List<Statement> tevent_obj2 = new List<Statement>();
-                                            tevent_obj2.Add(new Statement(id_soglia, "id_soglia_web", typeof(string)));
-                                            tevent_obj2.Add(new Statement(id_gruppo_interno, "idgruppo", typeof(string)));
-                                            tevent_obj2.Add(new Statement(gruppo, "gruppo", typeof(string)));
-                                            tevent_obj2.Add(new Statement(soglia_min, "min", typeof(string)));
-                                            tevent_obj2.Add(new Statement(soglia_max, "max", typeof(string)));
-                                            tevent_obj2.Add(new Statement(soglia_raggruppamento, "id_soglia_raggruppamento", typeof(string)));
+                                            List<Statement> lista_campi_e_valori2 = new List<Statement>();
+                                            lista_campi_e_valori2.Add(new Statement(id_soglia, "id_soglia_web", typeof(string)));
+                                            lista_campi_e_valori2.Add(new Statement(id_gruppo_interno, "idgruppo", typeof(string)));
+                                            lista_campi_e_valori2.Add(new Statement(gruppo, "gruppo", typeof(string)));
+                                            lista_campi_e_valori2.Add(new Statement(soglia_min, "min", typeof(string)));
+                                            lista_campi_e_valori2.Add(new Statement(soglia_max, "max", typeof(string)));
+                                            lista_campi_e_valori2.Add(new Statement(soglia_raggruppamento, "id_soglia_raggruppamento", typeof(string)));
                                             vecchio_azienda2 = riga_variante["azienda"]?.ToString() ?? "";
                                             vecchio_pdv = riga_variante["pdv"]?.ToString() ?? "";
 
@@ -1785,34 +1785,34 @@ namespace AlraLix
                                                 {
                                                     string vecchio_premio = filtro_fte[0]["premio"]?.ToString() ?? "";
                                                     string vecchio_premio_secondario = filtro_fte[0]["premio_secondario"]?.ToString() ?? "";
-                                                    tevent_obj2.Add(new Statement(filtro_fte[0]["premio"]?.ToString() ?? "", "premio", typeof(string)));
-                                                    tevent_obj2.Add(new Statement(filtro_fte[0]["premio_secondario"]?.ToString() ?? "", "premio_secondario", typeof(string)));
-                                                    tevent_obj2.Add(new Statement(fte, "fte", typeof(decimal)));
+                                                    lista_campi_e_valori2.Add(new Statement(filtro_fte[0]["premio"]?.ToString() ?? "", "premio", typeof(string)));
+                                                    lista_campi_e_valori2.Add(new Statement(filtro_fte[0]["premio_secondario"]?.ToString() ?? "", "premio_secondario", typeof(string)));
+                                                    lista_campi_e_valori2.Add(new Statement(fte, "fte", typeof(decimal)));
                                                 }
                                                 else
                                                 {
-                                                    tevent_obj2.Add(new Statement("0", "premio", typeof(string)));
-                                                    tevent_obj2.Add(new Statement("0", "premio_secondario", typeof(string)));
-                                                    tevent_obj2.Add(new Statement(fte_original, "fte", typeof(decimal)));
+                                                    lista_campi_e_valori2.Add(new Statement("0", "premio", typeof(string)));
+                                                    lista_campi_e_valori2.Add(new Statement("0", "premio_secondario", typeof(string)));
+                                                    lista_campi_e_valori2.Add(new Statement(fte_original, "fte", typeof(decimal)));
                                                 }
                                                 
                                             }
                                             else
                                             {
-                                                tevent_obj2.Add(new Statement(premio, "premio", typeof(string)));
-                                                tevent_obj2.Add(new Statement(premio_secondariow, "premio_secondario", typeof(string)));
-                                                tevent_obj2.Add(new Statement(fte_original, "fte", typeof(decimal)));
+                                                lista_campi_e_valori2.Add(new Statement(premio, "premio", typeof(string)));
+                                                lista_campi_e_valori2.Add(new Statement(premio_secondariow, "premio_secondario", typeof(string)));
+                                                lista_campi_e_valori2.Add(new Statement(fte_original, "fte", typeof(decimal)));
                                             }
                                             
                                             //gestione aziende e pdv
                                             if (vecchio_azienda2.Equals(""))
-                                                tevent_obj2.Add(new Statement("$PDV$" + vecchio_pdv, "azienda", typeof(string)));
+                                                lista_campi_e_valori2.Add(new Statement("$PDV$" + vecchio_pdv, "azienda", typeof(string)));
                                             else
                                             {
                                                 DataRow[] filtro_azienda_check = aziende.Select("azienda='" + vecchio_azienda2 + "'");
                                                 if (filtro_azienda_check.Length == 0)
                                                 {
-                                                    tevent_obj2.Add(new Statement(vecchio_azienda2, "azienda", typeof(string)));
+                                                    lista_campi_e_valori2.Add(new Statement(vecchio_azienda2, "azienda", typeof(string)));
                                                 }
                                                 else
                                                     processa = false;
@@ -1820,12 +1820,12 @@ namespace AlraLix
 
                                             if (processa)
                                             {
-                                                string query_soglie = new Statement().crea_insert("soglie_target_new", tevent_obj2);
+                                                string query_soglie = new Statement().crea_insert("soglie_target_new", lista_campi_e_valori2);
                                                 query_soglie = query_soglie + ";select last_insert_id()";
                                                 command.CommandText = query_soglie;
                                                 id_soglia_inserita = command.ExecuteScalar().ToString();
-                                                tevent_obj2.Add(new Statement(id_soglia_inserita, "id", typeof(string)));
-                                                query_soglie = new Statement().crea_insert("soglie_target_new", tevent_obj2);
+                                                lista_campi_e_valori2.Add(new Statement(id_soglia_inserita, "id", typeof(string)));
+                                                query_soglie = new Statement().crea_insert("soglie_target_new", lista_campi_e_valori2);
                                                 query_soglie = "delete from soglie_target_new where id=" + id_soglia_inserita + ";" + query_soglie;
                                             }
                                         }
@@ -1850,16 +1850,16 @@ namespace AlraLix
                                 adapter.Fill(soglie);
                                 foreach (DataRow riga_soglie in soglie.Rows)
                                 {
-                                    List<Statement> tevent_obj2 = new List<Statement>();
-                                    tevent_obj2.Add(new Statement(id_gruppo_interno, "idgruppo", typeof(string)));
-                                    tevent_obj2.Add(new Statement(riga["gruppo"]?.ToString() ?? "", "gruppo", typeof(string)));
-                                    tevent_obj2.Add(new Statement(riga_soglie["min"]?.ToString() ?? "", "min", typeof(string)));
-                                    tevent_obj2.Add(new Statement(riga_soglie["max"]?.ToString() ?? "", "max", typeof(string)));
-                                    tevent_obj2.Add(new Statement(riga_soglie["id"]?.ToString() ?? "", "id_soglia_raggruppamento", typeof(string)));
-                                    tevent_obj2.Add(new Statement(riga_soglie["premio"]?.ToString() ?? "", "premio", typeof(string)));
-                                    tevent_obj2.Add(new Statement(riga_soglie["premio_secondario"]?.ToString() ?? "", "premio_secondario", typeof(string)));
-                                    tevent_obj2.Add(new Statement(riga_soglie["azienda"]?.ToString() ?? "", "azienda", typeof(string)));
-                                    string query_soglie = new Statement().crea_insert("soglie_target_new", tevent_obj2);
+                                    List<Statement> lista_campi_e_valori2 = new List<Statement>();
+                                    lista_campi_e_valori2.Add(new Statement(id_gruppo_interno, "idgruppo", typeof(string)));
+                                    lista_campi_e_valori2.Add(new Statement(riga["gruppo"]?.ToString() ?? "", "gruppo", typeof(string)));
+                                    lista_campi_e_valori2.Add(new Statement(riga_soglie["min"]?.ToString() ?? "", "min", typeof(string)));
+                                    lista_campi_e_valori2.Add(new Statement(riga_soglie["max"]?.ToString() ?? "", "max", typeof(string)));
+                                    lista_campi_e_valori2.Add(new Statement(riga_soglie["id"]?.ToString() ?? "", "id_soglia_raggruppamento", typeof(string)));
+                                    lista_campi_e_valori2.Add(new Statement(riga_soglie["premio"]?.ToString() ?? "", "premio", typeof(string)));
+                                    lista_campi_e_valori2.Add(new Statement(riga_soglie["premio_secondario"]?.ToString() ?? "", "premio_secondario", typeof(string)));
+                                    lista_campi_e_valori2.Add(new Statement(riga_soglie["azienda"]?.ToString() ?? "", "azienda", typeof(string)));
+                                    string query_soglie = new Statement().crea_insert("soglie_target_new", lista_campi_e_valori2);
                                     command.CommandText = query_soglie;
                                     command.ExecuteNonQuery();
                                 }
@@ -1938,13 +1938,13 @@ namespace AlraLix
                     if (filtro_associazione_salvadanai.Length > 0)
                     {
                         idsalvadanaio = filtro_associazione_salvadanai[0]["interno"]?.ToString() ?? "";
-                        List<Statement> tevent_obj = new List<Statement>();
-                        tevent_obj.Add(new Statement(codice, "codice", typeof(string)));
-                        tevent_obj.Add(new Statement(idsalvadanaio, "idsalvadanaio", typeof(string)));
-                        tevent_obj.Add(new Statement(id_contributo_new, "idcontributo", typeof(string)));
-                        tevent_obj.Add(new Statement(id_articolopremio_new, "id_artpremio", typeof(string)));
-                        tevent_obj.Add(new Statement(riga_articolisalvadanai["valore"]?.ToString() ?? "", "valore", typeof(string)));
-                        string query_articolipremisaldvadanai = new Statement().crea_insert("articoli_premi_salvadanai", tevent_obj);
+                        List<Statement> lista_campi_e_valori = new List<Statement>();
+                        lista_campi_e_valori.Add(new Statement(codice, "codice", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(idsalvadanaio, "idsalvadanaio", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(id_contributo_new, "idcontributo", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(id_articolopremio_new, "id_artpremio", typeof(string)));
+                        lista_campi_e_valori.Add(new Statement(riga_articolisalvadanai["valore"]?.ToString() ?? "", "valore", typeof(string)));
+                        string query_articolipremisaldvadanai = new Statement().crea_insert("articoli_premi_salvadanai", lista_campi_e_valori);
                         command.CommandText = query_articolipremisaldvadanai;
                         command.ExecuteNonQuery();
                     }
@@ -1973,21 +1973,21 @@ namespace AlraLix
                 string max = riga["max"]?.ToString() ?? "";
                 string premio = riga["premio"]?.ToString() ?? "";
 
-                List<Statement> tevent_obj = new List<Statement>();
-                tevent_obj.Add(new Statement("-999", "id_target", typeof(string)));
-                tevent_obj.Add(new Statement(id_pista, "id_pista", typeof(string)));
-                tevent_obj.Add(new Statement(id_tipologia_target, "id_tipologia_target", typeof(string)));
-                tevent_obj.Add(new Statement(par1, "par1", typeof(string)));
-                tevent_obj.Add(new Statement(par2, "par2", typeof(string)));
-                tevent_obj.Add(new Statement(par3, "par3", typeof(string)));
-                tevent_obj.Add(new Statement(par4, "par4", typeof(string)));
-                tevent_obj.Add(new Statement(par5, "par5", typeof(string)));
-                tevent_obj.Add(new Statement(min, "min", typeof(decimal)));
-                tevent_obj.Add(new Statement(max, "max", typeof(decimal)));
-                tevent_obj.Add(new Statement(soglia, "soglia", typeof(int)));
-                tevent_obj.Add(new Statement(premio, "premio", typeof(string)));
+                List<Statement> lista_campi_e_valori = new List<Statement>();
+                lista_campi_e_valori.Add(new Statement("-999", "id_target", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(id_pista, "id_pista", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(id_tipologia_target, "id_tipologia_target", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(par1, "par1", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(par2, "par2", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(par3, "par3", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(par4, "par4", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(par5, "par5", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(min, "min", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(max, "max", typeof(decimal)));
+                lista_campi_e_valori.Add(new Statement(soglia, "soglia", typeof(int)));
+                lista_campi_e_valori.Add(new Statement(premio, "premio", typeof(string)));
 
-                string query_insert = new Statement().crea_insert("tabella_target_web_soglie", tevent_obj);
+                string query_insert = new Statement().crea_insert("tabella_target_web_soglie", lista_campi_e_valori);
                 command.CommandText = query_insert;
                 command.ExecuteNonQuery();
 
@@ -2017,13 +2017,13 @@ namespace AlraLix
                 string id_servizio = riga["id_servizio"]?.ToString() ?? "";
                 string valenza = riga["valenza"]?.ToString() ?? "";
                 string id_classificazioni = riga["id_classificazioni"]?.ToString() ?? "";
-                List<Statement> tevent_obj = new List<Statement>();
-                tevent_obj.Add(new Statement("-999", "id_target", typeof(string)));
-                tevent_obj.Add(new Statement(id_pista, "id_pista", typeof(string)));
-                tevent_obj.Add(new Statement(id_servizio, "id_servizio", typeof(string)));
-                tevent_obj.Add(new Statement(valenza, "valenza", typeof(string)));
-                tevent_obj.Add(new Statement(id_classificazioni, "id_classificazioni", typeof(string)));
-                string query_insert = new Statement().crea_insert("tabella_targetweb_valenzaservizi", tevent_obj);
+                List<Statement> lista_campi_e_valori = new List<Statement>();
+                lista_campi_e_valori.Add(new Statement("-999", "id_target", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(id_pista, "id_pista", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(id_servizio, "id_servizio", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(valenza, "valenza", typeof(string)));
+                lista_campi_e_valori.Add(new Statement(id_classificazioni, "id_classificazioni", typeof(string)));
+                string query_insert = new Statement().crea_insert("tabella_targetweb_valenzaservizi", lista_campi_e_valori);
                 command.CommandText = query_insert;
                 command.ExecuteNonQuery();
             }

@@ -1430,7 +1430,7 @@ namespace AlraLix
 
             //CALCOLO ANCHE I PADRI CON LE SOGLIE INSERITE SIA IN TUTTI CHE SULLO SPECIFICO OPERATORE!!!
             
-                decimal puntiquinto = 0;
+                decimal attivazioni_calcolo = 0;
                 if (pista_padre && TOTATTIVAZIONI > 0)
                 {
                     //AGGIUNGO LE PISTE PADRE!!!!!!!
@@ -1486,11 +1486,11 @@ namespace AlraLix
                                 if (attivazioniriga > 0)
                                 {
                                     if (tiposoglia.Equals("2"))
-                                        puntiquinto = TOTPUNTI;
+                                        attivazioni_calcolo = TOTPUNTI;
                                     else if (tiposoglia.Equals("1"))
-                                        puntiquinto = TOTATTIVAZIONI;
+                                        attivazioni_calcolo = TOTATTIVAZIONI;
                                     else
-                                        puntiquinto = TOTVALENZA;
+                                        attivazioni_calcolo = TOTVALENZA;
                                     rD["attivazioni"] = attivazioniriga;
                                     rD["valenza"] = valenzariga;
                                     rD["punti"] = attivazioniriga * puntiriga;
@@ -1512,7 +1512,7 @@ namespace AlraLix
                             nuova_riga_risultato_padre["totvalenza"] = Convert.ToString(TOTVALENZA.ToString("N2"));
                             nuova_riga_risultato_padre["totpunti"] = Convert.ToString(TOTPUNTI.ToString("N2"));
                             nuova_riga_risultato_padre["totcanone"] = Convert.ToString(TOTCANONE.ToString("N2"));
-                            nuova_riga_risultato_padre["attivazioni_calcolo"] = Convert.ToString(puntiquinto.ToString("N2"));
+                            nuova_riga_risultato_padre["attivazioni_calcolo"] = Convert.ToString(attivazioni_calcolo.ToString("N2"));
                             nuova_riga_risultato_padre["totpunti2"] = Convert.ToString(TOTPUNTI2.ToString("N2"));
                             nuova_riga_risultato_padre["totpunti3"] = Convert.ToString(TOTPUNTI3.ToString("N2"));
                             nuova_riga_risultato_padre["totpunti4"] = Convert.ToString(TOTPUNTI4.ToString("N2"));

@@ -1641,7 +1641,7 @@ public DataTable dammi_imei_trasferimento(string idordine, string idcentro)
                 }
                 concluso = "SI";
                 string docstampato = "";
-                bool p1 = false;
+                bool riga_con_seriali = false;
 
                 foreach (DataRow dr_doc in dt_mittente_valutazione.Rows)
                 {
@@ -1658,7 +1658,7 @@ public DataTable dammi_imei_trasferimento(string idordine, string idcentro)
                         string sim = dr_doc["sim"]?.ToString() ?? "";
                         if (codice.Equals("1") || sim.Equals("1"))
                         {
-                            p1 = true;
+                            riga_con_seriali = true;
                             string imei_serie = dr_doc["imei_documento"]?.ToString() ?? "";
 
                             if (imei_serie.Equals(""))
@@ -1676,7 +1676,7 @@ public DataTable dammi_imei_trasferimento(string idordine, string idcentro)
 
                 // Without any serialised line, the last line's stored printed flag decides. A NO
                 // keeps the document open.
-                if (!p1 && docstampato.Equals("NO"))
+                if (!riga_con_seriali && docstampato.Equals("NO"))
                     concluso = "NO";
 
                 if (concluso.Equals("SI"))
