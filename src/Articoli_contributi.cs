@@ -90,7 +90,7 @@ namespace AlraLix
             string Query = "";
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 
                 // First branch: products with a non-empty tipo. They are not joined to articolo,
                 // so street_price is a constant 0 and no stock row is needed.
@@ -130,7 +130,7 @@ namespace AlraLix
         public DataTable dammi_salvadanai_contributo()
         {
             DataTable dt_salvadanai_contributo = new DataTable(); 
-            MySqlConnection conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+            MySqlConnection conn = new Connessione().connect_master(ip_server);
             // Reads on the master connection. The summary assumes the caller only asks when
             // buckets exist, but an empty table is returned if none do.
             string Query = "select * from articoli_premi_salvadanai where idcontributo=" + id_contributo.ToString();
@@ -154,7 +154,7 @@ namespace AlraLix
             {
                 // Stock descriptions live in the shop database resolved in the constructor, not in
                 // the master database.
-                conn = (MySqlConnection)new Connessione().connect_shop(ip_server,strDBMag);
+                conn = new Connessione().connect_shop(ip_server,strDBMag);
               
                 Query = "Select descrizione,costoultimo,prezzo,scontrino from articolo where codice=@codice";
                 var dataadapter = new MySqlDataAdapter(Query, conn);
@@ -188,7 +188,7 @@ namespace AlraLix
             MySqlTransaction myTrans = null;
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 // Both deletes run in one transaction, so the product rows and the contribution's
                 // bucket rows are removed together or not at all.
                 myTrans = conn.BeginTransaction();
@@ -283,7 +283,7 @@ namespace AlraLix
             List<string> lista_da_eseguire = new List<string>();
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 myTrans = conn.BeginTransaction();// begin transaction
                 DB_Utility m_utility = new DB_Utility(ip_server, elenco_negozi_tutti);
 
@@ -411,7 +411,7 @@ namespace AlraLix
             string Query = "";
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 myTrans = conn.BeginTransaction();// begin transaction
 
                 MySqlCommand cmd = conn.CreateCommand();
@@ -489,7 +489,7 @@ namespace AlraLix
             string strDBMag = "";
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 //il db master è galrotro_master
                 Query = "Select Nomedb from daticentri where azienda=@azienda and attivo='SI' order by NomeCentro"; 
                 MySqlCommand cmd = new MySqlCommand(Query, conn);
@@ -520,7 +520,7 @@ namespace AlraLix
             string Query_2 = "";
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
 
                 // Only buckets linked to this contribution and marked visible in the promotion are
                 // returned.
@@ -552,8 +552,8 @@ namespace AlraLix
                 if (dt.Rows.Count == 0)
                 {
                     Query_2 = "Select * from tabella_salvadanai where ";
-                    if (solovisibili_inpromo) Query_2=Query_2+=" visibile_inPromo='1'";
-                    else Query_2 = Query_2 += " 1=1";
+                    if (solovisibili_inpromo) Query_2+=" visibile_inPromo='1'";
+                    else Query_2 += " 1=1";
                     if (!dal.Equals("") && !al.Equals(""))
                     {
                         Query_2 += " and ";
@@ -596,7 +596,7 @@ namespace AlraLix
             string str_Valore = "0";
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 Query = "Select valore from articoli_premi_salvadanai where idsalvadanaio=@idsalvadanaio and idcontributo=" + id_contributo.ToString() + " and codice=@codice";
                 MySqlCommand cmd = new MySqlCommand(Query, conn);
                 cmd.Parameters.AddWithValue("@idsalvadanaio", strIdSalv);
@@ -627,7 +627,7 @@ namespace AlraLix
             string str_Valore = "0";
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 // Unlike getValoreSalvadanaio, this lookup is also bound to one product row. It
                 // tells apart the same code appearing several times in a contribution.
                 Query = "Select valore from articoli_premi_salvadanai where idsalvadanaio=@idsalvadanaio and id_artpremio=@idartpremio and idcontributo=" + id_contributo.ToString() + " and codice=@codice";
@@ -662,7 +662,7 @@ namespace AlraLix
             MySqlTransaction myTrans = null;
             try
             {
-                conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+                conn = new Connessione().connect_master(ip_server);
                 myTrans = conn.BeginTransaction();
                 DB_Utility m_utility = new DB_Utility(ip_server,elenco_negozi_tutti);
                 // begin transaction

@@ -263,14 +263,14 @@ namespace AlraLix
                 string fatturads = dr["fatturads"] == null ? "" : dr["fatturads"].ToString();
                 string imei = dr["imei"] == null ? "" : dr["imei"].ToString();
                 string telefono = dr["tel"] == null ? "" : dr["tel"].ToString();
-                string data_vendita = dr["vendita"] == null ? "" : dr["vendita"].ToString();
+                string vendita = dr["vendita"] == null ? "" : dr["vendita"].ToString();
                 string id_articoli_premi = dr["id"] == null ? "" : dr["id"].ToString();
                 string id_contributo_target = dr["id_contributo_target"] == null ? "" : dr["id_contributo_target"].ToString();
                 string id_premio_target = dr["id_premio_target"] == null ? "" : dr["id_premio_target"].ToString();
                 string da_scaricare = dr["da_scaricare"] == null ? "" : dr["da_scaricare"].ToString();
                 string premio = dr["premio"] == null ? "" : dr["premio"].ToString();
                 string prezzo = dr["prezzo"] == null ? "" : dr["prezzo"].ToString().Replace(",", ".");
-                string visibile_ipad = dr["visibile_servizio"] == null ? "" : dr["visibile_servizio"].ToString();
+                string visibile_servizio = dr["visibile_servizio"] == null ? "" : dr["visibile_servizio"].ToString();
                 string prezzo_dinamico = dr["prezzo_dinamico"] == null ? "" : dr["prezzo_dinamico"].ToString();
                 string is_opzione = dr["is_opzione"] == null ? "" : dr["is_opzione"].ToString();
                 string min_step = dr["min_step"] == null ? "" : dr["min_step"].ToString();
@@ -290,8 +290,8 @@ namespace AlraLix
                 query_inserimento += "id_contributo_target,id_premio_target,da_scaricare,premio,prezzo,visibile_servizio,prezzo_dinamico,is_opzione) ";
                 query_inserimento += " values('" + id_contributo + "','" + id_premio + "','" + codice.Replace("'","''") + "','" + taggy + "','" + principale + "','" + sconto + "','" + upfront + "','" + scontrino + "','";
                 query_inserimento += sim + "','" + fattura_ds + "','" + fatturads + "','" + min_step + "','" + max_step + "','" + step + "','" + title_step + "','" + tipo + "','" + documenti + "','" + codice_articolo + "','";
-                query_inserimento += somma_canone + "','" + raccogli_canone + "','" + gestione_stato + "','" + imei + "','" + telefono + "','" + data_vendita + "','" + id_articoli_premi + "','";
-                query_inserimento += id_contributo_target + "','" + id_premio_target  + "','" + da_scaricare + "','" + premio + "','" + prezzo + "','" + visibile_ipad + "','" + prezzo_dinamico + "','" + is_opzione + "')";
+                query_inserimento += somma_canone + "','" + raccogli_canone + "','" + gestione_stato + "','" + imei + "','" + telefono + "','" + vendita + "','" + id_articoli_premi + "','";
+                query_inserimento += id_contributo_target + "','" + id_premio_target  + "','" + da_scaricare + "','" + premio + "','" + prezzo + "','" + visibile_servizio + "','" + prezzo_dinamico + "','" + is_opzione + "')";
                 cmd.CommandText = query_inserimento;
                 cmd.ExecuteNonQuery();
                 scriviInSql(query_inserimento,obj_mag);                                

@@ -953,8 +953,8 @@ namespace AlraLix
                     if (!imei.Equals("")) strnote = strnote + "IMEI  " + imei + "  ";
                     string sim = dettagli.Rows[j]["sim"].ToString();
                     if (!sim.Equals("")) strnote = strnote + "SIM  " + sim + "  ";
-                    string iccid= dettagli.Rows[j]["fatturaDs"].ToString();
-                    if (!iccid.Equals("")) strnote = strnote + "PDA/DOC  " + iccid + "  ";
+                    string pda_doc= dettagli.Rows[j]["fatturaDs"].ToString();
+                    if (!pda_doc.Equals("")) strnote = strnote + "PDA/DOC  " + pda_doc + "  ";
                     string numtelefono = dettagli.Rows[j]["ntelefono"].ToString();
                     if (!numtelefono.Equals("")) strnote = strnote + "NUM. TEL. " + numtelefono;
                     string qta = dettagli.Rows[j]["qta"].ToString();

@@ -1004,7 +1004,7 @@ namespace AlraLix
                  conn.connect_shop(dr_cu[0]["iplocal"]?.ToString() ?? "", dr_cu[0]["nomedb"]?.ToString() ?? "");
 
             System.Data.DataTable dt_tipomov = new System.Data.DataTable();
-            System.Data.DataTable Articoli_Vendita = new System.Data.DataTable();
+            System.Data.DataTable tabella_iva = new System.Data.DataTable();
             string sSQL = "select * from tipo_movimenti";
             MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(sSQL, connmaster);
             da.Fill(dt_tipomov);
@@ -1027,7 +1027,7 @@ namespace AlraLix
             {
                 sSQL = "select  * from tabella_iva";
                 da = new MySql.Data.MySqlClient.MySqlDataAdapter(sSQL, connmaster);
-                da.Fill(Articoli_Vendita);
+                da.Fill(tabella_iva);
                 System.Data.DataTable d = new System.Data.DataTable();
                 sSQL = "select * from carscar where numerodoc=@numerodoc and pi='" + pi_w3 + "' and year(datadoc)=" +
                     Convert.ToDateTime(datadoc).Year.ToString();
@@ -1071,7 +1071,7 @@ namespace AlraLix
                         // Example: 2 units at 10.00 with a 22% rate add 20.00 to the net total and
                         // 4.40 to the VAT, which makes the gross total 24.40.
                         tol = tol + (dd.costo_ultimo * dd.QTA);
-                        var iva_elem = Articoli_Vendita.Select("codice='" + dd.codice_iva.Replace("'", "''") + "'");
+                        var iva_elem = tabella_iva.Select("codice='" + dd.codice_iva.Replace("'", "''") + "'");
                         // Every codice_iva must exist in tabella_iva, otherwise iva_elem[0]
                         // throws.
                         double iva_p = Convert.ToDouble(iva_elem[0]["aliquota"]);

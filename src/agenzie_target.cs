@@ -60,7 +60,7 @@ namespace AlraLix
 
         public DataTable dammi_contatti()
         {
-            DataTable tabellota=new DataTable();
+            DataTable contatti=new DataTable();
 
             Connessione conn = new Connessione();
             MySqlConnection connessione_centrale = conn.connect_master("localhost");
@@ -70,9 +70,9 @@ namespace AlraLix
             string strSQL = "select c.*,o.nome,o.cognome from (select c.*,d.nomecentro from contatti_agenzie as c join daticentri as d on c.id_negozio=d.numcodice) as c join operatori as o on c.id_operatore=o.IDdip;";
 
             MySqlDataAdapter da = new MySqlDataAdapter(strSQL, connessione_centrale);
-            da.Fill(tabellota);
+            da.Fill(contatti);
             connessione_centrale.Close();
-            return tabellota;
+            return contatti;
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace AlraLix
             string inizio = Convert.ToDateTime(t.dal_target).ToString("yyyyMMdd");
             string fine = Convert.ToDateTime(t.al_target).ToString("yyyyMMdd");
 
-            MySqlConnection conn_shop = (MySqlConnection)new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
+            MySqlConnection conn_shop = new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
 
             // Only CO documents that are not cancelled and were not booked on another shop's
             // behalf count. Points are qta times the per-item weights, summed per track.
@@ -214,7 +214,7 @@ namespace AlraLix
             string inizio = Convert.ToDateTime(t.dal_target).ToString("yyyyMMdd");
             string fine = Convert.ToDateTime(t.al_target).ToString("yyyyMMdd");
 
-            MySqlConnection conn_shop = (MySqlConnection)new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
+            MySqlConnection conn_shop = new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
 
             string strSQL = " select datadoc,numerodoc,ora,qta,punti_dipendente,c.idgruppo,c.gruppo,c.titolo,d.dipendente as operatore,d.idoperatore from (select d.*,c.operatore as dipendente,c.idoperatore,c.datadoc,c.numerodoc,c.ora from dettagli_carscar    as d join carscar as c on (c.id=d.codiceordine) ";
             strSQL += " and(c.idcentro = d.idcentro)  where idcentro_altropdv = 0 and documento = 'CO' and annullato = 'NO' and datadoc>= '" + inizio + "' and datadoc<= '" + fine +
@@ -435,7 +435,7 @@ namespace AlraLix
             dati_negozio_vendita.caricaMagazzinoPercodice(numcentro);
 
             //CONTROLLO SE IL DATO SIM,IMEI,FATT GIA' CI SONO
-            MySqlConnection conn_new = (MySqlConnection)new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
+            MySqlConnection conn_new = new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
             MySqlCommand dbCmd2 = conn_new.CreateCommand();
 
             // tipo_dato names the column directly: backticks are doubled, so only the column name
@@ -478,10 +478,10 @@ namespace AlraLix
             daticentri dati_negozio_vendita = new daticentri(elenco_negozi_tutti);
             dati_negozio_vendita.caricaMagazzinoPercodice(numcentro);
 
-            MySqlConnection conn = (MySqlConnection)new Connessione().connect_master(ip_server);
+            MySqlConnection conn = new Connessione().connect_master(ip_server);
             MySqlCommand dbCmd = conn.CreateCommand();
 
-            MySqlConnection conn_new = (MySqlConnection)new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
+            MySqlConnection conn_new = new Connessione().connect_shop(dati_negozio_vendita.ip, dati_negozio_vendita.nomedb);
 
             string data_sist = DateTime.Now.ToString("yyyyMMdd");
 

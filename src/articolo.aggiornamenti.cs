@@ -1018,11 +1018,11 @@ namespace AlraLix
 
                 for (int i = 0; i < elenco_negozi.Rows.Count; i++)
                 {
-                    string indirizzo_ip = elenco_negozi.Rows[i]["numcodice"].ToString();
-                    if (!indirizzo_ip.Equals(idcentro))//non scrivo in sql locale del centro cosi poi non detto se azzera quando riprendo la versione
+                    string codice_negozio = elenco_negozi.Rows[i]["numcodice"].ToString();
+                    if (!codice_negozio.Equals(idcentro))//non scrivo in sql locale del centro cosi poi non detto se azzera quando riprendo la versione
                     {
                         daticentri magazzino = new daticentri(elenco_negozi);
-                        magazzino.caricaMagazzinoPercodice(indirizzo_ip);
+                        magazzino.caricaMagazzinoPercodice(codice_negozio);
                         new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(strq, magazzino);
                     }                    
                 }

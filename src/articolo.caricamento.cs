@@ -235,13 +235,13 @@ namespace AlraLix
         {
             DataTable dt= new DataTable() ;
             DataTable dt_a_z = new DataTable();
-            MySqlConnection connKKK = new VellevikPcConnection.Connessione().connect_shop(obj_mag.ip, obj_mag.nomedb);
-            MySqlCommand command_magazzino = connKKK.CreateCommand();
+            MySqlConnection conn = new VellevikPcConnection.Connessione().connect_shop(obj_mag.ip, obj_mag.nomedb);
+            MySqlCommand command_magazzino = conn.CreateCommand();
             
 
             // The empty string passed as the second argument and the two tables are filled by this
             // call: dt receives the latest inventory and dt_a_z the latest reset.
-            dammi_ultimo_inventario_azzeramento_articoli(connKKK, "", dt, dt_a_z, codice_articolo);
+            dammi_ultimo_inventario_azzeramento_articoli(conn, "", dt, dt_a_z, codice_articolo);
 
             if (dt.Rows.Count > 0)
             {
@@ -315,7 +315,7 @@ namespace AlraLix
             dr.Close();
             // The reader is closed only on success. An exception thrown inside the loop leaves
             // both the reader and the connection open.
-            connKKK.Dispose();
+            conn.Dispose();
         }
 
         /// <summary>

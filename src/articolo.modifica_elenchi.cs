@@ -53,9 +53,9 @@ namespace AlraLix
                        
                         DataRow row = dt.NewRow();
                         row["puntovendita"] = tabella_id.Rows[i]["Nomecentro"].ToString();
-                        double costone = rd["costoultimo"] == DBNull.Value ? 0 : Convert.ToDouble(rd["costoultimo"]);
-                        row["costoultimo"] = string.Format("{0:N2}",costone); 
-                        row["costo2"] = string.Format("{0:N2}", costone); 
+                        double costo = rd["costoultimo"] == DBNull.Value ? 0 : Convert.ToDouble(rd["costoultimo"]);
+                        row["costoultimo"] = string.Format("{0:N2}",costo); 
+                        row["costo2"] = string.Format("{0:N2}", costo); 
                         dt.Rows.Add(row);
                        
                     }

@@ -17,15 +17,15 @@ namespace AlraLix
         /// <returns></returns>
         public int dammi_inordine(string codice, daticentri obj_magazzino, MySqlConnection connessione)
         {
-            // chiudi_connessione is true only when the caller passed a connection. In that case
+            // connessione_esterna is true only when the caller passed a connection. In that case
             // the connection is left open for the caller, and only a connection opened here is
             // closed at the end.
-            bool chiudi_connessione=false;
+            bool connessione_esterna=false;
 
             if (connessione==null)
                    connessione = new Connessione().connect_shop(obj_magazzino.ip, obj_magazzino.nomedb);
                else
-                   chiudi_connessione = true;
+                   connessione_esterna = true;
 
             
                     MySqlCommand cmd = connessione.CreateCommand();
@@ -67,7 +67,7 @@ namespace AlraLix
                         r3.Close();
                     }
 
-                if (chiudi_connessione==false)
+                if (connessione_esterna==false)
                     connessione.Close();
 
                 return qtaord;
@@ -133,15 +133,15 @@ namespace AlraLix
             // tipo_mov selects which query is built. Any other value leaves elenco empty.
             DataTable dt = new DataTable();
             string elenco = "";
-            bool chiudi_connessione = false;
+            bool connessione_esterna = false;
 
-            // A connection passed by the caller is not closed here. See chiudi_connessione.
+            // A connection passed by the caller is not closed here. See connessione_esterna.
             try
             {
                 if (connessione == null)
                     connessione = new Connessione().connect_shop(obj_magazzino.ip, obj_magazzino.nomedb);
                 else
-                    chiudi_connessione = true;
+                    connessione_esterna = true;
                 
                 // INVENTARIO and AZZERAMENTO return each article's latest INV or AZZ rows up to
                 // data_al. The Fornitore column carries a fixed label so the result has the same
@@ -311,7 +311,7 @@ namespace AlraLix
                 if (obj_magazzino != null)
                     da.SelectCommand.Parameters.AddWithValue("@magazzino", obj_magazzino.magazzino);
                     da.Fill(dt);
-                if (chiudi_connessione==false)
+                if (connessione_esterna==false)
                     connessione.Close();
 
                 } catch (Exception ex) { Console.Error.WriteLine(ex.Message);throw ex;}

@@ -255,10 +255,10 @@ namespace AlraLix
             MySqlConnection mc;
             // Connects with the master address and the given database name, so each store database
             // is looked up on the master server.
-            mc = mc = new Connessione().connect_shop(ip_server, nomedb);
+            mc = new Connessione().connect_shop(ip_server, nomedb);
             DataTable dt_ = new DataTable();
-            string q_pagamento = "select * from moduli_assistenze WHERE id=@id and visibile=1";
-            MySqlDataAdapter dd = new MySqlDataAdapter(q_pagamento, mc);
+            string q_modulo = "select * from moduli_assistenze WHERE id=@id and visibile=1";
+            MySqlDataAdapter dd = new MySqlDataAdapter(q_modulo, mc);
             dd.SelectCommand.Parameters.AddWithValue("@id", ID);
             dd.Fill(dt_);
             mc.Close();

@@ -382,7 +382,7 @@ namespace AlraLix
         public bool verifica_presenza_buoni_generati(string id_configurazione, List<int> id_centri_selezionati) {
             MySqlConnection conn = null;
             MySqlDataReader dr = null;
-            bool bernoccolo = false;
+            bool buoni_presenti = false;
             string sql="";
 
             try
@@ -404,7 +404,7 @@ namespace AlraLix
                     commToExecute.Parameters.AddWithValue("@tipo_promozione", id_configurazione ?? "");
                     dr = commToExecute.ExecuteReader();
                     if (dr.HasRows) { 
-                        bernoccolo=true;
+                        buoni_presenti=true;
                         break;
                     }
                     dr.Close();
@@ -420,7 +420,7 @@ namespace AlraLix
                 if (conn != null) { conn.Close(); }
             }
 
-            return bernoccolo;
+            return buoni_presenti;
         }
 
         public bool elimina_configurazione_buono(string id_configurazione, string id_operatore,string operatore, List<int> id_centri_selezionati) {

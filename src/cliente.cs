@@ -646,7 +646,7 @@ namespace AlraLix
         {
             // This is the starting value before the count query is read. Errors from the query
             // or the probing are passed to the caller.
-            string strIDCENTRO = "1";
+            string numero_cliente = "1";
 
 
             MySqlConnection conn = null;
@@ -676,16 +676,16 @@ namespace AlraLix
 
                 if (tab.Rows.Count > 0)
                 {
-                    strIDCENTRO = tab.Rows[0]["cod"].ToString();
-                    string strcod = strIDCENTRO + ".0.2";
+                    numero_cliente = tab.Rows[0]["cod"].ToString();
+                    string strcod = numero_cliente + ".0.2";
                     cli.getClienteByCodice(strcod);
                     while (cli.esiste)
                     {
 
                         // Convert.ToInt32 reads the number of the code just found in use.
-                        int n = Convert.ToInt32(strIDCENTRO);
-                        strIDCENTRO = Convert.ToString(n + 1);
-                        strcod = strIDCENTRO + ".0.2";
+                        int n = Convert.ToInt32(numero_cliente);
+                        numero_cliente = Convert.ToString(n + 1);
+                        strcod = numero_cliente + ".0.2";
                         cli.getClienteByCodice(strcod);
                     }
 
@@ -707,7 +707,7 @@ namespace AlraLix
                 conn.Close();
             }
 
-            return strIDCENTRO;
+            return numero_cliente;
         }
         /// <summary>
         /// Rewrites every stored field of the row with this code, then replays the same statement
@@ -845,7 +845,7 @@ namespace AlraLix
                 foreach (DataRow r in elenco_negozi.Rows)
                 {
                     int res = 0;
-                    string iddocu = r["numcodice"].ToString();
+                    string idcentro = r["numcodice"].ToString();
 
 
                     // Only document types whose DESTINATARIO is 'C' are updated. The join with
@@ -866,7 +866,7 @@ namespace AlraLix
                     strsql = strsql + "ragione_sociale = '" + testoSql(ragioneSociale) + "',nome='" + testoSql(nome) + "',cognome='" + testoSql(cognome) + "',codice_sdi='" + testoSql(codice_sdi) + "',pec='" + testoSql(pec) + "',";
                     strsql = strsql + "nazione ='" + testoSql(nazione) + "',indirizzo ='" + testoSql(indirizzo) + "',cap='" + testoSql(cap) + "',citta='" + testoSql(localita) + "', provincia = '" + testoSql(provincia) + "'";
 
-                    (new AlraLix.DB_Utility(ip_server, elenco_negozi)).scriviSqlInLocale(strsql, iddocu);
+                    (new AlraLix.DB_Utility(ip_server, elenco_negozi)).scriviSqlInLocale(strsql, idcentro);
                 }
             }
             catch (Exception ex)

@@ -79,57 +79,57 @@ namespace AlraLix
             // The value is embedded in a DataTable.Select filter, so single quotes are doubled to
             // keep the literal closed. A null name becomes an empty string literal. Only the first
             // matching row is used, and nothing changes when no row matches.
-            DataRow[] miger = elenco_negozi.Select("nomecentro='" + nomemagazzino?.Replace("'", "''") + "'");
-            if (miger.Length > 0)
+            DataRow[] righe_centro = elenco_negozi.Select("nomecentro='" + nomemagazzino?.Replace("'", "''") + "'");
+            if (righe_centro.Length > 0)
             {
-                nomedb = miger[0]["nomedb"].ToString();
-                aperto = miger[0]["aperto"].ToString();
-                magazzino = miger[0]["nomecentro"].ToString();
-                ip = miger[0]["iplocal"].ToString();
-                ip_remoto = miger[0]["ip"].ToString();
-                azienda = miger[0]["azienda"].ToString();
+                nomedb = righe_centro[0]["nomedb"].ToString();
+                aperto = righe_centro[0]["aperto"].ToString();
+                magazzino = righe_centro[0]["nomecentro"].ToString();
+                ip = righe_centro[0]["iplocal"].ToString();
+                ip_remoto = righe_centro[0]["ip"].ToString();
+                azienda = righe_centro[0]["azienda"].ToString();
                 // numcodice must be convertible to int. A DBNull or non-numeric value throws here,
                 // after the fields above are already overwritten.
-                codice = Convert.ToInt32(miger[0]["numcodice"]);
-                codice_cliente = miger[0]["cod_cliente"].ToString();
-                codice_fornitore = miger[0]["cod_fornitore"].ToString();
-                ragionesociale = miger[0]["ragionesociale"].ToString();
-                ragionesociale_estesa = miger[0]["ragionesociale_estesa"].ToString();
-                cod_part_doc = miger[0]["cod_part_doc"].ToString();
-                img_testata = miger[0]["img_testata"].ToString();
-                email = miger[0]["email"].ToString();
-                drive_token = miger[0]["drive_token"].ToString();
+                codice = Convert.ToInt32(righe_centro[0]["numcodice"]);
+                codice_cliente = righe_centro[0]["cod_cliente"].ToString();
+                codice_fornitore = righe_centro[0]["cod_fornitore"].ToString();
+                ragionesociale = righe_centro[0]["ragionesociale"].ToString();
+                ragionesociale_estesa = righe_centro[0]["ragionesociale_estesa"].ToString();
+                cod_part_doc = righe_centro[0]["cod_part_doc"].ToString();
+                img_testata = righe_centro[0]["img_testata"].ToString();
+                email = righe_centro[0]["email"].ToString();
+                drive_token = righe_centro[0]["drive_token"].ToString();
                 // The indexer returns DBNull rather than null for a missing value, so the fallback
                 // only applies if the cell object is null. DBNull.ToString() already gives an
                 // empty string.
-                codiceoutlet = miger[0]["codiceoutlet"]?.ToString() ?? ""; ;
-                mittente_sms = miger[0]["mittente_sms"].ToString();
-                denominazionefattura = miger[0]["denominazioneFattura"].ToString();
-                piva_azienda = miger[0]["pi"].ToString();
-                codFisc_azienda = miger[0]["cf"].ToString();
-                codice_azienda = miger[0]["codice_azienda"].ToString();
-                codpas = miger[0]["codpas"].ToString();
-                indirizzo_azienda = miger[0]["indirizzo_sede_legale"].ToString();
-                citta_azienda = miger[0]["citta_azienda"].ToString();
-                provincia_azienda = miger[0]["prov_azienda"].ToString();
-                email_azienda = miger[0]["email_azienda"].ToString();
-                cap_azienda = miger[0]["cap_azienda"].ToString();
-                nazione_azienda = miger[0]["nazione_azienda"].ToString();
-                regime_fiscale_azienda = miger[0]["regimefiscale_azienda"].ToString();
-                paystore_utente_ = miger[0]["paystore_utente"].ToString();
-                paystore_pwd = miger[0]["paystore_pwd"].ToString();
-                paystore_token = miger[0]["paystore_token"].ToString();
-                paystore_cod_distr = miger[0]["paystore_cod_distr"].ToString();
-                paystore_cod_cli = miger[0]["paystore_cod_cli"].ToString();
+                codiceoutlet = righe_centro[0]["codiceoutlet"]?.ToString() ?? ""; ;
+                mittente_sms = righe_centro[0]["mittente_sms"].ToString();
+                denominazionefattura = righe_centro[0]["denominazioneFattura"].ToString();
+                piva_azienda = righe_centro[0]["pi"].ToString();
+                codFisc_azienda = righe_centro[0]["cf"].ToString();
+                codice_azienda = righe_centro[0]["codice_azienda"].ToString();
+                codpas = righe_centro[0]["codpas"].ToString();
+                indirizzo_azienda = righe_centro[0]["indirizzo_sede_legale"].ToString();
+                citta_azienda = righe_centro[0]["citta_azienda"].ToString();
+                provincia_azienda = righe_centro[0]["prov_azienda"].ToString();
+                email_azienda = righe_centro[0]["email_azienda"].ToString();
+                cap_azienda = righe_centro[0]["cap_azienda"].ToString();
+                nazione_azienda = righe_centro[0]["nazione_azienda"].ToString();
+                regime_fiscale_azienda = righe_centro[0]["regimefiscale_azienda"].ToString();
+                paystore_utente_ = righe_centro[0]["paystore_utente"].ToString();
+                paystore_pwd = righe_centro[0]["paystore_pwd"].ToString();
+                paystore_token = righe_centro[0]["paystore_token"].ToString();
+                paystore_cod_distr = righe_centro[0]["paystore_cod_distr"].ToString();
+                paystore_cod_cli = righe_centro[0]["paystore_cod_cli"].ToString();
                 // A missing sbs column or malformed credentials are swallowed here. Every field
                 // assigned above this try is already set when it fails.
                 try
                 {
-                    sbs_piva_abilitate = miger[0]["sbs_piva_abilitate"].ToString();
+                    sbs_piva_abilitate = righe_centro[0]["sbs_piva_abilitate"].ToString();
                     // An empty credenziali_sbs skips the block and leaves sbs_utente and sbs_pwd
                     // as they were. A second load on the same instance can therefore keep the
                     // credentials of the shop loaded before.
-                    string p_sbs = miger[0]["credenziali_sbs"].ToString();
+                    string p_sbs = righe_centro[0]["credenziali_sbs"].ToString();
                     if (!p_sbs.Equals(""))
                     {
                         sbs_utente = "";
@@ -151,16 +151,16 @@ namespace AlraLix
                 catch(Exception) {
                     
                 }
-                fatt_elettronica_automatica = miger[0]["fatt_elettronica_automatica"].ToString();
-                utente_fatt_elettronica = miger[0]["utente_fatt_elettronica"].ToString();
-                password_fatt_elettronica = miger[0]["password_fatt_elettronica"].ToString();
-                codice_dealer = miger[0]["codice_dealer"].ToString();
-                codice_systemaitalia = miger[0]["codice_systemaitalia"].ToString();
+                fatt_elettronica_automatica = righe_centro[0]["fatt_elettronica_automatica"].ToString();
+                utente_fatt_elettronica = righe_centro[0]["utente_fatt_elettronica"].ToString();
+                password_fatt_elettronica = righe_centro[0]["password_fatt_elettronica"].ToString();
+                codice_dealer = righe_centro[0]["codice_dealer"].ToString();
+                codice_systemaitalia = righe_centro[0]["codice_systemaitalia"].ToString();
                 // misuratore is only read by the name, code and code-based loads. The outlet load
                 // and the local-database load leave it as it was.
-                misuratore = miger[0]["misuratore"]?.ToString() ?? "";
-                codice_sdi = miger[0]["codicesdi_azienda"].ToString();
-                config_whatsapp = miger[0]["config_whatsapp"].ToString();
+                misuratore = righe_centro[0]["misuratore"]?.ToString() ?? "";
+                codice_sdi = righe_centro[0]["codicesdi_azienda"].ToString();
+                config_whatsapp = righe_centro[0]["config_whatsapp"].ToString();
             }
         }
 
@@ -262,68 +262,68 @@ namespace AlraLix
         {
             // The code is compared as a quoted string in the Select filter. The column type
             // decides how DataTable converts it, for example "7" against an integer column.
-            DataRow[] miger = elenco_negozi.Select("numcodice='" + codice?.Replace("'", "''") + "'");
-            if (miger.Length > 0)
+            DataRow[] righe_centro = elenco_negozi.Select("numcodice='" + codice?.Replace("'", "''") + "'");
+            if (righe_centro.Length > 0)
             {
-                nomedb = miger[0]["nomedb"].ToString();
-                aperto = miger[0]["aperto"].ToString();
-                magazzino = miger[0]["nomecentro"].ToString();
-                ip = miger[0]["iplocal"].ToString();
-                ip_remoto = miger[0]["ip"].ToString();
-                azienda = miger[0]["azienda"].ToString();
+                nomedb = righe_centro[0]["nomedb"].ToString();
+                aperto = righe_centro[0]["aperto"].ToString();
+                magazzino = righe_centro[0]["nomecentro"].ToString();
+                ip = righe_centro[0]["iplocal"].ToString();
+                ip_remoto = righe_centro[0]["ip"].ToString();
+                azienda = righe_centro[0]["azienda"].ToString();
                 // this. is required because the parameter named codice hides the int field.
-                this.codice = Convert.ToInt32(miger[0]["numcodice"]);
-                codice_cliente = miger[0]["cod_cliente"].ToString();
-                codice_fornitore = miger[0]["cod_fornitore"].ToString();
-                ragionesociale = miger[0]["ragionesociale"].ToString();
-                cod_part_doc = miger[0]["cod_part_doc"].ToString();
-                img_testata = miger[0]["img_testata"].ToString();
-                email = miger[0]["email"].ToString();
-                drive_token = miger[0]["drive_token"].ToString();
-                codpas = miger[0]["codpas"].ToString();
-                codiceoutlet = miger[0]["codiceoutlet"]?.ToString() ?? ""; ;
+                this.codice = Convert.ToInt32(righe_centro[0]["numcodice"]);
+                codice_cliente = righe_centro[0]["cod_cliente"].ToString();
+                codice_fornitore = righe_centro[0]["cod_fornitore"].ToString();
+                ragionesociale = righe_centro[0]["ragionesociale"].ToString();
+                cod_part_doc = righe_centro[0]["cod_part_doc"].ToString();
+                img_testata = righe_centro[0]["img_testata"].ToString();
+                email = righe_centro[0]["email"].ToString();
+                drive_token = righe_centro[0]["drive_token"].ToString();
+                codpas = righe_centro[0]["codpas"].ToString();
+                codiceoutlet = righe_centro[0]["codiceoutlet"]?.ToString() ?? ""; ;
                 // These three columns may be absent in some lists. Failing on one skips the rest
                 // of this block but not what follows.
                 try
                 {
-                    mittente_sms = miger[0]["mittente_sms"].ToString();
-                    denominazionefattura = miger[0]["denominazioneFattura"].ToString();
-                    misuratore = miger[0]["misuratore"]?.ToString() ?? ""; ;
+                    mittente_sms = righe_centro[0]["mittente_sms"].ToString();
+                    denominazionefattura = righe_centro[0]["denominazioneFattura"].ToString();
+                    misuratore = righe_centro[0]["misuratore"]?.ToString() ?? ""; ;
                 }
                 catch (Exception)
                 {
                 }
-                piva_azienda = miger[0]["pi"].ToString();
-                codFisc_azienda = miger[0]["cf"].ToString();
+                piva_azienda = righe_centro[0]["pi"].ToString();
+                codFisc_azienda = righe_centro[0]["cf"].ToString();
                 try
                 {
-                    codice_azienda = miger[0]["codice_azienda"].ToString();
-                    indirizzo_azienda = miger[0]["indirizzo_sede_legale"].ToString();
-                    citta_azienda = miger[0]["citta_azienda"].ToString();
-                    provincia_azienda = miger[0]["prov_azienda"].ToString();
-                    email_azienda = miger[0]["email_azienda"].ToString();
-                    cap_azienda = miger[0]["cap_azienda"].ToString();
-                    nazione_azienda = miger[0]["nazione_azienda"].ToString();
-                    regime_fiscale_azienda = miger[0]["regimefiscale_azienda"].ToString();
-                    paystore_utente_ = miger[0]["paystore_utente"].ToString();
-                    paystore_pwd = miger[0]["paystore_pwd"].ToString();
-                    paystore_token = miger[0]["paystore_token"].ToString();
-                    paystore_cod_distr = miger[0]["paystore_cod_distr"].ToString();
-                    paystore_cod_cli = miger[0]["paystore_cod_cli"].ToString();
-                    fatt_elettronica_automatica = miger[0]["fatt_elettronica_automatica"].ToString();
-                    utente_fatt_elettronica = miger[0]["utente_fatt_elettronica"].ToString();
-                    password_fatt_elettronica = miger[0]["password_fatt_elettronica"].ToString();
-                    codice_dealer = miger[0]["codice_dealer"].ToString();
-                    codice_systemaitalia = miger[0]["codice_systemaitalia"].ToString();
-                    ragionesociale_estesa = miger[0]["ragionesociale_estesa"].ToString();
-                    codice_sdi = miger[0]["codicesdi_azienda"].ToString();
-                    sbs_piva_abilitate = miger[0]["sbs_piva_abilitate"].ToString();
-                    config_whatsapp = miger[0]["config_whatsapp"].ToString();
+                    codice_azienda = righe_centro[0]["codice_azienda"].ToString();
+                    indirizzo_azienda = righe_centro[0]["indirizzo_sede_legale"].ToString();
+                    citta_azienda = righe_centro[0]["citta_azienda"].ToString();
+                    provincia_azienda = righe_centro[0]["prov_azienda"].ToString();
+                    email_azienda = righe_centro[0]["email_azienda"].ToString();
+                    cap_azienda = righe_centro[0]["cap_azienda"].ToString();
+                    nazione_azienda = righe_centro[0]["nazione_azienda"].ToString();
+                    regime_fiscale_azienda = righe_centro[0]["regimefiscale_azienda"].ToString();
+                    paystore_utente_ = righe_centro[0]["paystore_utente"].ToString();
+                    paystore_pwd = righe_centro[0]["paystore_pwd"].ToString();
+                    paystore_token = righe_centro[0]["paystore_token"].ToString();
+                    paystore_cod_distr = righe_centro[0]["paystore_cod_distr"].ToString();
+                    paystore_cod_cli = righe_centro[0]["paystore_cod_cli"].ToString();
+                    fatt_elettronica_automatica = righe_centro[0]["fatt_elettronica_automatica"].ToString();
+                    utente_fatt_elettronica = righe_centro[0]["utente_fatt_elettronica"].ToString();
+                    password_fatt_elettronica = righe_centro[0]["password_fatt_elettronica"].ToString();
+                    codice_dealer = righe_centro[0]["codice_dealer"].ToString();
+                    codice_systemaitalia = righe_centro[0]["codice_systemaitalia"].ToString();
+                    ragionesociale_estesa = righe_centro[0]["ragionesociale_estesa"].ToString();
+                    codice_sdi = righe_centro[0]["codicesdi_azienda"].ToString();
+                    sbs_piva_abilitate = righe_centro[0]["sbs_piva_abilitate"].ToString();
+                    config_whatsapp = righe_centro[0]["config_whatsapp"].ToString();
                     // The inner try keeps a malformed credenziali_sbs from skipping fields. Here
                     // it is the last step, so it only protects the outer block's flow.
                     try
                     {
-                        string p_sbs = miger[0]["credenziali_sbs"].ToString();
+                        string p_sbs = righe_centro[0]["credenziali_sbs"].ToString();
                         if (!p_sbs.Equals(""))
                         {
                             sbs_utente = "";
@@ -353,53 +353,53 @@ namespace AlraLix
         /// </summary>
         public void caricaMagazzinoPercodiceoutlet(string codice_outlet)
         {
-            DataRow[] miger = elenco_negozi.Select("codiceoutlet='" + codice_outlet?.Replace("'", "''") + "'");
-            if (miger.Length > 0)
+            DataRow[] righe_centro = elenco_negozi.Select("codiceoutlet='" + codice_outlet?.Replace("'", "''") + "'");
+            if (righe_centro.Length > 0)
             {
-                nomedb = miger[0]["nomedb"].ToString();
-                aperto = miger[0]["aperto"].ToString();
-                magazzino = miger[0]["nomecentro"].ToString();
-                ip = miger[0]["iplocal"].ToString();
-                ip_remoto = miger[0]["ip"].ToString();
-                azienda = miger[0]["azienda"].ToString();
-                codice = Convert.ToInt32(miger[0]["numcodice"]);
-                codice_cliente = miger[0]["cod_cliente"].ToString();
-                codice_fornitore = miger[0]["cod_fornitore"].ToString();
-                ragionesociale_estesa = miger[0]["ragionesociale_estesa"].ToString();
-                ragionesociale = miger[0]["ragionesociale"].ToString();
-                cod_part_doc = miger[0]["cod_part_doc"].ToString();
-                img_testata = miger[0]["img_testata"].ToString();
-                email = miger[0]["email"].ToString();
-                drive_token = miger[0]["drive_token"].ToString();
-                codiceoutlet = miger[0]["codiceoutlet"]?.ToString() ?? "";
-                mittente_sms = miger[0]["mittente_sms"].ToString();
-                denominazionefattura = miger[0]["denominazioneFattura"].ToString();
-                piva_azienda = miger[0]["pi"].ToString();
-                codFisc_azienda = miger[0]["cf"].ToString();
-                codice_azienda = miger[0]["codice_azienda"].ToString();
-                indirizzo_azienda = miger[0]["indirizzo_sede_legale"].ToString();
-                citta_azienda = miger[0]["citta_azienda"].ToString();
-                provincia_azienda = miger[0]["prov_azienda"].ToString();
-                email_azienda = miger[0]["email_azienda"].ToString();
-                cap_azienda = miger[0]["cap_azienda"].ToString();
-                nazione_azienda = miger[0]["nazione_azienda"].ToString();
-                regime_fiscale_azienda = miger[0]["regimefiscale_azienda"].ToString();
-                paystore_utente_ = miger[0]["paystore_utente"].ToString();
-                paystore_pwd = miger[0]["paystore_pwd"].ToString();
-                paystore_token = miger[0]["paystore_token"].ToString();
-                paystore_cod_distr = miger[0]["paystore_cod_distr"].ToString();
-                paystore_cod_cli = miger[0]["paystore_cod_cli"].ToString();
-                fatt_elettronica_automatica = miger[0]["fatt_elettronica_automatica"].ToString();
-                utente_fatt_elettronica = miger[0]["utente_fatt_elettronica"].ToString();
-                password_fatt_elettronica = miger[0]["password_fatt_elettronica"].ToString();
-                codice_dealer = miger[0]["codice_dealer"].ToString();
-                codice_systemaitalia = miger[0]["codice_systemaitalia"].ToString();
-                codice_sdi = miger[0]["codicesdi_azienda"].ToString();
-                config_whatsapp = miger[0]["config_whatsapp"].ToString();
+                nomedb = righe_centro[0]["nomedb"].ToString();
+                aperto = righe_centro[0]["aperto"].ToString();
+                magazzino = righe_centro[0]["nomecentro"].ToString();
+                ip = righe_centro[0]["iplocal"].ToString();
+                ip_remoto = righe_centro[0]["ip"].ToString();
+                azienda = righe_centro[0]["azienda"].ToString();
+                codice = Convert.ToInt32(righe_centro[0]["numcodice"]);
+                codice_cliente = righe_centro[0]["cod_cliente"].ToString();
+                codice_fornitore = righe_centro[0]["cod_fornitore"].ToString();
+                ragionesociale_estesa = righe_centro[0]["ragionesociale_estesa"].ToString();
+                ragionesociale = righe_centro[0]["ragionesociale"].ToString();
+                cod_part_doc = righe_centro[0]["cod_part_doc"].ToString();
+                img_testata = righe_centro[0]["img_testata"].ToString();
+                email = righe_centro[0]["email"].ToString();
+                drive_token = righe_centro[0]["drive_token"].ToString();
+                codiceoutlet = righe_centro[0]["codiceoutlet"]?.ToString() ?? "";
+                mittente_sms = righe_centro[0]["mittente_sms"].ToString();
+                denominazionefattura = righe_centro[0]["denominazioneFattura"].ToString();
+                piva_azienda = righe_centro[0]["pi"].ToString();
+                codFisc_azienda = righe_centro[0]["cf"].ToString();
+                codice_azienda = righe_centro[0]["codice_azienda"].ToString();
+                indirizzo_azienda = righe_centro[0]["indirizzo_sede_legale"].ToString();
+                citta_azienda = righe_centro[0]["citta_azienda"].ToString();
+                provincia_azienda = righe_centro[0]["prov_azienda"].ToString();
+                email_azienda = righe_centro[0]["email_azienda"].ToString();
+                cap_azienda = righe_centro[0]["cap_azienda"].ToString();
+                nazione_azienda = righe_centro[0]["nazione_azienda"].ToString();
+                regime_fiscale_azienda = righe_centro[0]["regimefiscale_azienda"].ToString();
+                paystore_utente_ = righe_centro[0]["paystore_utente"].ToString();
+                paystore_pwd = righe_centro[0]["paystore_pwd"].ToString();
+                paystore_token = righe_centro[0]["paystore_token"].ToString();
+                paystore_cod_distr = righe_centro[0]["paystore_cod_distr"].ToString();
+                paystore_cod_cli = righe_centro[0]["paystore_cod_cli"].ToString();
+                fatt_elettronica_automatica = righe_centro[0]["fatt_elettronica_automatica"].ToString();
+                utente_fatt_elettronica = righe_centro[0]["utente_fatt_elettronica"].ToString();
+                password_fatt_elettronica = righe_centro[0]["password_fatt_elettronica"].ToString();
+                codice_dealer = righe_centro[0]["codice_dealer"].ToString();
+                codice_systemaitalia = righe_centro[0]["codice_systemaitalia"].ToString();
+                codice_sdi = righe_centro[0]["codicesdi_azienda"].ToString();
+                config_whatsapp = righe_centro[0]["config_whatsapp"].ToString();
                 try
                 {
-                    sbs_piva_abilitate = miger[0]["sbs_piva_abilitate"].ToString();
-                    string p_sbs = miger[0]["credenziali_sbs"].ToString();
+                    sbs_piva_abilitate = righe_centro[0]["sbs_piva_abilitate"].ToString();
+                    string p_sbs = righe_centro[0]["credenziali_sbs"].ToString();
                     if (!p_sbs.Equals(""))
                     {
                         sbs_utente = "";

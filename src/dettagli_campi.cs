@@ -162,15 +162,15 @@ namespace AlraLix
         {
             MySql.Data.MySqlClient.MySqlConnection myConnection = null;
             DataTable dt = new DataTable();
-            string Eseguito = "";
+            string sql = "";
 
             try
             {
                 VellevikPcConnection.Connessione gestore_connessione = new VellevikPcConnection.Connessione();
                 myConnection = gestore_connessione.connect_master(this.ip_server);
 
-                Eseguito = "Select * from tabella_campi_articolo";
-                MySql.Data.MySqlClient.MySqlDataAdapter xcmd = new MySql.Data.MySqlClient.MySqlDataAdapter(Eseguito, myConnection);
+                sql = "Select * from tabella_campi_articolo";
+                MySql.Data.MySqlClient.MySqlDataAdapter xcmd = new MySql.Data.MySqlClient.MySqlDataAdapter(sql, myConnection);
 
                 // Invariant culture keeps number and date formatting in the table independent of
                 // the machine's regional settings.
@@ -199,15 +199,15 @@ namespace AlraLix
         {
             MySql.Data.MySqlClient.MySqlConnection myConnection = null;
             DataTable dt = new DataTable();
-            string Eseguito = "";
+            string sql = "";
 
             try
             {
                 VellevikPcConnection.Connessione gestore_connessione = new VellevikPcConnection.Connessione();
                 myConnection = gestore_connessione.connect_master(this.ip_server);
 
-                Eseguito = "Select dettagli_carscar_campi.*,tabella_campi_articolo.descrizione from dettagli_carscar_campi inner join tabella_campi_articolo on dettagli_carscar_campi.codice_campo=tabella_campi_articolo.codice where dettagli_carscar_campi.codiceordine=@codiceordine and dettagli_carscar_campi.codice=@codice and dettagli_carscar_campi.id_riga=@id_riga";
-                MySql.Data.MySqlClient.MySqlDataAdapter xcmd = new MySql.Data.MySqlClient.MySqlDataAdapter(Eseguito, myConnection);
+                sql = "Select dettagli_carscar_campi.*,tabella_campi_articolo.descrizione from dettagli_carscar_campi inner join tabella_campi_articolo on dettagli_carscar_campi.codice_campo=tabella_campi_articolo.codice where dettagli_carscar_campi.codiceordine=@codiceordine and dettagli_carscar_campi.codice=@codice and dettagli_carscar_campi.id_riga=@id_riga";
+                MySql.Data.MySqlClient.MySqlDataAdapter xcmd = new MySql.Data.MySqlClient.MySqlDataAdapter(sql, myConnection);
                 xcmd.SelectCommand.Parameters.AddWithValue("@codiceordine", strIdDoc);
                 xcmd.SelectCommand.Parameters.AddWithValue("@codice", strIdCodA);
                 xcmd.SelectCommand.Parameters.AddWithValue("@id_riga", strIdR);
@@ -233,7 +233,7 @@ namespace AlraLix
         {
             elenco_negozi = neg;
             MySql.Data.MySqlClient.MySqlConnection myConnection = null;
-            string Eseguito = "";
+            string sql = "";
             List<dettagli_campi> lstDettCampi = new List<dettagli_campi>();
 
             try
@@ -251,8 +251,8 @@ namespace AlraLix
                 // The document id, centre and row are numeric and concatenated directly; only the
                 // article code goes in as a parameter. The descriptions come from the npuntocassa
                 // schema, not the store's database.
-                Eseguito = "Select dettagli_carscar_campi.*,tabella_campi_articolo.descrizione from dettagli_carscar_campi inner join npuntocassa.tabella_campi_articolo on dettagli_carscar_campi.codice_campo=tabella_campi_articolo.codice where dettagli_carscar_campi.codiceordine=" + this.idDocumento.ToString() + " and dettagli_carscar_campi.codice=@codice and dettagli_carscar_campi.idcentro=" + this.id_centro.ToString() + " and dettagli_carscar_campi.id_riga=" + this.IDRIGA.ToString();
-                MySql.Data.MySqlClient.MySqlCommand myCmd = new MySql.Data.MySqlClient.MySqlCommand(Eseguito, myConnection);
+                sql = "Select dettagli_carscar_campi.*,tabella_campi_articolo.descrizione from dettagli_carscar_campi inner join npuntocassa.tabella_campi_articolo on dettagli_carscar_campi.codice_campo=tabella_campi_articolo.codice where dettagli_carscar_campi.codiceordine=" + this.idDocumento.ToString() + " and dettagli_carscar_campi.codice=@codice and dettagli_carscar_campi.idcentro=" + this.id_centro.ToString() + " and dettagli_carscar_campi.id_riga=" + this.IDRIGA.ToString();
+                MySql.Data.MySqlClient.MySqlCommand myCmd = new MySql.Data.MySqlClient.MySqlCommand(sql, myConnection);
                 myCmd.Parameters.AddWithValue("@codice", this.cod_articolo);
 
                 MySql.Data.MySqlClient.MySqlDataReader rdr = myCmd.ExecuteReader();
@@ -304,7 +304,7 @@ namespace AlraLix
             string nomedb = ris_r.Rows[0]["nomedb"].ToString();
             string ip = ris_r.Rows[0]["ip"].ToString();
 
-            string Eseguito = "";
+            string sql = "";
 
             Int32 eseguitoT = 0;
             Boolean eseguito = false;
@@ -316,15 +316,15 @@ namespace AlraLix
                 // Removes every detail field of the document for this centre, across all lines and
                 // articles. The literal text is what gets replicated, so the same rows are
                 // targeted on the central server.
-                Eseguito = "delete from dettagli_carscar_campi where codiceordine=" + this.idDocumento.ToString() + " and idcentro=" + this.id_centro.ToString();
-                MySql.Data.MySqlClient.MySqlCommand myCmd = new MySql.Data.MySqlClient.MySqlCommand(Eseguito, myConnection);
+                sql = "delete from dettagli_carscar_campi where codiceordine=" + this.idDocumento.ToString() + " and idcentro=" + this.id_centro.ToString();
+                MySql.Data.MySqlClient.MySqlCommand myCmd = new MySql.Data.MySqlClient.MySqlCommand(sql, myConnection);
 
                 eseguitoT = myCmd.ExecuteNonQuery();
                 myCmd.Dispose();
 
                 // Replication runs only after the local delete succeeded; a failure in either is
                 // logged and rethrown so the caller can roll back both transactions.
-                DButility.scriviInSql(Eseguito, trans, ip);
+                DButility.scriviInSql(sql, trans, ip);
                 }
             catch (Exception exp_trans)
             {

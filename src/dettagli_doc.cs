@@ -405,7 +405,7 @@ namespace AlraLix
                     string[] elenco_imei = imei_caricati.Split(new char[] { ';' });
                     foreach (string imm in elenco_imei)
                     {
-                        if (((System.Data.Common.DbConnection)connection).State == ConnectionState.Closed)
+                        if (connection.State == ConnectionState.Closed)
                         {
                            connection = new Connessione().connect_shop(mag.ip, mag.nomedb);
                             command = new MySqlCommand();

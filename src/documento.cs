@@ -2259,7 +2259,6 @@ namespace AlraLix
                 this.tipo_anagrafica = "FORNITORE";
                 this.codice_anagrafica = codice_fornitore;
                 if(dett_selez.Rows.Count>0) this.magazzino= dett_selez.Rows[0]["puntovendita_"].ToString();
-                else this.magazzino = this.magazzino;
                 this.obj_magazzino = new daticentri(elenco_negozi);
                 this.obj_magazzino.caricaMagazzinoBynome(this.magazzino);
 

@@ -392,7 +392,7 @@ namespace AlraLix
                 new_id = command.ExecuteScalar().ToString();
                 //soglia
                 command.CommandText = "select * from soglie_target_new where id=" + new_id;
-                MySqlDataReader reader2 = (MySqlDataReader)command.ExecuteReader();
+                MySqlDataReader reader2 = command.ExecuteReader();
                 List<Statement> lista = new List<Statement>();
                 while (reader2.Read())
                 {

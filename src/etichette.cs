@@ -52,8 +52,8 @@ namespace AlraLix
                 obj_doc.caricaDocumento();
 
 
-                DialogResult vappresent = MessageBox.Show("STAMPA ETICHETTE DEL DOCUMENTO N. " + obj_doc.numero + " .\n\n CONTINUARE?", "ATTENZIONE", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-                if (vappresent == DialogResult.Yes)
+                DialogResult conferma = MessageBox.Show("STAMPA ETICHETTE DEL DOCUMENTO N. " + obj_doc.numero + " .\n\n CONTINUARE?", "ATTENZIONE", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+                if (conferma == DialogResult.Yes)
                 {
                     PrintDialog pDialog = new PrintDialog();
                     pDialog.UseEXDialog = true;

@@ -130,31 +130,31 @@ namespace AlraLix
                 // "tipo like '%fornitore%'" accepts any type containing that word, not just the
                 // exact value.
                 sql = "select * from anagrafica where tipo like '%fornitore%' and  ragioneSociale like @ragioneSociale";
-                MySqlCommand PDdelete = new MySqlCommand(sql, conn);
-                PDdelete.Parameters.AddWithValue("@ragioneSociale", "%" + ragioneSociale + "%");
-                MySqlDataReader PDdr = PDdelete.ExecuteReader();
-                if (PDdr.HasRows == true)
+                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@ragioneSociale", "%" + ragioneSociale + "%");
+                MySqlDataReader reader = cmd.ExecuteReader();
+                if (reader.HasRows == true)
                 {
-                    PDdr.Read();
+                    reader.Read();
                     DataRow dr = dt.NewRow();
                     esiste = true;
-                    id_fornitore = ((System.DBNull.Value).Equals(PDdr["codice"])) ? ("") : (Convert.ToString(PDdr["codice"] + ""));
-                    id_anagrafica = ((System.DBNull.Value).Equals(PDdr["id"])) ? ("") : (Convert.ToString(PDdr["id"] + ""));
-                    ragione_sociale = ((System.DBNull.Value).Equals(PDdr["RagioneSociale"])) ? ("") : (Convert.ToString(PDdr["RagioneSociale"] + ""));
-                    nazione = ((System.DBNull.Value).Equals(PDdr["nazione"])) ? ("") : (Convert.ToString(PDdr["nazione"] + ""));
-                    cf = ((System.DBNull.Value).Equals(PDdr["cf"])) ? ("") : (Convert.ToString(PDdr["cf"] + ""));
-                    pi = ((System.DBNull.Value).Equals(PDdr["pi"])) ? ("") : (Convert.ToString(PDdr["pi"] + ""));
-                    indirizzo = ((System.DBNull.Value).Equals(PDdr["indirizzo"])) ? ("") : (Convert.ToString(PDdr["indirizzo"] + ""));
-                    cap = ((System.DBNull.Value).Equals(PDdr["cap"])) ? ("") : (Convert.ToString(PDdr["cap"] + ""));
-                    localita = ((System.DBNull.Value).Equals(PDdr["localita"])) ? ("") : (Convert.ToString(PDdr["localita"] + ""));
-                    provincia = ((System.DBNull.Value).Equals(PDdr["prov"])) ? ("") : (Convert.ToString(PDdr["prov"] + ""));
-                    telefono = ((System.DBNull.Value).Equals(PDdr["telefono"])) ? ("") : (Convert.ToString(PDdr["telefono"] + ""));
-                    cellulare = ((System.DBNull.Value).Equals(PDdr["cellulare"])) ? ("") : (Convert.ToString(PDdr["cellulare"] + ""));
-                    fax = ((System.DBNull.Value).Equals(PDdr["fax"])) ? ("") : (Convert.ToString(PDdr["fax"] + ""));
-                    email = ((System.DBNull.Value).Equals(PDdr["email"])) ? ("") : (Convert.ToString(PDdr["email"] + ""));
-                    sitoweb = ((System.DBNull.Value).Equals(PDdr["web"])) ? ("") : (Convert.ToString(PDdr["web"] + ""));
-                    responsabile = ((System.DBNull.Value).Equals(PDdr["responsabile"])) ? ("") : (Convert.ToString(PDdr["responsabile"] + ""));
-                    note = ((System.DBNull.Value).Equals(PDdr["note_anagrafica"])) ? ("") : (Convert.ToString(PDdr["note_anagrafica"] + ""));
+                    id_fornitore = ((System.DBNull.Value).Equals(reader["codice"])) ? ("") : (Convert.ToString(reader["codice"] + ""));
+                    id_anagrafica = ((System.DBNull.Value).Equals(reader["id"])) ? ("") : (Convert.ToString(reader["id"] + ""));
+                    ragione_sociale = ((System.DBNull.Value).Equals(reader["RagioneSociale"])) ? ("") : (Convert.ToString(reader["RagioneSociale"] + ""));
+                    nazione = ((System.DBNull.Value).Equals(reader["nazione"])) ? ("") : (Convert.ToString(reader["nazione"] + ""));
+                    cf = ((System.DBNull.Value).Equals(reader["cf"])) ? ("") : (Convert.ToString(reader["cf"] + ""));
+                    pi = ((System.DBNull.Value).Equals(reader["pi"])) ? ("") : (Convert.ToString(reader["pi"] + ""));
+                    indirizzo = ((System.DBNull.Value).Equals(reader["indirizzo"])) ? ("") : (Convert.ToString(reader["indirizzo"] + ""));
+                    cap = ((System.DBNull.Value).Equals(reader["cap"])) ? ("") : (Convert.ToString(reader["cap"] + ""));
+                    localita = ((System.DBNull.Value).Equals(reader["localita"])) ? ("") : (Convert.ToString(reader["localita"] + ""));
+                    provincia = ((System.DBNull.Value).Equals(reader["prov"])) ? ("") : (Convert.ToString(reader["prov"] + ""));
+                    telefono = ((System.DBNull.Value).Equals(reader["telefono"])) ? ("") : (Convert.ToString(reader["telefono"] + ""));
+                    cellulare = ((System.DBNull.Value).Equals(reader["cellulare"])) ? ("") : (Convert.ToString(reader["cellulare"] + ""));
+                    fax = ((System.DBNull.Value).Equals(reader["fax"])) ? ("") : (Convert.ToString(reader["fax"] + ""));
+                    email = ((System.DBNull.Value).Equals(reader["email"])) ? ("") : (Convert.ToString(reader["email"] + ""));
+                    sitoweb = ((System.DBNull.Value).Equals(reader["web"])) ? ("") : (Convert.ToString(reader["web"] + ""));
+                    responsabile = ((System.DBNull.Value).Equals(reader["responsabile"])) ? ("") : (Convert.ToString(reader["responsabile"] + ""));
+                    note = ((System.DBNull.Value).Equals(reader["note_anagrafica"])) ? ("") : (Convert.ToString(reader["note_anagrafica"] + ""));
                 }
                 else
                 {
@@ -162,7 +162,7 @@ namespace AlraLix
                     // lookup left in them.
                     esiste = false;
                 }
-                PDdr.Close();
+                reader.Close();
             }
             catch (Exception cursqle3)
             {
@@ -189,31 +189,31 @@ namespace AlraLix
                 Connessione my_cnn = new Connessione();
                 conn = my_cnn.connect_master(ip_server);
                 sql = "select * from anagrafica where codice=@codice";
-                MySqlCommand PDdelete = new MySqlCommand(sql, conn);
-                PDdelete.Parameters.AddWithValue("@codice", codice_f ?? "");
-                MySqlDataReader PDdr = PDdelete.ExecuteReader();
-                if (PDdr.HasRows == true)
+                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@codice", codice_f ?? "");
+                MySqlDataReader reader = cmd.ExecuteReader();
+                if (reader.HasRows == true)
                 {
-                    PDdr.Read();
+                    reader.Read();
                     DataRow dr = dt.NewRow();
                     esiste = true;
-                    id_fornitore = ((System.DBNull.Value).Equals(PDdr["codice"])) ? ("") : (Convert.ToString(PDdr["codice"] + ""));
-                    id_anagrafica = ((System.DBNull.Value).Equals(PDdr["id"])) ? ("") : (Convert.ToString(PDdr["id"] + ""));
-                    ragione_sociale = ((System.DBNull.Value).Equals(PDdr["RagioneSociale"])) ? ("") : (Convert.ToString(PDdr["RagioneSociale"] + ""));
-                    cf = ((System.DBNull.Value).Equals(PDdr["cf"])) ? ("") : (Convert.ToString(PDdr["cf"] + ""));
-                    pi = ((System.DBNull.Value).Equals(PDdr["pi"])) ? ("") : (Convert.ToString(PDdr["pi"] + ""));
-                    nazione = ((System.DBNull.Value).Equals(PDdr["nazione"])) ? ("") : (Convert.ToString(PDdr["nazione"] + ""));
-                    indirizzo = ((System.DBNull.Value).Equals(PDdr["indirizzo"])) ? ("") : (Convert.ToString(PDdr["indirizzo"] + ""));
-                    cap = ((System.DBNull.Value).Equals(PDdr["cap"])) ? ("") : (Convert.ToString(PDdr["cap"] + ""));
-                    localita = ((System.DBNull.Value).Equals(PDdr["localita"])) ? ("") : (Convert.ToString(PDdr["localita"] + ""));
-                    provincia = ((System.DBNull.Value).Equals(PDdr["prov"])) ? ("") : (Convert.ToString(PDdr["prov"] + ""));
-                    telefono = ((System.DBNull.Value).Equals(PDdr["telefono"])) ? ("") : (Convert.ToString(PDdr["telefono"] + ""));
-                    cellulare = ((System.DBNull.Value).Equals(PDdr["cellulare"])) ? ("") : (Convert.ToString(PDdr["cellulare"] + ""));
-                    fax = ((System.DBNull.Value).Equals(PDdr["fax"])) ? ("") : (Convert.ToString(PDdr["fax"] + ""));
-                    email = ((System.DBNull.Value).Equals(PDdr["email"])) ? ("") : (Convert.ToString(PDdr["email"] + ""));
-                    sitoweb = ((System.DBNull.Value).Equals(PDdr["web"])) ? ("") : (Convert.ToString(PDdr["web"] + ""));
-                    responsabile = ((System.DBNull.Value).Equals(PDdr["responsabile"])) ? ("") : (Convert.ToString(PDdr["responsabile"] + ""));
-                    note = ((System.DBNull.Value).Equals(PDdr["note_anagrafica"])) ? ("") : (Convert.ToString(PDdr["note_anagrafica"] + ""));
+                    id_fornitore = ((System.DBNull.Value).Equals(reader["codice"])) ? ("") : (Convert.ToString(reader["codice"] + ""));
+                    id_anagrafica = ((System.DBNull.Value).Equals(reader["id"])) ? ("") : (Convert.ToString(reader["id"] + ""));
+                    ragione_sociale = ((System.DBNull.Value).Equals(reader["RagioneSociale"])) ? ("") : (Convert.ToString(reader["RagioneSociale"] + ""));
+                    cf = ((System.DBNull.Value).Equals(reader["cf"])) ? ("") : (Convert.ToString(reader["cf"] + ""));
+                    pi = ((System.DBNull.Value).Equals(reader["pi"])) ? ("") : (Convert.ToString(reader["pi"] + ""));
+                    nazione = ((System.DBNull.Value).Equals(reader["nazione"])) ? ("") : (Convert.ToString(reader["nazione"] + ""));
+                    indirizzo = ((System.DBNull.Value).Equals(reader["indirizzo"])) ? ("") : (Convert.ToString(reader["indirizzo"] + ""));
+                    cap = ((System.DBNull.Value).Equals(reader["cap"])) ? ("") : (Convert.ToString(reader["cap"] + ""));
+                    localita = ((System.DBNull.Value).Equals(reader["localita"])) ? ("") : (Convert.ToString(reader["localita"] + ""));
+                    provincia = ((System.DBNull.Value).Equals(reader["prov"])) ? ("") : (Convert.ToString(reader["prov"] + ""));
+                    telefono = ((System.DBNull.Value).Equals(reader["telefono"])) ? ("") : (Convert.ToString(reader["telefono"] + ""));
+                    cellulare = ((System.DBNull.Value).Equals(reader["cellulare"])) ? ("") : (Convert.ToString(reader["cellulare"] + ""));
+                    fax = ((System.DBNull.Value).Equals(reader["fax"])) ? ("") : (Convert.ToString(reader["fax"] + ""));
+                    email = ((System.DBNull.Value).Equals(reader["email"])) ? ("") : (Convert.ToString(reader["email"] + ""));
+                    sitoweb = ((System.DBNull.Value).Equals(reader["web"])) ? ("") : (Convert.ToString(reader["web"] + ""));
+                    responsabile = ((System.DBNull.Value).Equals(reader["responsabile"])) ? ("") : (Convert.ToString(reader["responsabile"] + ""));
+                    note = ((System.DBNull.Value).Equals(reader["note_anagrafica"])) ? ("") : (Convert.ToString(reader["note_anagrafica"] + ""));
                 }
                 else
                 {
@@ -221,7 +221,7 @@ namespace AlraLix
                     // before reading them.
                     esiste = false;
                 }
-                PDdr.Close();
+                reader.Close();
             }
             catch (Exception cursqle3)
             {
@@ -248,37 +248,37 @@ namespace AlraLix
                 Connessione my_cnn = new Connessione();
                 conn = my_cnn.connect_master(ip_server);
                 sql = "select * from anagrafica where tipo like '%fornitore%' and  (PI=@picf or CF=@picf)";
-                MySqlCommand PDdelete = new MySqlCommand(sql, conn);
-                PDdelete.Parameters.AddWithValue("@picf", strPiCf ?? "");
-                MySqlDataReader PDdr = PDdelete.ExecuteReader();
-                if (PDdr.HasRows == true)
+                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@picf", strPiCf ?? "");
+                MySqlDataReader reader = cmd.ExecuteReader();
+                if (reader.HasRows == true)
                 {
-                    PDdr.Read();
+                    reader.Read();
                     DataRow dr = dt.NewRow();
                     esiste = true;
-                    id_fornitore = ((System.DBNull.Value).Equals(PDdr["codice"])) ? ("") : (Convert.ToString(PDdr["codice"] + ""));
-                    id_anagrafica = ((System.DBNull.Value).Equals(PDdr["id"])) ? ("") : (Convert.ToString(PDdr["id"] + ""));
-                    ragione_sociale = ((System.DBNull.Value).Equals(PDdr["RagioneSociale"])) ? ("") : (Convert.ToString(PDdr["RagioneSociale"] + ""));
-                    nazione = ((System.DBNull.Value).Equals(PDdr["nazione"])) ? ("") : (Convert.ToString(PDdr["nazione"] + ""));
-                    cf = ((System.DBNull.Value).Equals(PDdr["cf"])) ? ("") : (Convert.ToString(PDdr["cf"] + ""));
-                    pi = ((System.DBNull.Value).Equals(PDdr["pi"])) ? ("") : (Convert.ToString(PDdr["pi"] + ""));
-                    indirizzo = ((System.DBNull.Value).Equals(PDdr["indirizzo"])) ? ("") : (Convert.ToString(PDdr["indirizzo"] + ""));
-                    cap = ((System.DBNull.Value).Equals(PDdr["cap"])) ? ("") : (Convert.ToString(PDdr["cap"] + ""));
-                    localita = ((System.DBNull.Value).Equals(PDdr["localita"])) ? ("") : (Convert.ToString(PDdr["localita"] + ""));
-                    provincia = ((System.DBNull.Value).Equals(PDdr["prov"])) ? ("") : (Convert.ToString(PDdr["prov"] + ""));
-                    telefono = ((System.DBNull.Value).Equals(PDdr["telefono"])) ? ("") : (Convert.ToString(PDdr["telefono"] + ""));
-                    cellulare = ((System.DBNull.Value).Equals(PDdr["cellulare"])) ? ("") : (Convert.ToString(PDdr["cellulare"] + ""));
-                    fax = ((System.DBNull.Value).Equals(PDdr["fax"])) ? ("") : (Convert.ToString(PDdr["fax"] + ""));
-                    email = ((System.DBNull.Value).Equals(PDdr["email"])) ? ("") : (Convert.ToString(PDdr["email"] + ""));
-                    sitoweb = ((System.DBNull.Value).Equals(PDdr["web"])) ? ("") : (Convert.ToString(PDdr["web"] + ""));
-                    responsabile = ((System.DBNull.Value).Equals(PDdr["responsabile"])) ? ("") : (Convert.ToString(PDdr["responsabile"] + ""));
-                    note = ((System.DBNull.Value).Equals(PDdr["note_anagrafica"])) ? ("") : (Convert.ToString(PDdr["note_anagrafica"] + ""));
+                    id_fornitore = ((System.DBNull.Value).Equals(reader["codice"])) ? ("") : (Convert.ToString(reader["codice"] + ""));
+                    id_anagrafica = ((System.DBNull.Value).Equals(reader["id"])) ? ("") : (Convert.ToString(reader["id"] + ""));
+                    ragione_sociale = ((System.DBNull.Value).Equals(reader["RagioneSociale"])) ? ("") : (Convert.ToString(reader["RagioneSociale"] + ""));
+                    nazione = ((System.DBNull.Value).Equals(reader["nazione"])) ? ("") : (Convert.ToString(reader["nazione"] + ""));
+                    cf = ((System.DBNull.Value).Equals(reader["cf"])) ? ("") : (Convert.ToString(reader["cf"] + ""));
+                    pi = ((System.DBNull.Value).Equals(reader["pi"])) ? ("") : (Convert.ToString(reader["pi"] + ""));
+                    indirizzo = ((System.DBNull.Value).Equals(reader["indirizzo"])) ? ("") : (Convert.ToString(reader["indirizzo"] + ""));
+                    cap = ((System.DBNull.Value).Equals(reader["cap"])) ? ("") : (Convert.ToString(reader["cap"] + ""));
+                    localita = ((System.DBNull.Value).Equals(reader["localita"])) ? ("") : (Convert.ToString(reader["localita"] + ""));
+                    provincia = ((System.DBNull.Value).Equals(reader["prov"])) ? ("") : (Convert.ToString(reader["prov"] + ""));
+                    telefono = ((System.DBNull.Value).Equals(reader["telefono"])) ? ("") : (Convert.ToString(reader["telefono"] + ""));
+                    cellulare = ((System.DBNull.Value).Equals(reader["cellulare"])) ? ("") : (Convert.ToString(reader["cellulare"] + ""));
+                    fax = ((System.DBNull.Value).Equals(reader["fax"])) ? ("") : (Convert.ToString(reader["fax"] + ""));
+                    email = ((System.DBNull.Value).Equals(reader["email"])) ? ("") : (Convert.ToString(reader["email"] + ""));
+                    sitoweb = ((System.DBNull.Value).Equals(reader["web"])) ? ("") : (Convert.ToString(reader["web"] + ""));
+                    responsabile = ((System.DBNull.Value).Equals(reader["responsabile"])) ? ("") : (Convert.ToString(reader["responsabile"] + ""));
+                    note = ((System.DBNull.Value).Equals(reader["note_anagrafica"])) ? ("") : (Convert.ToString(reader["note_anagrafica"] + ""));
                 }
                 else
                 {
                     esiste = false;
                 }
-                PDdr.Close();
+                reader.Close();
             }
             catch (Exception cursqle3)
             {
@@ -305,37 +305,37 @@ namespace AlraLix
                 Connessione my_cnn = new Connessione();
                 conn = my_cnn.connect_master(ip_server);
                 sql = "select * from anagrafica where tipo like '%fornitore%' and  id=@id";
-                MySqlCommand PDdelete = new MySqlCommand(sql, conn);
-                PDdelete.Parameters.AddWithValue("@id", strID ?? "");
-                MySqlDataReader PDdr = PDdelete.ExecuteReader();
-                if (PDdr.HasRows == true)
+                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@id", strID ?? "");
+                MySqlDataReader reader = cmd.ExecuteReader();
+                if (reader.HasRows == true)
                 {
-                    PDdr.Read();
+                    reader.Read();
                     DataRow dr = dt.NewRow();
                     esiste = true;
-                    id_fornitore = ((System.DBNull.Value).Equals(PDdr["codice"])) ? ("") : (Convert.ToString(PDdr["codice"] + ""));
-                    id_anagrafica = ((System.DBNull.Value).Equals(PDdr["id"])) ? ("") : (Convert.ToString(PDdr["id"] + ""));
-                    ragione_sociale = ((System.DBNull.Value).Equals(PDdr["RagioneSociale"])) ? ("") : (Convert.ToString(PDdr["RagioneSociale"] + ""));
-                    nazione = ((System.DBNull.Value).Equals(PDdr["nazione"])) ? ("") : (Convert.ToString(PDdr["nazione"] + ""));
-                    cf = ((System.DBNull.Value).Equals(PDdr["cf"])) ? ("") : (Convert.ToString(PDdr["cf"] + ""));
-                    pi = ((System.DBNull.Value).Equals(PDdr["pi"])) ? ("") : (Convert.ToString(PDdr["pi"] + ""));
-                    indirizzo = ((System.DBNull.Value).Equals(PDdr["indirizzo"])) ? ("") : (Convert.ToString(PDdr["indirizzo"] + ""));
-                    cap = ((System.DBNull.Value).Equals(PDdr["cap"])) ? ("") : (Convert.ToString(PDdr["cap"] + ""));
-                    localita = ((System.DBNull.Value).Equals(PDdr["localita"])) ? ("") : (Convert.ToString(PDdr["localita"] + ""));
-                    provincia = ((System.DBNull.Value).Equals(PDdr["prov"])) ? ("") : (Convert.ToString(PDdr["prov"] + ""));
-                    telefono = ((System.DBNull.Value).Equals(PDdr["telefono"])) ? ("") : (Convert.ToString(PDdr["telefono"] + ""));
-                    cellulare = ((System.DBNull.Value).Equals(PDdr["cellulare"])) ? ("") : (Convert.ToString(PDdr["cellulare"] + ""));
-                    fax = ((System.DBNull.Value).Equals(PDdr["fax"])) ? ("") : (Convert.ToString(PDdr["fax"] + ""));
-                    email = ((System.DBNull.Value).Equals(PDdr["email"])) ? ("") : (Convert.ToString(PDdr["email"] + ""));
-                    sitoweb = ((System.DBNull.Value).Equals(PDdr["web"])) ? ("") : (Convert.ToString(PDdr["web"] + ""));
-                    responsabile = ((System.DBNull.Value).Equals(PDdr["responsabile"])) ? ("") : (Convert.ToString(PDdr["responsabile"] + ""));
-                    note = ((System.DBNull.Value).Equals(PDdr["note_anagrafica"])) ? ("") : (Convert.ToString(PDdr["note_anagrafica"] + ""));
+                    id_fornitore = ((System.DBNull.Value).Equals(reader["codice"])) ? ("") : (Convert.ToString(reader["codice"] + ""));
+                    id_anagrafica = ((System.DBNull.Value).Equals(reader["id"])) ? ("") : (Convert.ToString(reader["id"] + ""));
+                    ragione_sociale = ((System.DBNull.Value).Equals(reader["RagioneSociale"])) ? ("") : (Convert.ToString(reader["RagioneSociale"] + ""));
+                    nazione = ((System.DBNull.Value).Equals(reader["nazione"])) ? ("") : (Convert.ToString(reader["nazione"] + ""));
+                    cf = ((System.DBNull.Value).Equals(reader["cf"])) ? ("") : (Convert.ToString(reader["cf"] + ""));
+                    pi = ((System.DBNull.Value).Equals(reader["pi"])) ? ("") : (Convert.ToString(reader["pi"] + ""));
+                    indirizzo = ((System.DBNull.Value).Equals(reader["indirizzo"])) ? ("") : (Convert.ToString(reader["indirizzo"] + ""));
+                    cap = ((System.DBNull.Value).Equals(reader["cap"])) ? ("") : (Convert.ToString(reader["cap"] + ""));
+                    localita = ((System.DBNull.Value).Equals(reader["localita"])) ? ("") : (Convert.ToString(reader["localita"] + ""));
+                    provincia = ((System.DBNull.Value).Equals(reader["prov"])) ? ("") : (Convert.ToString(reader["prov"] + ""));
+                    telefono = ((System.DBNull.Value).Equals(reader["telefono"])) ? ("") : (Convert.ToString(reader["telefono"] + ""));
+                    cellulare = ((System.DBNull.Value).Equals(reader["cellulare"])) ? ("") : (Convert.ToString(reader["cellulare"] + ""));
+                    fax = ((System.DBNull.Value).Equals(reader["fax"])) ? ("") : (Convert.ToString(reader["fax"] + ""));
+                    email = ((System.DBNull.Value).Equals(reader["email"])) ? ("") : (Convert.ToString(reader["email"] + ""));
+                    sitoweb = ((System.DBNull.Value).Equals(reader["web"])) ? ("") : (Convert.ToString(reader["web"] + ""));
+                    responsabile = ((System.DBNull.Value).Equals(reader["responsabile"])) ? ("") : (Convert.ToString(reader["responsabile"] + ""));
+                    note = ((System.DBNull.Value).Equals(reader["note_anagrafica"])) ? ("") : (Convert.ToString(reader["note_anagrafica"] + ""));
                 }
                 else
                 {
                     esiste = false;
                 }
-                PDdr.Close();
+                reader.Close();
             }
             catch (Exception cursqle3)
             {
@@ -661,10 +661,10 @@ namespace AlraLix
                     // The match is on pi, not on the code, so an empty pi matches movements that
                     // have an empty VAT number.
                     rq = "select * from carscar where PI=@pi";
-                    MySqlCommand PDdelete = new MySqlCommand(rq, conn2);
-                    PDdelete.Parameters.AddWithValue("@pi", pi ?? "");
-                    MySqlDataReader PDdr = PDdelete.ExecuteReader();
-                    if (PDdr.HasRows == true)
+                    MySqlCommand cmd = new MySqlCommand(rq, conn2);
+                    cmd.Parameters.AddWithValue("@pi", pi ?? "");
+                    MySqlDataReader reader = cmd.ExecuteReader();
+                    if (reader.HasRows == true)
                     {
                         trovato = true;
                         // Setting the index to Count, plus the increment below, ends the loop. Any
@@ -713,10 +713,10 @@ namespace AlraLix
                     Connessione my_cnn = new Connessione();
                     conn2 = my_cnn.connect_shop(ip_loc2, db_name);
                     rq = "select * from mag_assistenza where id_forn=@id_forn";
-                    MySqlCommand PDdelete = new MySqlCommand(rq, conn2);
-                    PDdelete.Parameters.AddWithValue("@id_forn", id_fornitore ?? "");
-                    MySqlDataReader PDdr = PDdelete.ExecuteReader();
-                    if (PDdr.HasRows == true)
+                    MySqlCommand cmd = new MySqlCommand(rq, conn2);
+                    cmd.Parameters.AddWithValue("@id_forn", id_fornitore ?? "");
+                    MySqlDataReader reader = cmd.ExecuteReader();
+                    if (reader.HasRows == true)
                     {
                         trovato = true;
                         index = dt2.Rows.Count;

@@ -979,13 +979,12 @@ namespace AlraLix
                 oggetto_doc.obj_magazzino = magazzino_attivo;
 
                 string data_corrente = DateTime.Now.ToString("yyyyMMddHHmmss");
-                string ddMMyyy = DateTime.Now.ToString("yyyyMMdd");
-                string ddMMyyy_ddoc = DateTime.Now.ToString("yyyy"); 
+                string data_doc = DateTime.Now.ToString("yyyyMMdd");
                 string piva = fornitore.pi;
 
                 oggetto_doc.tipo = "CG";
                 oggetto_doc.numero = data_corrente;
-                oggetto_doc.data = ddMMyyy;
+                oggetto_doc.data = data_doc;
                 oggetto_doc.piva = piva;
 
                 config_global conglobal = new config_global(ip_server);
@@ -1000,7 +999,7 @@ namespace AlraLix
                 oggetto_doc.idoperatore = idoperatore;
                 oggetto_doc.operatore = operatore;
 
-                oggetto_doc.data = ddMMyyy;
+                oggetto_doc.data = data_doc;
 
                 try
                 {

@@ -629,11 +629,11 @@ namespace AlraLix
         public DataTable elabora_html_wind3_orma(string codice_html, ref string data_richiesta, ref string numero_ordine, ref string totale_richiesta)
         {
             string pos_DataKeY = "Data: ";
-            int numero_ordinex = codice_html.IndexOf(pos_DataKeY);
+            int pos_data = codice_html.IndexOf(pos_DataKeY);
             // The date is taken as the 10 characters right after "Data: ", so a dd/mm/yyyy or
             // dd-mm-yyyy value fits exactly. If the label is missing, IndexOf gives -1 and the
             // read starts near the top of the page.
-            string datax = codice_html.Substring(numero_ordinex + pos_DataKeY.Length, 10);
+            string datax = codice_html.Substring(pos_data + pos_DataKeY.Length, 10);
             data_richiesta = datax;
             string pos_numOrd = "ng-reflect-router-link=\"/display/orders/" ;
             //Solo se No Credito

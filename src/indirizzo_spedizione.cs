@@ -144,8 +144,8 @@ namespace AlraLix
                     // the shop databases keep the same id as the central record; it is built as
                     // literal text because only the SQL string is queued.
                     sqlInsert = "insert into indirizzi_spedizione(id,cod_anag,Indirizzo,cap,localita,prov,note) values ('" + sqlScalar + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(cod) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(indirizzo) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(cap) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(localita) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(provincia) + "','" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(note) + "')";
-                    DB_Utility fErr = new DB_Utility(ip_server, elenco_negozi_tutti);
-                    fErr.scriviSqlInLocale(sqlInsert);
+                    DB_Utility dbu = new DB_Utility(ip_server, elenco_negozi_tutti);
+                    dbu.scriviSqlInLocale(sqlInsert);
                 }
             } catch (Exception Ex_00) {
                 System.Console.Error.WriteLine(Ex_00.Message);
@@ -189,8 +189,8 @@ namespace AlraLix
             // id sends nothing to the shops.
             if (stato_post)
             {
-                DB_Utility fErr = new DB_Utility(ip_server, elenco_negozi_tutti);
-                fErr.scriviSqlInLocale(sqlScalar);
+                DB_Utility dbu = new DB_Utility(ip_server, elenco_negozi_tutti);
+                dbu.scriviSqlInLocale(sqlScalar);
             }
             return salva_id;
         }
@@ -223,8 +223,8 @@ namespace AlraLix
                 // Queued only when a row matched; an id that no longer exists returns false and
                 // queues nothing.
                 if (stato_post) {
-                    DB_Utility fErr = new DB_Utility(ip_server, elenco_negozi_tutti);
-                    fErr.scriviSqlInLocale(sqlScalar);
+                    DB_Utility dbu = new DB_Utility(ip_server, elenco_negozi_tutti);
+                    dbu.scriviSqlInLocale(sqlScalar);
                 }
             } catch (Exception Ex_00) {
                 System.Console.Error.WriteLine(Ex_00.Message);

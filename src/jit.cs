@@ -823,14 +823,14 @@ namespace AlraLix
                         }
                         catch
                         { }
-                        int casa = 0;
+                        int qta_scarico = 0;
                         if (dtt.Rows.Count > 0)
-                            casa = Convert.ToInt32(dtt.Rows[0]["qta"].ToString());
+                            qta_scarico = Convert.ToInt32(dtt.Rows[0]["qta"].ToString());
 
-                        riga["qtascarico"] = casa.ToString();
+                        riga["qtascarico"] = qta_scarico.ToString();
                         riga["qtafattura"] = dt_articoli.Rows[i]["qta"].ToString();
                         riga["qtapuntocassa"] = dt_articoli.Rows[i]["qtaarr"].ToString();
-                        riga["differenza"] = Convert.ToInt32(dt_articoli.Rows[i]["qta"].ToString()) - (Convert.ToInt32(dt_articoli.Rows[i]["qtaarr"].ToString()) + casa);
+                        riga["differenza"] = Convert.ToInt32(dt_articoli.Rows[i]["qta"].ToString()) - (Convert.ToInt32(dt_articoli.Rows[i]["qtaarr"].ToString()) + qta_scarico);
 
                         riga["operatore"] = dt_articoli.Rows[i]["operatore"].ToString();
                         riga["firma"] = dt_articoli.Rows[i]["firma"].ToString();

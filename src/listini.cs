@@ -1918,7 +1918,7 @@ namespace AlraLix
             MySqlConnection conn = null;
             string sql = "";
             long curr = 0, cancellati = 0;
-            string messaggio = "";
+            string sql_listino = "";
             MySqlTransaction trans=null;
             try
             {
@@ -1927,7 +1927,7 @@ namespace AlraLix
                 sql = "delete from listino where id='" + strId + "'";
                 MySqlCommand comm = new MySqlCommand(sql, conn);
                 cancellati = comm.ExecuteNonQuery();
-                messaggio = sql;
+                sql_listino = sql;
 
                 sql = "delete from dett_listino where idList='" + strId + "'";
                 comm = new MySqlCommand(sql, conn);
@@ -1948,7 +1948,7 @@ namespace AlraLix
             }
             if (cancellati + curr > 0)
             {
-                new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(messaggio);
+                new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql_listino);
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql);
             }
 

@@ -667,10 +667,10 @@ namespace AlraLix
 
 			int arrivo=0;
 			int impegno_fornitore=0;
-			decimal valany=0;
+			decimal valore_esistenza=0;
 			decimal valarrivo = 0;
-			valany=totinventario*prezzo_ultimo;
-			art.aggiorna_contatori_magazzino(codice_articolo,ordinati,carico,scarico,totinventario,valore_carichi,valore_scarichi,valany,obj_mag,impegno_cliente,valore_impnegni,true);
+			valore_esistenza=totinventario*prezzo_ultimo;
+			art.aggiorna_contatori_magazzino(codice_articolo,ordinati,carico,scarico,totinventario,valore_carichi,valore_scarichi,valore_esistenza,obj_mag,impegno_cliente,valore_impnegni,true);
 
 
 

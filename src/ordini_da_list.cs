@@ -251,9 +251,9 @@ namespace AlraLix
                     {
                         // The connection is closed only if it is open. A connect that failed
                         // leaves nothing to close.
-                        if (mycon != null && ((MySqlConnection)mycon).State == ConnectionState.Open)
+                        if (mycon != null && mycon.State == ConnectionState.Open)
                         {
-                            ((MySqlConnection)mycon).Close();
+                            mycon.Close();
                         }
                     }
                 }

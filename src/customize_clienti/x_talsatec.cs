@@ -312,8 +312,8 @@ namespace AlraLix.customize_clienti {
             try {
                 MySqlConnection connessione = new Connessione().connect_master(ipserver);
                 MySqlCommand cmd2 = connessione.CreateCommand();
-                string stringaUpdatedipendente = "delete from x_talsatec_config_garedipendenti where id=@id";
-                cmd2.CommandText = stringaUpdatedipendente;
+                string sql = "delete from x_talsatec_config_garedipendenti where id=@id";
+                cmd2.CommandText = sql;
                 cmd2.Parameters.AddWithValue("@id", id);
                 cmd2.ExecuteNonQuery();
                 connessione.Close();
@@ -345,9 +345,9 @@ namespace AlraLix.customize_clienti {
             try {
                 MySqlConnection connessione = new Connessione().connect_master(ipserver);
                 MySqlCommand cmd2 = connessione.CreateCommand();
-                string stringaUpdatedipendente = "insert into x_talsatec_config_garedipendenti(mese,anno,tipo,compenso,num_vincite,id_servizio,servizio,descrizione_tipo,email,punteggio_minimo,titolo,id_target) values (@mese,@anno,@tipo,@compenso,@num_vincite";
-                stringaUpdatedipendente += ",@id_servizio,@servizio,@descrizione_tipo,@email,@punteggio_minimo,@titolo,@id_target)";
-                cmd2.CommandText = stringaUpdatedipendente;
+                string sql = "insert into x_talsatec_config_garedipendenti(mese,anno,tipo,compenso,num_vincite,id_servizio,servizio,descrizione_tipo,email,punteggio_minimo,titolo,id_target) values (@mese,@anno,@tipo,@compenso,@num_vincite";
+                sql += ",@id_servizio,@servizio,@descrizione_tipo,@email,@punteggio_minimo,@titolo,@id_target)";
+                cmd2.CommandText = sql;
                 cmd2.Parameters.AddWithValue("@mese", mese);
                 cmd2.Parameters.AddWithValue("@anno", anno);
                 cmd2.Parameters.AddWithValue("@tipo", tipo);
@@ -375,8 +375,8 @@ namespace AlraLix.customize_clienti {
             DataTable dt = new DataTable();
             try {
                 MySqlConnection connessione = new Connessione().connect_master(ipserver);  
-                string stringaautentievendite = "select * from x_talsatec_config_garedipendenti where mese=@mese and anno=@anno order by tipo ASC";
-                MySqlDataAdapter da22 = new MySqlDataAdapter(stringaautentievendite, connessione);
+                string sql = "select * from x_talsatec_config_garedipendenti where mese=@mese and anno=@anno order by tipo ASC";
+                MySqlDataAdapter da22 = new MySqlDataAdapter(sql, connessione);
                 da22.SelectCommand.Parameters.AddWithValue("@mese", mese);
                 da22.SelectCommand.Parameters.AddWithValue("@anno", anno);
                 da22.Fill(dt);
@@ -398,9 +398,9 @@ namespace AlraLix.customize_clienti {
                 // data_al.
                 data = Convert.ToDateTime(data).ToString("yyyyMMdd");
                 MySqlConnection connessione = new Connessione().connect_master(ipserver);
-                string stringaautentievendite = "select a.id,concat(a.titolo,' - ',a.gruppo,' - ',p.titolo) as servizio from " +
+                string sql = "select a.id,concat(a.titolo,' - ',a.gruppo,' - ',p.titolo) as servizio from " +
                     " premi as p join contributo_premio as a on p.id=a.id_premio where target=1 and data_dal<=" + data + " and data_al>=" + data + " order by p.titolo,a.titolo ASC";
-                MySqlDataAdapter da22 = new MySqlDataAdapter(stringaautentievendite, connessione);
+                MySqlDataAdapter da22 = new MySqlDataAdapter(sql, connessione);
                 da22.Fill(dt);
                 connessione.Close();
             } catch (Exception) {
