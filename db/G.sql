@@ -1,4 +1,4 @@
--- Area G (jobs through the classes written for issue 3): columns those jobs read.
+-- Area G: further columns that jobs read.
 -- salvadanai_vendite.datavendita: day of the sale, read by puntiVendita.get_totsalvadanaio_giorno (daily closing per savings pot).
 ALTER TABLE salvadanai_vendite ADD COLUMN IF NOT EXISTS datavendita date DEFAULT NULL;
 -- salvadanai_vendite.formula: the pot's formula on the sale line, recomputed when the cost of a sold IMEI changes (dettagli_doc.aggiorna_costoimei).

@@ -8,7 +8,7 @@ using TenTec.Windows.iGridLib;
 using Xunit;
 using ZXing;
 
-/// <summary>Printing jobs (issue 4): labels of a document and a grid, on the CUPS PDF printer that test.sh sets up; the
+/// <summary>Printing jobs: labels of a document and a grid, on the CUPS PDF printer that test.sh sets up; the
 /// dialogs are answered as a user would.</summary>
 [Collection("db")]
 public class J_StampaTests

@@ -7,7 +7,7 @@ using MySql.Data.MySqlClient;
 using VodaPcConnection;
 using Xunit;
 
-/// <summary>Documents and accounting jobs of issue 9: outgoing goods, shop order lines, journal entries with a payment.</summary>
+/// <summary>Documents and accounting jobs: outgoing goods, shop order lines, journal entries with a payment.</summary>
 [Collection("db")]
 public class S_DocumentiContabilitaTests : IDisposable
 {

@@ -8,7 +8,7 @@ using AlraLix;
 using Xunit;
 using static P_ArticoliMagazzinoTests;
 
-/// <summary>Price lists: the automatic import from the operators' server (J31, stand-in LISTINI_ZALROVIA.asmx) and the manual list (J30).</summary>
+/// <summary>Price lists: the automatic import from the operators' server (stand-in LISTINI_ZALROVIA.asmx) and the manual list.</summary>
 [Collection("db")]
 public class T_ListiniWebTests : B_Base
 {
