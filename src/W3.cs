@@ -890,12 +890,16 @@ namespace AlraLix
             MySql.Data.MySqlClient.MySqlConnection conn_sql = conn.connect_shop(ip_server, nomedb);
             System.Data.DataTable d = new System.Data.DataTable();
 
-            // The stored number is rewritten further down. The duplicate check applies the same
-            // rewriting, so a number containing ", / or ' is compared against the stored value.
+            // Quotes become " - ", slashes become '-', and apostrophes are doubled before
+            // checking and storing, so the duplicate check compares against the stored value.
+            // For example, 12/A'B is stored as 12-A''B.
+            numerodoc = numerodoc.Replace("\"", " - ");
+            numerodoc = numerodoc.Replace("/", "-");
+            numerodoc = numerodoc.Replace("'", "''");
             string sSQL = "select * from carscar where numerodoc=@numerodoc and pi='" + pi_w3 + "' and year(datadoc)=" +
                 Convert.ToDateTime(datadoc).Year.ToString();
             MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(sSQL, conn_sql);
-            da.SelectCommand.Parameters.AddWithValue("@numerodoc", numerodoc.Replace("\"", " - ").Replace("/", "-").Replace("'", "''"));
+            da.SelectCommand.Parameters.AddWithValue("@numerodoc", numerodoc);
             d = new System.Data.DataTable();
             da.Fill(d);
 
@@ -926,11 +930,6 @@ namespace AlraLix
                 {
                     dord.idcentro = Convert.ToInt32(idcentro);
                     dord.magazzino = nomecentro;
-                    // Quotes become " - ", slashes become '-', and apostrophes are doubled before
-                    // storing. For example, 12/A'B is stored as 12-A''B.
-                    numerodoc = numerodoc.Replace("\"", " - ");
-                    numerodoc = numerodoc.Replace("/", "-");
-                    numerodoc = numerodoc.Replace("'", "''");
                     dord.numero_documento = numerodoc;
                     dord.pi_fornitore = pi_w3;
                     dord.data_documento = datadoc;
