@@ -871,13 +871,13 @@ namespace AlraLix
                     if (this.causale == "AS")
                     {
                         this.dettagli = dd.getListDettDocAssistenza();
+                        this.dettagli_originali = dd.getListDettDocAssistenza();
                     }
                     else
                     {
                         this.dettagli = dd.getListDettDoc();
+                        this.dettagli_originali = dd.getListDettDoc();
                     }
-                    if (this.causale == "AS") this.dettagli_originali = dd.getListDettDocAssistenza();
-                    else this.dettagli_originali = dd.getListDettDoc();
                     scadenzario scad = new scadenzario(ip_server);
                     this.scadenziario = scad.getScadenziarioDoc(id, 0);
                     this.codice_causale_ritenuta_acconto = Convert.IsDBNull(reader["codice_causale_ritenuta_acconto"]) ? "" : Convert.ToString(reader["codice_causale_ritenuta_acconto"] ?? "");
