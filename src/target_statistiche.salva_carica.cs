@@ -496,52 +496,22 @@ namespace AlraLix
                         DataTable dt2;
                         // Several company-only runs for the same company are merged into one
                         // table, so later runs add rows to it instead of replacing it.
-                        if (ds_risultati.Tables.Contains(azienda_elaborazione))
-                        {
-                            DataTable dt3 = ds_risultati.Tables[azienda_elaborazione];
-                            foreach (DataRow itemr2 in dt.Rows)
-                            {
-                                dt3.ImportRow(itemr2);
-                            }
-                        }
-                        else
-                            ds_risultati.Tables.Add(dt);
+                        accoda_tabella(ds_risultati, dt);
 
                         dt = carica_datatable_elaborazione(ultimo_id, "",true,false);
                         dt.TableName = azienda_elaborazione;
                         dt.Columns.Remove("id");
                         dt.Columns.Remove("id_elaborazione");
                         dt.Columns.Remove("idcentro");
-                        if (ds_risultati_finetarget.Tables.Contains(azienda_elaborazione))
-                        {
-                            DataTable dt3 = ds_risultati_finetarget.Tables[azienda_elaborazione];
-                            foreach (DataRow itemr2 in dt.Rows)
-                            {
-                                dt3.ImportRow(itemr2);
-                            }
-                        }
-                        else
-                            ds_risultati_finetarget.Tables.Add(dt);
+                        accoda_tabella(ds_risultati_finetarget, dt);
 
                         dt2 = carica_datatable_totalipiste(ultimo_id,false);
                         dt2.TableName = azienda_elaborazione;
-                        if (ds_totalipiste.Tables.Contains(azienda_elaborazione))
-                        {
-                            foreach (DataRow itemr2 in dt2.Rows)
-                                ds_totalipiste.Tables[azienda_elaborazione].ImportRow(itemr2);
-                        }
-                        else
-                            ds_totalipiste.Tables.Add(dt2);
+                        accoda_tabella(ds_totalipiste, dt2);
 
                         dt2 = carica_datatable_totalipiste(ultimo_id, true);
                         dt2.TableName = azienda_elaborazione;
-                        if (ds_totalipiste_finetarget.Tables.Contains(azienda_elaborazione))
-                        {
-                            foreach (DataRow itemr2 in dt2.Rows)
-                                ds_totalipiste_finetarget.Tables[azienda_elaborazione].ImportRow(itemr2);
-                        }
-                        else
-                            ds_totalipiste_finetarget.Tables.Add(dt2);
+                        accoda_tabella(ds_totalipiste_finetarget, dt2);
 
                         // Company-only runs read thresholds from every run of the target, not from
                         // this run alone.
@@ -627,6 +597,18 @@ namespace AlraLix
                 newrow["soglie_suvalenza"] = sogliesuvalenza;
                 elenco_soglie_negozi.Rows.Add(newrow);
             }
+        }
+
+        // Adds the table to the set, or appends its rows to the set's table of the same name.
+        private static void accoda_tabella(DataSet ds, DataTable dt)
+        {
+            if (ds.Tables.Contains(dt.TableName))
+            {
+                foreach (DataRow itemr2 in dt.Rows)
+                    ds.Tables[dt.TableName].ImportRow(itemr2);
+            }
+            else
+                ds.Tables.Add(dt);
         }
     }
 }
