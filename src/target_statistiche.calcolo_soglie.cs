@@ -844,7 +844,7 @@ namespace AlraLix
                            
                             // The last usable row has no following track change to trigger the
                             // write, so the open track is written here.
-                            if (ultima_riga_elaborabile(elenco_soglie, dr, soglie_invertite) && (dr["raggruppamento"]?.ToString() ?? "").Equals("1"))
+                            if ((dr["raggruppamento"]?.ToString() ?? "").Equals("1") && ultima_riga_elaborabile(elenco_soglie, dr, soglie_invertite))
                             {
                                 DataTable el = obj_tar.dammi_elaborazione_pista_perdata_attivazione(pista, elenco_negozi, dal_target_selezionato, al_target_selezionato, num_negozio);
                                 if (el.Rows.Count > 0) el = el.Select("", "data_movimento ASC").CopyToDataTable();
@@ -864,7 +864,7 @@ namespace AlraLix
 
                                 pista = "";
                             }
-                            else if (ultima_riga_elaborabile(elenco_soglie, dr, soglie_invertite) && (dr["raggruppamento"]?.ToString() ?? "").Equals("0"))
+                            else if ((dr["raggruppamento"]?.ToString() ?? "").Equals("0") && ultima_riga_elaborabile(elenco_soglie, dr, soglie_invertite))
                             {
 
                                 
