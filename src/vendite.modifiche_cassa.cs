@@ -41,10 +41,10 @@ namespace AlraLix
 
                 //recupera tutti gli articoli venduti senza servizi in vendita e lo sconto se articolo presente nell'ordine
                 sql += " select dett.codice,dett.descrizione,dett.prezzo,dett.qta,dett.sconto,dett.codiceordine,dett.idcentro,dett.id_riga,dett.operatore from";
-                sql += " (select dc.*,a.descrizione,a.salvadanaio,a.artservizio,a.scontrino  from dettagli_carscar as dc join articolo as a on dc.codice=a.codice";
+                sql += " (select dc.*,a.descrizione,a.salvadanaio,a.artservizio,a.scontrino as scontrino_articolo  from dettagli_carscar as dc join articolo as a on dc.codice=a.codice";
                 sql += " where (a.scontrino='SI' and dc.scontrino='NO') or (artservizio=1 and a.escludi_da_vendita=0 and a.salvadanaio in (";
                 sql       += " select id from tabella_salvadanai where galrotro=1 and valore='-'))) as dett where (codiceordine,idcentro) in (";
-                sql += " select id,idcentro from carscar where documento='CO' and datadoc=" + data + " and annullato='NO')";
+                sql += " select id,idcentro from carscar where documento='CO' and datadoc=@data and annullato='NO')";
 
                 //unisce con i servizi venduti con premi: recupera id incentivo e sul file del salvadanaio vede se il seriviziole è presente nel conto galrotro
                 sql += " UNION ";
@@ -52,7 +52,7 @@ namespace AlraLix
                 sql += " (select d.id_riga,d.operatore,d.CodiceOrdine,d.idCentro,d.sconto,d.qta,d.prezzo,d.id_sotto_premio,a.descrizione,d.codice from articolo as a ";
                 sql += " join dettagli_carscar as d on a.codice=d.codice "; 
                 sql += " where a.scontrino='NO' and d.scontrino='NO' and (d.CodiceOrdine,d.idCentro) in (";
-                sql += " select id,idCentro from carscar where documento='CO' and annullato='NO' and datadoc=" + data + ")) as vend";
+                sql += " select id,idCentro from carscar where documento='CO' and annullato='NO' and datadoc=@data)) as vend";
                 sql += " join articoli_premi_salvadanai as a on (vend.id_sotto_premio=a.idcontributo) and (vend.codice=a.codice) ";
                 sql += " where a.valore>0 and a.idsalvadanaio in ";
                 sql += " (select id from tabella_salvadanai where galrotro=1 and valore='-')";
@@ -61,6 +61,7 @@ namespace AlraLix
 
 
                 MySqlCommand command = new MySqlCommand(sql, conn);
+                command.Parameters.AddWithValue("@data", data);
                 MySqlDataReader dr = command.ExecuteReader();
 
                 while (dr.Read())

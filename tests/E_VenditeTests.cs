@@ -40,6 +40,21 @@ public class E_VenditeTests
     }
 
     [Fact]
+    public void Conto_galrotro_del_giorno()
+    {
+        E_Dati.Articolo("negozio1", "E2401", "COVER", "scontrino='SI'");
+        E_Dati.Testata("negozio1", 2401, 1, "CO", "2024-01-24", "ora='10:30'");
+        E_Dati.Riga("negozio1", 2401, 1, 1, "E2401", 1, 15, 0, "scontrino='NO',operatore='ANNA'");
+        E_Dati.Testata("negozio1", 2402, 1, "CO", "2024-01-25");
+        E_Dati.Riga("negozio1", 2402, 1, 1, "E2401", 1, 20, 0, "scontrino='NO'");
+
+        DataRow r = Assert.Single(v.getVendite_contogalrotro_dettagli("2024-01-24", fx.negozio1).Rows.Cast<DataRow>());
+        Assert.Equal("2401", r["numerodoc"]);
+        Assert.Equal("24/01/2024 10:30", r["datadoc"]);
+        Assert.Equal("ANNA", r["operatore"]);
+    }
+
+    [Fact]
     public void Vendite_del_giorno_con_il_cliente()
     {
         BaseDati.Esegui("npuntocassa", "insert into contatti set id=601,idcentro=1,nome='MARIO',cognome='ROSSI',cf='RSSMRA'");
