@@ -93,6 +93,16 @@ namespace AlraLix
 
                 com_magazzino.Dispose();
 
+                //si salvano le modifiche
+                if (!transazione)
+                {
+                    tran_principale.Commit();
+                    tran_magazzino.Commit();
+
+                    if (elenco_script != null && elenco_script.Count > 0)
+                        new DB_Utility(ip_server, elenco_negozi_tutti).scriviInSql(elenco_script);
+                }
+
             }
 
 
@@ -103,17 +113,11 @@ namespace AlraLix
             }
             finally
             {
-                //si chiudono le connessioni e si salvano le modifice
+                //si chiudono le connessioni: senza commit le modifiche vengono annullate
                 if (!transazione)
                 {
-                    tran_principale.Commit();
-                    tran_magazzino.Commit();
-
-                    conn_principale.Close();
-                    conn_magazzino.Close();
-
-                    if (elenco_script != null && elenco_script.Count > 0)
-                        new DB_Utility(ip_server, elenco_negozi_tutti).scriviInSql(elenco_script);
+                    conn_principale?.Close();
+                    conn_magazzino?.Close();
                 }
 
             }
@@ -199,6 +203,16 @@ namespace AlraLix
 
                 com_magazzino.Dispose();
 
+                //si salvano le modifiche
+                if (!transazione)
+                {
+                    tran_principale.Commit();
+                    tran_magazzino.Commit();
+
+                    if (elenco_script != null && elenco_script.Count > 0)
+                        new DB_Utility(ip_server, elenco_negozi_tutti).scriviInSql(elenco_script);
+                }
+
             }
 
             catch (Exception exc)
@@ -208,17 +222,11 @@ namespace AlraLix
             }
             finally
             {
-                //si chiudono le connessioni e si salvano le modifice
+                //si chiudono le connessioni: senza commit le modifiche vengono annullate
                 if (!transazione)
                 {
-                    tran_principale.Commit();
-                    tran_magazzino.Commit();
-
-                    conn_principale.Close();
-                    conn_magazzino.Close();
-
-                    if (elenco_script != null && elenco_script.Count > 0)
-                        new DB_Utility(ip_server, elenco_negozi_tutti).scriviInSql(elenco_script);
+                    conn_principale?.Close();
+                    conn_magazzino?.Close();
                 }
 
             }
@@ -344,7 +352,7 @@ namespace AlraLix
 
             try
             {
-                strq = "update articolo set famiglia='" + gruppo + "',idgruppo='" + id + "' where codice='" + codice.Replace("'", "''") + "'";
+                strq = "update articolo set famiglia='" + MySqlHelper.EscapeString(gruppo) + "',idgruppo='" + id + "' where codice='" + codice.Replace("'", "''") + "'";
                 MySqlCommand mycomm = new MySqlCommand(strq, connessione);
                 rowinsert = mycomm.ExecuteNonQuery();
                 if (rowinsert != 0)
@@ -364,7 +372,7 @@ namespace AlraLix
             {
             }
 
-            elimina_log_ecommerce_Articolo(codice.Replace("'", "''"));
+            elimina_log_ecommerce_Articolo(codice);
             return rowinsert;
         }
 
@@ -444,6 +452,7 @@ namespace AlraLix
                 conn = new Connessione().connect_master(ip_server);
 
                 titolo = titolo.Replace("'", "''");
+                titolo_old = MySqlHelper.EscapeString(titolo_old);
 
                 strq = "update articolo set famiglia='" + titolo + "' where famiglia='" + titolo_old + "'";
                 MySqlCommand com_magazzino = new MySqlCommand(strq, conn);
@@ -488,7 +497,7 @@ namespace AlraLix
             try
             {
 
-                strq = "update articolo set categoria='" + sottogruppo + "',idsottogruppo='" + id + "' where codice='" + codice.Replace("'", "''") + "'";
+                strq = "update articolo set categoria='" + MySqlHelper.EscapeString(sottogruppo) + "',idsottogruppo='" + id + "' where codice='" + codice.Replace("'", "''") + "'";
                 MySqlCommand mycomm = new MySqlCommand(strq, connessione);
                 rowinsert = mycomm.ExecuteNonQuery();
                 elenco_statement.Add(strq);
@@ -510,7 +519,7 @@ namespace AlraLix
             {
             }
 
-            elimina_log_ecommerce_Articolo(codice.Replace("'", "''"));
+            elimina_log_ecommerce_Articolo(codice);
             return rowinsert;
         }
 
@@ -572,7 +581,7 @@ namespace AlraLix
 
             try
             {
-                strq = "update articolo set marca='" + marca + "' where codice='" + codice.Replace("'", "''") + "'";
+                strq = "update articolo set marca='" + MySqlHelper.EscapeString(marca) + "' where codice='" + codice.Replace("'", "''") + "'";
                 elenco_statement.Add(strq);
                 MySqlCommand com_magazzino = new MySqlCommand(strq, connessione);
                 rowupdate = com_magazzino.ExecuteNonQuery();
@@ -594,7 +603,7 @@ namespace AlraLix
             {
             }
 
-            elimina_log_ecommerce_Articolo(codice.Replace("'", "''"));
+            elimina_log_ecommerce_Articolo(codice);
             return rowupdate;
         }
 
@@ -704,9 +713,10 @@ namespace AlraLix
 
                 conn = new Connessione().connect_master(ip_server);
 
-                strq = " delete from articolo_foto  where codice='" + codice + "'";
+                strq = " delete from articolo_foto  where codice=@codice";
 
                 MySqlCommand com_magazzino = new MySqlCommand(strq, conn);
+                com_magazzino.Parameters.AddWithValue("@codice", codice);
                 rowupdate = com_magazzino.ExecuteNonQuery();
 
                 com_magazzino.Dispose();
@@ -737,9 +747,10 @@ namespace AlraLix
 
                 conn = new Connessione().connect_master(ip_server);
 
-                strq = " delete from log_ecommerce  where codice='" + codart + "'";
+                strq = " delete from log_ecommerce  where codice=@codice";
 
                 MySqlCommand com_magazzino = new MySqlCommand(strq, conn);
+                com_magazzino.Parameters.AddWithValue("@codice", codart);
                 rowupdate = com_magazzino.ExecuteNonQuery();
 
                 com_magazzino.Dispose();

@@ -30,7 +30,7 @@ namespace AlraLix
                 //aggiunti campi gestione prezzoobbligatorio e articolo che può essere venduto solo con video escludi_da_vendita=0
                 strsql = " insert into articolo(blocca_prezzo_vendita,idgruppo,idsottogruppo,valesempre_salv1,valesempre_salv2,codice_fatturazione,check_dispo,imei,sim,target,codice,codiceBarre,descrizione,etichetta_scontrino,famiglia,categoria,marca,um,costoultimo,prezzo,iva,iva_acquisto,link,note,garanziai,garanziae,vendita,scontrino,visibile,jit,consentiCambioPrezzoVendita,blocca_cambio_prezzo,data_creazione,web,esporta_web,visibile_web,foto_principale,prezzo_web,descrizione_web,artservizio,prezzo_obblig,fatturads,clientepda,formula,formula2,salvadanaio,salvadanaio2,numtelefono,escludi_da_vendita,street_price,paystore,gift_card)";
 
-                strsql = strsql + " values (" + blocca_cambio_prezzo_vendita.ToString() + ", '" + escapeSqlMySql(idgruppo) + "','" + escapeSqlMySql(idsottogruppo) + "'," + valesempre_salv1.ToString() + "," + valesempre_salv2.ToString() + ",'" + escapeSqlMySql(codice_fatturazione) + "'," + check_dispo.ToString() + "," + imei.ToString() + "," + sim.ToString() + "," + target.ToString() + ",'" + codice.Replace("'", "''") + "','" + codice_barre.Replace("'", "''") + "','" + descrizione.Replace("'", "") + "', '" + descrizione_etichetta.Replace("'", "") + "','" + gruppo.Replace("'", "") + "','" + sottogruppo.Replace("'", "") + "','" + marca.Replace("'", "") + "','" + um + "',";
+                strsql = strsql + " values (" + blocca_cambio_prezzo_vendita.ToString() + ", '" + escapeSqlMySql(idgruppo) + "','" + escapeSqlMySql(idsottogruppo) + "'," + valesempre_salv1.ToString() + "," + valesempre_salv2.ToString() + ",'" + escapeSqlMySql(codice_fatturazione) + "'," + check_dispo.ToString() + "," + imei.ToString() + "," + sim.ToString() + "," + target.ToString() + ",'" + escapeSqlMySql(codice) + "','" + escapeSqlMySql(codice_barre) + "','" + escapeSqlMySql(descrizione.Replace("'", "")) + "', '" + escapeSqlMySql(descrizione_etichetta.Replace("'", "")) + "','" + escapeSqlMySql(gruppo.Replace("'", "")) + "','" + escapeSqlMySql(sottogruppo.Replace("'", "")) + "','" + escapeSqlMySql(marca.Replace("'", "")) + "','" + escapeSqlMySql(um) + "',";
 
                 if(salva_prezzo_costo)
                     strsql = strsql  + "'" + costo_ultimo.ToString().Replace(",", ".") + "','" + prezzo_vendita.ToString().Replace(",", ".") + "',";
@@ -41,11 +41,11 @@ namespace AlraLix
                 //AGGIUNTO CAMPO blocca_prezzo_vendi, visibile web,esporta web,foto principale web,prezzo web  che ho aggiunto in artcolo nei vari data base sia master che slave
                 //aggiunto campo articlo_servizio
                 //aggiunto campo per gestione visibilità o meno dell'articolo sul sito web,aggiunto anche in updatearticolo                                 
-                strsql = strsql + "'" + consenti_cambio_prezzo_vendita.ToString() + "','" + blocca_cambio_prezzo_daListino + "','" + data_oggi.ToString() + "','" + web.ToString() + "','" + esportaWeb.ToString() + "','" + visibileWeb.ToString() + "', '" + imgPrincipale.Replace("'", "") + "','" + prezzoWeb.ToString().Replace(",", ".") + "', '" + descrizioneWeb.Replace("'", "''") + "',";
+                strsql = strsql + "'" + consenti_cambio_prezzo_vendita.ToString() + "','" + blocca_cambio_prezzo_daListino + "','" + data_oggi.ToString() + "','" + web.ToString() + "','" + esportaWeb.ToString() + "','" + visibileWeb.ToString() + "', '" + escapeSqlMySql(imgPrincipale.Replace("'", "")) + "','" + prezzoWeb.ToString().Replace(",", ".") + "', '" + escapeSqlMySql(descrizioneWeb) + "',";
                 //AGGIUNTO ARTICOLO SERVIZIO E FATTURADS,PREZZ_OBLIG
                 strsql = strsql + "'" + artServizio.ToString() + "','" + prezzo_obblig.ToString() + "','" + fatt_ds.ToString() + "','" + clientepda.ToString() + "','" + escapeSqlMySql(formula1) + "','" + escapeSqlMySql(formula2) + "','" + id_Salvadanaio1.ToString() + "','" + id_Salvadanaio2.ToString() + "','" + telefono.ToString() + "','" + escludi_da_vendita.ToString() + "','" + street_price.ToString().Replace(",", ".") + "','" + tipoPaystore.ToString() + "','" + giftCard.ToString() + "')";
 
-                strsql = strsql + ";insert into magazzino(codice,scorta_min,scorta_max) values('" + codice.Replace("'", "''") + "','" + scorta_min.ToString() + "','" + scorta_max.ToString() + "');";
+                strsql = strsql + ";insert into magazzino(codice,scorta_min,scorta_max) values('" + escapeSqlMySql(codice) + "','" + scorta_min.ToString() + "','" + scorta_max.ToString() + "');";
 
                 //SE è STATO INSERITO IL NOME DEL GRUPPO E DEL SOTTOGRUPPO MA I CODICI SONO MANCANTI JOINT DI AGGIORNAMENTO
                 bool scrivi_gruppi_articolo = false;
@@ -57,8 +57,8 @@ namespace AlraLix
 
                 if (scrivi_gruppi_articolo)
                 {
-                    strsql = strsql + "update articolo as a join famiglia as f on a.famiglia=f.famiglia set a.idgruppo=f.id where a.famiglia<>'' and a.codice='" + codice.Replace("'", "''") + "';";
-                    strsql = strsql + "update articolo as a join categorie as c on a.categoria = c.categoria and a.idgruppo = c.id_famiglia set a.idsottogruppo = c.id where a.idgruppo > 0 and a.categoria <> '' and a.codice='" + codice.Replace("'", "''") + "';";
+                    strsql = strsql + "update articolo as a join famiglia as f on a.famiglia=f.famiglia set a.idgruppo=f.id where a.famiglia<>'' and a.codice='" + escapeSqlMySql(codice) + "';";
+                    strsql = strsql + "update articolo as a join categorie as c on a.categoria = c.categoria and a.idgruppo = c.id_famiglia set a.idsottogruppo = c.id where a.idgruppo > 0 and a.categoria <> '' and a.codice='" + escapeSqlMySql(codice) + "';";
                 }
 
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);

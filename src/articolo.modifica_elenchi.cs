@@ -179,7 +179,7 @@ namespace AlraLix
                     }
 
                     new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql);
-                    elimina_log_ecommerce_Articolo(codice.Replace("'", "''"));
+                    elimina_log_ecommerce_Articolo(codice);
 
                 }
                 cmd.Dispose();

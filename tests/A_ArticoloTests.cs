@@ -39,6 +39,16 @@ public class A_ArticoloTests : IDisposable
             Assert.Equal(4.25m, Convert.ToDecimal(dt.Rows[0]["costoultimo"]));
             Assert.Equal(9, Convert.ToInt32(dt.Rows[0]["scorta_max"]));
         }
+
+        // a unit with an apostrophe and a description with a backslash are stored as written
+        a = Articolo();
+        a.codice = "A-NEW2"; a.descrizione = "ADATTATORE USB-C\\HDMI"; a.um = "PZ'";
+        Assert.True(a.insertNuovoArticolo(false) > 0);
+        foreach (string s in BaseDati.schemi)
+        {
+            Assert.Equal("ADATTATORE USB-C\\HDMI", BaseDati.Valore(s, "select descrizione from articolo where codice='A-NEW2'"));
+            Assert.Equal("PZ'", BaseDati.Valore(s, "select um from articolo where codice='A-NEW2'"));
+        }
     }
 
     [Fact]
@@ -119,14 +129,36 @@ public class A_ArticoloTests : IDisposable
     public void Rinomina_gruppo_su_tutti_gli_articoli()
     {
         foreach (string s in BaseDati.schemi)
-            BaseDati.Esegui(s, "insert into articolo(codice,famiglia,categoria) values ('A-GRP1','GRP VECCHIO','SG'),('A-GRP2','GRP VECCHIO','SG'),('A-GRP3','ALTRO','SG')");
+            BaseDati.Esegui(s, "insert into articolo(codice,famiglia,categoria) values ('A-GRP1','GRP VECCHIO','SG'),('A-GRP2','GRP VECCHIO','SG'),('A-GRP3','ALTRO','SG'),('A-GRP4','GRP D''ORO','SG')");
         articolo a = Articolo();
         a.updateGruppoArt("GRP VECCHIO", "GRP NUOVO");
+        a.updateGruppoArt("GRP D'ORO", "GRP ARGENTO");
         foreach (string s in BaseDati.schemi)
         {
             Assert.Equal(2L, Convert.ToInt64(BaseDati.Valore(s, "select count(*) from articolo where famiglia='GRP NUOVO'")));
             Assert.Equal("ALTRO", BaseDati.Valore(s, "select famiglia from articolo where codice='A-GRP3'"));
+            Assert.Equal("GRP ARGENTO", BaseDati.Valore(s, "select famiglia from articolo where codice='A-GRP4'"));
         }
+    }
+
+    [Fact]
+    public void Gruppo_sottogruppo_e_marca_con_apostrofo_assegnati_a_un_articolo()
+    {
+        NuovoCodice("A-SET1", "CUSTODIA", 10);
+        ArrayList statement = new ArrayList();
+        articolo a = Articolo();
+        a.codice = "A-SET1";
+        using (MySql.Data.MySqlClient.MySqlConnection cm = new VodaPcConnection.Connessione().connect_master(BaseDati.ip))
+        {
+            a.setGruppoArt("A-SET1", "ACCESSORI D'AUTO", "7", ref statement, cm);
+            a.setSottoGruppoArt("A-SET1", "PORTA CELL'", "8", ref statement, cm);
+            a.setMarcaArt("A-SET1", "L'ORO", ref statement, cm);
+        }
+        // the statements kept for the shops give the same values there
+        foreach (string sql in statement)
+            BaseDati.Esegui("negozio1", sql);
+        foreach (string s in new[] { "npuntocassa", "negozio1" })
+            Assert.Equal(new object[] { "ACCESSORI D'AUTO", "PORTA CELL'", "L'ORO" }, BaseDati.Leggi(s, "select famiglia,categoria,marca from articolo where codice='A-SET1'").Rows[0].ItemArray);
     }
 
     [Fact]
@@ -181,6 +213,15 @@ public class A_ArticoloTests : IDisposable
         Assert.Equal(25.5m, Convert.ToDecimal(BaseDati.Valore("npuntocassa", "select prezzo from articolo where codice='A-PRZ1'")));
         Assert.Equal(25.5m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select prezzo from articolo where codice='A-PRZ1'")));
         Assert.Equal(20m, Convert.ToDecimal(BaseDati.Valore("negozio2", "select prezzo from articolo where codice='A-PRZ1'")));
+
+        // a shop schema without the article tables fails the change, which the central schema then does not keep;
+        // one that cannot be opened reports its own error
+        BaseDati.Esegui("npuntocassa", "create database if not exists negozio_vuoto");
+        daticentri vuoto = new daticentri(fx.negozi) { ip = fx.negozio1.ip, nomedb = "negozio_vuoto" };
+        Assert.ThrowsAny<MySql.Data.MySqlClient.MySqlException>(() => a.updatePrezzo_articolo(vuoto, "A-PRZ1", "30,00", "25,50", null, null, false, true, "TEST", ref script));
+        Assert.Equal(25.5m, Convert.ToDecimal(BaseDati.Valore("npuntocassa", "select prezzo from articolo where codice='A-PRZ1'")));
+        vuoto.nomedb = "negozio_assente";
+        Assert.ThrowsAny<MySql.Data.MySqlClient.MySqlException>(() => a.updatePrezzo_articolo(vuoto, "A-PRZ1", "30,00", "25,50", null, null, false, true, "TEST", ref script));
 
         a.codice = "A-PRZ1";
         DataTable storico = a.getStoricoPrezziArticolo("", "", fx.negozio1.ip, fx.negozio1.nomedb);
@@ -294,6 +335,14 @@ public class A_ArticoloTests : IDisposable
         Assert.Equal(2, a.getElencoImmaginiArticolo().Rows.Count);
         a.eliminaAltreFotoArticolo();
         Assert.Empty(a.getElencoImmaginiArticolo().Rows);
+
+        // a code with an apostrophe loses its photos and its e-commerce log as well
+        a.codice = "A-WEB'2";
+        a.insertAltreFotoNuovoArticolo("fronte.jpg");
+        BaseDati.Esegui("npuntocassa", "insert into log_ecommerce(codice) values ('A-WEB''2')");
+        a.eliminaAltreFotoArticolo();
+        Assert.Empty(a.getElencoImmaginiArticolo().Rows);
+        Assert.Equal(0L, Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from log_ecommerce where codice='A-WEB''2'")));
     }
 
     [Fact]
