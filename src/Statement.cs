@@ -335,7 +335,7 @@ namespace AlraLix
             foreach (DataRow dr in elenco_negozi.Rows)
             {
                 if(nomenegozio)
-                elenco_negozi_id = elenco_negozi_id + dr["nomecentro"]?.ToString() + ",";
+                elenco_negozi_id = elenco_negozi_id + "'" + dr["nomecentro"]?.ToString().Replace("'", "''").Replace("\\", "\\\\") + "',";
                 else
                     elenco_negozi_id = elenco_negozi_id + dr["numcodice"]?.ToString() + ",";
             }

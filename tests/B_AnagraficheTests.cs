@@ -93,5 +93,10 @@ public class B_AnagraficheTests : B_Base
         Assert.Equal(12.5m, Convert.ToDecimal(r["importo"]));
         Assert.Equal(new DateTime(2030, 12, 31), Convert.ToDateTime(r["data_spesa"]));
         Assert.Equal("1", r["incasso"].ToString());
+
+        // the list of shops by name, one name with an apostrophe
+        DataTable elenco = fx.negozi.Copy();
+        elenco.Rows[0]["nomecentro"] = "BAR D'ANGOLO";
+        Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from daticentri where nomecentro in " + new Statement().crea_query_negozi(elenco, true))));
     }
 }
