@@ -19,7 +19,7 @@ namespace AlraLix
 
 
                 sql = "insert into premi(orario_email,destinatari_email,tipo_soglia,titolo,data_dal,data_al,target,codice_target,visibile,email,homepage,id_operatore,download_automatico) values ";
-                sql += "('"+orario_email+"','"+destinatari_email_+"','" + tipo_soglia + "','" + titolo_target.ToString().Replace("'", "''") + "','" + dal_target + "','" + al_target + "', 1 ,'" + codice_target.ToString().Replace("'", "''") + "','SI'," + mail.ToString() + "," + homepage.ToString() + "," + idOperatoreTelefonico + "," + download_automatico.ToString() + ");select last_insert_id()";
+                sql += "('"+MySqlHelper.EscapeString(orario_email)+"','"+MySqlHelper.EscapeString(destinatari_email_)+"','" + tipo_soglia + "','" + titolo_target.ToString().Replace("'", "''") + "','" + dal_target + "','" + al_target + "', 1 ,'" + codice_target.ToString().Replace("'", "''") + "','SI'," + mail.ToString() + "," + homepage.ToString() + "," + idOperatoreTelefonico + "," + download_automatico.ToString() + ");select last_insert_id()";
 
                 MySqlCommand cmd = new MySqlCommand(sql, conn);
                 String id = cmd.ExecuteScalar().ToString();
@@ -28,7 +28,7 @@ namespace AlraLix
                 
                 //Aggiungo il target anche in locale
                 sql = "insert into premi(orario_email,destinatari_email,tipo_soglia,titolo,data_dal,data_al,target,codice_target,visibile,id,email,id_operatore,download_automatico) values ";
-                sql += "('" + orario_email + "','" + destinatari_email_ + "','" + tipo_soglia + "','" + titolo_target.ToString().Replace("'", "''") + "','" + dal_target + "','" + al_target + "', 1 ,'" + codice_target.ToString().Replace("'", "''") + "','SI'," + id + "," + mail.ToString() + "," + idOperatoreTelefonico + "," + download_automatico.ToString() + ")";
+                sql += "('" + MySqlHelper.EscapeString(orario_email) + "','" + MySqlHelper.EscapeString(destinatari_email_) + "','" + tipo_soglia + "','" + titolo_target.ToString().Replace("'", "''") + "','" + dal_target + "','" + al_target + "', 1 ,'" + codice_target.ToString().Replace("'", "''") + "','SI'," + id + "," + mail.ToString() + "," + idOperatoreTelefonico + "," + download_automatico.ToString() + ")";
 
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql);
             }
@@ -301,7 +301,7 @@ namespace AlraLix
                 MySqlCommand cmd = new MySqlCommand(sql, conn);
                 righe = cmd.ExecuteNonQuery();
                 //SE MODIFICO IL TARGET E ANCHE IL NOME DEL TARGET ALLORA DEVO AGGIORNARE ANCHE IL TITOLO NEGLI ARTICOLI
-                string sql2 = "update articolo set descrizione='" + titolo_target.ToString().Replace("'", "''") + "' where codice='" + codice_target + "'";
+                string sql2 = "update articolo set descrizione='" + titolo_target.ToString().Replace("'", "''") + "' where codice='" + MySqlHelper.EscapeString(codice_target.ToString()) + "'";
                 cmd.CommandText = sql2;
                 cmd.ExecuteNonQuery();
                 if (righe != 0)

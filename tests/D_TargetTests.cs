@@ -35,6 +35,18 @@ public class D_TargetTests
         Assert.Equal("0", Val("npuntocassa", "select count(*) from premi where id=" + id));
         Assert.Equal("0", Val("negozio1", "select count(*) from premi where id=" + id));
         Assert.Equal("0", Val("npuntocassa", "select count(*) from articolo where Codice='TGD01'"));
+
+        // a recipient and a code with an apostrophe
+        t = Nuovo();
+        t.codice_target = "TGD'03"; t.titolo_target = "Target tre"; t.dal_target = "2026-01-01"; t.al_target = "2026-01-31";
+        t.idOperatoreTelefonico = "3"; t.destinatari_email_ = "o'neil@example.it";
+        t.inserisci_target();
+        id = Val("npuntocassa", "select id from premi where codice_target='TGD''03'");
+        Assert.Equal("o'neil@example.it", Val("negozio1", "select destinatari_email from premi where id=" + id));
+        BaseDati.Esegui("npuntocassa", "insert into articolo(Codice,Descrizione,target) values ('TGD''03','Target tre',1)");
+        t.idtarget = id; t.titolo_target = "Target quattro";
+        Assert.Equal(1, t.update_target());
+        Assert.Equal("Target quattro", Val("npuntocassa", "select Descrizione from articolo where Codice='TGD''03'"));
     }
 
     [Fact]
