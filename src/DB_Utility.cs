@@ -604,7 +604,7 @@ namespace AlraLix
             try
             {
                 DataRow[] row = elenco_negozi.Select("numcodice='" + strIdC + "'");
-                dtCentro = row.CopyToDataTable();
+                dtCentro = row.Length > 0 ? row.CopyToDataTable() : elenco_negozi.Clone();
             }
             catch (Exception Err)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Linq;
 using AlraLix;
 using AlraLix.customize_clienti;
 using MySql.Data.MySqlClient;
@@ -66,6 +67,13 @@ public class C_ServiziTests
         DB_Utility db = new DB_Utility(ip, fx.negozi);
         Assert.Equal("NEGOZIO2", db.dammi_elenco_negozi_ByRagsoc("NEGOZIO 2 SRL", null).Rows[0]["NomeCentro"]);
         Assert.Equal("negozio1", db.dammi_dati_centro("1").Rows[0]["Nomedb"]);
+        // a code missing from the list of shops gives no row
+        DataTable codici = new DataTable();
+        codici.Columns.Add("numcodice");
+        codici.Rows.Add("9");
+        codici.Rows.Add("1");
+        DataTable centri = db.dammi_dati_centri_ByIdC(codici);
+        Assert.Equal("NEGOZIO1", Assert.Single(centri.Rows.Cast<DataRow>())["NomeCentro"]);
         Assert.Equal("2", db.dammi_dati_centroByNome("NEGOZIO2").Rows[0]["numcodice"].ToString());
         Esegui("negozio1", "insert into puntivendita(nome,carscarkey) values ('VISIBILE','2')");
         DataTable visibili = db.dammi_elenconegozio_visibilida_pdv("1");
