@@ -290,9 +290,8 @@ namespace AlraLix
                 Mcmd.Parameters.AddWithValue("@mese", mese);
                 Mcmd.Parameters.AddWithValue("@anno", anno);
                 // The insert and SELECT LAST_INSERT_ID() run as one batch, so the scalar is the
-                // new header id. It goes through Int16, so an id above 32767 throws and ends in
-                // -1.
-                int id = Convert.ToInt16(Mcmd.ExecuteScalar());
+                // new header id.
+                int id = Convert.ToInt32(Mcmd.ExecuteScalar());
                 cono.Close();
                 if (id > 0)
                 {
@@ -335,9 +334,8 @@ namespace AlraLix
                     Mcmd.Parameters.AddWithValue("@data", row["datadoc2"].ToString());
                     Mcmd.Parameters.AddWithValue("@fattureda", row["fattureda"].ToString());
                     Mcmd.Parameters.AddWithValue("@fatturea", row["fatturea"].ToString());
-                    // As in the header, the detail id goes through Int16, and only a positive id
-                    // is copied through scriviInSql.
-                    int id = Convert.ToInt16(Mcmd.ExecuteScalar());
+                    // As in the header, only a positive id is copied through scriviInSql.
+                    int id = Convert.ToInt32(Mcmd.ExecuteScalar());
                     if (id > 0)
                     {
                         sql = "insert into registro_corrispettivi_dettagli (id,id_registrocorrispettivi,importo,codiceiva,data,fattureda,fatturea) values ";

@@ -29,5 +29,13 @@ public class B_RegistroCorrispettiviTests : B_Base
         BaseDati.Esegui("npuntocassa", "insert into carscar(id,idcentro,documento,datadoc) values (64902,2,'CO','2034-04-04')");
         Assert.Single(reg.GetAnni_pdv(fx.negozio2).Select("anno=2033"));
         Assert.Single(reg.GetAnni().Select("anno=2034"));
+
+        // registers of a shop whose tables are past 32767 rows keep their ids and their copies
+        BaseDati.Esegui("negozio1", "alter table registro_corrispettivi auto_increment=40000;alter table registro_corrispettivi_dettagli auto_increment=40000");
+        long grande = reg.InserisciRegistro(fx.negozio1, "20310301", "20310331", new DateTime(2031, 4, 1), "mario", 1, 1, "3", "2031");
+        Assert.True(grande >= 40000);
+        reg.InserisciRegistroDettaglio(fx.negozio1, grande, dt);
+        Assert.Equal(2, reg.GetRegistroCorrispettivi(fx.negozio1, grande).Rows.Count);
+        Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("npuntocassa", "select count(*) from `sql` where `sql` like 'insert into registro_corrispettivi (id,%" + grande + "%'")));
     }
 }
