@@ -241,6 +241,9 @@ public class D_PromozioniTests
             Assert.Equal(np + "|3", Val("npuntocassa", "select concat(id_target,'|',nome_vincolo) from target_vincoli where id_soglia=" + ns));
             Assert.Equal("33.00|1", Val("npuntocassa", "select concat(soglia,'|',sogliesuvalenza) from soglie_target_negozio where idgruppo=" + nuova_pista));
             Assert.Equal("4.00", Val("npuntocassa", "select concat(valore,'') from soglie_target_servizi where id_contributo=" + nc + " and id_soglia=" + ns));
+
+            // a service outside the old group is not copied, and no earlier copy's id comes back
+            Assert.Equal("0", d.duplica_tabellacontributi(cmd, servizio.ToString(), np, "", nuova_pista.ToString()));
         }
     }
 
