@@ -1595,11 +1595,11 @@ namespace AlraLix
                                 cmd.ExecuteNonQuery();
                             }
                         }
-                        if (!installazione_locale)//<-se mi trovo in locale non devo eseguire del codice che girerebbe anche sui pdv
-                        {
-                            zalrovia_pdv.db_utility_pdv eseg_sql = new db_utility_pdv();
-                            eseg_sql.insert_sql(lista_da_eseguire, cmd);
-                        }
+                    }
+                    if (!installazione_locale)//<-se mi trovo in locale non devo eseguire del codice che girerebbe anche sui pdv
+                    {
+                        zalrovia_pdv.db_utility_pdv eseg_sql = new db_utility_pdv();
+                        eseg_sql.insert_sql(lista_da_eseguire, cmd);
                     }
                     trans.Commit();
                     conn.Close();

@@ -57,6 +57,10 @@ public class Q_AreaBTests : B_Base
         Assert.Equal(2, j.dammi_logjit_verifica_file_dettagli("1", "2053-05-07").Rows.Count);
         Assert.True(j.modifica_stato_verifica("1", "2053-05-07", "VERIFICATO", "ok", "3", "anna"));
         Assert.Equal("VERIFICATO", BaseDati.Valore("npuntocassa", "select verifica_stato from jit_log_file_import where idcentro=1 and data_import='2053-05-07'"));
+
+        // a shop's check with no differences still queues its log record for the head office
+        j.insert_log_verifica_file(false, "negozio1", "1", "08/05/2053", 0m, "OK", suite.Clone(), file.Clone());
+        Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from `sql` where `sql` like '%npuntocassa.jit_log_file_import%20530508%'")));
     }
 
     [Fact]
