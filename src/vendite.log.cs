@@ -111,7 +111,7 @@ namespace AlraLix {
                             data_operazione = Convert.ToDateTime(rs.Rows[i]["data_operazione"]).ToString("dd/MM/yyyy HH:mm:ss");
                         } catch (Exception er) { string msg = ""; }
 
-                        dr["dataoperazione"] = data_operazione;
+                        dr["dataoperazione"] = data_operazione.Equals("") ? (object)DBNull.Value : data_operazione;
 
                         // Unlike the other fields, the document date is converted without a null
                         // check, so a receipt with no date stops the report.
@@ -238,7 +238,7 @@ namespace AlraLix {
                             data_operazione = Convert.ToDateTime(rs.Rows[i]["data_movimento"]).ToString("dd/MM/yyyy HH:mm:ss");
                         } catch (Exception er) { string msg=""; }
 
-                        dr["dataoperazione"] = data_operazione;
+                        dr["dataoperazione"] = data_operazione.Equals("") ? (object)DBNull.Value : data_operazione;
 
                         DateTime data_doc = Convert.ToDateTime(rs.Rows[i]["datadoc"]);
                         string data_doc_s = data_doc.ToShortDateString();

@@ -244,6 +244,11 @@ public class E_VenditeTests
 
         Assert.Equal(new[] { "RIEMISSIONE 1701", "RISTAMPA 1701" }, dt.Rows.Cast<DataRow>().Select(r => r["tipo"] + " " + r["id_carscar"]).ToArray());
         Assert.Equal("NEGOZIO1", dt.Rows[0]["puntovendita"]);
+
+        // a reprint with no time is listed without it
+        E_Dati.Testata("negozio1", 1703, 1, "CO", "2024-01-19");
+        BaseDati.Esegui("negozio1", "insert into log_ristampa_scontrino(data_ristampa,id_carscar,idcentro_carscar,idoperatore,operatore) values(null,1703,1,'7','ANNA')");
+        Assert.Equal(DBNull.Value, Assert.Single(v.elencoLogScontrino("19/01/2024", "19/01/2024").Rows.Cast<DataRow>())["dataoperazione"]);
     }
 
     [Fact]
