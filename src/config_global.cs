@@ -614,6 +614,10 @@ namespace AlraLix
             {
                 return null;
             }
+            finally
+            {
+                conn?.Close();
+            }
 
         }
 

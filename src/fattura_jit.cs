@@ -342,50 +342,57 @@ namespace AlraLix
             bool bInsertSyncODBC = false;
 
             conn = new VodaPcConnection.Connessione().connect_master(ip_server);
-            string stato = "CHIUSO...?";
-
-            // Open order lines for the shop in the period put the invoice in REVISIONE; otherwise
-            // it keeps the placeholder state set above.
-            DataTable dtOrdini = new ordini(ip_server, false, elenco_negozi).caricaDettOrdine(idcentro,data_da, data_a);
-
-            if (dtOrdini.Rows.Count > 0)
+            try
             {
-                stato = "REVISIONE";
-            }
+                string stato = "CHIUSO...?";
 
-            // Turns an Italian-format amount into a dot-decimal one: "1.234,50" becomes "1234.50".
-            tot = tot.Replace(".", "");
-            tot = tot.Replace(",", ".");
-            query = "insert into fatture_jit(idCentro,numerodoc,datadoc,dal,al,magazzino,totale,pdf,ragioneSociale,stato) values " +
-                    "(@idCentro,@numerodoc,@datadoc,@dal,@al,@magazzino,@totale,@pdf,@ragioneSociale,@stato); select last_insert_id()";
-            MySqlCommand cmd = new MySqlCommand(query, conn);
-            cmd.Parameters.AddWithValue("@idCentro", idcentro);
-            cmd.Parameters.AddWithValue("@numerodoc", numd);
-            cmd.Parameters.AddWithValue("@datadoc", data_d);
-            cmd.Parameters.AddWithValue("@dal", data_da);
-            cmd.Parameters.AddWithValue("@al", data_a);
-            cmd.Parameters.AddWithValue("@magazzino", negozio);
-            cmd.Parameters.AddWithValue("@totale", tot);
-            cmd.Parameters.AddWithValue("@pdf", pdf);
-            cmd.Parameters.AddWithValue("@ragioneSociale", ragioneSoc);
-            cmd.Parameters.AddWithValue("@stato", stato);
-            // last_insert_id returns the id generated on this same connection by the insert just
-            // above.
-            string id = cmd.ExecuteScalar().ToString();
-            if (int.Parse(id) > 0)
+                // Open order lines for the shop in the period put the invoice in REVISIONE; otherwise
+                // it keeps the placeholder state set above.
+                DataTable dtOrdini = new ordini(ip_server, false, elenco_negozi).caricaDettOrdine(idcentro,data_da, data_a);
+
+                if (dtOrdini.Rows.Count > 0)
+                {
+                    stato = "REVISIONE";
+                }
+
+                // Turns an Italian-format amount into a dot-decimal one: "1.234,50" becomes "1234.50".
+                tot = tot.Replace(".", "");
+                tot = tot.Replace(",", ".");
+                query = "insert into fatture_jit(idCentro,numerodoc,datadoc,dal,al,magazzino,totale,pdf,ragioneSociale,stato) values " +
+                        "(@idCentro,@numerodoc,@datadoc,@dal,@al,@magazzino,@totale,@pdf,@ragioneSociale,@stato); select last_insert_id()";
+                MySqlCommand cmd = new MySqlCommand(query, conn);
+                cmd.Parameters.AddWithValue("@idCentro", idcentro);
+                cmd.Parameters.AddWithValue("@numerodoc", numd);
+                cmd.Parameters.AddWithValue("@datadoc", data_d);
+                cmd.Parameters.AddWithValue("@dal", data_da);
+                cmd.Parameters.AddWithValue("@al", data_a);
+                cmd.Parameters.AddWithValue("@magazzino", negozio);
+                cmd.Parameters.AddWithValue("@totale", tot);
+                cmd.Parameters.AddWithValue("@pdf", pdf);
+                cmd.Parameters.AddWithValue("@ragioneSociale", ragioneSoc);
+                cmd.Parameters.AddWithValue("@stato", stato);
+                // last_insert_id returns the id generated on this same connection by the insert just
+                // above.
+                string id = cmd.ExecuteScalar().ToString();
+                if (int.Parse(id) > 0)
+                {
+                    bInsertSyncODBC = true;
+                }
+                cmd.Dispose();
+                // The shop copy reuses the master id so both databases share the key, and it is always
+                // stored as CHIUSO whatever state the master row got.
+                if (bInsertSyncODBC) {
+                    query = "insert into fatture_jit(id,idCentro,numerodoc,datadoc,dal,al,magazzino,totale,pdf,ragioneSociale,stato) values " +
+                     "('" + MySqlHelper.EscapeString(id) + "','" + MySqlHelper.EscapeString(idcentro) + "','" + MySqlHelper.EscapeString(numd) + "','" + MySqlHelper.EscapeString(data_d) + "','" + MySqlHelper.EscapeString(data_da) + "','" + MySqlHelper.EscapeString(data_a) + "','" + MySqlHelper.EscapeString(negozio) + "','" + MySqlHelper.EscapeString(tot) + "','" + MySqlHelper.EscapeString(pdf) + "','" + MySqlHelper.EscapeString(ragioneSoc) + "','CHIUSO')";
+                    new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(query, idcentro);
+
+                }
+                return id;
+            }
+            finally
             {
-                bInsertSyncODBC = true;
+                conn.Close();
             }
-            cmd.Dispose();
-            // The shop copy reuses the master id so both databases share the key, and it is always
-            // stored as CHIUSO whatever state the master row got.
-            if (bInsertSyncODBC) {
-                query = "insert into fatture_jit(id,idCentro,numerodoc,datadoc,dal,al,magazzino,totale,pdf,ragioneSociale,stato) values " +
-                 "('" + MySqlHelper.EscapeString(id) + "','" + MySqlHelper.EscapeString(idcentro) + "','" + MySqlHelper.EscapeString(numd) + "','" + MySqlHelper.EscapeString(data_d) + "','" + MySqlHelper.EscapeString(data_da) + "','" + MySqlHelper.EscapeString(data_a) + "','" + MySqlHelper.EscapeString(negozio) + "','" + MySqlHelper.EscapeString(tot) + "','" + MySqlHelper.EscapeString(pdf) + "','" + MySqlHelper.EscapeString(ragioneSoc) + "','CHIUSO')";
-                new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(query, idcentro);
-
-            }
-            return id;
         }
         /// <summary>
         /// Stores one invoice line on the master and, only if a row was written, queues the same
