@@ -510,6 +510,7 @@ namespace AlraLix
                     DataTable dt_listini = dwnld.Tables[0];
                     foreach (DataRow row in dt_listini.Rows)
                     {
+                        connessione.Close();
                         connessione = new Connessione().connect_master(ip_server);
                         comm = connessione.CreateCommand();
                         //download di tutti gli articoli di ogni listino
@@ -624,6 +625,7 @@ namespace AlraLix
                         }
                     }
                     Console.Error.WriteLine("FACCIO UPDATE ");
+                    connessione.Close();
                     connessione = new Connessione().connect_master(ip_server);
                     comm = connessione.CreateCommand();
                     string sql = "update tabella_config_importlistini set last_update_offerte=" + start_aggiornamento + ",last_msg_offerte='COMPLETATO' where id=" + id_importazione;
@@ -634,6 +636,7 @@ namespace AlraLix
                 }
                 catch (Exception ex)
                 {
+                    connessione.Close();
                     connessione = new Connessione().connect_master(ip_server);
                     comm = connessione.CreateCommand();
                     string sql = "update tabella_config_importlistini set last_msg_offerte=@msg where id=" + id_importazione;
