@@ -846,7 +846,7 @@ namespace AlraLix
                         //versione multipla
                     }
                     finally
-                    { if (cn_local.State == ConnectionState.Open) cn_local.Close(); }
+                    { if (cn_local?.State == ConnectionState.Open) cn_local.Close(); }
                 }
             }
             catch (Exception Err)
@@ -879,7 +879,7 @@ namespace AlraLix
                         
                     }
                     finally {
-                        if (cn_local.State == ConnectionState.Open)
+                        if (cn_local?.State == ConnectionState.Open)
                             cn_local.Close();
                     }
                 }
@@ -920,7 +920,7 @@ namespace AlraLix
                     }
                     finally
                     {
-                        if (cn_local.State == ConnectionState.Open)
+                        if (cn_local?.State == ConnectionState.Open)
                             cn_local.Close();
                     }
                 }
@@ -932,7 +932,8 @@ namespace AlraLix
             }
             finally
             {
-                scriviInSql(strSql);
+                // the queued copy is plain text, so it carries the value in place of the parameter
+                scriviInSql(strSql.Replace(parametri.ParameterName, "'" + MySqlHelper.EscapeString(parametri.Value.ToString()) + "'"));
             }
         }
 
@@ -1003,7 +1004,7 @@ namespace AlraLix
                         //versione multipla
                     }
                     finally
-                    { if (cn_local.State == ConnectionState.Open) cn_local.Close(); }
+                    { if (cn_local?.State == ConnectionState.Open) cn_local.Close(); }
                 }
             }
             catch (Exception Err)
@@ -1108,7 +1109,7 @@ namespace AlraLix
                         //versione multipla
                     }
                     finally
-                    { if (cn_local.State == ConnectionState.Open) cn_local.Close(); }
+                    { if (cn_local?.State == ConnectionState.Open) cn_local.Close(); }
                 }
             }
             catch (Exception Err)
@@ -1289,7 +1290,7 @@ namespace AlraLix
                         //versione multipla
                     }
                     finally
-                    { if (cn_local.State == ConnectionState.Open) cn_local.Close(); }
+                    { if (cn_local?.State == ConnectionState.Open) cn_local.Close(); }
                     string strIdCentro = dtMag.Rows[i]["numcodice"] == null ? "" : dtMag.Rows[i]["numcodice"].ToString();
                     scriviInSql(dtDett, strIdCentro);
                 }
@@ -1476,7 +1477,7 @@ namespace AlraLix
                     }
                     finally
                     {
-                        if (cn_local.State == ConnectionState.Open)
+                        if (cn_local?.State == ConnectionState.Open)
                         {
                             cn_local.Close();
                         }
@@ -1520,7 +1521,7 @@ namespace AlraLix
                     }
                     finally
                     {
-                        if (cn_local.State == ConnectionState.Open)
+                        if (cn_local?.State == ConnectionState.Open)
                         {
                             cn_local.Close();
                         }
@@ -1674,7 +1675,7 @@ namespace AlraLix
                     }
                     finally
                     {
-                        if (cn_local.State == ConnectionState.Open)
+                        if (cn_local?.State == ConnectionState.Open)
                         {
                             cn_local.Close();
                         }
@@ -1729,7 +1730,7 @@ namespace AlraLix
                     }
                     finally
                     {
-                        if (cn_local.State == ConnectionState.Open)
+                        if (cn_local?.State == ConnectionState.Open)
                         {
                             cn_local.Close();
                         }

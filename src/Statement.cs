@@ -201,7 +201,7 @@ namespace AlraLix
 
                     col_name = "`" + col_name + "`";
 
-                    list_elementi.Add(new Statement(dr[dt.Columns[i].ColumnName]?.ToString() ?? "", col_name, dt.Columns[i].DataType));
+                    list_elementi.Add(new Statement(dr[dt.Columns[i].ColumnName] is DBNull ? null : dr[dt.Columns[i].ColumnName].ToString(), col_name, dt.Columns[i].DataType));
                 }
                 list_elementi_tutti.Add(list_elementi);
 
@@ -229,7 +229,9 @@ namespace AlraLix
                 {
                     statement1 = statement1 + listelem.campo  +",";
 
-                    if (listelem.tipo == typeof(string))
+                    if (listelem.valore == null)
+                        valuess = valuess + "null,";
+                    else if (listelem.tipo == typeof(string))
                     {
                         valuess = valuess + "'" + listelem.valore.Replace("'", "''").Replace("\\", "\\\\") + "',";
 

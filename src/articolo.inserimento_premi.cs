@@ -607,7 +607,7 @@ namespace AlraLix
                 string ip_centro = tabella.Rows[0]["iplocal"].ToString();
                 string db_centro = tabella.Rows[0]["nomedb"].ToString();
                 conn = new Connessione().connect_shop(ip_centro, db_centro);
-                strsql = "update magazzino set Disponibilita=-" + consumo.ToString() + " where codice='" + codart.Replace("'", "''") + "'";
+                strsql = "update magazzino set Disponibilita=Esistenza-" + consumo.ToString() + " where codice='" + codart.Replace("'", "''") + "'";
                 MySqlCommand myCmd = new MySqlCommand(strsql, conn);
                 righe = myCmd.ExecuteNonQuery();
                 if (righe != 0)
@@ -629,7 +629,7 @@ namespace AlraLix
             if (scrivi_sql)
             {
 
-                strsql = "update magazzino set Disponibilita=-" + consumo.ToString() + " where codice='" + codart.Replace("'", "''") + "'";
+                strsql = "update magazzino set Disponibilita=Esistenza-" + consumo.ToString() + " where codice='" + codart.Replace("'", "''") + "'";
                 new DB_Utility(ip_server, elenco_negozi).scriviSqlInLocale(strsql, idCentro);
             }
             return righe;

@@ -157,12 +157,12 @@ namespace AlraLix
                     if (!codice.Equals(""))
                         elenco = elenco + " d.codice=@codice and ";
 
-                    // This bound is the plain yyyyMMdd date with no 235958 time part, unlike
+                    // The bound is the date followed by 235958, as in
                     // dammi_ultimo_inventario_azzeramento_articoli. The join compares the
                     // formatted data_inventario string with the maximum timestamp formatted the
                     // same way.
-                    elenco = elenco + " data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd") + ") as a join (select codice, max(data_movimento), \"\" + date_format(max(data_movimento), '%Y%m%d%H%i%s') as data_movimento from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
-" where Documento = 'INV' and data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd") + " GROUP BY codice) as b on a.codice = b.codice and a.data_inventario = b.data_movimento";
+                    elenco = elenco + " data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd235958") + ") as a join (select codice, max(data_movimento), \"\" + date_format(max(data_movimento), '%Y%m%d%H%i%s') as data_movimento from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
+" where Documento = 'INV' and data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd235958") + " GROUP BY codice) as b on a.codice = b.codice and a.data_inventario = b.data_movimento";
                 }
                 else
                     if (tipo_mov.Equals("AZZERAMENTO"))
@@ -176,8 +176,8 @@ namespace AlraLix
                             if (!codice.Equals(""))
                                     elenco = elenco + " d.codice=@codice and ";
 
-                             elenco = elenco + " data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd") + ") as a join (select codice, max(data_movimento), \"\" + date_format(max(data_movimento), '%Y%m%d%H%i%s') as data_movimento from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
-" where Documento = 'AZZ' and data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd") + " GROUP BY codice) as b on a.codice = b.codice and a.data_inventario = b.data_movimento";
+                             elenco = elenco + " data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd235958") + ") as a join (select codice, max(data_movimento), \"\" + date_format(max(data_movimento), '%Y%m%d%H%i%s') as data_movimento from carscar as c join dettagli_carscar as d on c.id = d.codiceordine and c.idcentro = d.idcentro "+
+" where Documento = 'AZZ' and data_movimento <= " + Convert.ToDateTime(data_al).ToString("yyyyMMdd235958") + " GROUP BY codice) as b on a.codice = b.codice and a.data_inventario = b.data_movimento";
                     }
                 else
                     if (tipo_mov.Equals("ORDINATI"))

@@ -528,9 +528,9 @@ namespace AlraLix
                 query += ",pi='" + escape_sql(this.pi) + "',cf='" + escape_sql(this.cf) + "'";
                 query += ",abilita_whatsapp='" + this.abilita_sms.ToString() + "',abilita_email='" + this.abilita_email.ToString() + "',note_contatto='" + escape_sql(this.note) + "'";
                 query += ",luogo_nascita='" + escape_sql(this.luogo_nascita) + "'";
-                if (this.data_nascita.Equals("")) query += ",data_nascita=null";else  query += ",data_nascita='" + escape_sql(this.data_nascita) + "'";
+                if (this.data_nascita.Equals("")) query += ",data_nascita=null";else  query += ",data_nascita='" + Convert.ToDateTime(this.data_nascita).ToString("yyyyMMdd") + "'";
                 query += ",check1='" + this.ck1.ToString() + "',check2='" + this.ck2.ToString() + "',check3='" + this.ck3.ToString() + "',check4='" + this.ck4.ToString() + "',check5='" + this.ck5.ToString() + "' ";
-                if (this.dataRicontatto.Equals("")) query += ",data_ricontatto=null"; else query += ",data_ricontatto='" + escape_sql(this.dataRicontatto) + "'";
+                if (this.dataRicontatto.Equals("")) query += ",data_ricontatto=null"; else query += ",data_ricontatto='" + Convert.ToDateTime(this.dataRicontatto).ToString("yyyyMMdd") + "'";
                 query += ",fidelity_card='" +escape_sql(this.fidelity_card)+ "'";
                 query += ",idoperatore='" + escape_sql(this.idoperatore_c) + "'";
                 query += ",operatore='" + escape_sql(this.operatore_c) + "'";

@@ -257,11 +257,6 @@ namespace AlraLix
 
                 MySql.Data.MySqlClient.MySqlDataReader rdr = myCmd.ExecuteReader();
 
-                // Returned entries get IDRIGA numbered 1, 2, 3 in read order; the row id stored in
-                // the table is not copied. Three matching rows yield IDRIGA 1, 2 and 3 whatever
-                // their stored id_riga.
-                int IDRIGA = 1;
-
                 while (rdr.Read())
                 {
 
@@ -270,8 +265,7 @@ namespace AlraLix
                     campi_dett.cod_articolo = Convert.IsDBNull(rdr["codice"]) ? "" : Convert.ToString(rdr["codice"]);
                     campi_dett.cod_campo = Convert.IsDBNull(rdr["codice_campo"]) ? "" : Convert.ToString(rdr["codice_campo"]);
                     campi_dett.valore_campo = Convert.IsDBNull(rdr["valore_campo"]) ? "" : Convert.ToString(rdr["valore_campo"]);
-                    campi_dett.IDRIGA = IDRIGA;
-                    IDRIGA += 1;
+                    campi_dett.IDRIGA = this.IDRIGA;
                     lstDettCampi.Add(campi_dett);
                 }
             }

@@ -38,10 +38,9 @@ namespace AlraLix
             dt.Columns.Add("dkavere", typeof(double));
             dt.Columns.Add("dkdare", typeof(double));
             MySqlConnection conn = null;
-            // The master connection opened here is replaced by the first shop connection without
-            // being closed.
             conn = new VodaPcConnection.Connessione().connect_master(ip_server);
             DataTable dtDW_c = new DB_Utility(ip_server, elenco_negozi).dammi_dati_centri_ByIdC(dtidcentri);
+            conn.Close();
             DateTime dtdal = DateTime.Parse(dal);
             DateTime dtal = DateTime.Parse(al);
             // Each shop is queried on its own connection, closed after its rows are read; an

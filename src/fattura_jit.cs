@@ -55,9 +55,7 @@ namespace AlraLix
             }
             finally
             {
-                // If connect_master throws, conn is still null here and Close raises a
-                // NullReferenceException out of the finally.
-                conn.Close();
+                conn?.Close();
             }
             return esiste;
         }
@@ -97,7 +95,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             return esiste;
         }
@@ -276,8 +274,7 @@ namespace AlraLix
             }
             finally
             {
-                // conn is null if the connection failed, so this check throws in that case.
-                if (conn.State == ConnectionState.Open)
+                if (conn?.State == ConnectionState.Open)
                 {
                     conn.Close();
                 }
@@ -321,7 +318,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             if (bInsertSyncODBC)
             {
@@ -433,7 +430,7 @@ namespace AlraLix
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             if (bInsertSyncODBC)
             {

@@ -313,7 +313,7 @@ namespace AlraLix
             // Shop code is spliced into the query, so rows loaded by this shop get its warehouse
             // name; the UNION labels rows loaded by other centres as GESTIONALE.
             string sql = "select i.*,c.magazzino,c.documento,c.datadoc,c.numerodoc from imei_caricati as i  join carscar as c  on (i.id_doc_carico=c.id and " + objmag.codice.ToString() + "=c.idcentro)";
-            sql += "where i.codice=@codice  and idcentro_carico<>0 ";
+            sql += "where i.codice=@codice  and i.idcentro_carico=" + objmag.codice.ToString() + " ";
             sql += "UNION select i.*,'GESTIONALE' as magazzino,c.documento,c.datadoc,c.numerodoc from imei_caricati as i  join carscar as c  on (i.id_doc_carico=c.id and ";
             sql += "i.idcentro_carico=c.idcentro) where i.codice=@codice and i.idcentro_carico<>" + objmag.codice.ToString();
             MySqlDataAdapter ad = new MySqlDataAdapter(sql, conndb);

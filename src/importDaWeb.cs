@@ -501,6 +501,7 @@ namespace AlraLix
                     }
                     catch (Exception)
                     {
+                        throw new Exception("ERRORE NEL CARICAMENTO DEI DATI");
                     }
                 }
             }

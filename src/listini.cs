@@ -1111,6 +1111,7 @@ namespace AlraLix
                     catch (Exception ex)
                     {
                         string codice_ex = dettaglio.codice ?? "";
+                        throw new Exception("ARTICOLO " + codice_ex + ": " + ex.Message);
                     }
                 };
 

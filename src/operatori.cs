@@ -450,10 +450,10 @@ namespace AlraLix
                 for (int j = 0; j < dt_aziende_utente.Rows.Count; j++)
                 {
                     string ragsoc = dt_aziende_utente.Rows[j]["azienda"].ToString() ?? "";
-                    DataRow[] dt_utente_aziende_check_rows = dtC2.Select("azienda='" + ragsoc + "'");
+                    DataRow[] dt_utente_aziende_check_rows = dtC2.Select("azienda='" + ragsoc.Replace("'", "''") + "'");
                     if (dt_utente_aziende_check_rows.Length == 0)
                     {
-                        DataRow[] ris = dt_aziende_utente.Select("azienda='" + ragsoc + "'");
+                        DataRow[] ris = dt_aziende_utente.Select("azienda='" + ragsoc.Replace("'", "''") + "'");
                         if (ris.Length > 0)
                         {
                             dt_aziende_utente.Rows.Remove(ris[0]);

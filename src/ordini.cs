@@ -170,9 +170,10 @@ namespace AlraLix
                 }
                 
             }
-            catch (Exception)
+            catch (Exception Err)
             {
-                
+                System.Console.Error.WriteLine(Err.Message);
+                throw Err;
             }
             return dtIdMaster;
         }

@@ -1308,11 +1308,9 @@ namespace AlraLix
                     else datad = datadoc;
                 }
 
-                // A movement date longer than eight characters is replaced by today's date, not
-                // converted. Only a date already in yyyyMMdd form keeps its value.
                 if (data_movimento.Length > 8)
                 {
-                 data_movimento = Convert.ToDateTime(DateTime.Now.Date).ToString("yyyyMMdd");
+                 data_movimento = Convert.ToDateTime(data_movimento).ToString("yyyyMMdd");
                 }
 
                 conn = new LanneVanConnection.Connessione().connect_master(ip_server);

@@ -1329,14 +1329,14 @@ namespace AlraLix
                         string id_articolopremio_old = dr_articoli["id"].ToString();
                         string new_id_articolopremio = obj_duplicazione.duplica_tabellaarticolipremi(commChiusuraRiga, id_articolopremio_old, statement_contributo,statement, "");
                         obj_duplicazione.duplica_tabellaarticolipremi_salvadanai(commChiusuraRiga, id_articolopremio_old, id_contributo, statement_contributo, new_id_articolopremio);
-                        // Each row maps old promotion and old article-prize id to their new ids.
+                        // Each row maps old promotion and old sub-promotion id to their new ids.
                         // Later target re-linking reads this map from
                         // associazione_target_duplicati.
                         DataRow dr_target = tabella_associazioni_target.NewRow();
                         dr_target["idpremio_old"] = id ?? "";
                         dr_target["idpremio_new"] = statement ?? "";
-                        dr_target["idarticolo_old"] = id_articolopremio_old ?? "";
-                        dr_target["idarticolo_new"] = new_id_articolopremio ?? "";
+                        dr_target["idarticolo_old"] = id_contributo ?? "";
+                        dr_target["idarticolo_new"] = statement_contributo ?? "";
                         tabella_associazioni_target.Rows.Add(dr_target);
                     }
 

@@ -35,10 +35,11 @@ namespace AlraLix
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.Message);
+                throw ex;
             }
             finally
             {
-                conn.Close();
+                conn?.Close();
             }
             return righe;
         }

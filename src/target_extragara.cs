@@ -235,9 +235,8 @@ namespace AlraLix
 
             List<Statement> elenco = new List<Statement>();
             bool chiave = false;
-            // An id of "0" is still written as the key here, unlike at the delete step above, so
-            // how that insert behaves depends on the id column in the table.
-            if (!id_extragara_selezionato.Equals(""))
+            // As at the delete step above, "0" means a new rule, so no key is written.
+            if (!id_extragara_selezionato.Equals("") && !id_extragara_selezionato.Equals("0"))
             {
                 elenco.Add(new Statement(id_extragara_selezionato, "id", typeof(string)));
                 chiave = true;

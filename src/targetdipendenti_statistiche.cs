@@ -1457,6 +1457,10 @@ namespace AlraLix
                             TOTATTIVAZIONI = 0;
                             TOTVALENZA = 0;
                             TOTPUNTI = 0;
+                            TOTPUNTI2 = 0;
+                            TOTPUNTI3 = 0;
+                            TOTPUNTI4 = 0;
+                            TOTPUNTI5 = 0;
                             TOTCANONE = 0;
                             DataRow[] righe = dt_piste_servizitarget.Select("(id_pista='" + idpistafiglio + "') and id_servizio<>''");
                             foreach (DataRow r in righe)

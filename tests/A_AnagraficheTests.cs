@@ -124,7 +124,7 @@ public class A_AnagraficheTests : IDisposable
     {
         foreach (string s in BaseDati.schemi)
             BaseDati.Esegui(s, "insert into tabella_campi_articolo(codice,descrizione) values ('A_COL','COLORE')");
-        dettagli_campi d = new dettagli_campi { ip_server = BaseDati.ip, idDocumento = 6001, IDRIGA = 1, cod_articolo = "A-CMP1", cod_campo = "A_COL", valore_campo = "NERO", cod_magazzino = "1", id_centro = 1 };
+        dettagli_campi d = new dettagli_campi { ip_server = BaseDati.ip, idDocumento = 6001, IDRIGA = 2, cod_articolo = "A-CMP1", cod_campo = "A_COL", valore_campo = "NERO", cod_magazzino = "1", id_centro = 1 };
         ArrayList script = new ArrayList();
         using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio1.ip, fx.negozio1.nomedb))
         using (MySqlConnection cm = new Connessione().connect_master(BaseDati.ip))
@@ -134,9 +134,10 @@ public class A_AnagraficheTests : IDisposable
             ts.Commit(); tm.Commit();
         }
         Assert.Single(script);
-        List<dettagli_campi> letti = new dettagli_campi { ip_server = BaseDati.ip, idDocumento = 6001, IDRIGA = 1, cod_articolo = "A-CMP1", cod_magazzino = "1", id_centro = 1 }.getDettCampiDoc(fx.negozi);
+        List<dettagli_campi> letti = new dettagli_campi { ip_server = BaseDati.ip, idDocumento = 6001, IDRIGA = 2, cod_articolo = "A-CMP1", cod_magazzino = "1", id_centro = 1 }.getDettCampiDoc(fx.negozi);
         Assert.Single(letti);
         Assert.Equal("NERO", letti[0].valore_campo);
+        Assert.Equal(2, letti[0].IDRIGA);
         Assert.Equal(1L, Convert.ToInt64(BaseDati.Valore("negozio1", "select count(*) from dettagli_carscar_campi where codiceordine=6001 and idcentro=1")));
 
         using (MySqlConnection cs = new Connessione().connect_shop(fx.negozio1.ip, fx.negozio1.nomedb))

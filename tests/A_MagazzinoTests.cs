@@ -330,6 +330,13 @@ public class A_MagazzinoTests : IDisposable
             Assert.Single(sca.Rows);
             Assert.Equal(1, Convert.ToInt32(sca.Rows[0]["qta"]));
             Assert.Equal(27m, Convert.ToDecimal(sca.Rows[0]["prezzo"]));
+
+            // an inventory taken during the cut-off day is the latest one
+            BaseDati.Esegui("negozio2", "insert into carscar(id,idcentro,documento,numerodoc,datadoc,data_movimento,annullato) values (8203,2,'INV','7','2026-06-01','2026-06-01 09:00:00','NO'),(8204,2,'INV','8','2026-07-03','2026-07-03 10:00:00','NO');" +
+                "insert into dettagli_carscar(codiceordine,idcentro,codice,qta,costo_ultimo) values (8203,2,'A-MOV2',2,5),(8204,2,'A-MOV2',9,5)");
+            DataTable inv = a.dammi_elenco_movimenti_art_("A-MOV2", "INVENTARIO", null, "", cs, "03/07/2026");
+            Assert.Single(inv.Rows);
+            Assert.Equal(9, Convert.ToInt32(inv.Rows[0]["qta"]));
         }
     }
 }

@@ -93,6 +93,12 @@ public class B_AnagraficheTests : B_Base
         Assert.Equal(12.5m, Convert.ToDecimal(r["importo"]));
         Assert.Equal(new DateTime(2030, 12, 31), Convert.ToDateTime(r["data_spesa"]));
         Assert.Equal("1", r["incasso"].ToString());
+        // a NULL stays NULL in the copy
+        BaseDati.Esegui("npuntocassa", "insert into costi(id,descrizione,importo) values (64532,null,null)");
+        using (MySql.Data.MySqlClient.MySqlConnection conn = new VodaPcConnection.Connessione().connect_master(BaseDati.ip))
+            foreach (string sql in new Statement().crea_insert_datatable(conn, "select cast(id as unsigned) as id,descrizione,importo from costi where id=64532", "costi"))
+                BaseDati.Esegui("negozio2", sql);
+        Assert.Equal("11", BaseDati.Valore("negozio2", "select concat(descrizione is null,importo is null) from costi where id=64532"));
 
         // the list of shops by name, one name with an apostrophe
         DataTable elenco = fx.negozi.Copy();

@@ -31,6 +31,14 @@ public class B_JitTests : B_Base
         Assert.Equal(1, f.inserimentoDettagliFattureJit("1", id, "1", "RIC10", "3", "28,5", "3"));
         Assert.Equal(28.5m, Convert.ToDecimal(BaseDati.Valore("npuntocassa", "select totale from dettagli_fatture_jit where codiceordine='" + id + "'")));
         Assert.Equal(28.5m, Convert.ToDecimal(BaseDati.Valore("negozio1", "select totale from dettagli_fatture_jit where codiceordine='" + id + "'")));
+
+        // central server out of reach: the checks answer true, the list is empty, nothing is written
+        fattura_jit spenta = new fattura_jit("127.0.0.1:1", fx.negozi);
+        Assert.True(spenta.controllaFatturaEsistente("FJ101", "2040", "NEGOZIO 1 SRL"));
+        Assert.True(spenta.controllaFatturaEsistentePeriodo("2040-08-01", "2040-08-31", "NEGOZIO 1 SRL"));
+        Assert.Empty(spenta.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "", "", "TUTTI").Rows);
+        Assert.Equal(0, spenta.modificaStatoFatturaJit(id, "1", "APERTO", ""));
+        Assert.Equal(0, spenta.inserimentoDettagliFattureJit("1", id, "2", "RIC10", "1", "9,5", "1"));
     }
 
     [Fact]

@@ -48,6 +48,9 @@ public class B_OrdiniTests : B_Base
         Assert.True(o.modificaOrdine("NEGOZIO1", numero, id, "77", "20430101") > 0);
         Assert.Equal("77", BaseDati.Valore("negozio1", "select numerodoc from carscar where id=" + id));
         Assert.Equal(1L, BaseDati.Valore("npuntocassa", "select count(*) from ordini_listino where numero='77'"));
+
+        // a failure on the way (here the central server out of reach) reaches the caller
+        Assert.ThrowsAny<Exception>(() => new ordini("127.0.0.1:1", true, fx.negozi).ordiniListini(Testate("1", "NEGOZIO1"), Righe("1", "OL1", "1"), false));
     }
 
     [Fact]

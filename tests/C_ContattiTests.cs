@@ -22,11 +22,13 @@ public class C_ContattiTests
         int id = c.insert_contatto("LUCA", "BIANCHI", "3401000001", "BNCLCU", "VETRINA", "5", "MARIO");
         Assert.Equal("BIANCHI", N2("select cognome from contatti where id=" + id + " and idcentro=0"));
 
+        Esegui("npuntocassa", "update contatti set data_nascita='1990-05-04',data_ricontatto='2026-12-31' where id=" + id + " and idcentro=0");
         c.carica_contatto(id.ToString(), "0");
         Assert.Equal("MARIO", c.operatore_c);
-        c.abilita_sms = 1; c.dataRicontatto = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+        c.abilita_sms = 1;
         Assert.True(c.modificaContatto());
         Assert.Equal(1, N1("select abilita_whatsapp from contatti where id=" + id));
+        Assert.Equal("1990-05-04|2026-12-31", Sede("select concat(data_nascita,'|',date(data_ricontatto)) from contatti where id=" + id + " and idcentro=0"));
 
         Assert.True(c.modifica_contatto("LUCA", "BIANCHI", "3401000009", "BNCLCU", "RICHIAMARE", id.ToString(), "0"));
         contatti d = Nuovo();

@@ -106,10 +106,17 @@ public class C_OperatoriTests
         Assert.Equal(2, op.caricaAziendeAbilitate("93").Rows.Count);
         op.mansione = "VENDITORE";
         DataTable aziende = null;
-        DataTable visibili = op.carica_tabella_daticentri_abilitati("93", false, ref aziende);
-        Assert.Single(visibili.Rows);
-        Assert.Equal("NEGOZIO1", visibili.Rows[0]["NomeCentro"]);
-        Assert.Equal("NEGOZIO1", Sede("select magazzino from dashboard_utenti_negozi where id_operatore=93"));
+        // one more company, with an apostrophe in its name
+        Esegui("npuntocassa", "insert into daticentri(NomeCentro,numcodice,Nomedb,ip,iplocal,aperto,attivo,azienda,ragionesociale) values ('BAR D''ANGOLO',93,'negozio2','127.0.0.1','127.0.0.1','SI','SI','AZ93','D''ANGELO SRL')");
+        op.inserisciAzienda("93", "AZ93", "AZ93");
+        try
+        {
+            DataTable visibili = op.carica_tabella_daticentri_abilitati("93", false, ref aziende);
+            Assert.Single(visibili.Rows);
+            Assert.Equal("NEGOZIO1", visibili.Rows[0]["NomeCentro"]);
+            Assert.Equal("NEGOZIO1", Sede("select magazzino from dashboard_utenti_negozi where id_operatore=93"));
+        }
+        finally { Esegui("npuntocassa", "delete from daticentri where numcodice=93"); }
 
         Assert.False(op.cancellapdvDip("93"));
         Assert.False(op.cancellaAziendeDip("93"));

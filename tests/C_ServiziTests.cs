@@ -39,6 +39,17 @@ public class C_ServiziTests
         Assert.Equal("SOLO NEGOZIO 1", N1("select vettore from tabella_vettori where id=6601"));
         Assert.Equal("CORRIERE REPLICA", N2("select vettore from tabella_vettori where id=6601"));
         Assert.Equal(1L, Coda(sql2));
+
+        // a parameter's value goes into the shops and into the queued copy
+        new DB_Utility(ip, fx.negozi).scriviSqlInLocale("update tabella_vettori set vettore=@vettore where id=6601", new MySqlParameter("@vettore", "CORRIERE PARAMETRO"));
+        Assert.Equal("CORRIERE PARAMETRO", N2("select vettore from tabella_vettori where id=6601"));
+        Assert.Equal(2L, Coda("update tabella_vettori set vettore='CORRIERE PARAMETRO' where id=6601"));
+
+        // a first shop that cannot be reached does not stop the others
+        DataTable guasto = fx.negozi.Copy();
+        guasto.Rows[0]["iplocal"] = "127.0.0.1:1";
+        new DB_Utility(ip, guasto).scriviSqlInLocale("update tabella_vettori set vettore='DOPO IL GUASTO' where id=6601");
+        Assert.Equal("DOPO IL GUASTO", Valore(guasto.Rows[1]["nomedb"].ToString(), "select vettore from tabella_vettori where id=6601"));
     }
 
     [Fact]

@@ -110,5 +110,11 @@ public class D_RegoleTargetTests
         Assert.Single(d.Rows);
         Assert.Equal("Z", d.Rows[0]["alias"].ToString());
         Assert.Equal("1", Val("negozio2", "select count(*) from target_extragara_dettagli where id_extragara=" + id));
+
+        // "0" is a new rule as well: the shops keep the id that the master gave it
+        BaseDati.Esegui("npuntocassa", "alter table target_extragara auto_increment=95000");
+        Salva(e, "0", id_target, "Regola D33 nuova", Dettagli(fx.negozi, id_target, "W"));
+        string nuova = Val("npuntocassa", "select id from target_extragara where titolo='Regola D33 nuova'");
+        Assert.Equal("Regola D33 nuova", Val("negozio1", "select titolo from target_extragara where id=" + nuova));
     }
 }

@@ -47,6 +47,11 @@ public class D_TargetTests
         t.idtarget = id; t.titolo_target = "Target quattro";
         Assert.Equal(1, t.update_target());
         Assert.Equal("Target quattro", Val("npuntocassa", "select Descrizione from articolo where Codice='TGD''03'"));
+
+        // an insert that the server refuses (no telephone operator given) reaches the caller
+        t = Nuovo();
+        t.codice_target = "TGD05"; t.titolo_target = "Target cinque"; t.dal_target = "2026-01-01"; t.al_target = "2026-01-31";
+        Assert.ThrowsAny<MySql.Data.MySqlClient.MySqlException>(() => t.inserisci_target());
     }
 
     [Fact]

@@ -94,5 +94,15 @@ public class E_VenditePrecalcolateTests
 
         Assert.Equal("GINO NERI", v["cliente"]);
         Assert.Equal(25.0, Convert.ToDouble(v["prezzo"]));
+
+        // the IMEI filter keeps a line's matching codes, and none when the match spans two codes
+        Elaborata(3303, 1, "CO", "2024-03-11", "E3301", -1, 25, "target=0,imei='AB12;CD34;AB56'");
+        vendite_ricerca per_imei = new vendite_ricerca(BaseDati.ip, fx.negozi);
+        per_imei.da = "11/03/2024";
+        per_imei.a = "11/03/2024";
+        per_imei.imei = "ab";
+        Assert.Equal("AB12;AB56", Assert.Single(per_imei.dammi_vendite(true, null).Rows.Cast<DataRow>())["imei"]);
+        per_imei.imei = "12;CD";
+        Assert.Equal("", Assert.Single(per_imei.dammi_vendite(true, null).Rows.Cast<DataRow>())["imei"]);
     }
 }

@@ -101,6 +101,21 @@ public class F_ChiusuraTests
     }
 
     [Fact]
+    public void Acconto_incassato_per_un_ordine_di_piu_articoli()
+    {
+        BaseDati.Esegui(db, "insert into articolo set codice='F-ZACC',descrizione='ACCONTO',target=0,artservizio=0,scontrino='SI'");
+        BaseDati.Esegui(db, "insert into carscar set id=96150,idcentro=2,documento='OC',numerodoc='OC-1',datadoc='2036-03-05',annullato='NO'");
+        Riga(db, 96150, 1, "F-ZOC1", 1, 300);
+        Riga(db, 96150, 2, "F-ZOC2", 1, 20);
+        Vendita(db, 96101, "2036-03-05", "CONTANTI", 50, "", 0, "0", ",idcarscar_doc=96150");
+        Riga(db, 96101, 1, "F-ZACC", 1, 50);
+        chiusura z = new chiusura(BaseDati.ip, db, false, false, "", "F-ZACC", "it-IT");
+        z.carica_dativendite("2036-03-01", "2036-03-31", false);
+
+        Assert.Equal(50, z.totaleacconti_ricevuti);
+    }
+
+    [Fact]
     public void Annullo_registrato_nel_log_e_in_coda()
     {
         chiusura z = new chiusura(BaseDati.ip, db, false, false, "", "", "it-IT");

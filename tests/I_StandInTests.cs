@@ -74,6 +74,8 @@ public class I_StandInTests
             Assert.Equal("PROMO I2 D'INVERNO COPIA|NO", Val(s, "select concat(titolo,'|',visibile) from premi where id=" + id));
             Assert.Equal("SOTTO I2|I99203", Val(s, "select concat(c.titolo,'|',a.codice) from contributo_premio as c join articoli_premi as a on a.id_contributo=c.id where c.id_premio=" + id));
         }
+        // the map for re-linking targets pairs the old sub-promotion with the new one
+        Assert.Equal("99202|" + Val("npuntocassa", "select id from contributo_premio where id_premio=" + id), Val("npuntocassa", "select concat(id_contributo_old,'|',id_contributo) from associazione_target_duplicati where id_premio=" + id));
         Assert.Contains(blocchi(), b => b.StartsWith("-- PROMO_DUPLICATA;" + id + ";127.0.0.1;$PROMO_DUPLICATA;" + id + "$"));
     }
 

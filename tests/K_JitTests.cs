@@ -28,5 +28,10 @@ public class K_JitTests : B_Base
         BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,datadoc,annullato) values (81003,1,'CO',curdate(),'NO')");
         BaseDati.Esegui("negozio1", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta) values (81003,1,1,'KJ1',4)");
         Assert.Equal(4, j.getConsumo("1", "KJ1", DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy")));
+
+        // the availability is the stock less the consumption
+        BaseDati.Esegui("negozio1", "insert into magazzino(codice,Esistenza,Disponibilita) values ('KJ1',10,10)");
+        new articolo(BaseDati.ip, fx.negozi, fx.negozi).updateDispo_articoloJit("1", "KJ1", "0", DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy"));
+        Assert.Equal(6, Convert.ToInt32(BaseDati.Valore("negozio1", "select Disponibilita from magazzino where codice='KJ1'")));
     }
 }

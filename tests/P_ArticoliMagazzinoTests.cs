@@ -144,6 +144,13 @@ public class P_ArticoliMagazzinoTests : IDisposable
         Assert.Equal("350000000086001", dt.Rows[0]["imei"].ToString());
         Assert.Equal("NEGOZIO1", dt.Rows[0]["magazzino"].ToString());
         Assert.Equal("P1", dt.Rows[0]["numerodoc"].ToString());
+
+        // a serial loaded by NEGOZIO2 whose document id is also a document of NEGOZIO1
+        Scrivi("negozio1", "insert into carscar(id,idcentro,documento,numerodoc,magazzino) values (86002,1,'BF','P2','NEGOZIO1'),(86002,2,'BF','N2','NEGOZIO2');" +
+            "insert into imei_caricati(codice,imei,stato,id_doc_carico,idcentro_carico) values (@p0,'350000000086002',1,86002,2)", "P86006");
+        DataRow[] altro = new imei(fx.negozi, fx.negozi, BaseDati.ip).dammi_tuttiimei_articolo("NEGOZIO1", "P86006").Select("imei='350000000086002'");
+        Assert.Single(altro);
+        Assert.Equal("GESTIONALE|N2", altro[0]["magazzino"] + "|" + altro[0]["numerodoc"]);
     }
 
     [Fact]

@@ -89,8 +89,9 @@ public class S_DocumentiContabilitaTests : IDisposable
         Assert.Equal(2, filtrate.Rows.Count);
         Assert.All(filtrate.Rows.Cast<DataRow>(), r => Assert.Equal(100m, Convert.ToDecimal(r["importo_dare"])));
 
-        pn.update_documento(altra, "S9F", "20470105", "Fattura aperta", "2", "", "", "93701", "1", "CLIENTE", "S93702", "93702", 50, 11, "", "S93AZ", "BB", "", null, "NEGOZIO1", "", "+");
+        pn.update_documento(altra, "S9F", "05/01/2047", "Fattura aperta", "2", "", "", "93701", "1", "CLIENTE", "S93702", "93702", 50, 11, "", "S93AZ", "BB", "", null, "NEGOZIO1", "", "+");
         Assert.Equal(3L, BaseDati.Valore("npuntocassa", "select count(*) from primanota where ragionesociale='S93AZ' and datadoc is null"));
+        Assert.Equal("2047-01-05|2047", BaseDati.Valore("npuntocassa", "select concat(date(data_movimento),'|',anno) from primanota where codice_anagrafica='S93702'"));
         Assert.Equal("1,2,3", BaseDati.Valore("npuntocassa", "select group_concat(id_anno order by id_anno) from primanota where ragionesociale='S93AZ'"));
 
         BaseDati.Esegui("npuntocassa", "update primanota set id_carscar=93702 where codice_anagrafica='S93702'");

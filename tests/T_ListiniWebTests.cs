@@ -94,6 +94,13 @@ public class T_ListiniWebTests : B_Base
         foreach (string riga in Directory.GetFiles("/tmp/alralix-servizi", "blocco_*.sql").Select(File.ReadAllLines).First(b => b.Any(r => r.Contains("'T91102','8091103'"))).Where(r => r.Contains("ean_articoli")))
             Scrivi("negozio1", riga);
         Assert.Equal(2L, Leggi("negozio1", "select count(*) from ean_articoli where codice='T91102'"));
+
+        // an article that cannot be stored (no VAT rate) stops the import, naming the article
+        List<articolo_listino> senza_iva = new List<articolo_listino> { new articolo_listino { codice = "T91105", descrizione = "CAVO T", prezzo = 5, costo = 2 } };
+        completata = false;
+        Exception errore = Assert.ThrowsAny<Exception>(() => new listini(BaseDati.ip, fx.negozi, fx.negozi).inserisci_listino("T LISTINO ERRATO", "T MANUALE", DateTime.Today.ToString("dd/MM/yyyy"), true, false, true, true, false, "", new DataTable(), new List<string>(), senza_iva, false, false, new Label(), ref avanzamento, ref completata));
+        Assert.Contains("T91105", errore.Message);
+        Assert.False(completata);
     }
 
     [Fact]

@@ -477,8 +477,8 @@ namespace AlraLix.vendite_precalcolate
 
             // The imei column can hold several codes separated by ';'. When an IMEI filter is set,
             // each row keeps only the matching codes, compared without regard to case. For
-            // example, "AB12;CD34;AB56" filtered by "ab" becomes "AB12;AB56". The Substring call
-            // drops the trailing ';'.
+            // example, "AB12;CD34;AB56" filtered by "ab" becomes "AB12;AB56". TrimEnd drops the
+            // trailing ';'.
             if (!imei.Equals(""))
             { 
                 foreach (System.Data.DataRow riga in dt_risultato.Rows)
@@ -493,7 +493,7 @@ namespace AlraLix.vendite_precalcolate
                         }
                     }
 
-                    riga["imei"] = imeitotale.Substring(0,imeitotale.Length-1);
+                    riga["imei"] = imeitotale.TrimEnd(';');
                 }
             }
 

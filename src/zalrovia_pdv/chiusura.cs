@@ -172,7 +172,7 @@ namespace AlraLix.zalrovia_pdv
                 if (dt_oc.Rows.Count > 0)
                 {
                     DataRow[] rows_cs = dt_oc.Select("codiceordine='" + id + "' and idcentro='" + idcentro + "'");
-                    if (rows_cs.Length == 1)
+                    if (rows_cs.Length > 0)
                     {
                         bo= true;
                     }
@@ -317,8 +317,6 @@ namespace AlraLix.zalrovia_pdv
                             bool trovato = false;
                             // An advance is counted only when both this sale and the document it
                             // refers to appear in the advance-order data loaded in dt_oc.
-                            // verifica_acconto_oc requires exactly one match, so duplicate rows
-                            // make it return false.
                             trovato=verifica_acconto_oc(id, idcentro);
                             if (trovato)
                             {
