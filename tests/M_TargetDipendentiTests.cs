@@ -51,4 +51,32 @@ public class M_TargetDipendentiTests
         DataRow servizio = Assert.Single(t.dt_piste_servizitarget_visualizzabile.Rows.Cast<DataRow>(), r => r["SERVIZIO"].Equals("SIM M"));
         Assert.Equal("3", servizio["MARA\nBIANCHI"]);
     }
+
+    [Fact]
+    public void Pista_figlia_di_una_pista_raggruppata_conta_solo_i_propri_punti()
+    {
+        // target 83171: grouping track 83172 (raggruppamento=1) over child track 83173, service 83174 worth 1 point at tier 1 and 5 at tier 2
+        BaseDati.Esegui("npuntocassa", "insert into premi set id=83171,titolo='TARGET MF',target=1,codice_target='M83171',data_dal='2024-03-01',data_al='2024-03-31'");
+        foreach (string db in new[] { "npuntocassa", "negozio1" })
+        {
+            BaseDati.Esegui(db, "insert into gruppi_target set id=83172,id_target=83171,gruppo='PADRE MF',raggruppamento=1,id_gruppo_padre=0");
+            BaseDati.Esegui(db, "insert into gruppi_target set id=83173,id_target=83171,gruppo='FIGLIA MF',id_gruppo_padre=83172");
+            BaseDati.Esegui(db, "insert into contributo_premio set id=83174,id_premio=83171,idgruppo=83173,gruppo='FIGLIA MF',titolo='SIM MF',valenza=1");
+        }
+        BaseDati.Esegui("npuntocassa", "insert into operatori set iddip=83176,nome='LINA',cognome='VERDI',inservizio='SI',magazzino='NEGOZIO1'");
+        E_Dati.Testata("negozio1", 83175, 1, "CO", "2024-03-05", "idoperatore='83176',operatore='LINA VERDI'");
+        E_Dati.Riga("negozio1", 83175, 1, 1, "M83171", 3, 0, 0, "id_premio=83171,id_sotto_premio=83174");
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_servizio='83174',p1='1',p2='5',id_target=83171");
+        // parent: tier 2 from 2 activations pays P; child (s1 < 0) pays P at the parent's tier
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_pista='83172',id_servizio=null,piste='PADRE MF',s1='1',s2='2',c1='P',c2='P',soglie_suattivazioni=1,id_target=83171,id_target_riferimento=83171");
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_pista='83173',id_servizio=null,id_target=null,p1=null,s1='-1',c1='P',c2='P',soglie_suattivazioni=1");
+        targetdipendenti_statistiche t = new targetdipendenti_statistiche(BaseDati.ip, fx.negozi, fx.negozi);
+
+        t.avvia_calcolo("83171", "", "", "", "");
+        t.carica_target_dipendenti("83171", "", "", false);
+
+        // the child's points are its own 3 activations x 5 (tier 2), not added to the parent's totals
+        DataRow figlia = Assert.Single(t.dt_calcolo_risultati.Select("idoperatore=83176 and pista_figlia=1"));
+        Assert.Equal(new[] { 2m, 15m, 15m }, new[] { "soglia", "totpunti", "maturato" }.Select(c => Convert.ToDecimal(figlia[c])).ToArray());
+    }
 }
