@@ -281,7 +281,7 @@ namespace AlraLix
                             valore_finale = "null";
                         else
                            if (!listelem.valore.Equals("now()"))
-                            valore_finale = "'" + Convert.ToDateTime(listelem.valore).ToString("yyyyMMdd") + "'";
+                            valore_finale = "'" + Convert.ToDateTime(listelem.valore).ToString("yyyyMMddHHmmss") + "'";
                         else
                             valore_finale = listelem.valore;
 

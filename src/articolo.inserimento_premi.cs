@@ -306,7 +306,9 @@ namespace AlraLix
             catch (Exception ee)
             {
                 Console.Error.WriteLine(ee.Message);
-                return 0;
+                if (elenco_scritture.Count > 0)
+                    new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(elenco_scritture);
+                throw ee;
             }
             finally
             {

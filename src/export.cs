@@ -324,8 +324,8 @@ public class export
 
     /// <summary>
     /// Returns false for an empty grid. Otherwise writes a header line and one line per row with
-    /// the visible columns from colStart onward, each field followed by ';'. Exceptions are logged
-    /// and rethrown.
+    /// the visible columns from colStart onward, each field followed by ';'; a cell holding ';', a
+    /// quote or a line break is written in quotes. Exceptions are logged and rethrown.
     /// </summary>
     public Boolean salva_in_csv(iGrid dgGrid, String strPath, int colStart)
     {
@@ -366,7 +366,10 @@ public class export
                     if (dgGrid.Cols[i].Visible)
                     {
 
-                     testo.Append( rowCurrent.Cells[i].Value + ";");                
+                     string valore = Convert.ToString(rowCurrent.Cells[i].Value);
+                     if (valore.IndexOfAny(new char[] { ';', '"', '\r', '\n' }) >= 0)
+                         valore = "\"" + valore.Replace("\"", "\"\"") + "\"";
+                     testo.Append( valore + ";");                
                          numero_colonne +=1;             
                   }
                     else

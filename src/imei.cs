@@ -97,6 +97,7 @@ namespace AlraLix
             command.CommandText = sql;
             command.ExecuteNonQuery();
             new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql, ref elenco_script);
+            conndb_master.Close();
         }
 
         /// <summary>
@@ -389,6 +390,7 @@ namespace AlraLix
                 // attempt, is sent on; the imei_caricati update was already sent above.
                 new DB_Utility(ip_server, elenco_negozi).scriviInSql(sql, obj_mag);
             }
+            conndb.Close();
             return msg;
         }
 

@@ -942,7 +942,7 @@ namespace AlraLix
                 data = data.AddDays(1);
                 dal = data.ToString("yyyyMMdd");
 
-                query = "select sum(qta) as quantita,descrizione,costoultimo,(costoultimo * (sum(qta))) as val from (select articolo.Codice as cod,qta,codiceordine,descrizione,costoultimo,idcentro from dettagli_carscar join articolo on articolo.codice = dettagli_carscar.codice where articolo.codice ='" + escape_sql(codArt) + "') as pippo where (codiceordine,idcentro) in (select id,idcentro from carscar where (documento='CO' or documento='SC') and datadoc>=" + dal + " and datadoc<=" + al + ") group by cod";
+                query = "select sum(qta) as quantita,descrizione,costoultimo,(costoultimo * (sum(qta))) as val from (select articolo.Codice as cod,qta,codiceordine,descrizione,costoultimo,idcentro from dettagli_carscar join articolo on articolo.codice = dettagli_carscar.codice where articolo.codice ='" + escape_sql(codArt) + "') as pippo where (codiceordine,idcentro) in (select id,idcentro from carscar where (documento='CO' or documento='SC') and annullato='NO' and datadoc>=" + dal + " and datadoc<=" + al + ") group by cod";
 
                 MySqlCommand cmd = new MySqlCommand(query, conn);
                 MySqlDataReader rdr = cmd.ExecuteReader();

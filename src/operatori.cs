@@ -521,6 +521,7 @@ namespace AlraLix
                         trovatoRow = true;
                         i = dt.Rows.Count;
                     }
+                    connCentro.Close();
 
 
                 }
@@ -535,7 +536,7 @@ namespace AlraLix
             }
             finally
             {
-                connCentro.Close();
+                connCentro?.Close();
             }
             return trovatoRow;
         }

@@ -623,6 +623,8 @@ namespace AlraLix
             }
             catch (Exception ex)
             {
+                Console.Error.WriteLine(ex.Message);
+                throw ex;
             }
             finally { conn.Close(); }
             return dt;

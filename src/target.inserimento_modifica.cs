@@ -27,8 +27,8 @@ namespace AlraLix
                 cmd.Dispose();
                 
                 //Aggiungo il target anche in locale
-                sql = "insert into premi(orario_email,destinatari_email,tipo_soglia,titolo,data_dal,data_al,target,codice_target,visibile,id,email,id_operatore,download_automatico) values ";
-                sql += "('" + MySqlHelper.EscapeString(orario_email) + "','" + MySqlHelper.EscapeString(destinatari_email_) + "','" + tipo_soglia + "','" + titolo_target.ToString().Replace("'", "''") + "','" + dal_target + "','" + al_target + "', 1 ,'" + codice_target.ToString().Replace("'", "''") + "','SI'," + id + "," + mail.ToString() + "," + idOperatoreTelefonico + "," + download_automatico.ToString() + ")";
+                sql = "insert into premi(orario_email,destinatari_email,tipo_soglia,titolo,data_dal,data_al,target,codice_target,visibile,id,email,homepage,id_operatore,download_automatico) values ";
+                sql += "('" + MySqlHelper.EscapeString(orario_email) + "','" + MySqlHelper.EscapeString(destinatari_email_) + "','" + tipo_soglia + "','" + titolo_target.ToString().Replace("'", "''") + "','" + dal_target + "','" + al_target + "', 1 ,'" + codice_target.ToString().Replace("'", "''") + "','SI'," + id + "," + mail.ToString() + "," + homepage.ToString() + "," + idOperatoreTelefonico + "," + download_automatico.ToString() + ")";
 
                 new DB_Utility(ip_server, elenco_negozi_tutti).scriviSqlInLocale(sql);
             }

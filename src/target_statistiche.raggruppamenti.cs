@@ -325,9 +325,9 @@ namespace AlraLix
                             if (id_pistacollegata.Equals("")) {
                                 // A gateway threshold with no linked track reads premio as a
                                 // formula over the average fees. The prize is that multiplier
-                                // times the count weighted for compensation.
+                                // times the activations inside this threshold.
                                 double moltiplicatore = calcola_formula_target(premio, 0, canone_medio, canone_medio_attivazioni, 0);
-                                premio_soglia = totper_percompenso * moltiplicatore;
+                                premio_soglia = attivati_soglia * moltiplicatore;
                             }
                         }
                         else {

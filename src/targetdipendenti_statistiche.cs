@@ -953,7 +953,7 @@ namespace AlraLix
                         foreach (DataRow rg2 in dt_soglie_target.Rows)
                         {
                             string id_pista2 = rg2["id_pista"]?.ToString() ?? "";
-                            if (id_pista2.Contains(id_pista))
+                            if (id_pista2.Split(';').Contains(id_pista))
                                 essistepista = true;
                         }
                         if (!essistepista)
@@ -1610,10 +1610,12 @@ namespace AlraLix
                 {
                     decimal attivazioniriga = Convert.ToDecimal(r[idoperatore + "_ATTIVAZIONI"]);
                     decimal valenzariga = Convert.ToDecimal(r[idoperatore + "_VALENZA"]);
+                    decimal canoneriga = Convert.ToDecimal(r[idoperatore + "_CANONE"]);
                     decimal puntiriga = Convert.ToDecimal(r["punti"]);
                     TOTATTIVAZIONI += attivazioniriga;
                     TOTVALENZA += valenzariga;
                     TOTPUNTATE += attivazioniriga * puntiriga;
+                    TOTCANONE += canoneriga;
                 }
             }
 
@@ -1628,7 +1630,11 @@ namespace AlraLix
             decimal DELTA = 0;
             if (TOTATTIVAZIONI > 0)
             {
-                decimal DELTARIORDINO = TOTPUNTATE;
+                decimal DELTARIORDINO = TOTVALENZA;
+                if (tiposoglia.Equals("2"))
+                    DELTARIORDINO = TOTPUNTATE;
+                else if (tiposoglia.Equals("1"))
+                    DELTARIORDINO = TOTATTIVAZIONI;
                 if (DELTARIORDINO < VS1)
                 {
                     DELTA = VS1 - DELTARIORDINO;

@@ -379,7 +379,7 @@ namespace AlraLix {
                         } catch (Exception er) {
                         }
 
-                        dr["datamod"] = datamod;
+                        dr["datamod"] = datamod.Equals("") ? (object)DBNull.Value : datamod;
 
 
                         DateTime data_doc = Convert.ToDateTime(rs.Rows[i]["datadoc"]);

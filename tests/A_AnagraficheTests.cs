@@ -228,6 +228,11 @@ public class A_AnagraficheTests : IDisposable
         Assert.Equal("CODICE;QTA;", righe[0]);
         Assert.Equal("A-CSV1;5;", righe[1]);
         Assert.Equal("TOTALE;", righe[2]);
+
+        // a code with a semicolon and a quote stays one field
+        r.Cells[1].Value = "A;CSV\"2";
+        Assert.True(new export().salva_in_csv(g, file, 1));
+        Assert.Equal("\"A;CSV\"\"2\";5;", System.IO.File.ReadAllLines(file)[1]);
     }
 
     [Fact]

@@ -85,13 +85,15 @@ public class B_AnagraficheTests : B_Base
         List<Statement> campi = new List<Statement> { new Statement("64531", "id", typeof(int)), new Statement("Cena dell'anno", "descrizione", typeof(string)), new Statement("12,5", "importo", typeof(decimal)), new Statement("31/12/2030", "data_spesa", typeof(DateTime)) };
         BaseDati.Esegui("npuntocassa", new Statement().crea_insert("costi", campi));
         BaseDati.Esegui("npuntocassa", new Statement().crea_update("costi", new List<Statement> { new Statement("True", "incasso", typeof(bool)) }) + " where id=64531");
+        // the copy keeps the time of day
+        BaseDati.Esegui("npuntocassa", "update costi set data_spesa='2030-12-31 18:45:10' where id=64531");
         using (MySql.Data.MySqlClient.MySqlConnection conn = new VodaPcConnection.Connessione().connect_master(BaseDati.ip))
             foreach (string sql in new Statement().crea_insert_datatable(conn, "select cast(id as unsigned) as id,descrizione,importo,data_spesa,incasso from costi where id=64531", "costi"))
                 BaseDati.Esegui("negozio2", sql);
         DataRow r = BaseDati.Leggi("negozio2", "select * from costi where id=64531").Rows[0];
         Assert.Equal("Cena dell'anno", r["descrizione"]);
         Assert.Equal(12.5m, Convert.ToDecimal(r["importo"]));
-        Assert.Equal(new DateTime(2030, 12, 31), Convert.ToDateTime(r["data_spesa"]));
+        Assert.Equal(new DateTime(2030, 12, 31, 18, 45, 10), Convert.ToDateTime(r["data_spesa"]));
         Assert.Equal("1", r["incasso"].ToString());
         // a NULL stays NULL in the copy
         BaseDati.Esegui("npuntocassa", "insert into costi(id,descrizione,importo) values (64532,null,null)");

@@ -131,6 +131,8 @@ public class C_OperatoriTests
         operatori op = Nuovo();
         Assert.True(op.esiste_movimentaz_operatore("94"));
         Assert.False(op.esiste_movimentaz_operatore("95"));
+        // a company with no shops yet
+        Assert.False(new operatori(ip, fx.negozi.Clone(), fx.negozi).esiste_movimentaz_operatore("94"));
     }
 
     [Fact]

@@ -268,9 +268,12 @@ public class D_PromozioniTests
         Assert.Equal(figlio.ToString(), Val("npuntocassa", "select id_figlio from contributi_premio_collegati where id_padre=" + nuova));
         Assert.Equal("0", Val("negozio1", "select count(*) from contributo_premio where id=" + nuova));
 
+        // the shop's own next article id differs from the master's: the copy keeps the master's, which its piggy-bank row names
+        BaseDati.Esegui("negozio1", "alter table articoli_premi auto_increment=" + (articolo + 1000));
         Assert.Equal(0, p.duplicasottopromo(promo.ToString(), sotto.ToString(), "SOTTO D58 COPIA", "1", fx.negozio1, 0, null, ref istruzioni));
         Assert.Equal("SOTTO D58 COPIA", Val("negozio1", "select titolo from contributo_premio where id=" + nuova));
-        Assert.Equal("ARTD58", Val("negozio1", "select codice from articoli_premi where id_contributo=" + nuova));
+        Assert.Equal(Val("npuntocassa", "select id from articoli_premi where id_contributo=" + nuova), Val("negozio1", "select id from articoli_premi where codice='ARTD58' and id_contributo=" + nuova));
+        Assert.Equal("581", Val("negozio1", "select s.idsalvadanaio from articoli_premi_salvadanai as s join articoli_premi as a on a.id=s.id_artpremio where s.idcontributo=" + nuova));
         Assert.Equal("1", Val("negozio1", "select count(*) from contributi_premio_collegati where id_padre=" + nuova));
         Assert.Equal("0", Val("negozio2", "select count(*) from contributo_premio where id=" + nuova));
         Assert.Equal(4, istruzioni.Count);

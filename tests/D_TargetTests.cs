@@ -19,11 +19,11 @@ public class D_TargetTests
     {
         target t = Nuovo();
         t.codice_target = "TGD01"; t.titolo_target = "Target D'uno"; t.dal_target = "2026-01-01"; t.al_target = "2026-01-31";
-        t.idOperatoreTelefonico = "3"; t.mail = true;
+        t.idOperatoreTelefonico = "3"; t.mail = true; t.homepage = true;
         t.inserisci_target();
         string id = Val("npuntocassa", "select id from premi where codice_target='TGD01'");
         Assert.Equal("Target D'uno", Val("negozio1", "select titolo from premi where target=1 and id=" + id));
-        Assert.Equal("3", Val("negozio2", "select id_operatore from premi where id=" + id));
+        Assert.Equal("3|1", Val("negozio2", "select concat(id_operatore,'|',homepage) from premi where id=" + id));
 
         BaseDati.Esegui("npuntocassa", "insert into articolo(Codice,Descrizione,target) values ('TGD01','Target D''uno',1)");
         t.idtarget = id; t.titolo_target = "Target due";

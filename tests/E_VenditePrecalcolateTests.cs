@@ -51,6 +51,11 @@ public class E_VenditePrecalcolateTests
         Assert.Equal(100.0, g.fondocassa_finale);
         Assert.Equal(50.0, Assert.Single(new vendite_calcolo(BaseDati.ip, fx.negozi).calcola_vendite_giorno("01/03/2024", "01/03/2024",
             new List<string> { "NEGOZIO1" }, null, new DataTable(), null, new vendite_calcolo_colonne())).totincassi);
+
+        // a second payment without its amount stops the report instead of leaving the day out
+        Elaborata(3104, 1, "CO", "2024-03-04", "E3101", -1, 10, "totale=10,pag1='contanti',tot_pag1=5,pag2='bancomat',tot_pag2=null,scontrino=1,codiva='22',iva=22");
+        Assert.ThrowsAny<Exception>(() => new vendite_calcolo(BaseDati.ip, fx.negozi).calcola_vendite_giorno("04/03/2024", "04/03/2024",
+            new List<string> { "NEGOZIO1" }, null, null, null, new vendite_calcolo_colonne()));
     }
 
     [Fact]

@@ -135,6 +135,11 @@ public class E_VenditeTests
         Assert.Equal("NEGOZIO2", r["puntovendita"]);
         Assert.Equal("da 15,00 contanti" + Environment.NewLine + "a 15,00 bancomat", r["pagamento"]);
         Assert.Equal("ANNA", r["Operatore"]);
+
+        // a change logged with no date is listed without one
+        E_Dati.Testata("negozio2", 1002, 2, "CO", "2024-01-10", "pagamento='bancomat',totalepag=15");
+        BaseDati.Esegui("negozio2", "insert into modificapagamento set id_carscar=1002,id_centro=2,data=null,valorePagamento=15,pagamento='contanti'");
+        Assert.True(v.elenco_cambio_pagamenti_new("", "").Rows.Cast<DataRow>().Single(x => x["id_carscar"].ToString() == "1002").IsNull("datamod"));
     }
 
     [Fact]

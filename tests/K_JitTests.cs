@@ -25,8 +25,9 @@ public class K_JitTests : B_Base
         Assert.Equal(8, r["consumo0"]);
         Assert.Equal(24d, r["importo"]);
 
-        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,datadoc,annullato) values (81003,1,'CO',curdate(),'NO')");
-        BaseDati.Esegui("negozio1", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta) values (81003,1,1,'KJ1',4)");
+        // a cancelled receipt of the same day is not consumption
+        BaseDati.Esegui("negozio1", "insert into carscar(id,idcentro,documento,datadoc,annullato) values (81003,1,'CO',curdate(),'NO'),(81004,1,'CO',curdate(),'SI')");
+        BaseDati.Esegui("negozio1", "insert into dettagli_carscar(codiceordine,idcentro,id_riga,codice,qta) values (81003,1,1,'KJ1',4),(81004,1,1,'KJ1',2)");
         Assert.Equal(4, j.getConsumo("1", "KJ1", DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy")));
 
         // the availability is the stock less the consumption

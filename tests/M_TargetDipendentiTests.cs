@@ -79,4 +79,53 @@ public class M_TargetDipendentiTests
         DataRow figlia = Assert.Single(t.dt_calcolo_risultati.Select("idoperatore=83176 and pista_figlia=1"));
         Assert.Equal(new[] { 2m, 15m, 15m }, new[] { "soglia", "totpunti", "maturato" }.Select(c => Convert.ToDecimal(figlia[c])).ToArray());
     }
+
+    [Fact]
+    public void Soglie_sul_target_per_attivazioni_con_formula_sul_canone()
+    {
+        // target 83201: one service (no points) sold 3 times with a fee of 10; target thresholds on activations, tier 1 from 2 pays C+A
+        BaseDati.Esegui("npuntocassa", "insert into premi set id=83201,titolo='TARGET MT',target=1,codice_target='M83201',data_dal='2024-03-01',data_al='2024-03-31'");
+        foreach (string db in new[] { "npuntocassa", "negozio1" })
+        {
+            BaseDati.Esegui(db, "insert into gruppi_target set id=83211,id_target=83201,gruppo='MOBILE MT',id_gruppo_padre=0");
+            BaseDati.Esegui(db, "insert into contributo_premio set id=83221,id_premio=83201,idgruppo=83211,gruppo='MOBILE MT',titolo='SIM MT',valenza=2");
+        }
+        BaseDati.Esegui("npuntocassa", "insert into operatori set iddip=83241,nome='SARA',cognome='NERI',inservizio='SI',magazzino='NEGOZIO1'");
+        E_Dati.Testata("negozio1", 83231, 1, "CO", "2024-03-05", "idoperatore='83241',operatore='SARA NERI'");
+        E_Dati.Riga("negozio1", 83231, 1, 1, "M83201", 3, 0, 0, "id_premio=83201,id_sotto_premio=83221,canone=10");
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_pista=null,id_servizio=null,p1=null,s1='2',s2='5',c1='C+A',c2='C*2',soglie_suattivazioni=1,id_target=83201");
+        targetdipendenti_statistiche t = new targetdipendenti_statistiche(BaseDati.ip, fx.negozi, fx.negozi);
+
+        t.avvia_calcolo("83201", "", "", "", "");
+
+        // 3 activations reach tier 1 (not 0 points), 2 short of tier 2; the fee of 10 plus 3 activations is earned
+        DataRow calcolo = Assert.Single(t.dt_calcolo_risultati.Select("idoperatore=83241"));
+        Assert.Equal(new[] { 1m, 2m, 13m }, new[] { "soglia", "delta", "maturato" }.Select(c => Convert.ToDecimal(calcolo[c])).ToArray());
+    }
+
+    [Fact]
+    public void Soglia_a_punti_di_una_pista_il_cui_id_sta_dentro_quello_di_un_altra()
+    {
+        // target 83271: track 8327 has only a points threshold (P), track 83270, whose id holds "8327", has tiers on activations; one sale on each
+        BaseDati.Esegui("npuntocassa", "insert into premi set id=83271,titolo='TARGET MP',target=1,codice_target='M83271',data_dal='2024-03-01',data_al='2024-03-31'");
+        foreach (string db in new[] { "npuntocassa", "negozio1" })
+        {
+            BaseDati.Esegui(db, "insert into gruppi_target set id=8327,id_target=83271,gruppo='CORTA MP',id_gruppo_padre=0");
+            BaseDati.Esegui(db, "insert into gruppi_target set id=83270,id_target=83271,gruppo='LUNGA MP',id_gruppo_padre=0");
+            BaseDati.Esegui(db, "insert into contributo_premio set id=83272,id_premio=83271,idgruppo=8327,gruppo='CORTA MP',titolo='SIM MP',valenza=1");
+            BaseDati.Esegui(db, "insert into contributo_premio set id=83273,id_premio=83271,idgruppo=83270,gruppo='LUNGA MP',titolo='ADSL MP',valenza=1");
+        }
+        BaseDati.Esegui("npuntocassa", "insert into operatori set iddip=83274,nome='ELIO',cognome='ROSSI',inservizio='SI',magazzino='NEGOZIO1'");
+        E_Dati.Testata("negozio1", 83275, 1, "CO", "2024-03-05", "idoperatore='83274',operatore='ELIO ROSSI'");
+        E_Dati.Riga("negozio1", 83275, 1, 1, "M83271", 1, 0, 0, "id_premio=83271,id_sotto_premio=83272");
+        E_Dati.Riga("negozio1", 83275, 1, 2, "M83271", 1, 0, 0, "id_premio=83271,id_sotto_premio=83273");
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_pista='8327',id_servizio=null,p1='4',id_target=83271");
+        BaseDati.Esegui("npuntocassa", "insert into soglie_target_dipendenti set id_dipendente=0,id_pista='83270',id_servizio=null,piste='LUNGA MP',s1='1',c1='A*10',soglie_suattivazioni=1,id_target=83271,id_target_riferimento=83271");
+        targetdipendenti_statistiche t = new targetdipendenti_statistiche(BaseDati.ip, fx.negozi, fx.negozi);
+
+        t.avvia_calcolo("83271", "", "", "", "");
+
+        Assert.Single(t.dt_calcolo_risultati.Select("idoperatore=83274 and idpista='83270'"));
+        Assert.Single(t.dt_calcolo_risultati.Select("idoperatore=83274 and idpista='8327'"));
+    }
 }

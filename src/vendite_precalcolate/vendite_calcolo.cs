@@ -124,7 +124,7 @@ namespace AlraLix.vendite_precalcolate
         /// closures and withdrawals are always loaded here per store.
         /// obj_colonne gathers the distinct VAT codes and product groups seen across every store
         /// and day, so a later report can build one set of columns. A store-day that throws
-        /// anywhere is caught and left out of the returned list, with no other trace.
+        /// anywhere stops the calculation, and the error reaches the caller.
         /// </summary>
         public List<vendite_calcolo> calcola_vendite_giorno(string da, string a, List<string> elenco_pdv, DataTable elenco_vendite, DataTable elenco_annulli,DataTable elenco_articoli, vendite_calcolo_colonne obj_colonne)
         {
@@ -204,7 +204,7 @@ namespace AlraLix.vendite_precalcolate
                             dt_pdv_calcolo.dt_prelievi = (rr_prelievi).CopyToDataTable<DataRow>();
                         DataRow[] rr_dbpdv = elenco_negozi.Select("nomecentro='" + pdv.Replace("'", "''") + "'");
                         // The store name is expected in elenco_negozi. If it is not found, the
-                        // lookup throws and the whole day is skipped by the catch below.
+                        // lookup throws and the error reaches the caller.
                         dt_pdv_calcolo.codice_pdv = rr_dbpdv[0]["numcodice"]?.ToString() ?? "";
                         dt_pdv_calcolo.punto_vendita = pdv;
                         dt_pdv_calcolo.data = giorno.ToString("dd/MM/yyyy");
@@ -977,6 +977,7 @@ namespace AlraLix.vendite_precalcolate
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
             }
