@@ -448,7 +448,6 @@ namespace AlraLix
             DataTable dtMag = new DataTable();        
             try
             {
-                if ( visualizzazione_negozi_nonattivi || ragione_sociale.Equals(""))
                 {
                     MySqlConnection cn_master = new Connessione().connect_master(ip_server);
                     MySqlCommand commandMaster = cn_master.CreateCommand();

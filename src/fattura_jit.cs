@@ -101,7 +101,7 @@ namespace AlraLix
         }
         /// <summary>
         /// Lists invoices matching the filters; an empty numdoc, unchecked dates, stato "TUTTI" and
-        /// empty ragsoc each drop that condition.
+        /// an empty or "---" ragsoc each drop that condition.
         /// </summary>
         public DataTable getFattureJit(string idFatt,string numdoc, DateTime datadoc_da, bool checkda, DateTime datadoc_a, bool checka, string ragsoc, string negozio,string stato)
         {
@@ -189,7 +189,7 @@ namespace AlraLix
                 // when their conditions are absent.
                 strWhere += "stato=@stato ";  
             }
-            if (ragsoc != "")
+            if (ragsoc != "" && ragsoc != "---")
             {
                 if (strWhere.Equals(""))
                 {

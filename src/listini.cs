@@ -1509,7 +1509,7 @@ namespace AlraLix
                 MySqlDataReader data = comm.ExecuteReader();
                 while (data.Read())
                 {
-                    qta_dispo = data.GetInt32("dispo");
+                    qta_dispo = Convert.IsDBNull(data["dispo"]) ? 0 : data.GetInt32("dispo");
                 }
                 data.Close();
                 conn.Close();

@@ -104,7 +104,7 @@ namespace AlraLix
                                             cmd_arr.ExecuteNonQuery();
                                             cmd_arr.Dispose();
                                         }
-                                        catch (Exception Exc) { System.Console.Error.WriteLine(Exc.Message); }
+                                        catch (Exception Exc) { System.Console.Error.WriteLine(Exc.Message); cn.Close(); throw; }
                                         //insert dettaglio su dettagli_carscar
                                         bDettRiga = false;
                                         try

@@ -330,6 +330,7 @@ namespace AlraLix
                 da.scriviSqlInLocale(query_);
 
             }
+            connessione.Close();
         }
         /// <summary>
         /// Restituisce i sotto premi collegati ad un dato id contributo specificato in ingresso
@@ -461,6 +462,8 @@ namespace AlraLix
                     }
                 }
             }
+            connessione_locale.Close();
+            connessione.Close();
         }
         /// <summary>
         /// Lists the shops where this promotion has visualizzato = 1 by reading each shop's own

@@ -2007,16 +2007,23 @@ namespace AlraLix
                 cmd.CommandText = sqlupd;
                 cmd.ExecuteNonQuery();
                 Console.WriteLine("TERMINO UPDATE 1");
-                sqlupd = "update target_dipendenti_attivazioni as t join (select t.*,t2.idoperatore from target_dipendenti_dettaglicalcolo  as t join target_dipendenti_calcolo as t2 on t.idinterno=t2.idinterno and t.id_elaborazione=t2.id_elaborazione where t.id_elaborazione=" + lastid + ") ";
-                sqlupd += " as t2 on t.id_sotto_premio = t2.idservizio and t.idoperatore = t2.idoperatore set t.punti =ROUND(replace(formula_applicata,'A',attivazioni),2) where t.id_elaborazione='" + lastid + "' and t.punti=0 and formula_applicata like '%A%'";
-                cmd.CommandText = sqlupd;
-                cmd.ExecuteNonQuery();
+                // the formulas on activations (A) or value (V) are worked out here, with the service's own figures
+                sqlupd = "select distinct t2.idservizio,t2.idoperatore,t2.attivazioni,t2.valenza,t2.punti,t2.canone,t2.formula_applicata from target_dipendenti_attivazioni as t join (select t.*,t2.idoperatore from target_dipendenti_dettaglicalcolo  as t join target_dipendenti_calcolo as t2 on t.idinterno=t2.idinterno and t.id_elaborazione=t2.id_elaborazione where t.id_elaborazione=" + lastid + ") ";
+                sqlupd += " as t2 on t.id_sotto_premio = t2.idservizio and t.idoperatore = t2.idoperatore where t.id_elaborazione='" + lastid + "' and t.punti=0 and (formula_applicata like '%A%' or formula_applicata like '%V%')";
+                DataTable dt_formule = new DataTable();
+                new MySqlDataAdapter(sqlupd, cn).Fill(dt_formule);
+                cmd.CommandText = "update target_dipendenti_attivazioni set punti=@punti where id_elaborazione=@id_elaborazione and id_sotto_premio=@idservizio and idoperatore=@idoperatore and punti=0";
+                foreach (DataRow rf in dt_formule.Rows)
+                {
+                    cmd.Parameters.Clear();
+                    cmd.Parameters.AddWithValue("@punti", Math.Round(calcola_formula(rf["formula_applicata"].ToString(), Convert.ToDouble(rf["attivazioni"]), Convert.ToDouble(rf["valenza"]), Convert.ToDouble(rf["punti"]), Convert.ToDouble(rf["canone"])), 2));
+                    cmd.Parameters.AddWithValue("@id_elaborazione", lastid);
+                    cmd.Parameters.AddWithValue("@idservizio", rf["idservizio"]);
+                    cmd.Parameters.AddWithValue("@idoperatore", rf["idoperatore"]);
+                    cmd.ExecuteNonQuery();
+                }
+                cmd.Parameters.Clear();
                 Console.WriteLine("TERMINO UPDATE 2");
-                sqlupd = "update target_dipendenti_attivazioni as t join (select t.*,t2.idoperatore from target_dipendenti_dettaglicalcolo  as t join target_dipendenti_calcolo as t2 on t.idinterno=t2.idinterno and t.id_elaborazione=t2.id_elaborazione where t.id_elaborazione=" + lastid + ") ";
-                sqlupd += " as t2 on t.id_sotto_premio = t2.idservizio and t.idoperatore = t2.idoperatore set t.punti =ROUND(replace(formula_applicata,'V',t2.valenza),2) where t.id_elaborazione='" + lastid + "' and t.punti=0 and formula_applicata like '%V%'";
-                cmd.CommandText = sqlupd;
-                cmd.ExecuteNonQuery();
-                Console.WriteLine("TERMINO UPDATE 3");
                 sqlupd = " update target_dipendenti_attivazioni as t join (SELECT t.idoperatore, t2.* from target_dipendenti_calcolo as t join target_dipendenti_dettaglicalcolo as t2 on t.id_elaborazione = t2.id_elaborazione and t.idinterno = t2.idinterno and t.id_elaborazione=t2.id_elaborazione where t.id_elaborazione="+lastid+") as t2 on t.idoperatore = t2.idoperatore and" +
                 " t.id_sotto_premio = t2.idservizio set t.idinterno = t2.idinterno where t.id_elaborazione='"+lastid+"'";
                 cmd.CommandText = sqlupd;

@@ -433,9 +433,10 @@ namespace AlraLix
         public DataTable dammi_movimenti_elaborati_periodo(string dal, string al,List<int> idcentro_selezionati)
         {
             DataTable movimenti_vendite = new DataTable();
+            MySqlConnection conn_master = null;
             try
             {
-                MySqlConnection conn_master = new Connessione().connect_master(ip_server);
+                conn_master = new Connessione().connect_master(ip_server);
 
                 string strsql = "select * from vendite_elaborazione_dettagli where  (documento='CO' or documento='RC') and target=0 and idcentro in ";
                 string temp_centri_selezionati = "(";
@@ -457,6 +458,8 @@ namespace AlraLix
             }
             catch(Exception)
             {
+                conn_master?.Close();
+                throw;
             }
             return movimenti_vendite;
         }

@@ -57,6 +57,7 @@ namespace AlraLix {
             try {
 
                 conn = new Connessione().connect_master(this.ip_server);
+                conn.Close();
 
 
                 DataTable rows1 = elenco_negozi;
@@ -187,6 +188,7 @@ namespace AlraLix {
             try {
 
                 conn = new Connessione().connect_master(this.ip_server);
+                conn.Close();
 
 
                 DataTable rows1 = elenco_negozi;
@@ -307,6 +309,7 @@ namespace AlraLix {
             try {
 
                 conn = new Connessione().connect_master(this.ip_server);
+                conn.Close();
 
 
                 DataTable rows1 = elenco_negozi;

@@ -23,6 +23,8 @@ public class B_JitTests : B_Base
         Assert.Equal("01/07/2040 - 31/07/2040", r["periodo"]);
         Assert.Single(f.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "", "NEGOZIO1", "TUTTI").Rows);
         Assert.Empty(f.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "", "NEGOZIO2", "TUTTI").Rows);
+        // "---" is no company chosen
+        Assert.Single(f.getFattureJit("", "FJ100", DateTime.Now, false, DateTime.Now, false, "---", "---", "TUTTI").Rows);
 
         Assert.Equal(1, f.modificaStatoFatturaJit(id, "1", "PAGATO", ""));
         Assert.Single(f.getFattureJit("", "FJ100", new DateTime(2040, 7, 1), true, new DateTime(2040, 8, 1), true, "", "", "PAGATO").Rows);

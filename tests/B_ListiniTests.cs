@@ -62,6 +62,8 @@ public class B_ListiniTests : B_Base
         BaseDati.Esegui("negozio2", "insert into articolo(codice,descrizione,prezzo) values ('LD1','Dispo uno',5),('LD2','Dispo due',6)");
         BaseDati.Esegui("negozio2", "insert into magazzino(codice,disponibilita) values ('LD1',3),('LD2',0)");
         Assert.Equal(3, l.dammi_qta_dispo_perlistino(id, "negozio2", BaseDati.ip));
+        // a list with no stock rows has nothing available
+        Assert.Equal(0, l.dammi_qta_dispo_perlistino("-1", "negozio2", BaseDati.ip));
         DataTable dispo = l.dammi_elenco_articoli_dispo_listino(id, "negozio2", BaseDati.ip);
         Assert.Single(dispo.Rows);
 

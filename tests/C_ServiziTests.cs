@@ -103,6 +103,8 @@ public class C_ServiziTests
         db.dammi_codice_azienda(ref codice, ref tipo);
         Assert.Equal("AZ-001", codice);
         Assert.Equal("PDV-001", N1("select codice_installazione from version"));
+        // the shops of one company, with the code of each
+        Assert.Equal("PDV-001", Assert.Single(db.dammi_elenco_negozi_concodiceattivazione("NEGOZIO 1 SRL").Rows.Cast<DataRow>())["codice_installazione"]);
         Assert.True(db.elimina_codice_azienda("NEGOZIO1"));
         Assert.Equal("", N1("select codice_installazione from version"));
     }

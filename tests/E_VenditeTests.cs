@@ -189,6 +189,8 @@ public class E_VenditeTests
         Assert.Equal(9.0, Convert.ToDouble(dt.Select("idcentro=1")[0]["totale"]), 2);
         Assert.Equal(7.0, Convert.ToDouble(dt.Select("idcentro=2")[0]["totale"]), 2);
         Assert.Equal(3, v.dammi_movimenti_elaborati_periodo("13/01/2024", "13/01/2024", new List<int> { 1 }).Rows.Count);
+        // the central server out of reach is an error, not a period without movements
+        Assert.ThrowsAny<Exception>(() => new vendite("127.0.0.1:1", fx.negozi).dammi_movimenti_elaborati_periodo("13/01/2024", "13/01/2024", new List<int> { 1 }));
     }
 
     [Fact]

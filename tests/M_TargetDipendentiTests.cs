@@ -46,6 +46,8 @@ public class M_TargetDipendentiTests
         DataRow dettaglio = Assert.Single(t.dt_calcolo_completo.Select("idoperatore=83041"));
         Assert.Equal("A*10", dettaglio["formula_applicata"]);
         Assert.Equal(3.0, Convert.ToDouble(dettaglio["attivazioni"]));
+        // the sale's points come from the formula worked out on the 3 activations
+        Assert.Equal(30, Convert.ToInt32(BaseDati.Valore("npuntocassa", "select punti from target_dipendenti_attivazioni where idoperatore=83041")));
         DataRow attivazione = Assert.Single(t.dt_attivazioni_dipendenti.Select("idoperatore=83041"));
         Assert.Equal("NEGOZIO1|SIM M|3", attivazione["magazzino"] + "|" + attivazione["titolo"] + "|" + attivazione["qta"]);
         DataRow servizio = Assert.Single(t.dt_piste_servizitarget_visualizzabile.Rows.Cast<DataRow>(), r => r["SERVIZIO"].Equals("SIM M"));
