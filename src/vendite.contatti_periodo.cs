@@ -467,9 +467,10 @@ namespace AlraLix
         public DataTable dammi_movimento_daVenditeElaborate(string idcarscar,string idcentro)
         {
             DataTable movimenti_vendite = new DataTable(); 
+            MySqlConnection conn_master = null;
             try
                 {
-                    MySqlConnection conn_master = new Connessione().connect_master(ip_server);
+                    conn_master = new Connessione().connect_master(ip_server);
                 
                 string strsql = "select * from vendite_elaborazione_dettagli where id='"+MySqlHelper.EscapeString(idcarscar ?? "")+"' and idcentro='"+MySqlHelper.EscapeString(idcentro ?? "")+"'";
               
@@ -479,6 +480,8 @@ namespace AlraLix
                 }
             catch(Exception)
             {
+                conn_master?.Close();
+                throw;
             }
             return movimenti_vendite;
         }

@@ -191,6 +191,7 @@ public class E_VenditeTests
         Assert.Equal(3, v.dammi_movimenti_elaborati_periodo("13/01/2024", "13/01/2024", new List<int> { 1 }).Rows.Count);
         // the central server out of reach is an error, not a period without movements
         Assert.ThrowsAny<Exception>(() => new vendite("127.0.0.1:1", fx.negozi).dammi_movimenti_elaborati_periodo("13/01/2024", "13/01/2024", new List<int> { 1 }));
+        Assert.ThrowsAny<Exception>(() => new vendite("127.0.0.1:1", fx.negozi).dammi_movimento_daVenditeElaborate("1", "1"));
     }
 
     [Fact]
